@@ -1,0 +1,13 @@
+namespace DevComponents.WPF.Controls
+{
+    /// <summary>
+    /// Container virtualizing mode reported by hierarchical panels; None disables virtualization.
+    /// </summary>
+    public enum VirtualizingMode
+    {
+        None,
+        Standard,
+        Recycling,
+        RecyclingCacheless
+    }
+}

@@ -1,0 +1,820 @@
+using Microsoft.Identity.Client;
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace QuaviZo.sources
+{
+    public partial class specificOptions12V2 : Window
+    {
+        public App myApp;
+
+        string filename;
+        private const string TenantID = "00000000-0000-0000-0000-000000000000";
+        private const string ClientID = "00000000-0000-0000-0000-000000000000";
+        private const string ClientSecret = "<client-secret>";
+        private const string AgentName = "My Agent Name";
+
+        internal ListBox Liste1;
+        internal Button Nouevau1;
+        internal Button Delete1;
+        internal TextBlock Text1;
+        internal TextBox taskName;
+        internal TextBlock Text1_Copy;
+        internal TextBox taskNameID;
+        internal TextBox attribuerSchedulerLevelText;
+        internal Button attribuerScheduleLevel;
+        internal TabControl myTabControl;
+        internal TabItem tabProperties2;
+        internal ComboBox calendarType;
+        internal CheckBox exchange2007;
+        internal TextBlock nomURL;
+        internal TextBox nomURLT;
+        internal TextBox daysNumber;
+        internal PasswordBox Password;
+        internal TextBlock userL;
+        internal TextBox nomUser;
+        internal TextBlock passwordL;
+        internal Button configureButton;
+        internal Button buttonSee;
+        internal Button Click1;
+        internal Button Click2;
+        internal TextBox daysNumber1;
+        internal Image monImage;
+        internal Button monImageButton;
+        internal TextBlock monImageTexte;
+        internal CheckBox tls10;
+        internal CheckBox exchangeBookinPolicy;
+        internal CheckBox multiSites;
+        internal CheckBox doNotUseNotification;
+        internal CheckBox useImpersonation;
+        internal CheckBox useWebSocket;
+        internal TextBlock setURLFor;
+        internal Button sboButton;
+        internal TextBox nbreJours2;
+        internal TextBlock tenantIDL;
+        internal TextBox tenantID;
+        internal Button tokenButton;
+        internal TextBlock tokenT;
+        internal TextBlock tokenT1;
+        internal TextBlock tokenT2;
+        internal TextBlock mailReportL;
+        internal TextBox mailReportT;
+        internal CheckBox MicrosoftGraph;
+        internal CheckBox disableButton;
+        internal Button tokenButton_Copy;
+        internal CheckBox doNotUsePersistentConnection;
+        internal TabItem tabProperties1;
+        internal TextBlock Text2_Copy;
+        internal ListBox Liste2;
+        internal Button roomAdd;
+        internal Canvas nouveau_1;
+        internal Canvas Calque_1;
+        internal Button roomDelete;
+        internal Canvas supprimer2;
+        internal Canvas corbeille1;
+        internal Canvas Calque_2;
+        internal Button configureButton1;
+        internal TextBlock roomNameLabel;
+        internal TextBox nomSalle;
+        internal TextBlock calendarNameL;
+        internal TextBox calendarName;
+        internal TextBlock calendarIL;
+        internal TextBox calendarID;
+        internal TextBlock roomUserL;
+        internal TextBox roomUser;
+        internal TextBlock roomPasswordL;
+        internal TextBox roomID;
+        internal PasswordBox roomPassword;
+        internal Button roomPasswordButton;
+        internal CheckBox visio;
+        internal CheckBox projector;
+        internal CheckBox IWhiteboard;
+        internal CheckBox Screen;
+        internal CheckBox Computer;
+        internal Button testButton;
+        internal Button roomDatas;
+        internal TextBlock calendarNameL_Copy;
+        internal TextBox capacity;
+        internal TextBox floorMapT;
+        internal TextBox webSiteT;
+        internal TextBlock roomNameLabel_Copy;
+        internal TextBox signageName;
+        internal TextBox roomInformations;
+        internal TextBlock roomUserL_Copy;
+        internal Button getFile;
+        internal TextBox IPX800;
+        internal CheckBox codeConfirmation;
+        internal CheckBox rdisabled;
+        internal ComboBox bookingWebMode;
+        internal CheckBox autoriser1;
+        internal CheckBox autoriser2;
+        internal CheckBox autoriser3;
+        internal CheckBox autoriser4;
+        internal TextBox dureeMaxEvenement;
+        internal TextBox securitySID;
+        internal CheckBox mecanisme1;
+        internal CheckBox autoriser5;
+        internal CheckBox autoriser6;
+        internal CheckBox autoriser7;
+        internal CheckBox autoriser8;
+        internal CheckBox autoriser9;
+        internal CheckBox autoriser10;
+        internal CheckBox autoriser11;
+        internal CheckBox autoriser12;
+        internal CheckBox autoriser14;
+        internal CheckBox autoriser15;
+        internal CheckBox autoriser16;
+        internal ComboBox timeZoneCombo;
+        internal CheckBox autoriser17;
+        internal CheckBox autoriser18;
+        internal TextBox autoriser18Params;
+        internal CheckBox autoriser19;
+        internal CheckBox autoriser20;
+        internal CheckBox autoriser21;
+        internal CheckBox autoriser22;
+        internal CheckBox autoriser24;
+        internal ListBox capteurListe;
+        internal TextBlock capteurIEEEL;
+        internal TextBox capteurIEEE;
+        internal TextBlock capteurNameL;
+        internal TextBox capteurName;
+        internal TextBox capteurID;
+        internal Grid gridMov;
+        internal CheckBox occupancyFlagButton;
+        internal TextBlock batteryL_Copy;
+        internal TextBox batteryDateT;
+        internal TextBlock batteryL1;
+        internal TextBox batteryT;
+        internal TextBlock batteryL;
+        internal TextBlock occupancyL;
+        internal TextBox occupancyDateT;
+        internal CheckBox occupancyButton;
+        internal TextBlock occupancyL1;
+        internal TextBlock batteryL_Copy2;
+        internal Grid gridLum;
+        internal TextBox stateLumT;
+        internal TextBox stateDateT;
+        internal TextBlock capteurRoomL;
+        internal TextBox capteurRoomName;
+        internal Button stopRefresh;
+        internal Image statutVert;
+        internal Image statutJaune;
+        internal Image statutRouge;
+        internal Image statutBleu;
+        internal Button startRefresh;
+        internal TextBlock statusDomoticServerL;
+        internal ListBox capteurListeIPX;
+        internal Button stopRefreshIPX;
+        internal Button startRefreshIPX;
+        internal TextBlock capteurIEEELIPX;
+        internal TextBox capteurIPX;
+        internal TextBlock capteurNameLIPX;
+        internal TextBox capteurNameIPX;
+        internal TextBox capteurIDIPX;
+        internal TextBox capteurRoomNameIPX;
+        internal Grid gridMovIPX;
+        internal CheckBox occupancyFlagButtonIPX;
+        internal CheckBox occupancyIPXButton;
+        internal TextBlock occupancyIPXL;
+        internal TextBox occupancyIPXDateT;
+        internal Grid gridLumIPX;
+        internal TextBox stateLumIPXT;
+        internal TextBlock statusDomoticServerIPXL;
+        internal Image statutVertIPX;
+        internal Image statutJauneIPX;
+        internal Image statutRougeIPX;
+        internal Image statutBleuIPX;
+        internal Button viewLogFile;
+        internal ComboBox batiments;
+        internal Button importV1;
+        internal Button statsButton;
+
+        public int com = 0;
+        TELREVEXBookingElt curGroup = null;
+        Batiment curSite = null;
+        Room curGroup1 = null;
+        capteur curGroupCapteur = null;
+        capteur curGroupCapteurIPX = null;
+        TELREVEXBookingParam p = null;
+        public bool doNotUpdate1 = false;
+        public bool doNotUpdate2 = false;
+        public bool doNotUpdateCapteur = false;
+        public bool doNotUpdateCapteurIPX = false;
+        public bool doNotUpdateBat = false;
+        public bool canSelectionChange = false;
+        public System.Windows.Threading.DispatcherTimer messageTimer = null;
+        public int numConfig = 0;
+        public bool firstTime = true;
+        public int statutDomoticServer = -1;
+        public int mode = 0;
+        public string oldParam2 = "";
+        public string oldParam6 = "";
+        public bool firstTime1 = true;
+        /// <summary>
+        /// Display names for timeZoneCombo. This list is matched to timezoneIds by index, so both
+        /// lists must keep the same length and order. Adding, removing or reordering an entry in
+        /// one list without the other maps a selection to the wrong zone.
+        /// </summary>
+        public List<String> timezones = new List<String> {
+                "(UTC-10:00) Hawaii",
+                "(UTC-10:00) Îles Aléoutiennes",
+                "(UTC-09:30) Îles Marquises",
+                "(UTC-09:00) Alaska",
+                "(UTC-08:00) Basse Californie",
+                "(UTC-08:00) Pacifique (É.-U. et Canada)",
+                "(UTC-07:00) Arizona",
+                "(UTC-07:00) Chihuahua, La Paz, Mazatlan",
+                "(UTC-07:00) Montagnes Rocheuses (É.-U. et Canada)",
+                "(UTC-07:00) Yukon",
+                "(UTC-06:00) Amérique centrale",
+                "(UTC-06:00) Centre (É.-U. et Canada)",
+                "(UTC-06:00) Guadalajara, Mexico, Monterrey",
+                "(UTC-06:00) Saskatchewan",
+                "(UTC-06:00) Île de Pâques",
+                "(UTC-05:00) Bogota, Lima, Quito, Rio Branco",
+                "(UTC-05:00) Chetumal",
+                "(UTC-05:00) Est (É.-U. et Canada)",
+                "(UTC-05:00) Havane (La)",
+                "(UTC-05:00) Haïti",
+                "(UTC-05:00) Indiana (Est)",
+                "(UTC-05:00) Îles Turques-et-Caïques",
+                "(UTC-04:00) Asunción",
+                "(UTC-04:00) Caracas",
+                "(UTC-04:00) Cuiaba",
+                "(UTC-04:00) Georgetown, La Paz, Manaus, San Juan",
+                "(UTC-04:00) Heure Atlantique (Canada)",
+                "(UTC-04:00) Santiago",
+                "(UTC-03:30) Terre-Neuve-et-Labrador",
+                "(UTC-03:00) Araguaína",
+                "(UTC-03:00) Brasilia",
+                "(UTC-03:00) Buenos Aires",
+                "(UTC-03:00) Cayenne, Fortaleza",
+                "(UTC-03:00) Groenland",
+                "(UTC-03:00) Montevideo",
+                "(UTC-03:00) Punta Arenas",
+                "(UTC-03:00) Saint-Pierre-et-Miquelon",
+                "(UTC-03:00) Salvador",
+                "(UTC-02:00) Centre-Atlantique - Ancien",
+                "(UTC-01:00) Les Açores",
+                "(UTC-01:00) Îles de Cabo Verde",
+                "(UTC+00:00) Dublin, Édimbourg, Lisbonne, Londres",
+                "(UTC+00:00) Monrovia, Reykjavik",
+                "(UTC+00:00) São Tomé",
+                "(UTC+01:00) Casablanca",
+                "(UTC+01:00) Afrique centrale - Ouest",
+                "(UTC+01:00) Amsterdam, Berlin, Berne, Rome, Stockholm, Vienne",
+                "(UTC+01:00) Belgrade, Bratislava, Budapest, Ljubljana, Prague",
+                "(UTC+01:00) Bruxelles, Copenhague, Madrid, Paris",
+                "(UTC+01:00) Sarajevo, Skopje, Varsovie, Zagreb",
+                "(UTC+02:00) Amman",
+                "(UTC+02:00) Athènes, Bucarest",
+                "(UTC+02:00) Beyrouth",
+                "(UTC+02:00) Chisinau",
+                "(UTC+02:00) Damas",
+                "(UTC+02:00) Gaza, Hébron",
+                "(UTC+02:00) Harare, Pretoria",
+                "(UTC+02:00) Helsinki, Kiev, Riga, Sofia, Tallinn, Vilnius",
+                "(UTC+02:00) Juba",
+                "(UTC+02:00) Jérusalem",
+                "(UTC+02:00) Kaliningrad",
+                "(UTC+02:00) Khartoum",
+                "(UTC+02:00) Le Caire",
+                "(UTC+02:00) Tripoli",
+                "(UTC+02:00) Windhoek",
+                "(UTC+03:00) Bagdad",
+                "(UTC+03:00) Istanbul",
+                "(UTC+03:00) Koweït, Riyad",
+                "(UTC+03:00) Minsk",
+                "(UTC+03:00) Moscou, Saint-Pétersbourg",
+                "(UTC+03:00) Nairobi",
+                "(UTC+03:00) Volgograd",
+                "(UTC+03:30) Téhéran",
+                "(UTC+04:00) Abu Dhabi, Muscat",
+                "(UTC+04:00) Astrakhan, Oulianovsk",
+                "(UTC+04:00) Bakou",
+                "(UTC+04:00) Erevan",
+                "(UTC+04:00) Izhevsk, Samara",
+                "(UTC+04:00) Port Louis",
+                "(UTC+04:00) Saratov",
+                "(UTC+04:00) Tbilissi",
+                "(UTC+04:30) Kaboul",
+                "(UTC+05:00) Achgabat, Tachkent",
+                "(UTC+05:00) Iekaterinbourg",
+                "(UTC+05:00) Islamabad, Karachi",
+                "(UTC+05:00) Kyzylorda",
+                "(UTC+05:30) Chennai, Kolkata, Mumbai, New Delhi",
+                "(UTC+05:30) Sri Jayawardenepura",
+                "(UTC+05:45) Katmandou",
+                "(UTC+06:00) Astana",
+                "(UTC+06:00) Dhaka",
+                "(UTC+06:00) Omsk",
+                "(UTC+06:30) Rangoon",
+                "(UTC+07:00) Bangkok, Hanoi, Djakarta",
+                "(UTC+07:00) Barnaoul, Gorno-Altaïsk",
+                "(UTC+07:00) Hovd",
+                "(UTC+07:00) Krasnoïarsk",
+                "(UTC+07:00) Novossibirsk",
+                "(UTC+07:00) Tomsk",
+                "(UTC+08:00) Beijing, Chongqing, Hong Kong (R.A.S.), Urumqi",
+                "(UTC+08:00) Irkoutsk",
+                "(UTC+08:00) Kuala Lumpur, Singapour",
+                "(UTC+08:00) Oulan-Bator",
+                "(UTC+08:00) Perth",
+                "(UTC+08:00) Taipei",
+                "(UTC+08:45) Eucla",
+                "(UTC+09:00) Chita",
+                "(UTC+09:00) Iakoutsk",
+                "(UTC+09:00) Osaka, Sapporo, Tokyo",
+                "(UTC+09:00) Pyongyang",
+                "(UTC+09:00) Séoul",
+                "(UTC+09:30) Adélaïde",
+                "(UTC+09:30) Darwin",
+                "(UTC+10:00) Brisbane",
+                "(UTC+10:00) Canberra, Melbourne, Sydney",
+                "(UTC+10:00) Guam, Port Moresby",
+                "(UTC+10:00) Hobart",
+                "(UTC+10:00) Vladivostok",
+                "(UTC+10:30) Île Lord Howe",
+                "(UTC+11:00) Chokurdakh",
+                "(UTC+11:00) Magadan",
+                "(UTC+11:00) Sakhaline",
+                "(UTC+11:00) Île Bougainville",
+                "(UTC+11:00) Île Norfolk",
+                "(UTC+11:00) Îles Salomon, Nouvelle-Calédonie",
+                "(UTC+12:00) Anadyr, Petropavlovsk-Kamtchatski",
+                "(UTC+12:00) Auckland, Wellington",
+                "(UTC+12:00) Fidji",
+                "(UTC+12:00) Petropavlovsk-Kamchatsky - Ancien",
+                "(UTC+12:45) Îles Chatham",
+                "(UTC+13:00) Nuku’alofa",
+                "(UTC+13:00) Samoa",
+                "(UTC+14:00) Kiritimati, Île",
+                "(UTC+00:00) Greenwich Standard Time"
+            };
+
+        /// <summary>
+        /// Windows time zone IDs, as accepted by TimeZoneInfo.FindSystemTimeZoneById, at the same
+        /// index as their display name in timezones. The comment after each ID repeats its display
+        /// name to keep the two lists lined up. "Greenwich Standard Time" appears twice, once for
+        /// Monrovia and Reykjavik and once as the final entry.
+        /// </summary>
+        public List<String> timezoneIds = new List<String>
+            {
+                "Hawaiian Standard Time", // (UTC-10:00) Hawaii
+    "Aleutian Standard Time", // (UTC-10:00) Îles Aléoutiennes
+    "Marquesas Standard Time", // (UTC-09:30) Îles Marquises
+    "Alaskan Standard Time", // (UTC-09:00) Alaska
+    "Pacific Standard Time (Mexico)", // (UTC-08:00) Basse Californie
+    "Pacific Standard Time", // (UTC-08:00) Pacifique (É.-U. et Canada)
+    "US Mountain Standard Time", // (UTC-07:00) Arizona
+    "Mountain Standard Time (Mexico)", // (UTC-07:00) Chihuahua, La Paz, Mazatlan
+    "Mountain Standard Time", // (UTC-07:00) Montagnes Rocheuses (É.-U. et Canada)
+    "Yukon Standard Time", // (UTC-07:00) Yukon
+    "Central America Standard Time", // (UTC-06:00) Amérique centrale
+    "Central Standard Time", // (UTC-06:00) Centre (É.-U. et Canada)
+    "Central Standard Time (Mexico)", // (UTC-06:00) Guadalajara, Mexico, Monterrey
+    "Canada Central Standard Time", // (UTC-06:00) Saskatchewan
+    "Easter Island Standard Time", // (UTC-06:00) Île de Pâques
+    "SA Pacific Standard Time", // (UTC-05:00) Bogota, Lima, Quito, Rio Branco
+    "Eastern Standard Time (Mexico)", // (UTC-05:00) Chetumal
+    "Eastern Standard Time", // (UTC-05:00) Est (É.-U. et Canada)
+    "Cuba Standard Time", // (UTC-05:00) Havane (La)
+    "Haiti Standard Time", // (UTC-05:00) Haïti
+    "US Eastern Standard Time", // (UTC-05:00) Indiana (Est)
+    "Turks And Caicos Standard Time", // (UTC-05:00) Îles Turques-et-Caïques
+    "Paraguay Standard Time", // (UTC-04:00) Asunción
+    "Venezuela Standard Time", // (UTC-04:00) Caracas
+    "Central Brazilian Standard Time", // (UTC-04:00) Cuiaba
+    "SA Western Standard Time", // (UTC-04:00) Georgetown, La Paz, Manaus, San Juan
+    "Atlantic Standard Time", // (UTC-04:00) Heure Atlantique (Canada)
+    "Pacific SA Standard Time", // (UTC-04:00) Santiago
+    "Newfoundland Standard Time", // (UTC-03:30) Terre-Neuve-et-Labrador
+    "Tocantins Standard Time", // (UTC-03:00) Araguaína
+    "E. South America Standard Time", // (UTC-03:00) Brasilia
+    "Argentina Standard Time", // (UTC-03:00) Buenos Aires
+    "SA Eastern Standard Time", // (UTC-03:00) Cayenne, Fortaleza
+    "Greenland Standard Time", // (UTC-03:00) Groenland
+    "Montevideo Standard Time", // (UTC-03:00) Montevideo
+    "Magallanes Standard Time", // (UTC-03:00) Punta Arenas
+    "Saint Pierre Standard Time", // (UTC-03:00) Saint-Pierre-et-Miquelon
+    "Bahia Standard Time", // (UTC-03:00) Salvador
+    "Mid-Atlantic Standard Time", // (UTC-02:00) Centre-Atlantique - Ancien
+    "Azores Standard Time", // (UTC-01:00) Les Açores
+    "Cape Verde Standard Time", // (UTC-01:00) Îles de Cabo Verde
+    "GMT Standard Time", // (UTC+00:00) Dublin, Édimbourg, Lisbonne, Londres
+    "Greenwich Standard Time", // (UTC+00:00) Monrovia, Reykjavik
+    "Sao Tome Standard Time", // (UTC+00:00) São Tomé
+    "Morocco Standard Time", // (UTC+01:00) Casablanca
+    "W. Central Africa Standard Time", // (UTC+01:00) Afrique centrale - Ouest
+    "W. Europe Standard Time", // (UTC+01:00) Amsterdam, Berlin, Berne, Rome, Stockholm, Vienne
+    "Central Europe Standard Time", // (UTC+01:00) Belgrade, Bratislava, Budapest, Ljubljana, Prague
+    "Romance Standard Time", // (UTC+01:00) Bruxelles, Copenhague, Madrid, Paris
+    "Central European Standard Time", // (UTC+01:00) Sarajevo, Skopje, Varsovie, Zagreb
+    "Jordan Standard Time", // (UTC+02:00) Amman
+    "GTB Standard Time", // (UTC+02:00) Athènes, Bucarest
+    "Middle East Standard Time", // (UTC+02:00) Beyrouth
+    "E. Europe Standard Time", // (UTC+02:00) Chisinau
+    "Syria Standard Time", // (UTC+02:00) Damas
+    "West Bank Standard Time", // (UTC+02:00) Gaza, Hébron
+    "South Africa Standard Time", // (UTC+02:00) Harare, Pretoria
+    "FLE Standard Time", // (UTC+02:00) Helsinki, Kiev, Riga, Sofia, Tallinn, Vilnius
+    "South Sudan Standard Time", // (UTC+02:00) Juba
+    "Israel Standard Time", // (UTC+02:00) Jérusalem
+    "Kaliningrad Standard Time", // (UTC+02:00) Kaliningrad
+    "Sudan Standard Time", // (UTC+02:00) Khartoum
+    "Egypt Standard Time", // (UTC+02:00) Le Caire
+    "Libya Standard Time", // (UTC+02:00) Tripoli
+    "Namibia Standard Time", // (UTC+02:00) Windhoek
+    "Arabic Standard Time", // (UTC+03:00) Bagdad
+    "Turkey Standard Time", // (UTC+03:00) Istanbul
+    "Arab Standard Time", // (UTC+03:00) Koweït, Riyad
+    "Belarus Standard Time", // (UTC+03:00) Minsk
+    "Russian Standard Time", // (UTC+03:00) Moscou, Saint-Pétersbourg
+    "E. Africa Standard Time", // (UTC+03:00) Nairobi
+    "Volgograd Standard Time", // (UTC+03:00) Volgograd
+    "Iran Standard Time", // (UTC+03:30) Téhéran
+    "Arabian Standard Time", // (UTC+04:00) Abu Dhabi, Muscat
+    "Astrakhan Standard Time", // (UTC+04:00) Astrakhan, Oulianovsk
+    "Azerbaijan Standard Time", // (UTC+04:00) Bakou
+    "Caucasus Standard Time", // (UTC+04:00) Erevan
+    "Russia Time Zone 3", // (UTC+04:00) Izhevsk, Samara
+    "Mauritius Standard Time", // (UTC+04:00) Port Louis
+    "Saratov Standard Time", // (UTC+04:00) Saratov
+    "Georgian Standard Time", // (UTC+04:00) Tbilissi
+    "Afghanistan Standard Time", // (UTC+04:30) Kaboul
+    "West Asia Standard Time", // (UTC+05:00) Achgabat, Tachkent
+    "Ekaterinburg Standard Time", // (UTC+05:00) Iekaterinbourg
+    "Pakistan Standard Time", // (UTC+05:00) Islamabad, Karachi
+    "Qyzylorda Standard Time", // (UTC+05:00) Kyzylorda
+    "India Standard Time", // (UTC+05:30) Chennai, Kolkata, Mumbai, New Delhi
+    "Sri Lanka Standard Time", // (UTC+05:30) Sri Jayawardenepura
+    "Nepal Standard Time", // (UTC+05:45) Katmandou
+    "Central Asia Standard Time", // (UTC+06:00) Astana
+    "Bangladesh Standard Time", // (UTC+06:00) Dhaka
+    "Omsk Standard Time", // (UTC+06:00) Omsk
+    "Myanmar Standard Time", // (UTC+06:30) Rangoon
+    "SE Asia Standard Time", // (UTC+07:00) Bangkok, Hanoi, Djakarta
+    "Altai Standard Time", // (UTC+07:00) Barnaoul, Gorno-Altaïsk
+    "W. Mongolia Standard Time", // (UTC+07:00) Hovd
+    "North Asia Standard Time", // (UTC+07:00) Krasnoïarsk
+    "N. Central Asia Standard Time", // (UTC+07:00) Novossibirsk
+    "Tomsk Standard Time", // (UTC+07:00) Tomsk
+    "China Standard Time", // (UTC+08:00) Beijing, Chongqing, Hong Kong (R.A.S.), Urumqi
+    "North Asia East Standard Time", // (UTC+08:00) Irkoutsk
+    "Singapore Standard Time", // (UTC+08:00) Kuala Lumpur, Singapour
+    "Ulaanbaatar Standard Time", // (UTC+08:00) Oulan-Bator
+    "W. Australia Standard Time", // (UTC+08:00) Perth
+    "Taipei Standard Time", // (UTC+08:00) Taipei
+    "Aus Central W. Standard Time", // (UTC+08:45) Eucla
+    "Transbaikal Standard Time", // (UTC+09:00) Chita
+    "Yakutsk Standard Time", // (UTC+09:00) Iakoutsk
+    "Tokyo Standard Time", // (UTC+09:00) Osaka, Sapporo, Tokyo
+    "North Korea Standard Time", // (UTC+09:00) Pyongyang
+    "Korea Standard Time", // (UTC+09:00) Séoul
+    "Cen. Australia Standard Time", // (UTC+09:30) Adélaïde
+    "AUS Central Standard Time", // (UTC+09:30) Darwin
+    "E. Australia Standard Time", // (UTC+10:00) Brisbane
+    "AUS Eastern Standard Time", // (UTC+10:00) Canberra, Melbourne, Sydney
+    "West Pacific Standard Time", // (UTC+10:00) Guam, Port Moresby
+    "Tasmania Standard Time", // (UTC+10:00) Hobart
+    "Vladivostok Standard Time", // (UTC+10:00) Vladivostok
+    "Lord Howe Standard Time", // (UTC+10:30) Île Lord Howe
+    "Russia Time Zone 10", // (UTC+11:00) Chokurdakh
+    "Magadan Standard Time", // (UTC+11:00) Magadan
+    "Sakhalin Standard Time", // (UTC+11:00) Sakhaline
+    "Bougainville Standard Time", // (UTC+11:00) Île Bougainville
+    "Norfolk Standard Time", // (UTC+11:00) Île Norfolk
+    "Central Pacific Standard Time", // (UTC+11:00) Îles Salomon, Nouvelle-Calédonie
+    "Russia Time Zone 11", // (UTC+12:00) Anadyr, Petropavlovsk-Kamtchatski
+    "New Zealand Standard Time", // (UTC+12:00) Auckland, Wellington
+    "Fiji Standard Time", // (UTC+12:00) Fidji
+    "Kamchatka Standard Time", // (UTC+12:00) Petropavlovsk-Kamchatsky - Ancien
+    "Chatham Islands Standard Time", // (UTC+12:45) Îles Chatham
+    "Tonga Standard Time", // (UTC+13:00) Nuku’alofa
+    "Samoa Standard Time", // (UTC+13:00) Samoa
+    "Line Islands Standard Time", // (UTC+14:00) Kiritimati, Île
+    "Greenwich Standard Time" // (UTC+00:00) Greenwich Standard Time
+            };
+
+        int procedure = 0;
+
+        /// <summary>
+        /// Builds the window for one configuration set. A num other than 0 hides the create and
+        /// delete buttons, so only the existing entries of that set can be edited. mode1 equal to 1
+        /// limits the entries to the user's schedule level. The window may close itself while still
+        /// in the constructor, when the entry list comes back null or when mode 1 finds no usable
+        /// user level.
+        /// </summary>
+        public specificOptions12V2(int num, int mode1)
+        {
+            mode = mode1;
+            myApp = Application.Current as App;
+            myApp.mustSaveRessources = null;
+            oldParam2 = "";
+            oldParam6 = "";
+            firstTime1 = true;
+            InitializeComponent();
+            // The path is built from the application's local tools directory, with backslash
+            // separators.
+            filename = myApp.TELREVEX.BraraLinLocalDirectory + "\\prive\\dotnet\\TELREVEXBooking\\config.xml";
+            // The import button appears only on the server machine, and only when the config.xml
+            // file at this path exists locally.
+            if (myApp.jeSuisLeServeur() && File.Exists(filename))
+            {
+                this.importV1.Visibility = Visibility.Visible;
+            }
+            else
+                this.importV1.Visibility = Visibility.Hidden;
+            numConfig = num;
+            if (numConfig != 0)
+            {
+                this.Nouevau1.Visibility = Visibility.Hidden;
+                this.Delete1.Visibility = Visibility.Hidden;
+            }
+            firstTime = true;
+            this.Title = "Booking";
+            this.DataContext = this;
+            this.Liste1.ItemsSource = null;
+            this.Liste2.ItemsSource = null;
+
+            // Provider-specific controls start hidden. Code that handles the selected calendar
+            // type is expected to show the ones it needs.
+            exchange2007.Visibility = Visibility.Hidden;
+            exchangeBookinPolicy.Visibility = Visibility.Hidden;
+            MicrosoftGraph.Visibility= Visibility.Hidden;
+            tls10.Visibility = Visibility.Hidden;
+            doNotUseNotification.Visibility = Visibility.Hidden;
+            useImpersonation.Visibility = Visibility.Hidden;
+            useWebSocket.Visibility = Visibility.Hidden;
+            useWebSocket.Visibility = Visibility.Hidden;
+            sboButton.Visibility = Visibility.Hidden;
+            tokenT.Visibility = Visibility.Hidden;
+            tokenT1.Visibility = Visibility.Hidden;
+            tokenT2.Visibility = Visibility.Hidden;
+            tokenButton.Visibility = Visibility.Hidden;
+            tokenButton_Copy.Visibility = Visibility.Hidden;
+            setURLFor.Visibility = Visibility.Hidden;
+            Click1.Visibility = Visibility.Hidden;
+            Click2.Visibility = Visibility.Hidden;
+            roomUserL.Visibility = Visibility.Hidden;
+            roomUser.Visibility = Visibility.Hidden;
+            roomPasswordL.Visibility = Visibility.Hidden;
+            roomPassword.Visibility = Visibility.Hidden;
+            roomPasswordButton.Visibility = Visibility.Hidden;
+            configureButton.Visibility = Visibility.Hidden;
+            testButton.Visibility = Visibility.Hidden;
+            configureButton1.Visibility = Visibility.Hidden;
+            monImage.Visibility = Visibility.Hidden;
+            monImageButton.Visibility = Visibility.Hidden;
+            monImageTexte.Visibility = Visibility.Hidden;
+            gridMov.Visibility = Visibility.Hidden;
+            gridLum.Visibility = Visibility.Hidden;
+            gridMovIPX.Visibility = Visibility.Hidden;
+            gridLumIPX.Visibility = Visibility.Hidden;
+            nomURL.Visibility = Visibility.Hidden;
+            // The log file button is shown to administrators only.
+            if (myApp.checkAdmin())
+            {
+                viewLogFile.Visibility = Visibility.Visible;
+            }
+            else
+            {
+                viewLogFile.Visibility = Visibility.Hidden;
+            }
+            startRefresh.Visibility = Visibility.Visible;
+            startRefreshIPX.Visibility = Visibility.Visible;
+            statusDomoticServerL.Visibility = Visibility.Hidden;
+            statusDomoticServerIPXL.Visibility = Visibility.Hidden;
+
+            timeZoneCombo.ItemsSource = timezones;
+            // The default time zone is the first display name that contains "Paris". That is the
+            // Romance Standard Time row in timezoneIds, at the same index. If the list no longer
+            // contains "Paris", no zone is selected.
+            for (int z = 0; z < timezones.Count; z++)
+            {
+                string x = timezones[z];
+                if (x.Contains("Paris"))
+                {
+                    timeZoneCombo.SelectedIndex = z;
+                    break;
+                }
+            }
+
+            curGroup = null;
+            curSite = null;
+            curGroup1 = null;
+            curGroupCapteur = null;
+            curGroupCapteurIPX = null;
+            metVisibiliteStatutWall();
+
+            AjouteDebug("P0");
+            try
+            {
+                p = new TELREVEXBookingParam();
+                p.TELREVEXBookingElts = myApp.getTELREVEXRoomBookingElts(myApp.TELREVEX.selectedCompaniesLevel, numConfig);
+                // A null list closes the window, but the constructor goes on running to its end.
+                // Any exception is caught below and only written to the debug log, so the window
+                // can still open with an empty or partly filled list.
+                if (p.TELREVEXBookingElts == null)
+                {
+                    this.Close();
+                }
+                else
+                {
+                    // An empty list gets one "New File" entry, so there is always something to
+                    // select and edit. In that case the mode 1 level filter is skipped, because
+                    // the else-if does not run.
+                    if (p.TELREVEXBookingElts.Count == 0)
+                    {
+                        TELREVEXBookingElt newElt = new TELREVEXBookingElt();
+                        newElt.Name = "New File";
+                        p.TELREVEXBookingElts.Add(newElt);
+                    }
+                    else if (mode == 1)
+                    {
+                        // A startingLevel of 0 is treated as "no level chosen". Without a level,
+                        // mode 1 cannot filter the entries, so the window closes. The return stops
+                        // the constructor from binding a list to a window that is closing.
+                        if ((myApp.myTELREVEXUser == null) || (myApp.myTELREVEXUser.startingLevel == 0))
+                        {
+                            MessageBox.Show("user is null or no selected schedule level");
+                            this.Close();
+                            return;
+                        }
+                        else
+                        {
+                            for (int i = 0; i < p.TELREVEXBookingElts.Count; i++)
+                            {
+                                bool enable = true;
+                                TELREVEXBookingElt curBookingElt = p.TELREVEXBookingElts[i];
+                                // An empty Param2 means the entry has no schedule level, so it
+                                // stays enabled. Any other value is read as a level number. If it
+                                // does not parse, the empty catch leaves res at 0, and that 0 is
+                                // what gets checked against the user's starting level.
+                                if (curBookingElt.Param2 != "")
+                                {
+                                    int res = 0;
+                                    try
+                                    {
+                                        res = Int32.Parse(curBookingElt.Param2);
+                                    }
+                                    catch
+                                    {
+                                    }
+                                    bool isOneOf = myApp.verifieSiLevelDansStartingLevel(res, myApp.myTELREVEXUser.startingLevel);
+                                    if (isOneOf)
+                                        enable = false;
+                                }
+                                // The flag is named "enable", but it marks the entries to turn
+                                // off. An entry is deactivated only when its level is not among
+                                // the user's starting levels. Entries whose level matches keep
+                                // whatever isActive value they already had.
+                                if (enable)
+                                    curBookingElt.isActive = false;
+                            }
+                        }
+                    }
+                    this.Liste1.ItemsSource = p.TELREVEXBookingElts;
+                    if (mode == 1)
+                    {
+                        // The loop does not stop at the first match, so when several entries are
+                        // active the last active one ends up selected. If no entry is active,
+                        // nothing is selected.
+                        for (int i = 0; i < p.TELREVEXBookingElts.Count; i++)
+                        {
+                            TELREVEXBookingElt curBookingElt = p.TELREVEXBookingElts[i];
+                            if (curBookingElt.isActive)
+                            {
+                                this.Liste1.SelectedItem = curBookingElt;
+                            }
+                        }
+                    }
+                    // This is cleared only after the list is filled and the selection is set. Code
+                    // that checks firstTime1 can then treat the selection changes above as part of
+                    // loading rather than as user edits.
+                    this.firstTime1 = false;
+                }
+            }
+            catch (Exception ex)
+            {
+                myApp.TELREVEX.AjouteDebug("!!!!!! error:" + ex.Message.ToString());
+            }
+        }
+
+        /// <summary>
+        /// Reloads the current site's sensors and splits them between two lists. Types below 20 go
+        /// to capteurListe and types above 20 go to the IPX list. A sensor whose type is exactly 20
+        /// appears in neither list. Nothing happens when no site is selected.
+        /// </summary>
+        public void updateINfos()
+        {
+            if (curSite != null)
+            {
+                curSite.capteurs = myApp.getCapteursSQL(curSite.id);
+                updateCapteursAssociatedRooms();
+
+                // The selected index is saved before the list is rebuilt and then put back by
+                // position, not by item. If the sensor list changes length or order between
+                // refreshes, the selection can move to another sensor, or point past the end of
+                // the list.
+                int curInd2 = capteurListe.SelectedIndex;
+                // The flag is set before each change to ItemsSource or SelectedIndex. That way the
+                // selection handler can ignore changes made here in code. The handler is expected
+                // to clear the flag again, which is why it is set once more before every change.
+                doNotUpdateCapteur = true;
+                capteurListe.ItemsSource = null;
+                doNotUpdateCapteur = true;
+                capteurListe.ItemsSource = curSite.capteurs.FindAll(
+                   delegate (capteur x)
+                   { return x.ctype < 20; }
+                   );
+                if (curInd2 != -1)
+                {
+                    doNotUpdateCapteur = true;
+                    capteurListe.SelectedIndex = curInd2;
+                }
+                metInfosCapteur(true);
+
+                // The IPX list gets the same save, rebind and restore steps, using its own flag.
+                curInd2 = capteurListeIPX.SelectedIndex;
+                doNotUpdateCapteurIPX = true;
+                capteurListeIPX.ItemsSource = null;
+                doNotUpdateCapteurIPX = true;
+                capteurListeIPX.ItemsSource = curSite.capteurs.FindAll(
+                   delegate (capteur x)
+                   { return x.ctype > 20; }
+                   );
+                if (curInd2 != -1)
+                {
+                    doNotUpdateCapteurIPX = true;
+                    capteurListeIPX.SelectedIndex = curInd2;
+                }
+                metInfosCapteurIPX(true);
+            }
+        }
+
+        /// <summary>
+        /// The timer is stopped while the refresh and the test command run, and started again
+        /// afterwards. This stops ticks from piling up when a refresh takes longer than the
+        /// interval. If updateINfos or sendCommandeTest throws, Start is never reached and the
+        /// refresh stops.
+        /// </summary>
+        public void messageTimer_Tick(object sender, EventArgs e)
+        {
+            messageTimer.Stop();
+            updateINfos();
+            sendCommandeTest();
+            messageTimer.Start();
+        }
+
+        /// <summary>
+        /// Saves a token that the user types in by hand. It is stored in Param6 as "webToken,"
+        /// followed by the token text, and the issuer is set to "unknown". Nothing happens when no
+        /// entry is selected or when the dialog is cancelled (com of 0).
+        /// </summary>
+        void tokenButtonClick1(object sender, RoutedEventArgs e)
+        {
+            if (curGroup != null)
+            {
+                AskOneString p = new AskOneString("Please enter a token for EWS access", "token", "");
+                p.ShowDialog();
+                if (p.com != 0)
+                {
+                    curGroup.tokenIssuer = "unknown";
+                    // Dates use the fr-FR culture and a fixed dd/MM/yyyy pattern, so the stored
+                    // date string has the same format on any machine. For example, March 5 is
+                    // written as "05/03/…".
+                    CultureInfo culture = new CultureInfo("fr-FR");
+                    curGroup.tokenOriginalDate = DateTime.Now.ToString("dd/MM/yyyy", culture);
+                    curGroup.Param6 = "webToken," + p.res;
+                    // The configuration is saved before the labels are updated, so the "saved!"
+                    // message appears only after saveOneConfig has returned.
+                    saveOneConfig();
+                    tokenT1.Text = "got for " + curGroup.tokenIssuer;
+                    // The expiry shown is 90 days after the entry date, and it is computed only
+                    // for display. Only the entry date is saved, in tokenOriginalDate, so any code
+                    // that reads the expiry back has to add the same 90 days. For example, a token
+                    // entered on 05/03 shows an expiry date 90 days later.
+                    DateTime expire = DateTime.Now.AddDays(90);
+                    tokenT.Text = "expire on " + expire.ToString("dd/MM/yyyy", culture);
+                    tokenT1.Visibility = Visibility.Visible;
+                    tokenT.Visibility = Visibility.Visible;
+                    tokenT2.Visibility = Visibility.Visible;
+                    MessageBox.Show("saved!");
+                }
+            }
+        }
+
+        string _graphAPIEndpoint = "https://graph.microsoft.com/v1.0/me";
+        string[] _scopes = new[] { "https://outlook.office365.com/calendars.readwrite" };
+        PublicClientApplication PublicClientApp = null;
+        public List<string> bat = null;
+        string debugFileName = "log.txt";
+
+
+    }
+}
