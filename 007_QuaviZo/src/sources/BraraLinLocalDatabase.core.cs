@@ -1,0 +1,43 @@
+namespace QuaviZo.sources
+{
+    /// <summary>
+    /// The core of the local database object (App.TVT.tvtEVW): the engine it reports to, the
+    /// connection strings built from the engine's database settings, the last error and the SQL log.
+    /// The SQL methods are in the other BraraLinLocalDatabase pieces.
+    /// </summary>
+    public partial class BraraLinLocalDatabase
+    {
+        public masterTVTClass TVT;
+        public string myConnectionString;
+        public string myConnectionStringRead;
+        public string error;
+
+        /// <summary>
+        /// dataSource is the database file (typeDB 0: Access, 1: SQL CE) or the SQL Server name
+        /// (typeDB 2, whose catalog is databaseName, after TVT.sqlPrefix and "_" when there is one).
+        /// </summary>
+        public BraraLinLocalDatabase(masterTVTClass tvt, string dataSource, string databaseName)
+        {
+            TVT = tvt;
+            switch (TVT.typeDB)
+            {
+                case 1:
+                    myConnectionString = "Data Source=" + dataSource + ";Persist Security Info=false;";
+                    break;
+                case 2:
+                    string catalog = string.IsNullOrEmpty(TVT.sqlPrefix) ? databaseName : TVT.sqlPrefix + "_" + databaseName;
+                    myConnectionString = "Data Source = " + dataSource + ";" + (string.IsNullOrEmpty(TVT.sqlOptions) ? " Trusted_Connection = true" : TVT.sqlOptions) + "; Initial Catalog = " + catalog;
+                    break;
+                default:
+                    myConnectionString = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + dataSource + ";Mode=3;user id=admin;password=;";
+                    break;
+            }
+            myConnectionStringRead = myConnectionString;
+        }
+
+        public void AjouteDebugSQL(string mes)
+        {
+            TVT.AjouteDebug("SQL: " + mes);
+        }
+    }
+}
