@@ -11,15 +11,10 @@ namespace QuaviZo
     public partial class App : Application
     {
 
-        public const int CMD_FORCESYNC   	    = 12;
-        public const int CMD_WRONGMEDIA         = 13;
-        public const int CMD_ASKCHUNK           = 14;
 
-        public Dictionary<int, MediaItems> mil;
 
         public float dd;
 
-        public masterTVTClass TVT;
 
         public bool forceChangeFlag;
 

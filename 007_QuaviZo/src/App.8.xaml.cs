@@ -12,15 +12,11 @@ namespace QuaviZo
 
     public partial class App : System.Windows.Application
     {
-        public const int CMD_OPENMEDIA = 10;
         protected DateTime StartTime;
         public sources.TELREVEXUser myTELREVEXUser;
-        public int selectedScheduleLevel = 0;
-        public Dictionary<int, sources.ScheduleLevels> sll;
         public Dictionary<int, sources.ScheduleGroups> sgl;
         public Dictionary<int, sources.MediaItems> mil;
         public sources.masterTELREVEXClass TELREVEX;
-        public List<sources.ScheduleListElt> sle;
         public List<string> circularGroups;
 
         /// <summary>
