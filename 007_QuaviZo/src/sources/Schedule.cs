@@ -1,0 +1,45 @@
+using System;
+using System.Collections.Generic;
+using System.Xml.Serialization;
+
+namespace QuaviZo.sources
+{
+    /// <summary>
+    /// A schedule of a level (Schedules table: SName, SDay, SDefaultSchedule, SType, SDValid,
+    /// lastModifiedDate, SLevel) with its slots (sel). hB is the day cut into blocks that
+    /// App.converti turns into a BraraLinSchedule.
+    /// </summary>
+    public class Schedule
+    {
+        public int CompteurS = 0;
+        public string SName = "";
+        public DateTime SDay = new DateTime(1900, 1, 1);
+        public int SDefaultSchedule = 0;
+        public int SType = 0;
+        public DateTime SDValid = new DateTime(1900, 1, 1);
+        public DateTime lastModified = new DateTime(1900, 1, 1);
+        public int SLevel = 0;
+        public List<SElement> sel = new List<SElement>();
+
+        // Filled while a day is computed or a level is copied.
+        [XmlIgnore] public int STypeTrouve = 0;
+        [XmlIgnore] public int TrouveCompteurS = 0;
+        [XmlIgnore] public hourBlockList hB = null;
+        [XmlIgnore] public int tempId = 0;
+        [XmlIgnore] public int tempLevelId = 0;
+    }
+
+    /// <summary>The blocks of one day, in time order.</summary>
+    public class hourBlockList
+    {
+        public List<hourBlock> hbl = new List<hourBlock>();
+    }
+
+    /// <summary>A stretch of the day, from _start to _end, played by the slot _se.</summary>
+    public class hourBlock
+    {
+        public DateTime _start;
+        public DateTime _end;
+        public SElement _se;
+    }
+}
