@@ -41,6 +41,11 @@ namespace QuaviZo.Tests
             Assert.Equal(tvt.SerializeObject(o), tvt.SerializeObject(back));
             Assert.Equal(1, back.modeServer);
 
+            string shipped = Path.Combine(System.AppContext.BaseDirectory, "prive", "QuaviZoOptions.xml");
+            TVTOptions def = tvt.DeserializeObject(shipped, (TVTOptions)null);
+            Assert.Equal("new", def.encrypted);
+            Assert.Equal(1, def.typeBase);
+
             TVTOptions kept = new TVTOptions();
             Assert.Same(kept, tvt.DeserializeObjectString("<notXml", kept));
             Assert.Null(tvt.DeserializeObjectStringOrNull("<notXml", kept));

@@ -1,47 +1,5 @@
-using System.Collections.Generic;
-using System.Globalization;
-
 namespace QuaviZo.sources
 {
-    /// <summary>
-    /// Packed argument strings "num,value¤num,value..." (keys in ascending order), the format of
-    /// App.getArgument and App.addArgument, used by the faitArgument/metArgument of the settings.
-    /// </summary>
-    public static class TVTArguments
-    {
-        public const char Separator = (char)0xa4;
-
-        public static string get(string source, int num)
-        {
-            if (string.IsNullOrEmpty(source)) return "";
-            foreach (string part in source.Split(Separator))
-            {
-                int c = part.IndexOf(',');
-                if (c > 0 && int.TryParse(part.Substring(0, c), out int n) && n == num) return part.Substring(c + 1);
-            }
-            return "";
-        }
-
-        public static int getInt(string source, int num)
-        {
-            int.TryParse(get(source, num), NumberStyles.Integer, CultureInfo.InvariantCulture, out int v);
-            return v;
-        }
-
-        /// <summary>Appends "num,arg"; an empty or null arg adds nothing.</summary>
-        public static string add(string source, int num, string arg)
-        {
-            if (source == null) source = "";
-            if (string.IsNullOrEmpty(arg)) return source;
-            return (source == "" ? "" : source + Separator) + num.ToString(CultureInfo.InvariantCulture) + "," + arg;
-        }
-
-        public static string add(string source, int num, int arg)
-        {
-            return arg == 0 ? (source ?? "") : add(source, num, arg.ToString(CultureInfo.InvariantCulture));
-        }
-    }
-
     /// <summary>The rights of a user or of a profile: one value a right, 0 meaning refused.</summary>
     public class TVTUserRights
     {
@@ -87,25 +45,25 @@ namespace QuaviZo.sources
         public void faitArgument()
         {
             string s = "";
-            s = TVTArguments.add(s, 1, startingLevelmz);
-            s = TVTArguments.add(s, 2, redmineUser);
-            s = TVTArguments.add(s, 3, webAccessS5);
-            s = TVTArguments.add(s, 4, webAccessval1);
-            s = TVTArguments.add(s, 5, webAccessval2);
-            s = TVTArguments.add(s, 6, webAccessRights);
-            s = TVTArguments.add(s, 7, separateur);
+            s = packedArguments.add(s, 1, startingLevelmz);
+            s = packedArguments.add(s, 2, redmineUser);
+            s = packedArguments.add(s, 3, webAccessS5);
+            s = packedArguments.add(s, 4, webAccessval1);
+            s = packedArguments.add(s, 5, webAccessval2);
+            s = packedArguments.add(s, 6, webAccessRights);
+            s = packedArguments.add(s, 7, separateur);
             param2 = s;
         }
 
         public void putArgument()
         {
-            startingLevelmz = TVTArguments.get(param2, 1);
-            redmineUser = TVTArguments.get(param2, 2);
-            webAccessS5 = TVTArguments.get(param2, 3);
-            webAccessval1 = TVTArguments.getInt(param2, 4);
-            webAccessval2 = TVTArguments.getInt(param2, 5);
-            webAccessRights = TVTArguments.getInt(param2, 6);
-            separateur = TVTArguments.get(param2, 7);
+            startingLevelmz = packedArguments.get(param2, 1);
+            redmineUser = packedArguments.get(param2, 2);
+            webAccessS5 = packedArguments.get(param2, 3);
+            webAccessval1 = packedArguments.getInt(param2, 4);
+            webAccessval2 = packedArguments.getInt(param2, 5);
+            webAccessRights = packedArguments.getInt(param2, 6);
+            separateur = packedArguments.get(param2, 7);
         }
     }
 
