@@ -687,7 +687,7 @@ namespace DevComponents.WPF.Controls
         /// <param name="item">Item to return AdvTreeNode within</param>
         /// <param name="createIfUnrealized">Determines if search fails whether to realize items until item is found, or to return null.</param>
         /// <returns>Node instance or null.</returns>
-        public AdvTreeNode ContainerFromItem(object item, bool createIfUnrealized)
+        public AdvTreeNode ContainerFromItem(object item, bool createIfUnrealized = true)
         {
             // The first search looks only at existing containers and is cheap. The second search
             // realizes containers along the way, so it can create many nodes in a large tree.
@@ -863,7 +863,7 @@ namespace DevComponents.WPF.Controls
         {
             // In single selection mode only SelectedItem is checked, so the test uses reference
             // equality rather than Equals.
-            if (this.SelectionMode == AdvTreeSelectionMode.One)
+            if (this.SelectionMode == SelectionMode.Single)
             {
                 return this.SelectedItem == item;
             }
@@ -1040,10 +1040,10 @@ namespace DevComponents.WPF.Controls
             {
                 // Column sorting of the top-level items applies only when at least one realized
                 // top-level node shows the tree's columns. That happens when it always inherits
-                // them, or when it is in Auto mode and has cell data for them.
+                // them, or when it is in IfColumnDataPresent mode and has cell data for them.
                 if (node.InheritsColumns == AdvTreeNodeInheritsColumnsMode.Always)
                     return true;
-                if (node.InheritsColumns == AdvTreeNodeInheritsColumnsMode.Auto && node.VerifyHasCellData(this.ColumnDefinitions))
+                if (node.InheritsColumns == AdvTreeNodeInheritsColumnsMode.IfColumnDataPresent && node.VerifyHasCellData(this.ColumnDefinitions))
                     return true;
             }
 
@@ -1173,7 +1173,7 @@ namespace DevComponents.WPF.Controls
             }
 
             Office2010SkinColor skinColor = VisualStyleManager.GetOffice2010SkinColor(style);
-            if (skinColor != Office2010SkinColor.Default)
+            if (skinColor != Office2010SkinColor.None)
             {
                 // For the same skin family, only the color is updated on the existing dictionary,
                 // so no new dictionary is merged.

@@ -10,7 +10,6 @@ using System.Collections;
 using System.Collections.Specialized;
 using System.Linq;
 using System.Windows.Threading;
-using DevComponents.WPF.Controls.Themes;
 
 namespace DevComponents.WPF.Controls
 {

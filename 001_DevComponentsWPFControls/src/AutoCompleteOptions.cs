@@ -13,6 +13,7 @@ namespace DevComponents.WPF.Controls
         /// Indicates that no auto-complete option should be performed. This is default behavior.
         /// </summary>
         Off = 0x0000,
+        None = Off,
         /// <summary>
         /// Enables auto-completion for values specified in ItemsSource collection but user can also add new items to the collection
         /// using the provider editing control. When the edit control looses focus and new item is added AutoCompleteValueAdd event is fired

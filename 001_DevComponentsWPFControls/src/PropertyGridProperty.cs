@@ -58,6 +58,7 @@ namespace DevComponents.WPF.Controls
         #endregion
 
         #region Properties
+        private bool? _ShowSubProperties;
         /// <summary>
         /// Gets or sets whether sub properties are display if available.
         /// </summary>

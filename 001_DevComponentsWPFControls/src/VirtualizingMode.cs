@@ -7,6 +7,7 @@ namespace DevComponents.WPF.Controls
     {
         None,
         Standard,
+        StandardCacheless,
         Recycling,
         RecyclingCacheless
     }
