@@ -418,6 +418,14 @@ namespace QuaviZo.sources
         }
         #endregion
 
+        /// <summary>
+        /// Convertit une valeur en texte pour un paramètre SQL (null devient une chaîne vide).
+        /// </summary>
+        private static string ToSqlText(object value)
+        {
+            return value == null ? "" : value.ToString();
+        }
+
         #region SQL Construction/Update methods
         public BraraLinDemande BraraLinDemandeUpdateSQL(BraraLinDemande demande)
         {
@@ -430,21 +438,19 @@ namespace QuaviZo.sources
                     connection.Open();
                     String sql = "UPDATE Demandes SET ";
                     sql += "Demandes.[LastUpdated]=@LastUpdated";
-                    // The id-like, status, priority and category values are written as quoted text
-                    // literals, while the name and text fields go through parameters.
-                    sql += ",Demandes.[LastUpdatedId]='" + demande.LastUpdatedId.ToString() + "'";
+                    sql += ",Demandes.[LastUpdatedId]=@LastUpdatedId";
                     sql += ",Demandes.[LastUpdatedName]=@LastUpdatedName";
-                    sql += ",Demandes.[Status]='" + demande.Status.ToString() + "'";
-                    sql += ",Demandes.[AssigneeId]='" + demande.AssigneeId.ToString() + "'";
+                    sql += ",Demandes.[Status]=@Status";
+                    sql += ",Demandes.[AssigneeId]=@AssigneeId";
                     sql += ",Demandes.[AssigneeName]=@AssigneeName";
-                    sql += ",Demandes.[Priority]='" + demande.Priority.ToString() + "'";
-                    sql += ",Demandes.[AuthorId]='" + demande.AuthorId.ToString() + "'";
+                    sql += ",Demandes.[Priority]=@Priority";
+                    sql += ",Demandes.[AuthorId]=@AuthorId";
                     sql += ",Demandes.[AuthorName]=@AuthorName";
                     sql += ",Demandes.[Title]=@Title";
                     sql += ",Demandes.[ContentForFrontEnd]=@ContentForFrontEnd";
                     sql += ",Demandes.[Extra]=@Extra";
                     sql += ",Demandes.[StoreName]=@StoreName";
-                    sql += ",Demandes.[CategoryId]='" + demande.CategoryId.ToString() + "'";
+                    sql += ",Demandes.[CategoryId]=@CategoryId";
                     sql += ",Demandes.[CategoryName]=@CategoryName";
                     sql += ",Demandes.[StartDate]=@StartDate";
                     sql += ",Demandes.[EndDate]=@EndDate";
@@ -461,8 +467,13 @@ namespace QuaviZo.sources
 
                     SqlCommand command = new SqlCommand(sql);
                     command.Parameters.Add("@LastUpdated", SqlDbType.DateTime).Value = demande.LastUpdated;
+                    command.Parameters.AddWithValue("@LastUpdatedId", ToSqlText(demande.LastUpdatedId));
                     command.Parameters.Add("@LastUpdatedName", SqlDbType.NVarChar, 512).Value = demande.LastUpdatedName;
+                    command.Parameters.AddWithValue("@Status", ToSqlText(demande.Status));
+                    command.Parameters.AddWithValue("@AssigneeId", ToSqlText(demande.AssigneeId));
                     command.Parameters.Add("@AssigneeName", SqlDbType.NVarChar, 512).Value = demande.AssigneeName;
+                    command.Parameters.AddWithValue("@Priority", ToSqlText(demande.Priority));
+                    command.Parameters.AddWithValue("@AuthorId", ToSqlText(demande.AuthorId));
                     command.Parameters.Add("@AuthorName", SqlDbType.NVarChar, 512).Value = demande.AuthorName;
                     command.Parameters.Add("@Title", SqlDbType.NVarChar, 512).Value = demande.Title;
                     // Both body fields are typed as Text rather than NVarChar, so they are sent as
@@ -470,6 +481,7 @@ namespace QuaviZo.sources
                     command.Parameters.Add("@ContentForFrontEnd", SqlDbType.Text).Value = demande.ContentForFrontEnd;
                     command.Parameters.Add("@Extra", SqlDbType.Text).Value = demande.Extra;
                     command.Parameters.Add("@StoreName", SqlDbType.NVarChar, 512).Value = demande.StoreName;
+                    command.Parameters.AddWithValue("@CategoryId", ToSqlText(demande.CategoryId));
                     command.Parameters.Add("@CategoryName", SqlDbType.NVarChar, 512).Value = demande.CategoryName;
                     command.Parameters.Add("@StartDate", SqlDbType.DateTime).Value = demande.StartDate;
                     command.Parameters.Add("@EndDate", SqlDbType.DateTime).Value = demande.EndDate;
@@ -552,25 +564,25 @@ namespace QuaviZo.sources
 
                     String sql = "INSERT INTO ";
                     sql += "Demandes([userLevelId],[demandParentId],[Created],[CreatedId],[CreatedName],[LastUpdated],[LastUpdatedId],[LastUpdatedName],[Status],[AssigneeId],[AssigneeName],[Priority],[AuthorId],[AuthorName],[Title],[ContentForFrontEnd],[Extra],[StoreName],[CategoryId],[CategoryName],[TicketID],[StartDate],[EndDate]) VALUES (";
-                    sql += "'" + demande.userLevelId.ToString() + "',";
+                    sql += "@userLevelId,";
                     sql += "'" + demande.demandParentId.ToString() + "',";
                     sql += "@Created,";
-                    sql += "'" + demande.CreatedId.ToString() + "',";
+                    sql += "@CreatedId,";
                     sql += "@CreatedName,";
                     sql += "@LastUpdated,";
-                    sql += "'" + demande.LastUpdatedId.ToString() + "',";
+                    sql += "@LastUpdatedId,";
                     sql += "@LastUpdatedName,";
-                    sql += "'" + demande.Status.ToString() + "',";
-                    sql += "'" + demande.AssigneeId.ToString() + "',";
+                    sql += "@Status,";
+                    sql += "@AssigneeId,";
                     sql += "@AssigneeName,";
-                    sql += "'" + demande.Priority.ToString() + "',";
-                    sql += "'" + demande.AuthorId.ToString() + "',";
+                    sql += "@Priority,";
+                    sql += "@AuthorId,";
                     sql += "@AuthorName,";
                     sql += "@Title,";
                     sql += "@ContentForFrontEnd,";
                     sql += "@Extra,";
                     sql += "@StoreName,";
-                    sql += "'" + demande.CategoryId.ToString() + "',";
+                    sql += "@CategoryId,";
                     sql += "@CategoryName,";
                     // TicketID is written after it has been resolved above, so the sequence step
                     // must stay before the INSERT.
@@ -579,16 +591,24 @@ namespace QuaviZo.sources
                     sql += "@EndDate);";
 
                     SqlCommand command = new SqlCommand(sql);
+                    command.Parameters.AddWithValue("@userLevelId", ToSqlText(demande.userLevelId));
                     command.Parameters.Add("@Created", SqlDbType.DateTime).Value = demande.Created;
+                    command.Parameters.AddWithValue("@CreatedId", ToSqlText(demande.CreatedId));
                     command.Parameters.Add("@CreatedName", SqlDbType.NVarChar, 512).Value = demande.CreatedName;
                     command.Parameters.Add("@LastUpdated", SqlDbType.DateTime).Value = demande.LastUpdated;
+                    command.Parameters.AddWithValue("@LastUpdatedId", ToSqlText(demande.LastUpdatedId));
                     command.Parameters.Add("@LastUpdatedName", SqlDbType.NVarChar, 512).Value = demande.LastUpdatedName;
+                    command.Parameters.AddWithValue("@Status", ToSqlText(demande.Status));
+                    command.Parameters.AddWithValue("@AssigneeId", ToSqlText(demande.AssigneeId));
                     command.Parameters.Add("@AssigneeName", SqlDbType.NVarChar, 512).Value = demande.AssigneeName;
+                    command.Parameters.AddWithValue("@Priority", ToSqlText(demande.Priority));
+                    command.Parameters.AddWithValue("@AuthorId", ToSqlText(demande.AuthorId));
                     command.Parameters.Add("@AuthorName", SqlDbType.NVarChar, 512).Value = demande.AuthorName;
                     command.Parameters.Add("@Title", SqlDbType.NVarChar, 512).Value = demande.Title;
                     command.Parameters.Add("@ContentForFrontEnd", SqlDbType.Text).Value = demande.ContentForFrontEnd;
                     command.Parameters.Add("@Extra", SqlDbType.Text).Value = demande.Extra;
                     command.Parameters.Add("@StoreName", SqlDbType.NVarChar, 512).Value = demande.StoreName;
+                    command.Parameters.AddWithValue("@CategoryId", ToSqlText(demande.CategoryId));
                     command.Parameters.Add("@CategoryName", SqlDbType.NVarChar, 512).Value = demande.CategoryName;
                     command.Parameters.Add("@StartDate", SqlDbType.DateTime).Value = demande.StartDate;
                     command.Parameters.Add("@EndDate", SqlDbType.DateTime).Value = demande.EndDate;

@@ -10,7 +10,6 @@ using QuaviZo.sources;
 using DorvoMex.Models;
 namespace DorvoMex.Controllers
 {
-    [Route("api/PreparationApi/{action}", Name = "PreparationApi")]
     public partial class PreparationApiController : ApiController
     {
         /// <summary>

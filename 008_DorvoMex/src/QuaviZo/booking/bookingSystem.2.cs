@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 
 namespace QuaviZo.booking
 {
-    internal class bookingSystem
+    internal partial class bookingSystem
     {
         public async Task<string> getAppointmentsForRoomForMicrosoftGraph2(sources.Room r, sources.Batiment bat, sources.TELREVEXBookingElt Be, List<sources.GeneralParams> gpl, DateTime _StartDate, DateTime _EndDate, bool modeStats)
         {

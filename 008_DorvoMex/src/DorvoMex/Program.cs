@@ -1,0 +1,114 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Threading;
+using System.Web;
+using System.Web.Http;
+using System.Xml.Serialization;
+
+namespace DorvoMex
+{
+    /// <summary>
+    /// The settings the web host gave the program: where it listens, the SQL Server connection
+    /// string and the media and data folders. Read from DorvoMex.settings.xml beside the program.
+    /// </summary>
+    public class DorvoMexSettings
+    {
+        public string url = "http://127.0.0.1:8088/";
+        public string connectionString = "Data Source=127.0.0.1;Initial Catalog=QuaviZo;Integrated Security=True";
+        public string mediasDir = "";
+        public string mediasURL = "";
+        public string BraraLinDir = "";
+        public string applicationDir = "";
+
+        /// <summary>The settings in use, set by the start.</summary>
+        public static DorvoMexSettings current = new DorvoMexSettings();
+
+        public static DorvoMexSettings load(string filename)
+        {
+            if (!File.Exists(filename)) return new DorvoMexSettings();
+            using (FileStream fs = File.OpenRead(filename))
+                return (DorvoMexSettings)new XmlSerializer(typeof(DorvoMexSettings)).Deserialize(fs);
+        }
+    }
+
+    /// <summary>
+    /// The start: does the web host's part (settings, application state, routes) and serves the
+    /// controllers on 127.0.0.1 through HttpListener and System.Web.Http.HttpServer.
+    /// </summary>
+    public static class Program
+    {
+        public static HttpConfiguration createConfiguration(DorvoMexSettings settings)
+        {
+            DorvoMexSettings.current = settings;
+            HttpContext.Current = new HttpContext();
+            HttpConfiguration config = new HttpConfiguration();
+            config.MapHttpAttributeRoutes();
+            config.Routes.MapHttpRoute("DefaultApi", "api/{controller}/{id}", new { id = RouteParameter.Optional });
+            config.EnsureInitialized();
+            return config;
+        }
+
+        public static void Main(string[] args)
+        {
+            string file = args.Length > 0 ? args[0] : Path.Combine(AppContext.BaseDirectory, "DorvoMex.settings.xml");
+            DorvoMexSettings settings = DorvoMexSettings.load(file);
+            using (HttpServer server = new HttpServer(createConfiguration(settings)))
+            using (HttpMessageInvoker invoker = new HttpMessageInvoker(server, false))
+            using (HttpListener listener = new HttpListener())
+            {
+                listener.Prefixes.Add(settings.url);
+                listener.Start();
+                Console.WriteLine("DorvoMex listens on " + settings.url);
+                while (true)
+                {
+                    HttpListenerContext context = listener.GetContext();
+                    ThreadPool.QueueUserWorkItem(_ => serve(invoker, context));
+                }
+            }
+        }
+
+        /// <summary>Hands one request of the listener to the Web API server and writes its answer back.</summary>
+        private static void serve(HttpMessageInvoker invoker, HttpListenerContext context)
+        {
+            try
+            {
+                HttpListenerRequest req = context.Request;
+                HttpRequestMessage request = new HttpRequestMessage(new HttpMethod(req.HttpMethod), req.Url);
+                if (req.HasEntityBody)
+                    request.Content = new StreamContent(req.InputStream);
+                foreach (string name in req.Headers.AllKeys)
+                {
+                    string[] values = req.Headers.GetValues(name);
+                    if (!request.Headers.TryAddWithoutValidation(name, values) && request.Content != null)
+                        request.Content.Headers.TryAddWithoutValidation(name, values);
+                }
+                using (HttpResponseMessage response = invoker.SendAsync(request, CancellationToken.None).Result)
+                {
+                    context.Response.StatusCode = (int)response.StatusCode;
+                    foreach (var h in response.Headers)
+                        foreach (string value in h.Value)
+                            context.Response.Headers.Add(h.Key, value);
+                    if (response.Content != null)
+                    {
+                        foreach (var h in response.Content.Headers)
+                            if (h.Key != "Content-Length")
+                                foreach (string value in h.Value)
+                                    context.Response.Headers.Add(h.Key, value);
+                        response.Content.CopyToAsync(context.Response.OutputStream).Wait();
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("DorvoMex: " + e.Message);
+                context.Response.StatusCode = 500;
+            }
+            finally
+            {
+                context.Response.Close();
+            }
+        }
+    }
+}
