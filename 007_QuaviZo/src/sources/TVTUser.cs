@@ -3,7 +3,7 @@ namespace QuaviZo.sources
     /// <summary>The rights of a user or of a profile: one value a right, 0 meaning refused.</summary>
     public class TVTUserRights
     {
-        public int[] rights = new int[256];
+        public int[] rights = new int[512];
     }
 
     /// <summary>

@@ -1,0 +1,161 @@
+using System;
+using System.Collections.Generic;
+using System.Xml.Serialization;
+
+namespace QuaviZo.sources
+{
+    /// <summary>
+    /// One field of the media information sheets (TVT.tvt.m_nomsChamps). _typeChamp: 0/4/8 text,
+    /// 1/6 number, 2/3 yes-no, 5 date, 9 auto-complete, 10 comment, 41-79 a choice in list
+    /// (typeChamp - 41), 101-139 several choices in list (typeChamp - 101) of TVT.tvt.m_RensListeDef.
+    /// typeChamp and typeCategorieID are the edited names of _typeChamp and _typeCategorieID.
+    /// </summary>
+    public class Champs
+    {
+        public int _CompteurNomsChamps = 0;
+        public string _nomChamp = "";
+        public int _typeChamp = 0;
+        public int _ordreChamp = 0;
+        public int _typeCategorieID = 0;
+        public string paramSEI = "";
+        public RensListeDef _listeDef = null;
+
+        [XmlIgnore] public int typeChamp { get { return _typeChamp; } set { _typeChamp = value; } }
+        [XmlIgnore] public int typeCategorieID { get { return _typeCategorieID; } set { _typeCategorieID = value; } }
+
+        /// <summary>Writes the field's type and category into its parameters (1 type, 2 category).</summary>
+        public void faitArgument()
+        {
+            string s = "";
+            s = packedArguments.add(s, 1, _typeChamp);
+            s = packedArguments.add(s, 2, _typeCategorieID);
+            paramSEI = s;
+        }
+    }
+
+    /// <summary>One entry of a list of choices.</summary>
+    public class RensListe
+    {
+        public int _compteur = 0;
+        public string _Nom = "";
+    }
+
+    /// <summary>A list of choices that list fields refer to.</summary>
+    public class RensListeDef
+    {
+        public int _compteur = 0;
+        public string _Nom = "";
+        public List<RensListe> _m_RensListe = new List<RensListe>();
+    }
+
+    /// <summary>A category of media information sheets (TVT.tvt.m_rensCategory).</summary>
+    public class rensCategory
+    {
+        public int _catNum = 0;
+        public string catName = "";
+        public int[] _bufVX = new int[10];
+
+        [XmlIgnore] public int catNum { get { return _catNum; } set { _catNum = value; } }
+    }
+
+    /// <summary>The value of one field on one media's sheet.</summary>
+    public class IDRensItem
+    {
+        public Champs _champs = new Champs();
+        public string _rensString = "";
+        public int _rensNum = 0;
+        public DateTime _rensDate = new DateTime(1900, 1, 1);
+        public List<string> rensListeStrings = new List<string>();
+
+        [XmlIgnore] public Champs champs { get { return _champs; } set { _champs = value; } }
+    }
+
+    /// <summary>One media's information sheet: numIDRens is its number, 0 when it has none.</summary>
+    public class IDRens
+    {
+        public int numIDRens = 0;
+        public List<IDRensItem> _lid = new List<IDRensItem>();
+    }
+
+    public enum ACTION_CHAMP { NEW = 1, DELETE = 2, MODIFICATION = 3 }
+
+    /// <summary>One change of a field sent to the database (App.sauveIDRensFieldWindow).</summary>
+    public class valiseAModifIDRens
+    {
+        public int Action = 0;
+        public int CompteurNomsChamps = 0;
+        public string nomsChamp = "";
+        public int ordreChamp = 0;
+        public int typeChamp = 0;
+        public int oldTypeChamp = 0;
+        public int typeCategorieID = 0;
+        public string paramSEI = "";
+    }
+
+    public class valiseAModifIDRensDef
+    {
+        public List<valiseAModifIDRens> vAL = new List<valiseAModifIDRens>();
+    }
+
+    /// <summary>The field editor's choices: the kind of field (Selected), its list, its category.</summary>
+    public class myBoolIDRM
+    {
+        public int Selected = 0;
+        public int NumeroListe = 0;
+        public int myTypeCategory = 0;
+    }
+
+    /// <summary>One right in the rights editor: _compteur indexes TVTUserRights.rights; type 0 is a comment line.</summary>
+    public class RensRights
+    {
+        public int _compteur = 0;
+        public string _Nom = "";
+        public int _order = 0;
+        public int _type = 0;
+        public int _val = 0;
+
+        [XmlIgnore] public int val { get { return _val; } set { _val = value; } }
+        [XmlIgnore] public int type { get { return _type; } set { _type = value; } }
+    }
+
+    public class RensRightsListe
+    {
+        public List<RensRights> _m_RensRights = new List<RensRights>();
+
+        [XmlIgnore] public List<RensRights> m_RensRights { get { return _m_RensRights; } set { _m_RensRights = value; } }
+    }
+
+    /// <summary>One criterion of a media search: a field (mChamps) and its value, or a fixed criterion by type.</summary>
+    public class RechercheElementInfo
+    {
+        public int type = 0;
+        public int _type = 0;
+        public int _categorie = 0;
+        public int critere = 0;
+        public Champs mChamps = null;
+        public RensListe rens = null;
+    }
+
+    public class RechercheElementInfoPreset
+    {
+        public string presetName = "";
+    }
+
+    public class RechercheElementResColumn
+    {
+        public string valString = "";
+        public int valNum = 0;
+        public DateTime valDate = new DateTime(1900, 1, 1);
+    }
+
+    /// <summary>One media found by a search, with a column per displayed field.</summary>
+    public class RechercheElementRes
+    {
+        public int id = 0;
+        public List<RechercheElementResColumn> columns = new List<RechercheElementResColumn>();
+    }
+
+    public enum modifDefOuMedia { Media = 0, Rens = 1 }
+
+    public enum typeDBAction { Add = 0, Modif = 1, Delete = 2 }
+}
