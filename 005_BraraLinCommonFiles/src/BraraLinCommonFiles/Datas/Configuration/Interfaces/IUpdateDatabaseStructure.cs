@@ -1,0 +1,11 @@
+using Microsoft.Data.SqlClient;
+
+namespace BraraLinCommonFiles.Datas.Configuration.Interfaces
+{
+    public interface IUpdateDatabaseStructure
+    {
+        Task<string> UpdateDatabaseDefinitionSQLAsync();
+        Task UpdateDatabaseDefinitionSQLAsync(SqlConnection connection, bool force);
+        Task EnsureScheduleLevelIndexExistsAsync();
+    }
+}

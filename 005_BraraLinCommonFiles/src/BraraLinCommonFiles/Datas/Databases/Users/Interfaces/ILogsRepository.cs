@@ -1,0 +1,6 @@
+namespace BraraLinCommonFiles.Datas.Databases.Users.Interfaces
+{
+    public interface ILogsRepository
+    {
+    }
+}
