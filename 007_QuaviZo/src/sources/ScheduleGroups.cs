@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Serialization;
@@ -19,6 +20,7 @@ namespace QuaviZo.sources
         public int duration = 0;
         public string condSEI = "";
         public string statsConfig = "";
+        public DateTime lastModified = new DateTime(1900, 1, 1);
         public List<SEItem> _seil = new List<SEItem>();
 
         private string _paramSEI = "";

@@ -24,6 +24,7 @@ namespace QuaviZo.sources
         public int state = 0;
         public int licence = 0;
         public int jjID = 0;
+        public int masterLevel = 0;
         public List<string> playerPCParamsCom = new List<string>();
         public List<string> playerPCParamsVal = new List<string>();
 
@@ -48,11 +49,18 @@ namespace QuaviZo.sources
         [XmlIgnore] public int resFlags = 0;
         [XmlIgnore] public int databaseLevelForEmergency = 0;
         [XmlIgnore] public int databaseLevelForEverwhereSite = 0;
-        [XmlIgnore] public int masterLevel = 0;
         [XmlIgnore] public int upperLevelWarn = 0;
         [XmlIgnore] public int nbreLicences = 0;
         [XmlIgnore] public int modeExport = 0;
         [XmlIgnore] public int vueEveryWhere = 0;
+        /// <summary>Days (bits) and hours the level's schedules use, and whether it uses the advanced mode.</summary>
+        [XmlIgnore] public int tvtcond = 0;
+        [XmlIgnore] public int tvtcond2 = 0;
+        [XmlIgnore] public int advancedMode = 0;
+        [XmlIgnore] public int DistributeurId = 0;
+        [XmlIgnore] public int InstallateurId = 0;
+        [XmlIgnore] public int Kasa = 0;
+        [XmlIgnore] public string KasaToken = "";
         [XmlIgnore] public bool iptv = false;
         [XmlIgnore] public string iptvDir = "";
         [XmlIgnore] public string statsConfig = "";
@@ -87,21 +95,21 @@ namespace QuaviZo.sources
         [XmlIgnore] public List<SElementRights> slRightL { get { return _slRightL; } set { _slRightL = value; OnPropertyChanged("slRightL"); } }
         [XmlIgnore] public List<SElementRights> slMail { get { return _slMail; } set { _slMail = value; OnPropertyChanged("slMail"); } }
 
-        /// <summary>The int options, in their argument order (1..27).</summary>
+        /// <summary>The int options, in their argument order (1..32).</summary>
         private int[] entiers()
         {
             return new int[] { heritage, masterMode, publishMode, timeSlot, publishEvery, ChangeOnlyAfterEndOfCycle, viewMode,
                 publishJobID, flags, groupeDemarrage, groupeFin, scrx, scry, numLevel, resDx, resDy, resTx, resTy, resFlags,
-                databaseLevelForEmergency, databaseLevelForEverwhereSite, masterLevel, upperLevelWarn, nbreLicences, modeExport,
-                vueEveryWhere, iptv ? 1 : 0 };
+                databaseLevelForEmergency, databaseLevelForEverwhereSite, upperLevelWarn, nbreLicences, modeExport,
+                vueEveryWhere, iptv ? 1 : 0, tvtcond, tvtcond2, advancedMode, DistributeurId, InstallateurId, Kasa };
         }
 
-        /// <summary>The text options, in their argument order (31..54).</summary>
+        /// <summary>The text options, in their argument order (41..64).</summary>
         private string[] textes()
         {
             return new string[] { iptvDir, statsConfig, XMLScreenOn, XMLScreenOff, XMLScreenState, SamsungScreenCommand, Societe,
                 Integrateur, clientName, clientPrenom, clientMail, clientTel, clientPortable, adminName, adminPrenom, adminMail,
-                adminTel, adminPortable, adresse, ville, codePostal, pays, commentaires };
+                adminTel, adminPortable, adresse, ville, codePostal, pays, commentaires, KasaToken };
         }
 
         public void faitArgument()
@@ -110,9 +118,9 @@ namespace QuaviZo.sources
             int[] e = entiers();
             for (int i = 0; i < e.Length; i++) s = packedArguments.add(s, i + 1, e[i]);
             string[] t = textes();
-            for (int i = 0; i < t.Length; i++) s = packedArguments.add(s, 31 + i, t[i]);
-            s = packedArguments.add(s, 60, packedArguments.joinRights(_slRightL));
-            s = packedArguments.add(s, 61, packedArguments.joinRights(_slMail));
+            for (int i = 0; i < t.Length; i++) s = packedArguments.add(s, 41 + i, t[i]);
+            s = packedArguments.add(s, 70, packedArguments.joinRights(_slRightL));
+            s = packedArguments.add(s, 71, packedArguments.joinRights(_slMail));
             paramSL = s;
         }
 
@@ -130,11 +138,13 @@ namespace QuaviZo.sources
             resDx = packedArguments.getInt(p, n++); resDy = packedArguments.getInt(p, n++);
             resTx = packedArguments.getInt(p, n++); resTy = packedArguments.getInt(p, n++);
             resFlags = packedArguments.getInt(p, n++); databaseLevelForEmergency = packedArguments.getInt(p, n++);
-            databaseLevelForEverwhereSite = packedArguments.getInt(p, n++); masterLevel = packedArguments.getInt(p, n++);
-            upperLevelWarn = packedArguments.getInt(p, n++); nbreLicences = packedArguments.getInt(p, n++);
-            modeExport = packedArguments.getInt(p, n++); vueEveryWhere = packedArguments.getInt(p, n++);
-            iptv = packedArguments.getBool(p, n++);
-            n = 31;
+            databaseLevelForEverwhereSite = packedArguments.getInt(p, n++); upperLevelWarn = packedArguments.getInt(p, n++);
+            nbreLicences = packedArguments.getInt(p, n++); modeExport = packedArguments.getInt(p, n++);
+            vueEveryWhere = packedArguments.getInt(p, n++); iptv = packedArguments.getBool(p, n++);
+            tvtcond = packedArguments.getInt(p, n++); tvtcond2 = packedArguments.getInt(p, n++);
+            advancedMode = packedArguments.getInt(p, n++); DistributeurId = packedArguments.getInt(p, n++);
+            InstallateurId = packedArguments.getInt(p, n++); Kasa = packedArguments.getInt(p, n++);
+            n = 41;
             iptvDir = packedArguments.get(p, n++); statsConfig = packedArguments.get(p, n++);
             XMLScreenOn = packedArguments.get(p, n++); XMLScreenOff = packedArguments.get(p, n++);
             XMLScreenState = packedArguments.get(p, n++); SamsungScreenCommand = packedArguments.get(p, n++);
@@ -146,9 +156,9 @@ namespace QuaviZo.sources
             adminTel = packedArguments.get(p, n++); adminPortable = packedArguments.get(p, n++);
             adresse = packedArguments.get(p, n++); ville = packedArguments.get(p, n++);
             codePostal = packedArguments.get(p, n++); pays = packedArguments.get(p, n++);
-            commentaires = packedArguments.get(p, n++);
-            _slRightL = packedArguments.splitRights(packedArguments.get(p, 60));
-            _slMail = packedArguments.splitRights(packedArguments.get(p, 61));
+            commentaires = packedArguments.get(p, n++); KasaToken = packedArguments.get(p, n++);
+            _slRightL = packedArguments.splitRights(packedArguments.get(p, 70));
+            _slMail = packedArguments.splitRights(packedArguments.get(p, 71));
         }
 
         /// <summary>The player PC setting named com, or "" when it has none.</summary>
