@@ -1,0 +1,92 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Xml.Serialization;
+
+namespace QuaviZo.sources
+{
+    /// <summary>
+    /// A database file of the medias (masterDb.xml and the like): columns (fields), each with its
+    /// name, type and one value per record; field 0 gives the number of records. Its options are
+    /// kept in param, one entry each (specialTypeParameter is itself an argument string):
+    /// faitArgument writes specialType, specialTypeParameter and publishedDate there,
+    /// metArgument reads them back. tvtcond holds the conditions of the records,
+    /// previewDesignID the design used to preview them.
+    /// </summary>
+    public class myXML
+    {
+        public List<myXMLField> fields = new List<myXMLField>();
+        public int previewDesignID = 0;
+        public string tvtcond = "";
+        public List<string> param = new List<string>();
+
+        [XmlIgnore] public int specialType = 0;
+        [XmlIgnore] public string specialTypeParameter = "";
+        [XmlIgnore] public string publishedDate = "";
+
+        public void faitArgument()
+        {
+            param = new List<string> { specialType.ToString(), specialTypeParameter ?? "", publishedDate ?? "" };
+        }
+
+        public void metArgument()
+        {
+            List<string> p = param ?? new List<string>();
+            specialType = p.Count > 0 && int.TryParse(p[0], out int t) ? t : 0;
+            specialTypeParameter = p.Count > 1 ? p[1] : "";
+            publishedDate = p.Count > 2 ? p[2] : "";
+        }
+
+        /// <summary>The database read from the file, or null when it is missing or unreadable.</summary>
+        public myXML loadMyXML(string filename)
+        {
+            try
+            {
+                if (!File.Exists(filename)) return null;
+                return loadMyXMLFromString(File.ReadAllText(filename));
+            }
+            catch
+            {
+                return null;
+            }
+        }
+
+        /// <summary>The database read from its XML text, or null when the text is not one.</summary>
+        public myXML loadMyXMLFromString(string xml)
+        {
+            try
+            {
+                return braraLinXml.fromString<myXML>(xml);
+            }
+            catch
+            {
+                return null;
+            }
+        }
+
+        /// <summary>Writes the database; backup keeps the previous file as filename.bak, onlyIfChanged leaves a file that already holds the same text untouched.</summary>
+        public void saveMyXML(string filename, bool backup, bool onlyIfChanged)
+        {
+            string xml = braraLinXml.toString(this);
+            if (onlyIfChanged && File.Exists(filename) && File.ReadAllText(filename) == xml) return;
+            if (backup && File.Exists(filename)) File.Copy(filename, filename + ".bak", true);
+            File.WriteAllText(filename, xml);
+        }
+    }
+
+    /// <summary>A column of a myXML database.</summary>
+    public class myXMLField
+    {
+        public string name = "";
+        /// <summary>The kind of values: "media" (val a media path, id its item) ...</summary>
+        public string type = "";
+        public List<myXMLRecord> records = new List<myXMLRecord>();
+    }
+
+    /// <summary>One value of a column.</summary>
+    public class myXMLRecord
+    {
+        public int id = 0;
+        public string val = "";
+    }
+}
