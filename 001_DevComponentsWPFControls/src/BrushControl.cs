@@ -1,0 +1,11 @@
+using System.Windows.Controls;
+
+namespace DevComponents.WPF.Controls
+{
+    /// <summary>
+    /// Brush picker control. Only its type is used here (the designer metadata lists it), so it adds nothing to Control.
+    /// </summary>
+    public class BrushControl : Control
+    {
+    }
+}
