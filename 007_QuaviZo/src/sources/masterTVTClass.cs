@@ -255,6 +255,16 @@ namespace QuaviZo.sources
             }
         }
 
+        /// <summary>The medias of a list by their id (compteur); a later one replaces an earlier of the same id.</summary>
+        public Dictionary<int, MediaItems> getMediaItems(List<MediaItems> list, TVTUser user)
+        {
+            Dictionary<int, MediaItems> d = new Dictionary<int, MediaItems>();
+            if (list != null)
+                foreach (MediaItems m in list)
+                    if (m != null) d[m.compteur] = m;
+            return d;
+        }
+
         /// <summary>Compresses a string as the BraraLin server reads it: its UTF-8 length, then the BZip2 bytes.</summary>
         public byte[] zipString(string sBuffer)
         {
@@ -321,11 +331,37 @@ namespace QuaviZo.sources
         public string braralinLocalDir = "";
     }
 
-    /// <summary>The data the engine keeps loaded (App.TVT.tvt): options, users, lists.</summary>
+    /// <summary>
+    /// The data the engine keeps loaded (App.TVT.tvt): the database options, the users, the medias,
+    /// the schedules shown (sl) and those of the master levels (slMaster), the jobs, the messages,
+    /// the languages, and the fields, lists and categories of the information sheets.
+    /// </summary>
     public class TVTDatas
     {
         public TVTBufOptions tvto = new TVTBufOptions();
         public List<TVTUser> TVTUserL = new List<TVTUser>();
         public List<TVTUser> TELREVEXUserL { get { return TVTUserL; } set { TVTUserL = value; } }
+        public List<MediaItems> list_mil = new List<MediaItems>();
+        public List<Schedule> sl = new List<Schedule>();
+        public List<List<Schedule>> slMaster = new List<List<Schedule>>();
+        public List<ScheduledJobs> list_jobs = new List<ScheduledJobs>();
+        public List<TELREVEXMessage> list_tvmpl = new List<TELREVEXMessage>();
+        public TVTLangues list_langues = new TVTLangues();
+        public List<Champs> m_nomsChamps = new List<Champs>();
+        public List<RensListeDef> m_RensListeDef = new List<RensListeDef>();
+        public List<rensCategory> m_rensCategory = new List<rensCategory>();
+    }
+
+    /// <summary>The languages of the multi-language texts: ldi[0] is the main one.</summary>
+    public class TVTLangues
+    {
+        public List<TVTLangue> ldi = new List<TVTLangue>();
+    }
+
+    public class TVTLangue
+    {
+        public int compteur = 0;
+        public string name = "";
+        public string extension = "";
     }
 }
