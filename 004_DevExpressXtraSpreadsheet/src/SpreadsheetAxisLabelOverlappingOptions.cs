@@ -1,4 +1,3 @@
-using DevExpress.XtraSpreadsheet.Model.Charts;
 using System.ComponentModel;
 namespace DevExpress.XtraSpreadsheet {
 	#region SpreadsheetAxisLabelOverlappingOptions

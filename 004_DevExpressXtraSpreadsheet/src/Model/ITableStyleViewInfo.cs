@@ -8,14 +8,8 @@ using DevExpress.Export.Xl;
 using DevExpress.Office.Utils;
 using DevExpress.XtraSpreadsheet.Commands;
 using DevExpress.XtraSpreadsheet.Forms;
-using DevExpress.XtraSpreadsheet.Services;
 using DevExpress.XtraSpreadsheet.Layout;
-using DevExpress.XtraSpreadsheet.Services.Implementation;
-using DevExpress.XtraSpreadsheet.Model.History;
 using DevExpress.XtraSpreadsheet.Localization;
-using DevExpress.Office.NumberConverters;
-using DevExpress.Office.Services;
-using DevExpress.Office.Services.Implementation;
 using System.Drawing;
 using DevExpress.XtraSpreadsheet.Internal;
 

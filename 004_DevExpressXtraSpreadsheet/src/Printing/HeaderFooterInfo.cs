@@ -1,7 +1,5 @@
 using DevExpress.XtraSpreadsheet.PrintLayoutEngine;
 using System.Drawing;
-using DevExpress.Utils.Serializing;
-using DevExpress.Utils.Serializing.Helpers;
 using DevExpress.Office.Utils;
 
 namespace DevExpress.XtraSpreadsheet.Printing {

@@ -1,5 +1,4 @@
 using System.Drawing;
-using DevExpress.Office.Layout.Export;
 using DevExpress.Office.Printing;
 using DevExpress.Utils;
 using DevExpress.XtraPrinting;

@@ -3,17 +3,10 @@ namespace DevExpress.XtraSpreadsheet.Printing {
 	using System;
 	using System.Drawing;
 	using System.Drawing.Printing;
-	using DevExpress.Charts.Native;
-	using DevExpress.Data;
-	using DevExpress.Data.Filtering;
-	using DevExpress.DataAccess.Sql;
 	using DevExpress.Office.Drawing;
 	using DevExpress.Office.Layout;
-	using DevExpress.Office.Layout.Export;
 	using DevExpress.Office.Printing;
-	using DevExpress.Office.Services;
 	using DevExpress.Office.Utils;
-	using DevExpress.SparklineCore;
 	using DevExpress.XtraPrinting;
 	using DevExpress.Utils;
 	using DevExpress.XtraPrinting.Native;

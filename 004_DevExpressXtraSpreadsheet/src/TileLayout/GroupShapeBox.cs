@@ -1,11 +1,9 @@
 using DevExpress.XtraSpreadsheet.Layout.Engine;
 using System.Drawing;
 using DevExpress.Utils;
-using DevExpress.Office.History;
 using DevExpress.Office.Utils;
 using DevExpress.XtraSpreadsheet.Model;
 using DevExpress.Office.Model;
-using DevExpress.XtraSpreadsheet.History;
 using DevExpress.Office.Layout;
 namespace DevExpress.XtraSpreadsheet.TileLayout {
 	#region GroupShapeBox

@@ -39,6 +39,7 @@ namespace DevExpress.XtraSpreadsheet.Model {
 		public double NumericValue { get { return IsNumeric ? (double)value : 0; } }
 		public ICellError ErrorValue { get { return value as ICellError; } }
 		public CellRangeBase CellRangeValue { get { return value as CellRangeBase; } }
+		public override string ToString() { return value == null ? string.Empty : value.ToString(); }
 		public static implicit operator VariantValue(double value) { return new VariantValue(value); }
 		public static implicit operator VariantValue(string value) { return new VariantValue(value); }
 	}
@@ -47,7 +48,7 @@ namespace DevExpress.XtraSpreadsheet.Model {
 		string Name { get; }
 	}
 
-	public abstract class CellRangeBase {
+	public abstract class CellRangeBase : ISheetPosition {
 		protected CellRangeBase(ICellTable worksheet) {
 			Worksheet = worksheet;
 		}
@@ -98,11 +99,5 @@ namespace DevExpress.XtraSpreadsheet.Model {
 		public override IEnumerable<CellRange> GetAreasEnumerable() {
 			yield return this;
 		}
-	}
-}
-
-namespace DevExpress.XtraSpreadsheet.Model {
-	public interface ICell : ICellBase {
-		int ColumnIndex { get; }
 	}
 }

@@ -1,6 +1,5 @@
 using System;
 using DevExpress.Office.Drawing;
-using DevExpress.Office.Graphics;
 using DevExpress.Spreadsheet;
 using DevExpress.XtraSpreadsheet.Model;
 
