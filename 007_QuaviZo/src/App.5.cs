@@ -1041,7 +1041,7 @@ namespace QuaviZo
         //==========================================================
         // calcul du chemin d'accès a partir du compteur
         //==========================================================
-        public string getFullName(int id, bool forTransfert, bool onlyDirectory)
+        public string getFullName(int id, bool forTransfert = false, bool onlyDirectory = false)
         {
             string name = "";
             try

@@ -13,7 +13,7 @@ namespace QuaviZo
     public partial class App : System.Windows.Application
     {
         protected DateTime StartTime;
-        public sources.TELREVEXUser myTELREVEXUser;
+        public sources.TVTUser myTELREVEXUser { get { return myTVTUser; } set { myTVTUser = value; } }
         public Dictionary<int, sources.ScheduleGroups> sgl;
         public Dictionary<int, sources.MediaItems> mil;
         public sources.masterTELREVEXClass TELREVEX;

@@ -1,0 +1,565 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Security.Cryptography.X509Certificates;
+using System.Windows;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
+using QuaviZo.sources;
+
+namespace QuaviZo
+{
+    /// <summary>
+    /// The App members that the program's files use and no piece held: the open panels and windows, the session,
+    /// the selections, and the helpers of the session (rights, sign-in, files through the server, messages, licence).
+    /// </summary>
+    public partial class App : Application
+    {
+        public enum propertyTypes { normal, bypass }
+
+        private static readonly Type ttOffsetTable = typeof(TT_OFFSET_TABLE);
+        private static readonly Type ttNTHeader = typeof(TT_NAME_TABLE_HEADER);
+        private static readonly Type ttNMRecord = typeof(TT_NAME_RECORD);
+
+        public sources.TVTUser myTVTUser;
+        /// <summary>The options under their second name.</summary>
+        public TVTOptions myTELREVEXOptions { get { return myTVTOptions; } set { myTVTOptions = value; } }
+        /// <summary>The properties panel under its second name.</summary>
+        public TELREVEXProperties wTVTProperties { get { return wTELREVEXProperties; } set { wTELREVEXProperties = value; } }
+        public everyWhereWindow weveryWhereWindow;
+        public Dictionary<int, TELREVEXDashboard> tvapl;
+        public ScheduleGroupsUndo SGroupsUndo;
+        public Dictionary<int, TELREVEXMessage> tvmpl;
+        public questionWindow wQuestionWindow;
+        public BDDWindow wBDDWindow;
+        public DashboardWindow wDashboardWindow;
+        public bool masterAdmin;
+        public PropertiesSEILVideo wPropertiesSEILVideo;
+        public int selectedApplication;
+        public int selectedMMessage;
+        public IDParameters wIDParameters;
+        public int selectedScheduleGroups;
+        public List<BraraLinResponseComputersEVW> listeComputers;
+        public PageEditWindow wPageEditWindow;
+        public IPTVConfig config;
+        public Window2 Window2W;
+        public scheduleGroupParameters wscheduleGroupParameters;
+        public cinemaWindow wCinemaWindow;
+        public WayFindingWindow wWayFindingWindow;
+        public int connectedEVW;
+        public TELREVEXProperties wTELREVEXProperties;
+        public bool nePasAfficherLesProprietes;
+        public List<RechercheElementInfo> rechercheElementInfoList = new List<RechercheElementInfo>();
+        public PageEdit wPageEdit;
+        public IDParametersWindow wIDParametersWindow;
+        public schedulerWindow wschedulerWindow;
+        public int dashboardMediaID;
+        public everyWherePlannedWindows wEveryWherePlannedWindows;
+        public PropertiesSEILCommandeMZStart wPropertiesSEILCommandeMZStart;
+        public PropertiesSEILCommandeMZBackStart wPropertiesSEILCommandeMZBackStart;
+        public PropertiesSEILPPT wPropertiesSEILPPT;
+        public int levelForLogo;
+        public List<string> scheduleList = new List<string>();
+        public PropertiesSEILImage wPropertiesSEILImage;
+        public PropertiesSEILPDF wPropertiesSEILPDF;
+        public PropertiesSEILMeteo wPropertiesSEILMeteo;
+        public PropertiesSEILRSS wPropertiesSEILRSS;
+        public PropertiesSEILURL wPropertiesSEILURL;
+        public messageUWindow wmessageUWindow;
+        public dorvimexWindow wbnpWindow;
+        public timeBlockWindow wtimeBlockWindow;
+        public int userGroup = 0;
+        public int user = 0;
+        public int dashBoardValue1;
+        public PropertiesSEILBDD wPropertiesSEILBDD;
+        public redmineWindow wredmineWindow;
+        public ContainerForDatabase wContainerForDatabase;
+        public ContainerForGroups wContainerForGroups;
+        public jobEncodeWindow wjobEncodeWindow;
+        public myBool barreTempsVisiblity = new myBool();
+        public string errorC = "";
+        public List<int> mustSaveRessources;
+        public PropertiesSEILDesign wPropertiesSEILDesign;
+        public PropertiesSEILQuestion wPropertiesSEILQuestion;
+        public PropertiesSEILCinema wPropertiesSEILCinema;
+        public PropertiesSEILExcel wPropertiesSEILExcel;
+        public PropertiesSEILPage wPropertiesSEILPage;
+        public LoopWindow wLoopWindow;
+        public userActiveWindow wuserActiveWindow;
+        public List<TVTSlideExport> lTVTSlideExport;
+        public bool doNotUpdate;
+        public searchWindow1 wSearchWindow1;
+        public List<string> listeElements;
+        public int myNumID;
+        public string dashBoardValueS1;
+        public string directoryQuaviZo = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('\\');
+        public PropertiesSEILDirectory wPropertiesSEILDirectory;
+        public PropertiesPlayerPC wPropertiesPlayerPC;
+        public TVTRSS tvtRss;
+        public int scheduleGroupParametersID;
+        public bool arreteDeTester;
+        public myRTFWindow wmyRTFWindow;
+        public string loagAsUser = "";
+        public int dashboardMediaLevelID;
+        public int dashBoardValue;
+        public DashWallWindowOrange wDashWallWindowOrange;
+        public DashWallWindow wDashWallWindow;
+        public TransferWindow wTransferWindow;
+        public logFileEditor wLogFileEditor;
+        public PropertiesSEILCommande wPropertiesSEILCommande;
+        public PropertiesSEILCommandeOVMZStart wPropertiesSEILCommandeOVMZStart;
+        public PropertiesSEILXMLCommand wPropertiesSEILXMLCommand;
+        public PropertiesScheduleLevel wPropertiesScheduleLevel;
+        public everyWhereService.everyWhereServiceClient oserviceEVW;
+        public System.Windows.Threading.DispatcherTimer timerForPageEdit;
+        public bool doNotSelectGroupTab;
+        public DashBDDWindow wDashBDDWindow;
+        public ressourceTypeMaster rtm;
+        public PropertiesSEILGroupe wPropertiesSEILGroupe;
+        public PropertiesSEILXMLCommand2 wPropertiesSEILXMLCommand2;
+        public PropertiesSchedule wPropertiesSchedule;
+        public PropertiesWFNode wPropertiesWFNode;
+        public string customImportDir = "";
+        public string serviceName = "";
+        public PageEditNothing wPageEditNothing;
+        public List<TVTSInfoFile> specialEDesign = new List<TVTSInfoFile>();
+        public IDRensManagement wIDRensManagementWindow;
+        public int dashBoardValue2;
+        public ScheduleUndo SUndo;
+        public int connectedWS;
+        public string loagAsPassword = "";
+        public bool neSelectionnePasRibbon;
+        public Visibility visibilityForSearchWindow = Visibility.Visible;
+        public int dashBoardID;
+        public int dashAdminID;
+        public string excelCurrentFilename;
+        public string answerWebSocket1;
+        public bool doitGenererImages;
+        public string userPassword = "";
+        public IDParametersNothing wIDParametersNothing;
+        public int mediasDatabasesCountO;
+        public int mediasDatabasesCount;
+        public int numForPageEdit;
+        public int idForPageEdit;
+        public bool flForPageEdit;
+        public string nameForPageEdit;
+        public Size FloatSize;
+        public Point FloatLocation;
+        public string httpsUser = "";
+        public int excelCurrentID;
+        public List<RechercheElementInfoPreset> RechercheElementInfoPresetList;
+        public DasheDesignWindow wDasheDesignWindow;
+        public DashIPTVChannelsWindow wDashIPTVChannelsWindow;
+        public DashIPTVChannelGroupsWindow wDashIPTVChannelGroupsWindow;
+        public DashIPTVChannelTarrifsWindow wDashIPTVChannelTarrifsWindow;
+        public DashLocationsWindow wDashLocationsWindow;
+        public DashConfigurationWindow wDashConfigurationWindow;
+        public DashIPTVRadiosWindow wDashIPTVRadiosWindow;
+        public DashEveryWhereWindow wDashEveryWhereWindow;
+        public DashMessagesWindow wDashMessagesWindow;
+        public DashAdministrationWindow wDashAdministrationWindow;
+        public string dashBoardValueS3;
+        public DashSDISWindow wDashSDISWindow;
+        public DashRSSWindow wDashRSSWindow;
+        public DashGroupWindow wDashGroupWindow;
+        public DashBookingWindow wDashBookingWindow;
+        public DashLicencesWindow wDashLicencesWindow;
+        public DashZonesWindow wDashZonesWindow;
+        public DashEHPADCommandDevices wDashEHPADCommandDevices;
+        public DashPlaylistManager wDashPlaylistManager;
+        public DashIrregularWallWindow wDashIrregularWallWindow;
+        public DashBookingWindowV2 wDashBookingWindowV2;
+        public DashIPTVDrmsWindow wDashIPTVDrmsWindow;
+        public StreamEdit wStreamEdit;
+        public bool mustDeleteAndroidTemp;
+        public int idForIDParameters;
+        public PropertiesNothing wPropertiesNothing;
+        public PropertiesSE wPropertiesSE;
+        public PropertiesPlayerPCLocal wPropertiesPlayerPCLocal;
+        public Dictionary<int, CompaniesLevels> cll;
+        public searchWindow1 wSearchWindow;
+        public string httpsPassword = "";
+        public int selectedForSelection;
+        public int keysize = 256;
+        public string originalUserName = "";
+        public string dashboardTitle;
+        public string dashBoardValueS2;
+        public string mustLoadTemplateWall = "";
+        public bool modeNORVANIX2;
+        public bool dpseilm;
+        public int modeOmniware;
+        public bool exportOnServer;
+        public bool mustUpdateAll;
+        public bool doNotLoadVign;
+        public string currentIPTVConfig = "";
+        public int changesDetected;
+        public int modePasteSpecial;
+        public bool mustDisconnect;
+        public int numDeviceForPreviewAndroid;
+        public ImageSource biclear;
+        public ImageSource biquitter;
+        public List<SolidColorBrush> QuaviZoColors;
+        public MainDashboard wMainDashboard;
+        public int dashBoardValue3;
+        public int dashBoardValue4;
+        public X509Certificate2 cer;
+        public ImageSource biDefaultGroup;
+        public IPTVConfig oldConfig;
+
+        public void AjouteDebugPart(string s)
+        {
+            TVT.AjouteDebug(s);
+        }
+
+        public MessageBoxResult TVTMessageBox(string message)
+        {
+            return TVTMessageBox(message, TVT.getMessage(CMD_DOWNLOADERROR), 1);
+        }
+
+        /// <summary>The AskYesNo modes: 0 Yes/No, 1 OK, 2 Yes/No/Cancel.</summary>
+        public MessageBoxResult TVTMessageBox(string message, string title, MessageBoxButton button)
+        {
+            return TVTMessageBox(message, title, button == MessageBoxButton.OK ? 1 : button == MessageBoxButton.YesNo ? 0 : 2);
+        }
+
+        public MessageBoxResult TELREVEXMessageBox(string message)
+        {
+            return TVTMessageBox(message);
+        }
+
+        public MessageBoxResult TELREVEXMessageBox(string message, string title)
+        {
+            return TVTMessageBox(message, title, 0);
+        }
+
+        public MessageBoxResult TELREVEXMessageBox(string message, string title, MessageBoxButton button)
+        {
+            return TVTMessageBox(message, title, button);
+        }
+
+        public bool IsWinVistaOrHigher()
+        {
+            return Environment.OSVersion.Platform == PlatformID.Win32NT && Environment.OSVersion.Version.Major >= 6;
+        }
+
+        public bool stringStartWith(string s, string start)
+        {
+            return s != null && start != null && s.StartsWith(start, StringComparison.OrdinalIgnoreCase);
+        }
+
+        public BitmapImage getBitmapImage(string filename)
+        {
+            try
+            {
+                BitmapImage bi = new BitmapImage();
+                bi.BeginInit();
+                bi.CacheOption = BitmapCacheOption.OnLoad;
+                bi.UriSource = new Uri(filename, UriKind.RelativeOrAbsolute);
+                bi.EndInit();
+                return bi;
+            }
+            catch (Exception e)
+            {
+                TVT.AjouteDebug("getBitmapImage " + filename + " error: " + e.Message);
+                return null;
+            }
+        }
+
+        /// <summary>True for the master administrator, or a user with the admin flag (bit 1).</summary>
+        public bool checkAdmin()
+        {
+            return masterAdmin || (myTVTUser != null && (myTVTUser.flag & 1) == 1);
+        }
+
+        /// <summary>
+        /// Whether the user signed in holds right num (the administrators hold them all); when refused and
+        /// message is true, says so (message 490).
+        /// </summary>
+        public bool autorise(int num, bool message)
+        {
+            if (checkAdmin()) return true;
+            if (myTVTUser != null && num >= 0 && num < myTVTUser.R.rights.Length && myTVTUser.R.rights[num] != 0) return true;
+            if (message) TVTMessageBox(TVT.getMessage(490));
+            return false;
+        }
+
+        /// <summary>The first level the user may see for a kind of tree (1 playlists, 2 videos, 3 databases, 4 designs, 5 messages, 6 dashboards; 0 the sites).</summary>
+        public int getStartingLevel(int type)
+        {
+            if (myTVTUser == null || masterAdmin) return 0;
+            switch (type)
+            {
+                case 1: return myTVTUser.startingLevelGroups;
+                case 2: return myTVTUser.startingLevelVideos;
+                case 3: return myTVTUser.startingLevelDatabase;
+                case 4: return myTVTUser.startingLevelDesigns;
+                case 5: return myTVTUser.startingLevelMessage;
+                case 6: return myTVTUser.startingLevelDashboard;
+                default: return myTVTUser.startingLevel;
+            }
+        }
+
+        /// <summary>
+        /// Checks a sign-in: 2 for the master account (tvto.bufSX[0], its password hash in bufSX[1]), 1 for a user of
+        /// TVTUserL whose password matches (a Windows sign-in, modeWindows, is the account the system already checked),
+        /// 0 otherwise. group stays empty: the users are looked up by their own name.
+        /// </summary>
+        public int valideCredentials(string userName, string password, bool modeWindows, ref string group)
+        {
+            group = "";
+            if (userName == null || userName == "") return 0;
+            string master = TVT.tvt.tvto.bufSX[0];
+            if (master != null && string.Compare(userName, master, StringComparison.OrdinalIgnoreCase) == 0)
+                return verifieHash(password ?? "", TVT.tvt.tvto.bufSX[1] ?? "") ? 2 : 0;
+            foreach (TVTUser u in TVT.tvt.TVTUserL)
+            {
+                if (string.Compare(userName, u.Name, StringComparison.OrdinalIgnoreCase) == 0)
+                    return (modeWindows || verifieHash(password ?? "", u.password ?? "")) ? 1 : 0;
+            }
+            return 0;
+        }
+
+        /// <summary>Signs the user of TVTUserL in when the password matches.</summary>
+        public bool configureUser(string userName, string password)
+        {
+            for (int i = 0; i < TVT.tvt.TVTUserL.Count; i++)
+            {
+                TVTUser u = TVT.tvt.TVTUserL[i];
+                if (string.Compare(userName, u.Name, StringComparison.OrdinalIgnoreCase) == 0 && verifieHash(password ?? "", u.password ?? ""))
+                {
+                    myTVTUser = u;
+                    configureUserFinal(i);
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        /// <summary>The session of user i of TVTUserL: its id and its group (flag bit 1 is the admin group).</summary>
+        public void configureUserFinal(int i)
+        {
+            myTVTUser = TVT.tvt.TVTUserL[i];
+            user = myTVTUser.Compteur;
+            userGroup = (myTVTUser.flag & 1) == 1 ? 1 : 0;
+        }
+
+        public void initBraraLinResponseByte(ref BraraLinService.BraraLinResponseByte r)
+        {
+            r.res = null;
+            r.error = null;
+            r.s1 = r.s2 = r.s3 = r.s4 = r.s5 = "";
+            r.v1 = r.v2 = r.v3 = r.v4 = 0;
+        }
+
+        public void initBraraLinResponseByte1(ref sources.BraraLinResponseByte1 r)
+        {
+            r.res = null;
+            r.error = null;
+            r.s1 = r.s2 = r.s3 = r.s4 = r.s5 = r.s6 = r.s7 = r.s8 = "";
+            r.v1 = r.v2 = r.v3 = r.v4 = r.v5 = r.v6 = r.v7 = r.v8 = 0;
+        }
+
+        /// <summary>A command of the QuaviZo server (client-server mode); a failed call comes back with its error set.</summary>
+        public BraraLinService.BraraLinResponseByte generic(int com, BraraLinService.BraraLinResponseByte request)
+        {
+            try
+            {
+                return new BraraLinService.BraraLinServiceClient(myTVTOptions.serverURL).generic(com, request);
+            }
+            catch (Exception e)
+            {
+                BraraLinService.BraraLinResponseByte r = new BraraLinService.BraraLinResponseByte();
+                r.error = e.Message;
+                return r;
+            }
+        }
+
+        /// <summary>mode 0 BraraLinDir, 1 the user directory, 2 the local directory: where a relative name is.</summary>
+        private string racine(int mode)
+        {
+            return mode == 1 ? TVT.BraraLinLocalUserDirectory : mode == 2 ? TVT.BraraLinLocalDirectory : TVT.BraraLinDir;
+        }
+
+        /// <summary>
+        /// The text of a file: a relative name is under the root of mode (racine), and is asked of the server in
+        /// client-server mode (command 63, v1 2). "" when there is none; fl logs it. encoding 1 is UTF-8.
+        /// </summary>
+        public string loadFile(string name, int mode, bool fl, int encoding = 0)
+        {
+            try
+            {
+                if (TVT.modeServer == 1 && !Path.IsPathRooted(name))
+                {
+                    BraraLinService.BraraLinResponseByte t = new BraraLinService.BraraLinResponseByte();
+                    initBraraLinResponseByte(ref t);
+                    t.s1 = name;
+                    t.v1 = 2;
+                    BraraLinService.BraraLinResponseByte tr = generic(63, t);
+                    if (tr.error == null && tr.res != null) return TVT.unzipString(tr.res);
+                    if (fl) TVT.AjouteDebug("loadFile " + name + ": " + tr.error);
+                    return "";
+                }
+                string fn = Path.IsPathRooted(name) ? name : racine(mode) + "\\" + name;
+                if (File.Exists(fn)) return encoding == 1 ? File.ReadAllText(fn, System.Text.Encoding.UTF8) : File.ReadAllText(fn);
+                if (fl) TVT.AjouteDebug("loadFile " + fn + " not found");
+            }
+            catch (Exception e)
+            {
+                TVT.AjouteDebug("loadFile " + name + " error: " + e.Message);
+            }
+            return "";
+        }
+
+        /// <summary>Writes a file where loadFile reads it (the server: command 63, v1 1).</summary>
+        public void saveFile(string name, int mode, string content, int encoding)
+        {
+            try
+            {
+                if (TVT.modeServer == 1 && !Path.IsPathRooted(name))
+                {
+                    BraraLinService.BraraLinResponseByte t = new BraraLinService.BraraLinResponseByte();
+                    initBraraLinResponseByte(ref t);
+                    t.s1 = name;
+                    t.v1 = 1;
+                    t.res = TVT.zipString(content);
+                    BraraLinService.BraraLinResponseByte tr = generic(63, t);
+                    if (tr.error != null) TVT.AjouteDebug("saveFile " + name + ": " + tr.error);
+                    return;
+                }
+                string fn = Path.IsPathRooted(name) ? name : racine(mode) + "\\" + name;
+                TVT.creeTousDirectory(fn);
+                if (encoding == 1) File.WriteAllText(fn, content, System.Text.Encoding.UTF8);
+                else File.WriteAllText(fn, content);
+            }
+            catch (Exception e)
+            {
+                TVT.AjouteDebug("saveFile " + name + " error: " + e.Message);
+            }
+        }
+
+        /// <summary>
+        /// Connects to the EveryWhere server of the options (EVWserverURL): the client, then the list of its players
+        /// (genericMethod1 30 lists the players' folders; connectedEVW 1 when it answers).
+        /// </summary>
+        public void connectToEveryWhere()
+        {
+            if (myTVTOptions == null || myTVTOptions.EVWserverURL == "")
+            {
+                TVTMessageBox(TVT.getMessage(1247));
+                return;
+            }
+            oserviceEVW = new everyWhereService.everyWhereServiceClient(myTVTOptions.EVWserverURL);
+            try
+            {
+                sources.BraraLinResponse r = oserviceEVW.genericMethod(29, 0, 0, "", "");
+                connectedEVW = (r != null && r.error == null) ? 1 : 0;
+            }
+            catch (Exception e)
+            {
+                connectedEVW = 0;
+                TVT.AjouteDebug("connectToEveryWhere error: " + e.Message);
+            }
+            if (connectedEVW == 1) sayIAmConnected();
+        }
+
+        /// <summary>Tells the EveryWhere server this station is signed in (its client log, command 29).</summary>
+        public void sayIAmConnected()
+        {
+            if (oserviceEVW == null) return;
+            try
+            {
+                oserviceEVW.genericMethod(29, user, 0, Environment.MachineName, myTVTUser != null ? myTVTUser.Name : "");
+            }
+            catch (Exception e)
+            {
+                TVT.AjouteDebug("sayIAmConnected error: " + e.Message);
+            }
+        }
+
+        /// <summary>
+        /// Reads a licence key made by the key window (matruWindow): name, var1..var3, s1..s3 and their hash, encrypted.
+        /// False, and nothing read, when the key does not decrypt or its hash does not match.
+        /// </summary>
+        public bool extraitMatru(string key, ref string name, ref string var1, ref string var2, ref string var3, ref string s1, ref string s2, ref string s3)
+        {
+            try
+            {
+                if (key == null || key == "") return false;
+                string tab = everyWhereDatabase.CryptorEngine.Decrypt(key, true);
+                string[] p = tab.Split(',');
+                if (p.Length != 8) return false;
+                string signed = string.Join(",", p, 0, 7);
+                UInt32 hash = 0;
+                foreach (char c in signed) hash += c;
+                if (p[7] != hash.ToString()) return false;
+                name = p[0]; var1 = p[1]; var2 = p[2]; var3 = p[3]; s1 = p[4]; s2 = p[5]; s3 = p[6];
+                return true;
+            }
+            catch (Exception e)
+            {
+                TVT.AjouteDebug("extraitMatru error: " + e.Message);
+                return false;
+            }
+        }
+
+        /// <summary>Keeps the licence key entered for this installation (ScheduleSettings.key); it is read back by extraitMatru.</summary>
+        public void matru(string name, string key, int mode)
+        {
+            ScheduleSettings.key = key;
+            ScheduleSettings.name = name;
+            string n = "", v1 = "", v2 = "", v3 = "", s1 = "", s2 = "", s3 = "";
+            if (!extraitMatru(key, ref n, ref v1, ref v2, ref v3, ref s1, ref s2, ref s3))
+                TVT.AjouteDebug("matru: the key of " + name + " is not valid");
+        }
+
+        /// <summary>The program's version as a number: major * 4096 + minor * 256 + build (e.g. "2.9.20").</summary>
+        public int getBraraLinVersion1(string version)
+        {
+            try
+            {
+                string[] p = version.Trim().Split('.');
+                return int.Parse(p[0]) * 4096 + (p.Length > 1 ? int.Parse(p[1]) * 256 : 0) + (p.Length > 2 ? int.Parse(p[2]) : 0);
+            }
+            catch
+            {
+                return 0;
+            }
+        }
+
+        public int getBraraLinVersion()
+        {
+            return getBraraLinVersion1(QuaviZoVersionNumber);
+        }
+
+        /// <summary>The version written in the version file downloaded from the update server (its first line).</summary>
+        public int getBraraLinVersionOnServer(string filename)
+        {
+            try
+            {
+                return getBraraLinVersion1(File.ReadAllLines(filename)[0]);
+            }
+            catch
+            {
+                return 0;
+            }
+        }
+
+        /// <summary>Opens the head dashboard (Window2 with MainDashboard) on the dashboard compteur; the main window hides.</summary>
+        public void openHeadDashboard(int compteur)
+        {
+            dashBoardID = compteur;
+            if (Window2W == null) Window2W = new Window2();
+            Window2W.myFrame.Navigate(new MainDashboard());
+            W1.Hide();
+            Window2W.Show();
+        }
+
+        /// <summary>Builds the pull-mode synchronisation package of the publications (doSynchroPullMode) and shows its report.</summary>
+        public void Synchronize()
+        {
+            report = "";
+            doSynchroPullMode(true, "");
+            TVTMessageBox(report);
+        }
+    }
+}
