@@ -283,5 +283,29 @@ namespace QuaviZo.Tests
             Assert.Equal("1,x¤37,y", back.specialTypeParameter);
             Assert.Null(new myXML().loadMyXML(f + ".none"));
         }
+
+        [Fact]
+        public void PlaylistGroupUndoAndRedoGiveBackEarlierStates()
+        {
+            ScheduleGroups sg = new ScheduleGroups { compteur = 4, name = "g" };
+            sg._seilo.Add(new SEItem { CompteurSEI = 1 });
+            sg.seil.Add(new SEItem { CompteurSEI = 1, MediaItemID = 10, _var1 = 500 });
+            ScheduleGroupsUndo u = new ScheduleGroupsUndo((masterTELREVEXClass)tvt, sg);
+            Assert.Null(u.clickUndo(sg));
+
+            u.addUndo(sg);
+            sg.seil.Add(new SEItem { MediaItemID = 11 });
+            sg.Flags = 0x400;
+            ScheduleGroups back = u.clickUndo(sg);
+            Assert.Single(back.seil);
+            Assert.Equal(500, back.seil[0]._var1);
+            Assert.Equal(0, back.Flags);
+            Assert.Same(sg._seilo, back._seilo);
+
+            ScheduleGroups again = u.clickRedo();
+            Assert.Equal(2, again.seil.Count);
+            Assert.Equal(0x400, again.Flags);
+            Assert.Null(u.clickRedo());
+        }
     }
 }

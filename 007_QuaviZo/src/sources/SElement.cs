@@ -98,4 +98,27 @@ namespace QuaviZo.sources
                 PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
         }
     }
+
+    /// <summary>A repeat hour of a slot as its properties grid shows it (minutes of the day).</summary>
+    public class dataGridHours
+    {
+        public int Hour { get; set; }
+    }
+
+    /// <summary>The clips of a slot or group sent to the preview player, and its answer with the new in and out points.</summary>
+    public class medialooksExchange
+    {
+        public List<medialooksExchangeLigne> lignes = new List<medialooksExchangeLigne>();
+    }
+
+    /// <summary>A clip: its file, where it comes from (type 1 slot, 2 group; compteur, place) and its in and out points (ms).</summary>
+    public class medialooksExchangeLigne
+    {
+        public string filename = "";
+        public int type = 0;
+        public int compteur = 0;
+        public int place = 0;
+        public int pe = 0;
+        public int ps = 0;
+    }
 }

@@ -42,4 +42,38 @@ namespace QuaviZo.sources
         public DateTime _end;
         public SElement _se;
     }
+
+    /// <summary>
+    /// The changes of a schedule or group to send in one go: the schedules to write (sl), the
+    /// entries to write (sei), and the ids of the slots and entries to delete.
+    /// </summary>
+    public class valiseAModif
+    {
+        public List<Schedule> sl = new List<Schedule>();
+        public List<SEItem> sei = new List<SEItem>();
+        public List<int> SElementAVirer = new List<int>();
+        public List<int> SEItemAVirer = new List<int>();
+    }
+
+    /// <summary>A level of an imported schedule tree, with its schedule files (name) and their day types (type).</summary>
+    public class ScheduleListElt
+    {
+        public int id = 0;
+        public string levelName = "";
+        public int subLevelIndex = 0;
+        public List<int> type = new List<int>();
+        public List<string> name = new List<string>();
+    }
+
+    /// <summary>A line of the logs table: what was done (type), on which element, by whom, when.</summary>
+    public class logs
+    {
+        public DateTime dt = DateTime.Now;
+        public int type = 0;
+        public int idElt = 0;
+        public int idUser = 0;
+        public string Param1 = "";
+    }
+
+    public enum logType { ADDSCHEDULE = 1, DELETESCHEDULE = 2, DUPLICATE = 3 }
 }

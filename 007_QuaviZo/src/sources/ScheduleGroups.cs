@@ -53,4 +53,69 @@ namespace QuaviZo.sources
                 PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
         }
     }
+
+    /// <summary>
+    /// The undo and redo history of the playlist group being edited. addUndo keeps the group as
+    /// it is before a change; clickUndo gives back the state before the last change and keeps
+    /// the current one for clickRedo. States are XML copies, so later edits do not reach them;
+    /// a state given back keeps the group's read snapshot (_seilo) and tree node.
+    /// </summary>
+    public class ScheduleGroupsUndo
+    {
+        private readonly masterTVTClass tvt;
+        private readonly Stack<string> undo = new Stack<string>();
+        private readonly Stack<string> redo = new Stack<string>();
+        private ScheduleGroups courant;
+
+        public ScheduleGroupsUndo(masterTELREVEXClass tvt1, ScheduleGroups sg)
+        {
+            tvt = tvt1;
+            courant = sg;
+        }
+
+        private string etat(ScheduleGroups sg)
+        {
+            sg.faitArgument();
+            foreach (SEItem si in sg._seil) si.faitArgument();
+            return tvt.SerializeObject(sg);
+        }
+
+        private ScheduleGroups relit(string xml)
+        {
+            ScheduleGroups sg = tvt.DeserializeObjectString(xml, new ScheduleGroups());
+            foreach (SEItem si in sg._seil) si.metArgument();
+            if (courant != null)
+            {
+                sg._seilo = courant._seilo;
+                sg._tvivm = courant._tvivm;
+                sg.loaded = courant.loaded;
+            }
+            courant = sg;
+            return sg;
+        }
+
+        public void addUndo(ScheduleGroups sg)
+        {
+            if (sg == null) return;
+            undo.Push(etat(sg));
+            redo.Clear();
+            courant = sg;
+        }
+
+        /// <summary>The group before the last change, or null when there is none.</summary>
+        public ScheduleGroups clickUndo(ScheduleGroups sg)
+        {
+            if (undo.Count == 0) return null;
+            if (sg != null) { courant = sg; redo.Push(etat(sg)); }
+            return relit(undo.Pop());
+        }
+
+        /// <summary>The group as it was before the last undo, or null when there is none.</summary>
+        public ScheduleGroups clickRedo()
+        {
+            if (redo.Count == 0) return null;
+            if (courant != null) undo.Push(etat(courant));
+            return relit(redo.Pop());
+        }
+    }
 }

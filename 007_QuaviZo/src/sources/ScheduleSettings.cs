@@ -25,4 +25,7 @@ namespace QuaviZo.sources
         public static double DayColumnWidth = 120;
         public static double TimeRulerWidth = 50;
     }
+
+    /// <summary>How a level's schedules are kept: by date, one week repeated (WEEKLY, "schedule.xml"), or a day repeated (DAILY).</summary>
+    public enum MasterMode { DATED = 0, WEEKLY = 1, DAILY = 2 }
 }

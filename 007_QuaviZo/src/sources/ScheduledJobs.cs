@@ -77,4 +77,6 @@ namespace QuaviZo.sources
             return true;
         }
     }
+
+    public enum ScheduledJobTypes { SJ_PUBLISH_SCHEDULE_LEVEL = 1 }
 }
