@@ -40,4 +40,19 @@ namespace QuaviZo.sources
             TVT.AjouteDebug("SQL: " + mes);
         }
     }
+
+    /// <summary>A company of the database (table Companies): its name and its password.</summary>
+    public class CompaniesLevels
+    {
+        public int compteur = 0;
+        public string name = "";
+        public string password = "";
+    }
+
+    /// <summary>The logical names of a SQL Server backup's data and log files.</summary>
+    public class DatabaseFileList
+    {
+        public string DataName = "";
+        public string LogName = "";
+    }
 }
