@@ -1,0 +1,61 @@
+using System;
+using QuaviZo.sources;
+using Xunit;
+
+namespace QuaviZo.Tests
+{
+    public class QuaviZoSettingsTests
+    {
+        [Fact]
+        public void StatsConditionsRoundTripAndGiveThePeriod()
+        {
+            conditionStats c = new conditionStats { type = 2, type1 = 2, type2 = 6, maDate = new DateTime(2024, 3, 13) };
+            c.faitArgument();
+            conditionStats back = new conditionStats { Param = c.Param };
+            back.metArgument();
+            back.putConditions(new DateTime(2024, 5, 1));
+            // the week starting on Sunday that holds Wednesday 2024-03-13
+            Assert.Equal(new DateTime(2024, 3, 10), back.startDate);
+            Assert.Equal(new DateTime(2024, 3, 17), back.endDate);
+
+            back.type = 3; back.type1 = 0;
+            back.putConditions(new DateTime(2024, 2, 20));
+            Assert.Equal(new DateTime(2024, 2, 1), back.startDate);
+            Assert.Equal(new DateTime(2024, 3, 1), back.endDate);
+
+            statsEnreg e = new statsEnreg { startDate = back.startDate };
+            e.AddLog(7, new DateTime(2024, 2, 3, 10, 0, 0));
+            e.AddLog(7, new DateTime(2024, 2, 3, 11, 0, 0));
+            e.AddLog(8, new DateTime(2024, 2, 1, 9, 0, 0));
+            Assert.Equal(2, e.sdiffs[7].listDt.Count);
+            Assert.Equal(2, e.sdiffs[7].total[2]);
+            Assert.Equal(1, e.sdiffs[8].total[0]);
+        }
+
+        [Fact]
+        public void DeviceStateKeepsItsExtraDataAsXml()
+        {
+            DeviceState s = new DeviceState();
+            s.Extra.PendingCommand = "reboot";
+            s.Extra.RoomId = 4;
+            s.UpdateExtraState();
+            Assert.Contains("<RoomId>4</RoomId>", s.StateData);
+            DeviceState r = new DeviceState { StateData = s.StateData };
+            Assert.Equal("reboot", r.Extra.PendingCommand);
+            r.StateData = "not xml";
+            Assert.Equal("", r.Extra.PendingCommand);
+        }
+
+        [Fact]
+        public void PasswordsEncryptTheSameWayAndLicenceKeysAreRefused()
+        {
+            string e = everyWhereDatabase.CryptorEngine.TVTEncrypt("secret");
+            Assert.Equal(e, everyWhereDatabase.CryptorEngine.TVTEncrypt("secret"));
+            Assert.NotEqual("secret", e);
+            Assert.Equal("secret", everyWhereDatabase.CryptorEngine.TVTDecrypt(e));
+            Assert.Equal("", everyWhereDatabase.CryptorEngine.TVTDecrypt("garbage"));
+            Assert.Throws<InvalidOperationException>(() => everyWhereDatabase.CryptorEngine.Encrypt("name,1,2,3,a,b,c,0", true));
+            Assert.Throws<InvalidOperationException>(() => everyWhereDatabase.CryptorEngine.Decrypt("AAAA", true));
+        }
+    }
+}
