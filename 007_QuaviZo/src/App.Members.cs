@@ -22,6 +22,8 @@ namespace QuaviZo
         private static readonly Type ttNMRecord = typeof(TT_NAME_RECORD);
 
         public sources.TVTUser myTVTUser;
+        /// <summary>The licence registration server (DashLicencesWindow): on this machine, the stand-in stubs/LicenceServer, which refuses.</summary>
+        public string licenceServerURL = "http://localhost:5091/basetvt/Licences/Enreg";
         /// <summary>The options under their second name.</summary>
         public TVTOptions myTELREVEXOptions { get { return myTVTOptions; } set { myTVTOptions = value; } }
         /// <summary>The properties panel under its second name.</summary>

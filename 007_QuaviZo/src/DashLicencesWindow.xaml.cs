@@ -443,7 +443,7 @@ namespace QuaviZo
                 values["nomtvtcloud"] = nomTvtCloud;
                 values["objclient"] = encoded;
 
-                var response = client.UploadValues("https://licences.example/basetvt/Licences/Enreg", values);
+                var response = client.UploadValues(myApp.licenceServerURL, values);
 
                 res = System.Text.Encoding.UTF8.GetString(response);
 
