@@ -563,5 +563,222 @@ namespace QuaviZo
             doSynchroPullMode(true, "");
             TVTMessageBox(report);
         }
+
+        [System.Runtime.InteropServices.DllImport("user32.dll", CharSet = System.Runtime.InteropServices.CharSet.Auto)]
+        private static extern int PostMessage(IntPtr hWnd, int wMsg, IntPtr wParam, IntPtr lParam);
+
+        /// <summary>A time of the schedule's day: seconds from its midnight (the schedule times are on 1900-01-01).</summary>
+        public DateTime creeDate(int seconds)
+        {
+            return new DateTime(1900, 1, 1).AddSeconds(seconds);
+        }
+
+        /// <summary>Whether a moved start (or end, isEnd) stays in the schedule's day.</summary>
+        public bool verifieDate(DateTime d, bool isEnd)
+        {
+            DateTime day = new DateTime(1900, 1, 1);
+            return d >= day && (isEnd ? d <= day.AddDays(1) : d < day.AddDays(1));
+        }
+
+        public string retourneDate(DateTime dt)
+        {
+            return dt.ToString("D", System.Threading.Thread.CurrentThread.CurrentCulture);
+        }
+
+        public BraraLinResponseComputersEVW getComputerFromId(int id)
+        {
+            if (listeComputers == null) return null;
+            return listeComputers.Find(c => c.counterID == id);
+        }
+
+        public string getComputerNameFromId(int id)
+        {
+            BraraLinResponseComputersEVW c = getComputerFromId(id);
+            return c != null ? c.PCName : id.ToString();
+        }
+
+        /// <summary>Whether schedule level is startingLevel or under it (App.sll, by parent level).</summary>
+        public bool verifieSiLevelDansStartingLevel(int level, int startingLevel)
+        {
+            if (startingLevel == 0) return true;
+            for (int l = level, n = 0; l != 0 && sll != null && n < 1000; n++)
+            {
+                if (l == startingLevel) return true;
+                if (!sll.ContainsKey(l)) return false;
+                l = sll[l].level;
+            }
+            return false;
+        }
+
+        /// <summary>The folder selected in the media tree of a media type (0 designs, 1 videos, 3 commands, 4 e-design, 5 databases).</summary>
+        public int getSelectedLevel(int type)
+        {
+            LoadOnDemandDemoControl t = type == 1 ? W1.myLoadOnDemand1 : type == 3 ? W1.myLoadOnDemand2 : type == 4 ? W1.myLoadOnDemand3 : type == 5 ? W1.myLoadOnDemand4 : W1.myLoadOnDemand;
+            int id = t.selMediaItems;
+            if (id != 0 && mil.ContainsKey(id) && mil[id].dirType == 0) id = mil[id].level;
+            return id;
+        }
+
+        /// <summary>A name usable as a folder or file name; otherwise false, and said when message is true.</summary>
+        public bool valideNomDirectory(string name, bool message)
+        {
+            bool ok = !string.IsNullOrWhiteSpace(name) && Path.GetFileName(name).IndexOfAny(Path.GetInvalidFileNameChars()) < 0;
+            if (!ok && message) TVTMessageBox(TVT.getMessage(1137));
+            return ok;
+        }
+
+        public void ajouteAListeElements(string s)
+        {
+            if (listeElements == null) listeElements = new List<string>();
+            if (!listeElements.Exists(x => x.Equals(s, StringComparison.InvariantCultureIgnoreCase))) listeElements.Add(s);
+        }
+
+        /// <summary>A user's options; the station's (tvto) for user 0 and for the users that have none of their own.</summary>
+        public TVTBufOptions chargeUserOptions(int userID)
+        {
+            return TVT.tvt.tvto;
+        }
+
+        /// <summary>The CRC-32 of a file's bytes, in hexadecimal ("" when it cannot be read).</summary>
+        public string getFileCRC(string filename)
+        {
+            try
+            {
+                ICSharpCode.SharpZipLib.Checksum.Crc32 crc = new ICSharpCode.SharpZipLib.Checksum.Crc32();
+                crc.Update(File.ReadAllBytes(filename));
+                return crc.Value.ToString("X8");
+            }
+            catch (Exception e)
+            {
+                TVT.AjouteDebug("getFileCRC " + filename + " error: " + e.Message);
+                return "";
+            }
+        }
+
+        public string computeMD5(string s)
+        {
+            using (System.Security.Cryptography.MD5 md5 = System.Security.Cryptography.MD5.Create())
+                return BitConverter.ToString(md5.ComputeHash(System.Text.Encoding.UTF8.GetBytes(s))).Replace("-", "").ToLowerInvariant();
+        }
+
+        public string EncodeTo64(string s)
+        {
+            return Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(s ?? ""));
+        }
+
+        public void tryToWrite(string filename, string content, System.Text.Encoding encoding)
+        {
+            try
+            {
+                TVT.creeTousDirectory(filename);
+                File.WriteAllText(filename, content, encoding);
+            }
+            catch (Exception e)
+            {
+                TVT.AjouteDebug("tryToWrite " + filename + " error: " + e.Message);
+            }
+        }
+
+        /// <summary>Zips file as entryName into zipName, beside the file; deleteSource removes the file after.</summary>
+        public void createZip(string file, string entryName, string zipName, bool deleteSource)
+        {
+            string zip = Path.Combine(Path.GetDirectoryName(file), zipName);
+            using (ICSharpCode.SharpZipLib.Zip.ZipOutputStream z = new ICSharpCode.SharpZipLib.Zip.ZipOutputStream(File.Create(zip)))
+            {
+                z.PutNextEntry(new ICSharpCode.SharpZipLib.Zip.ZipEntry(entryName));
+                byte[] b = File.ReadAllBytes(file);
+                z.Write(b, 0, b.Length);
+                z.CloseEntry();
+            }
+            if (deleteSource) File.Delete(file);
+        }
+
+        /// <summary>Zips the files into dest, each under its path relative to racine (or its name when keepPaths is false).</summary>
+        public void CompressZipFileWithRacine(string dest, List<string> files, string racine, bool keepPaths)
+        {
+            TVT.creeTousDirectory(dest);
+            using (ICSharpCode.SharpZipLib.Zip.ZipOutputStream z = new ICSharpCode.SharpZipLib.Zip.ZipOutputStream(File.Create(dest)))
+            {
+                foreach (string f in files)
+                {
+                    if (!File.Exists(f)) continue;
+                    string name = keepPaths && f.StartsWith(racine, StringComparison.OrdinalIgnoreCase) ? f.Substring(racine.Length).TrimStart('\\', '/') : Path.GetFileName(f);
+                    z.PutNextEntry(new ICSharpCode.SharpZipLib.Zip.ZipEntry(name.Replace('\\', '/')));
+                    byte[] b = File.ReadAllBytes(f);
+                    z.Write(b, 0, b.Length);
+                    z.CloseEntry();
+                }
+            }
+        }
+
+        /// <summary>Starts another QuaviZo program of the installation (BraraLinLocalDirectory\name\name.exe).</summary>
+        public void lanceLancer(string name)
+        {
+            string exe = TVT.BraraLinLocalDirectory + "\\" + name + "\\" + name + ".exe";
+            try
+            {
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(exe) { UseShellExecute = true });
+            }
+            catch (Exception e)
+            {
+                TVT.AjouteDebug("lanceLancer " + exe + " error: " + e.Message);
+            }
+        }
+
+        /// <summary>Runs prive\bat (BraraLinLocalDirectory) once for each player id given, the id as its argument.</summary>
+        public void executeBat(List<int> ids, string bat)
+        {
+            string fn = TVT.BraraLinLocalDirectory + "\\prive\\" + bat;
+            foreach (int id in ids)
+            {
+                try
+                {
+                    System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(fn, id.ToString()) { UseShellExecute = true });
+                }
+                catch (Exception e)
+                {
+                    TVT.AjouteDebug("executeBat " + fn + " error: " + e.Message);
+                }
+            }
+        }
+
+        /// <summary>Opens a log or report file in its program.</summary>
+        public void openLogfile(string filename, bool wait)
+        {
+            try
+            {
+                System.Diagnostics.Process p = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(filename) { UseShellExecute = true });
+                if (wait && p != null) p.WaitForExit();
+            }
+            catch (Exception e)
+            {
+                TVT.AjouteDebug("openLogfile " + filename + " error: " + e.Message);
+            }
+        }
+
+        /// <summary>Whether this station is the EveryWhere server (the server's address is this machine).</summary>
+        public bool jeSuisLeServeur()
+        {
+            try
+            {
+                string host = new Uri(myTVTOptions.EVWserverURL).Host;
+                return host == "localhost" || host == "127.0.0.1" || string.Equals(host, Environment.MachineName, StringComparison.OrdinalIgnoreCase);
+            }
+            catch
+            {
+                return false;
+            }
+        }
+
+        public void creeDirectories(string dir)
+        {
+            Directory.CreateDirectory(TVT.BraraLinDir + "\\" + dir);
+        }
+
+        /// <summary>The schedule at index i of a schedule list (null out of range).</summary>
+        public Schedule getSID(ref List<Schedule> sl, int i)
+        {
+            return sl != null && i >= 0 && i < sl.Count ? sl[i] : null;
+        }
     }
 }
