@@ -201,4 +201,20 @@ public class ApiTests
         Assert.DoesNotContain("alert", context.SourceXml);
         Assert.Contains("&lt;b&gt;bold&lt;/b&gt;", context.SourceXml);
     }
+
+    [Fact]
+    public async Task Metadata_migration_turns_mapped_fields_into_a_mapping_and_keeps_a_backup()
+    {
+        string dir = Path.Combine(Api.Root, "migration", "12");
+        Directory.CreateDirectory(dir);
+        File.WriteAllText(Path.Combine(dir, "metadata.json"), """{"mappedFields":["dc:creator --> Title","bad"]}""");
+        File.WriteAllText(Path.Combine(Api.Root, "migration", "metadata.json"), """{"mapping":{"x":"Link"}}""");
+
+        var migration = Api.Services.CreateScope().ServiceProvider.GetRequiredService<BraraLinCommonFiles.Datas.Common.Services.Interfaces.IMetadataMigrationService>();
+        Assert.Equal(1, await migration.MigrateAllMetadataFilesAsync(Path.Combine(Api.Root, "migration")));
+        var migrated = JsonDocument.Parse(File.ReadAllText(Path.Combine(dir, "metadata.json"))).RootElement;
+        Assert.Equal("Title", migrated.GetProperty("mapping").GetProperty("dc:creator").GetString());
+        Assert.False(migrated.TryGetProperty("mappedFields", out _));
+        Assert.Single(Directory.GetFiles(dir, "metadata.json.backup_*"));
+    }
 }
