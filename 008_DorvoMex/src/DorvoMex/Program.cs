@@ -6,6 +6,8 @@ using System.Threading;
 using System.Web;
 using System.Web.Http;
 using System.Xml.Serialization;
+using QuaviZo.Helper;
+using QuaviZo.sources;
 
 namespace DorvoMex
 {
@@ -21,6 +23,9 @@ namespace DorvoMex
         public string mediasURL = "";
         public string BraraLinDir = "";
         public string applicationDir = "";
+        public string tvtslideDir = "";
+        public string tvtslideURL = "";
+        public string debugFile = "DorvoMex.log";
 
         /// <summary>The settings in use, set by the start.</summary>
         public static DorvoMexSettings current = new DorvoMexSettings();
@@ -43,11 +48,31 @@ namespace DorvoMex
         {
             DorvoMexSettings.current = settings;
             HttpContext.Current = new HttpContext();
+            HttpContext.Current.Application["Configuration"] = new configuration { applicationDir = settings.applicationDir, mediasURL = settings.mediasURL };
             HttpConfiguration config = new HttpConfiguration();
+            config.MessageHandlers.Add(new BasicAuthenticationHandler());
             config.MapHttpAttributeRoutes();
             config.Routes.MapHttpRoute("DefaultApi", "api/{controller}/{id}", new { id = RouteParameter.Optional });
             config.EnsureInitialized();
             return config;
+        }
+
+        /// <summary>
+        /// The engine and database object of one user's requests: SQL Server (typeDB 2) through the
+        /// connection string of the settings.
+        /// </summary>
+        public static helper createHelper(DorvoMexSettings settings)
+        {
+            masterTELREVEXClass engine = new masterTELREVEXClass();
+            engine.typeDB = 2;
+            engine.BraraLinDir = engine.BraraLinLocalDirectory = settings.BraraLinDir;
+            engine.VideosDir = settings.mediasDir;
+            engine.debugFile = settings.debugFile;
+            engine.tvtEVW = new BraraLinLocalDatabase(engine, "", "");
+            engine.tvtEVW.myConnectionString = engine.tvtEVW.myConnectionStringRead = settings.connectionString;
+            TVTOptions options = new TVTOptions();
+            options.typeBase = 2;
+            return new helper(engine, options, Path.Combine(settings.BraraLinDir, "prive"));
         }
 
         public static void Main(string[] args)
