@@ -252,3 +252,22 @@ namespace DevExpress.XtraSpreadsheet.Model {
 namespace DevExpress.XtraSpreadsheet.Model.Parsing {
 	public class FormulaParser { }
 }
+
+namespace DevExpress.XtraSpreadsheet.Model {
+	/// <summary>A cell of a row: its value and format, no formula.</summary>
+	public class Cell : ICell {
+		public Cell(int columnIndex, VariantValue value) {
+			ColumnIndex = columnIndex;
+			Value = value;
+		}
+		public int ColumnIndex { get; private set; }
+		public VariantValue Value { get; set; }
+		public int FormatIndex { get; set; }
+		public bool HasFormula { get { return Formula != null; } }
+		public FormulaBase Formula { get; set; }
+		public string FormulaBody { get; set; }
+		public bool PivotButton { get; set; }
+		public IActualCellAlignmentInfo ActualAlignment { get; set; }
+		public IActualCellProtectionInfo ActualProtection { get; set; }
+	}
+}
