@@ -92,7 +92,7 @@ namespace BraraLinCommonFiles.Datas.Common.Services.Implementations.RSS.Pipeline
     /// </summary>
     public class HtmlSanitizationStep : RssProcessingStepBase
     {
-        private static readonly HashSet<string> HtmlElements = new HashSet<string> { "description", "summary", "content", "encoded", "title" };
+        private static readonly HashSet<string> HtmlElements = new HashSet<string> { "description", "summary", "content", "encoded" };
         private readonly IContentSanitizer _sanitizer;
 
         public HtmlSanitizationStep(IContentSanitizer sanitizer)
