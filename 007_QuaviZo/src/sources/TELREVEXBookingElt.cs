@@ -10,7 +10,7 @@ namespace QuaviZo.sources
     /// buildings. TVTBookingElt and TELREVEXBookingElt are its two names: the class is written
     /// once here and TELREVEXBookingElt is this class. The settings that have no column of their
     /// own are kept in Param1: faitArgument writes them there, setting Param1 (from the database
-    /// or the XML) reads them back. Param2 is the starting level, Param6 the access token.
+    /// or the XML) reads them back, as metArgument does. Param2 is the starting level, Param6 the access token.
     /// Rooms, googleKey, exchange2010URL, requeaURL and grrURL are read from older
     /// configuration files, where the rooms stood directly under the source.
     /// </summary>
@@ -20,7 +20,7 @@ namespace QuaviZo.sources
         public string Param1
         {
             get { return _param1; }
-            set { _param1 = value ?? ""; if (_param1 != "") litArguments(); }
+            set { _param1 = value ?? ""; if (_param1 != "") metArgument(); }
         }
 
         public int idBElt = 0;
@@ -89,7 +89,8 @@ namespace QuaviZo.sources
             _param1 = s;
         }
 
-        private void litArguments()
+        /// <summary>Reads the settings back from Param1.</summary>
+        public void metArgument()
         {
             tokenIssuer = packedArguments.get(_param1, 1);
             office365TenantId = packedArguments.get(_param1, 2);

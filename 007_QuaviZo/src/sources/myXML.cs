@@ -89,4 +89,21 @@ namespace QuaviZo.sources
         public int id = 0;
         public string val = "";
     }
+
+    /// <summary>
+    /// When a record or media may play: from st to et (minutes of the day, 0 = no limit), from sd
+    /// to ed (1 January 2000 = no date), and, when jj is not 0, only on the days set in days
+    /// (indexed by DayOfWeek, Sunday first). setIN 1 marks conditions set by the automatic
+    /// distribution.
+    /// </summary>
+    public class timeConditions
+    {
+        public int st = 0;
+        public int et = 0;
+        public DateTime sd = new DateTime(2000, 1, 1);
+        public DateTime ed = new DateTime(2000, 1, 1);
+        public int jj = 0;
+        public bool[] days = new bool[7];
+        public int setIN = 0;
+    }
 }
