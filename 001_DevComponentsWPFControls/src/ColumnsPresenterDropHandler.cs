@@ -1,4 +1,6 @@
+using System;
 using System.Windows;
+using System.Windows.Threading;
 
 namespace DevComponents.WPF.Controls
 {
@@ -21,6 +23,14 @@ namespace DevComponents.WPF.Controls
             if (columns == null || column == null || !columns.AllowColumnReorder || !columns.Contains(column))
                 return false;
             return base.CanDrop(mousePosition);
+        }
+
+        protected override void DoDrop(Point mousePosition)
+        {
+            ColumnsPresenter presenter = ColumnsPresenter;
+            base.DoDrop(mousePosition);
+            // The moved column gets a new header presenter; the widths are set again once it exists.
+            presenter.Dispatcher.BeginInvoke(new Action(() => presenter.ColumnDefinitions.SetColumnWidths(presenter.ColumnsHost)), DispatcherPriority.ContextIdle);
         }
     }
 }

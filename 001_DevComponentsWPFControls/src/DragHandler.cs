@@ -97,7 +97,8 @@ namespace DevComponents.WPF.Controls
                 return null;
 
             handler.DragSource = dragSource;
-            handler.OriginalDragSource = e.OriginalSource as UIElement;
+            // A press on text content (a ContentElement) counts as a press on the drag source.
+            handler.OriginalDragSource = e.OriginalSource as UIElement ?? dragSource;
             handler._StartPosition = e.GetPosition(dragSource);
             handler._Dropped = false;
             dragSource.PreviewMouseMove += handler.HandlePreviewMouseMove;
