@@ -26,8 +26,6 @@ namespace DevExpress.Office.Layout {
 			}
 		}
 
-		public float Dpi { get { return dpi; } }
-
 		public int PixelsToLayoutUnits(int pixels) {
 			return (int)Math.Round(pixels * layoutUnitsPerInch / dpi);
 		}

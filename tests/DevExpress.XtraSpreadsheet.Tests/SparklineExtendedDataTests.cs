@@ -6,16 +6,18 @@ using Xunit;
 
 namespace DevExpress.XtraSpreadsheet.Tests {
 	public class SparklineExtendedDataTests {
-		// Dates in column A, values in column B, one row each.
-		static IList<SparklinePoint> Calculate(SparklineGroupType type, bool rightToLeft, double[] dates, double[] values) {
+		// Dates in column A, values in column B, one row each; a NaN value leaves its cell blank.
+		static IList<SparklinePoint> Calculate(SparklineGroupType type, bool rightToLeft, double[] dates, double[] values, bool blanksAsSpan = false) {
 			Worksheet sheet = new Worksheet(new DocumentModel());
 			for (int i = 0; i < dates.Length; i++) {
 				sheet.Rows.GetRow(i).Cells.Add(new Cell(0, dates[i]));
-				sheet.Rows.GetRow(i).Cells.Add(new Cell(1, values[i]));
+				if (!double.IsNaN(values[i]))
+					sheet.Rows.GetRow(i).Cells.Add(new Cell(1, values[i]));
 			}
 			SparklineGroup group = new SparklineGroup { Type = type, RightToLeft = rightToLeft, UseDateAxis = true };
 			group.DateRange = new CellRange(sheet, 0, 0, 0, dates.Length - 1);
 			SparklineExtendedDataCalculator calculator = new SparklineExtendedDataCalculator(group, new CellRange(sheet, 1, 0, 1, dates.Length - 1));
+			calculator.DisplayBlanksAsSpan = blanksAsSpan;
 			return ((SparklineExtendedData)calculator.Calculate()).Points;
 		}
 
@@ -31,6 +33,15 @@ namespace DevExpress.XtraSpreadsheet.Tests {
 			IList<SparklinePoint> points = Calculate(SparklineGroupType.Line, true, new double[] { 1, 3, 5 }, new double[] { 10, 30, 50 });
 			Assert.Equal(new double[] { 1, 3, 5 }, new[] { points[0].Argument, points[1].Argument, points[2].Argument });
 			Assert.Equal(new double[] { 50, 30, 10 }, new[] { points[0].Value, points[1].Value, points[2].Value });
+		}
+
+		[Fact]
+		public void BlanksAsSpanDropBlankDatesButTheEnds() {
+			double[] dates = { 1, 2, 3 }, values = { double.NaN, double.NaN, 5 };
+			Assert.Equal(3, Calculate(SparklineGroupType.Line, false, dates, values).Count);
+			IList<SparklinePoint> points = Calculate(SparklineGroupType.Line, false, dates, values, true);
+			Assert.Equal(new double[] { 1, 3 }, new[] { points[0].Argument, points[1].Argument });
+			Assert.True(double.IsNaN(points[0].Value));
 		}
 
 		[Fact]

@@ -222,7 +222,6 @@ namespace DevExpress.XtraSpreadsheet.Model {
 
 	public static class IndicesChecker {
 		public const int MaxColumnIndex = 16383;
-		public const int MaxRowIndex = 1048575;
 	}
 
 	public class Row {
