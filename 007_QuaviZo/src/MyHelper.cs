@@ -1,5 +1,4 @@
 using System.Runtime.CompilerServices;
-using System.Runtime.Remoting.Lifetime;
 using System.Runtime.Serialization.Formatters;
 using System.Windows;
 using System.Windows.Controls;

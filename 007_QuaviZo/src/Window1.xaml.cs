@@ -46,7 +46,6 @@ using System.Reflection.Emit;
 using System.Security.Cryptography;
 using DevExpress.XtraSpellChecker.API.Native;
 using System.DirectoryServices;
-using System.Web.UI.WebControls;
 using DevExpress.CodeParser;
 using Chilkat;
 namespace QuaviZo

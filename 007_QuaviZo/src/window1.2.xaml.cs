@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Resources;
-using System.Deployment.Application;
 using System.Security.Authentication;
 using System.Xml.Serialization;
 using System.Management; //for installed SQL

@@ -11,7 +11,6 @@ using Newtonsoft.Json;
 using DevExpress.Xpf.Core.Native;
 using System.Security.Cryptography;
 using DevExpress.Office.Utils;
-using System.Runtime.Remoting;
 using QuaviZo.BraraLinService;
 
 namespace QuaviZo.sources {

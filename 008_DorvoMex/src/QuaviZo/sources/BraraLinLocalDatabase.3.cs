@@ -4,15 +4,12 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Data;
 using System.Web;
-using System.Web.UI;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using System.Web.UI.WebControls;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using System.Diagnostics;
-using System.Runtime.Remoting.Contexts;
 using System.Security.Principal;
 using System.Resources;
 using System.Windows;
@@ -27,7 +24,6 @@ using System.DirectoryServices;
 using Google;
 using static QuaviZo.sources.BraraLinLocalDatabase;
 using System.Runtime.Caching;
-using System.Web.Http.Services;
 
 
 namespace QuaviZo.sources

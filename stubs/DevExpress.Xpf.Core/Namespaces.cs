@@ -1,0 +1,31 @@
+// Stand-in for the DevExpress assemblies: namespaces that QuaviZo files import while calling nothing in
+// them; each is declared by one internal type so that the imports resolve.
+namespace DevExpress { internal static class NamespaceDeclaration { } }
+namespace DevExpress.CodeParser { internal static class NamespaceDeclaration { } }
+namespace DevExpress.Data { internal static class NamespaceDeclaration { } }
+namespace DevExpress.Data.Filtering { internal static class NamespaceDeclaration { } }
+namespace DevExpress.Data.Summary { internal static class NamespaceDeclaration { } }
+namespace DevExpress.Diagram.Core { internal static class NamespaceDeclaration { } }
+namespace DevExpress.Mvvm.UI.Native { internal static class NamespaceDeclaration { } }
+namespace DevExpress.Office.Utils { internal static class NamespaceDeclaration { } }
+namespace DevExpress.Xpf { internal static class NamespaceDeclaration { } }
+namespace DevExpress.Xpf.Charts { internal static class NamespaceDeclaration { } }
+namespace DevExpress.Xpf.Diagram { internal static class NamespaceDeclaration { } }
+namespace DevExpress.Xpf.Diagram.Native { internal static class NamespaceDeclaration { } }
+namespace DevExpress.Xpf.Editors.Helpers { internal static class NamespaceDeclaration { } }
+namespace DevExpress.Xpf.Editors.Popups { internal static class NamespaceDeclaration { } }
+namespace DevExpress.Xpf.Editors.Themes { internal static class NamespaceDeclaration { } }
+namespace DevExpress.Xpf.Editors.Validation { internal static class NamespaceDeclaration { } }
+namespace DevExpress.Xpf.Grid.Printing { internal static class NamespaceDeclaration { } }
+namespace DevExpress.Xpf.Grid.TreeList { internal static class NamespaceDeclaration { } }
+namespace DevExpress.Xpf.Layout.Native { internal static class NamespaceDeclaration { } }
+namespace DevExpress.Xpf.WindowsUI.Internal { internal static class NamespaceDeclaration { } }
+namespace DevExpress.XtraCharts { internal static class NamespaceDeclaration { } }
+namespace DevExpress.XtraPrinting { internal static class NamespaceDeclaration { } }
+namespace DevExpress.XtraRichEdit.Commands { internal static class NamespaceDeclaration { } }
+namespace DevExpress.XtraRichEdit.Commands.Internal { internal static class NamespaceDeclaration { } }
+namespace DevExpress.XtraRichEdit.Fields { internal static class NamespaceDeclaration { } }
+namespace DevExpress.XtraSpellChecker.API.Native { internal static class NamespaceDeclaration { } }
+namespace DevExpress.XtraSpellChecker.Forms { internal static class NamespaceDeclaration { } }
+namespace DevExpress.XtraSpellChecker.Native { internal static class NamespaceDeclaration { } }
+namespace DevExpress.XtraSpellChecker.Parser { internal static class NamespaceDeclaration { } }
