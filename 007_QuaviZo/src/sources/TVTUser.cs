@@ -1,0 +1,84 @@
+namespace QuaviZo.sources
+{
+    /// <summary>The rights of a user or of a profile: one value a right, 0 meaning refused.</summary>
+    public class TVTUserRights
+    {
+        public int[] rights = new int[512];
+    }
+
+    /// <summary>
+    /// A user of the database (App.myTVTUser, TVT.tvt.TVTUserL). The web-access and per-module
+    /// settings are packed in param2: faitArgument writes them there, putArgument reads them back.
+    /// </summary>
+    public class TVTUser
+    {
+        public int Compteur;
+        public string Name = "";
+        public string email = "";
+        public string password = "";
+        public int flag;
+        public int Admin;
+        public int startingLevel;
+        public int startingLevelGroups;
+        public int startingLevelVideos;
+        public int startingLevelDatabase;
+        public int startingLevelDesigns;
+        public int startingLevelMessage;
+        public int startingLevelDashboard;
+        public int bookingConfigurationNum;
+        public string param1 = "";
+        public string param2 = "";
+        public string param3 = "";
+        public string param4 = "";
+        public string param5 = "";
+        public TVTUserRights R = new TVTUserRights();
+
+        // packed in param2
+        public string startingLevelmz = "";
+        public string redmineUser = "";
+        public string webAccessS5 = "";
+        public int webAccessval1;
+        public int webAccessval2;
+        public int webAccessRights;
+        public string separateur = "";
+
+        public void faitArgument()
+        {
+            string s = "";
+            s = packedArguments.add(s, 1, startingLevelmz);
+            s = packedArguments.add(s, 2, redmineUser);
+            s = packedArguments.add(s, 3, webAccessS5);
+            s = packedArguments.add(s, 4, webAccessval1);
+            s = packedArguments.add(s, 5, webAccessval2);
+            s = packedArguments.add(s, 6, webAccessRights);
+            s = packedArguments.add(s, 7, separateur);
+            param2 = s;
+        }
+
+        public void putArgument()
+        {
+            startingLevelmz = packedArguments.get(param2, 1);
+            redmineUser = packedArguments.get(param2, 2);
+            webAccessS5 = packedArguments.get(param2, 3);
+            webAccessval1 = packedArguments.getInt(param2, 4);
+            webAccessval2 = packedArguments.getInt(param2, 5);
+            webAccessRights = packedArguments.getInt(param2, 6);
+            separateur = packedArguments.get(param2, 7);
+        }
+    }
+
+    /// <summary>The same user under its second name (App.myTELREVEXUser).</summary>
+    public class TELREVEXUser : TVTUser
+    {
+    }
+
+    /// <summary>A rights profile under its first name; TELREVEXUserProfile is the same profile.</summary>
+    public class TVTUserProfile : TELREVEXUserProfile
+    {
+    }
+
+    public class TVTUserProfilePersonalise
+    {
+        public string Profile = "";
+    }
+}
