@@ -11,6 +11,7 @@ using DevExpress.Office.Layout;
 using DevExpress.Spreadsheet;
 using DevExpress.XtraSpreadsheet.Layout;
 using DevExpress.XtraSpreadsheet.Model;
+using Worksheet = DevExpress.XtraSpreadsheet.Model.Worksheet;
 
 namespace DevExpress.XtraSpreadsheet.TileLayout {
 	/// <summary>A grid index: the tile and the item inside it.</summary>
