@@ -26,7 +26,6 @@ using System.Net.Http.Headers;
 using System.Web.Script.Serialization;
 using System.Web;
 using System.Collections.Specialized;
-using System.Web.Services.Protocols;
 using System.Globalization;
 using Microsoft.Identity.Client;
 using Microsoft.IdentityModel.Clients.ActiveDirectory;
@@ -44,7 +43,6 @@ using DevExpress.Xpf.Grid;
 using ica.ff.data;
 using ica.FlowModel;
 using cdeFFProjet;
-using System.Deployment.Application;
 using Microsoft.WindowsAPICodePack.Dialogs;
 using ChoiceOneChannel;
 using DevExpress.Xpf.WindowsUI.Internal;
@@ -443,7 +441,7 @@ namespace QuaviZo
                 values["nomtvtcloud"] = nomTvtCloud;
                 values["objclient"] = encoded;
 
-                var response = client.UploadValues("https://licences.example/basetvt/Licences/Enreg", values);
+                var response = client.UploadValues(myApp.licenceServerURL, values);
 
                 res = System.Text.Encoding.UTF8.GetString(response);
 
