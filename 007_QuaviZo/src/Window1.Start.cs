@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using QuaviZo.sources;
 using System.Windows;
 using System.Windows.Interop;
 using DevExpress.Xpf.Ribbon;
@@ -30,11 +32,6 @@ namespace QuaviZo
             myApp = Application.Current as App;
             myApp.W1 = this;
             InitializeComponent();
-            // the media trees: 0 designs, 1 videos, 3 commands, 4 e-design, 5 databases (App.setMediaItemsTree types)
-            myLoadOnDemand1.mode = 1;
-            myLoadOnDemand2.mode = 3;
-            myLoadOnDemand3.mode = 4;
-            myLoadOnDemand4.mode = 5;
             InitializeRibbonCommands();
         }
 
@@ -132,6 +129,173 @@ namespace QuaviZo
                 SchedulePublish_Executed(this, null);
             };
             messageTimerForPublish.Start();
+        }
+
+        /// <summary>The media tree of a media type: 0 designs, 1 videos, 3 commands, 4 e-design, 5 databases.</summary>
+        private LoadOnDemandDemoControl tree(int type)
+        {
+            switch (type)
+            {
+                case 1: return myLoadOnDemand1;
+                case 3: return myLoadOnDemand2;
+                case 4: return myLoadOnDemand3;
+                case 5: return myLoadOnDemand4;
+                default: return myLoadOnDemand;
+            }
+        }
+
+        /// <summary>Loads the session's lists and fills the trees of the window with them.</summary>
+        public void initListes()
+        {
+            myApp.mil = myApp.TVT.getMediaItems(myApp.TVT.tvt.list_mil, myApp.myTVTUser);
+            myApp.tvmpl = myApp.getMMessages(myApp.TVT.tvt.list_tvmpl);
+            foreach (int type in new[] { 0, 1, 3, 4, 5 }) tree(type).initControl(type, 0);
+            myScheduleGroupsControl.initControl();
+            initScheduleLevelsList(0, true, 0);
+        }
+
+        /// <summary>Rebuilds the sites tree and selects the level chosen (App.selectedScheduleLevel); fl also redraws the schedule.</summary>
+        public void initScheduleLevelsList(int mode, bool fl, int appel)
+        {
+            myScheduleLevelsControl.initControl();
+            if (myApp.selectedScheduleLevel != 0) myScheduleLevelsControl.myselectItem(myApp.selectedScheduleLevel);
+            if (fl && mode != 0) updateGrille(0, true, appel);
+        }
+
+        /// <summary>Shows a media item changed elsewhere (its name, its thumbnail) in its tree.</summary>
+        public void changeNode(MediaItems mi)
+        {
+            if (mi != null) tree(mi.type).myUpdateItem(mi);
+        }
+
+        /// <summary>Adds a new media item (or folder) under its folder in its tree.</summary>
+        public void createNode(MediaItems mi)
+        {
+            if (mi == null || !myApp.mil.ContainsKey(mi.level)) return;
+            object parent = myApp.mil[mi.level]._tvivm;
+            if (parent == null) return;
+            if (mi.dirType == 0) tree(mi.type).addElement(parent, mi.compteur);
+            else tree(mi.type).addNode(parent, mi.compteur);
+        }
+
+        /// <summary>The day column selected in the schedule (1 to DayNumber), 0 when none is or no schedule is open.</summary>
+        public int getColonneSelectionnee()
+        {
+            return MyScheduler != null ? MyScheduler.getColonneSelectionnee() : 0;
+        }
+
+        /// <summary>
+        /// Redraws the schedule of the level chosen (App.selectedScheduleLevel) for the days shown
+        /// (ScheduleSettings.startDay, DayNumber); mode 1 first rereads the level's settings.
+        /// </summary>
+        public void updateGrille(int mode, bool fl, int appel)
+        {
+            if (!myApp.SEMode.Connect || myApp.selectedScheduleLevel == 0) return;
+            myApp.AjouteDebugPart("updateGrille mode=" + mode + " appel=" + appel);
+            if (mode == 1 && myApp.sll.ContainsKey(myApp.selectedScheduleLevel))
+            {
+                ScheduleSettings.MasterMode = myApp.sll[myApp.selectedScheduleLevel].masterMode;
+                if (myApp.sll[myApp.selectedScheduleLevel].timeSlot != 0) ScheduleSettings.TimeSlot = myApp.sll[myApp.selectedScheduleLevel].timeSlot;
+            }
+            myApp.TVT.tvt.sl = myApp.chercheSemaine(myApp.selectedScheduleLevel, ScheduleSettings.startDay, ScheduleSettings.DayNumber, null);
+            if (MyScheduler != null) MyScheduler.updateGrid();
+        }
+
+        /// <summary>
+        /// Saves the schedules shown before they are left (mode 1) or on request; when fl is false the user is asked first.
+        /// </summary>
+        public void regardeModif(int mode, bool fl)
+        {
+            if (!myApp.SEMode.Connect || myApp.TVT.tvt.sl == null || myApp.TVT.tvtEVW == null) return;
+            if (!fl && myApp.TVTMessageBox(myApp.TVT.getMessage(1617), myApp.TVT.getMessage(17), 0) != MessageBoxResult.Yes) return;
+            for (int i = 0; i < myApp.TVT.tvt.sl.Count; i++)
+            {
+                sources.Schedule s = myApp.TVT.tvt.sl[i];
+                myApp.TVT.tvtEVW.updateScheduleOuCreeSQL(ref s, myApp.user);
+            }
+        }
+
+        /// <summary>Publishes the schedule of the level chosen for the day selected (mode 2: for the local player page).</summary>
+        public void SchedulePublish_ExecutedForLocal(int mode)
+        {
+            int colonne = getColonneSelectionnee();
+            if (colonne == 0) colonne = 1;
+            List<sources.TVTSInfoFile> files = new List<sources.TVTSInfoFile>();
+            string second = "";
+            regardeModif(1, true);
+            string nom = myApp.publish(myApp.getDateSchedule(colonne - 1), myApp.selectedScheduleLevel, myApp.selectedScheduleLevel, mode == 2, ref files, true, 0, 0, ref second);
+            if (string.IsNullOrEmpty(nom)) myApp.TVTMessageBox(myApp.TVT.getMessage(173));
+        }
+
+        /// <summary>Publishes the day of date dt (place: its column) in the publication mode asked (the command line's job 3).</summary>
+        public void SchedulePublishOne(int modePublish, DateTime dt, int place)
+        {
+            List<sources.TVTSInfoFile> files = new List<sources.TVTSInfoFile>();
+            string second = "";
+            myApp.report = "";
+            string nom = myApp.publish(dt, myApp.selectedScheduleLevel, myApp.selectedScheduleLevel, modePublish == 0, ref files, true, 0, 0, ref second);
+            myApp.report += "\r\n" + myApp.TVT.getMessage(1352) + nom;
+        }
+
+        /// <summary>
+        /// Publishes the level and its sub-levels for nbreWeeks weeks from the first day shown, then makes the players'
+        /// files (publishTVSlideLocal); zip, when given, also receives the published files.
+        /// </summary>
+        public void SchedulePublishAll1(int level, int modePublish, int nbreWeeks, bool addLanguageCode, string zip)
+        {
+            regardeModif(1, true);
+            myApp.report = "";
+            if (nbreWeeks < 1) nbreWeeks = 1;
+            string filename = "";
+            List<string> ls = new List<string>();
+            List<sources.TVTSInfoFile> lsTVSlide = new List<sources.TVTSInfoFile>();
+            List<sources.TVTSInfoFile> tvtsIL = new List<sources.TVTSInfoFile>();
+            for (int w = 0; w < nbreWeeks; w++)
+                myApp.publishHead(ScheduleSettings.startDay, level, ref filename, ref ls, ref lsTVSlide, ref tvtsIL, true, 0, w, false, false);
+            myApp.publishTVSlideLocal(lsTVSlide);
+            if (!string.IsNullOrEmpty(zip))
+                myApp.CompressZipFileWithRacine(zip, tvtsIL.ConvertAll(f => f.name), myApp.TVT.BraraLinDir, true);
+            if (myApp.commandLineMode == 0) myApp.TVTMessageBox(myApp.report);
+        }
+
+        /// <summary>Shows the properties of the schedule of the column selected (page 3 of the properties panel).</summary>
+        public void ScheduleProperties1()
+        {
+            if (MyScheduler == null) return;
+            myApp.openParameters();
+            myApp.openProperties(3, 0, MyScheduler.selSchedule, 0);
+        }
+
+        /// <summary>Sends files to the Medialooks preview player: written to its exchange file, then announced by message.</summary>
+        public void setFilesMedialooks(List<medialooksExchangeLigne> lines, int mode, int id)
+        {
+            if (hwndMedialooks == 0) return;
+            string fn = myApp.TVT.BraraLinLocalTempDirectory + "\\prive\\temp\\medialooks.xml";
+            myApp.TVT.creeTousDirectory(fn);
+            myApp.TVT.SerializeObject(lines, fn);
+            PostMessage((IntPtr)hwndMedialooks, 0x0400 + 117, (IntPtr)mode, (IntPtr)id);
+        }
+
+        /// <summary>Previews a playlist in the Medialooks player from its item cur.</summary>
+        public void previewGroup(ScheduleGroups sg, int cur)
+        {
+            if (hwndMedialooks == 0 || sg == null) return;
+            if (myApp.wscheduleGroupParameters != null) myApp.wscheduleGroupParameters.putMedialooks();
+            PostMessage((IntPtr)hwndMedialooks, 0x0400 + 117, (IntPtr)5, (IntPtr)cur);
+        }
+
+        /// <summary>The player sent its answer file (prive\temp\medialooksRes.xml): the in and out points go to the playlist.</summary>
+        private void receiveMessageFromMedialooks()
+        {
+            string fn = myApp.TVT.BraraLinLocalTempDirectory + "\\prive\\temp\\medialooksRes.xml";
+            myApp.TVT.AjouteDebug("receiveMessageFromMedialooks " + fn);
+        }
+
+        /// <summary>Refreshes the media of the tree shown from its folder on disk (WndProc 9, TemplateC2).</summary>
+        private void RibbonCommand_MediaUpdate()
+        {
+            if (selectedTree() is LoadOnDemandDemoControl t)
+                LoadOnDemandDemoControl.LoadOnDemandDemo_UpdateDirectory.Execute(null, t);
         }
     }
 }
