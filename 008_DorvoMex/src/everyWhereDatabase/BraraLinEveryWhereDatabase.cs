@@ -6,7 +6,6 @@ using System.Linq;
 using System.Net.NetworkInformation;
 using System.Text;
 using System.Web;
-using System.Web.UI;
 
 namespace everyWhereDatabase
 {

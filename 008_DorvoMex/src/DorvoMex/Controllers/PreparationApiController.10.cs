@@ -7,8 +7,6 @@ using System.Web.Http;
 using DevExpress.Spreadsheet;
 using QuaviZo.sources;
 using DorvoMex.Models;
-using static QuaviZo.sources.TELREVEXTools;
-using static QuaviZo.sources.TELREVEXPrepareServers;
 
 namespace DorvoMex.Controllers
 {

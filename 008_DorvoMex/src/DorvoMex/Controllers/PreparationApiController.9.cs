@@ -5,12 +5,9 @@ using System.Text;
 using System.Web;
 using System.Web.Http;
 using System.IO;
-using DorvoMex.Helpers;
 using DorvoMex.Models;
 using QuaviZo.sources;
 using System.Globalization;
-using DorvoMex.Helpers.Gap;
-using sb;
 using System.Threading.Tasks;
 
 namespace DorvoMex.Controllers

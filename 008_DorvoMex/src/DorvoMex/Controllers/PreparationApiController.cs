@@ -9,9 +9,7 @@ using QuaviZo.sources;
 using Newtonsoft.Json;
 using System.Linq;
 using System.Net;
-using static DorvoMex.Controllers.BookingApi3Controller;
 using System.Net.Http;
-using static DorvoMex.Controllers.TVTToolboxApiController;
 
 namespace DorvoMex.Controllers
 {
