@@ -339,8 +339,15 @@ namespace DevExpress.XtraSpreadsheet.TileLayout {
 		public GridColumns GridColumns { get; private set; }
 		public GridRows GridRows { get; private set; }
 		public LineThicknessTable LineThicknessTable { get; private set; }
-		/// <summary>A TextBoundsCalculator (declared by the layer above this one).</summary>
-		public dynamic TextBoundsCalculator { get; set; }
+		dynamic textBoundsCalculator;
+		/// <summary>A TextBoundsCalculator: declared by the layer built on this one, so it is found by name, on first use.</summary>
+		public dynamic TextBoundsCalculator {
+			get {
+				if (textBoundsCalculator == null)
+					textBoundsCalculator = Activator.CreateInstance(Type.GetType("DevExpress.XtraSpreadsheet.TileLayout.TextBoundsCalculator, DevExpress.XtraSpreadsheet", true), Worksheet.Workbook);
+				return textBoundsCalculator;
+			}
+		}
 		public LayoutTileCell EmptyCell { get; set; }
 		public LayoutTile GetTile(int tileY, int tileX) {
 			return Tiles[tileY, tileX];
