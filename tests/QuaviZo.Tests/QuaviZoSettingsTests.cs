@@ -33,20 +33,6 @@ namespace QuaviZo.Tests
         }
 
         [Fact]
-        public void DeviceStateKeepsItsExtraDataAsXml()
-        {
-            DeviceState s = new DeviceState();
-            s.Extra.PendingCommand = "reboot";
-            s.Extra.RoomId = 4;
-            s.UpdateExtraState();
-            Assert.Contains("<RoomId>4</RoomId>", s.StateData);
-            DeviceState r = new DeviceState { StateData = s.StateData };
-            Assert.Equal("reboot", r.Extra.PendingCommand);
-            r.StateData = "not xml";
-            Assert.Equal("", r.Extra.PendingCommand);
-        }
-
-        [Fact]
         public void PasswordsEncryptTheSameWayAndLicenceKeysAreRefused()
         {
             string e = everyWhereDatabase.CryptorEngine.TVTEncrypt("secret");

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 
@@ -40,50 +39,5 @@ namespace QuaviZo.sources
         public int module = 0;
         public string s1 = "";
         public List<int> destID = new List<int>();
-    }
-
-    /// <summary>
-    /// The state of a device (table DeviceStates). Its extra data (Extra) is stored as XML in
-    /// StateData: setting StateData reads Extra from it, UpdateExtraState writes Extra back to it.
-    /// </summary>
-    public class DeviceState
-    {
-        public int DeviceId;
-        public int CompanyId;
-        public DateTime LastUpdateTime;
-        public DateTime StartTime;
-        public string CurrentState;
-        public string ErrorState;
-        public string DownloadState;
-        public ExtraDeviceState Extra = new ExtraDeviceState();
-
-        private string stateData;
-
-        public string StateData
-        {
-            get { return stateData; }
-            set
-            {
-                stateData = value;
-                Extra = (string.IsNullOrEmpty(value) ? null : xmlSerial.loadFromString<ExtraDeviceState>(value)) ?? new ExtraDeviceState();
-            }
-        }
-
-        public void UpdateExtraState()
-        {
-            if (Extra == null) Extra = new ExtraDeviceState();
-            stateData = xmlSerial.saveToString(Extra);
-        }
-    }
-
-    /// <summary>The extra data of a device state (XML root ExtraDeviceState, read by the SQL queries).</summary>
-    public class ExtraDeviceState
-    {
-        public int DeviceType = 0;
-        public int RoomId = 0;
-        public int scheduleLevel = 0;
-        public int NotificationStatus = 0;
-        public string PendingCommand = "";
-        public DateTime CommandTime;
     }
 }
