@@ -11,14 +11,8 @@ using System.Runtime.Serialization.Json;
 using System.Security.Cryptography;
 using System.Timers;
 using System.Windows.Controls;
-using QuaviZo.admiral;
-using QuaviZo.Authentication;
 using QuaviZo.BraraLinService;
-using QuaviZo.Google;
-using QuaviZo.Microsoft;
-using QuaviZo.ModalDevices;
 using QuaviZo.sources;
-using QuaviZo.sources.DataBase;
 
 namespace QuaviZo
 {

@@ -7,10 +7,7 @@ using System.Windows;
 using System.ServiceProcess;
 using System.Collections.Generic;
 using QuaviZo.sources;
-using QuaviZo.sources.SharePoint;
-using QuaviZo.sources.DorvoMexAccess;
 using Microsoft.Win32;
-using QuaviZo.sources.json.publish.standard;
 
 namespace QuaviZo 
 {

@@ -44,7 +44,6 @@ namespace QuaviZo
   using DevComponents.WpfEditors;
 
   using sources;
-  using dialogs;
      
   public partial class App : Application
   {

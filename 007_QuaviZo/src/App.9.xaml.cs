@@ -11,7 +11,6 @@ using System.Windows.Threading;
 using System.Runtime.InteropServices;
 using Microsoft.Win32;
 using QuaviZo.sources;
-using QuaviZo.secondaryWindows;
 using Newtonsoft.Json;
 using Microsoft.WindowsAPICodePack.Shell;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows;
-using QuaviZo.Database.DbAccess;
 
 namespace QuaviZo
 {

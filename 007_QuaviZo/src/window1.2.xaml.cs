@@ -1,5 +1,3 @@
-using BraraLin;
-using MenuBar;
 using QuaviZo.sources;
 using System;
 using System.Collections.Generic;
@@ -16,7 +14,6 @@ using DevExpress.Xpf.Charts;
 using ColorPicker;
 using System.Linq.Expressions;
 using DevExpress.Xpf.Ribbon;
-using QuaviZo.Ribbon;
 
 
 namespace QuaviZo

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using QuaviZo.view;
 using System.Windows.Media.Imaging;
 using System.Windows;
 using System.Xml.Serialization;

@@ -5,9 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
-using TelrevexCore;
-using QuaviZo.sources.adslget;
-using Constraintsolver;
 
 namespace QuaviZo.sources
 {

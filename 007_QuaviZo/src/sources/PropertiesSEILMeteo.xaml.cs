@@ -7,7 +7,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Win32;
 using QuaviZo.sources;
-using QuaviZo.sources.properties;
 
 namespace QuaviZo.sources
 {

@@ -10,7 +10,6 @@ using DevExpress.Xpf.Diagram;
 using DevExpress.Xpf.Diagram.Native;
 using DevExpress.Diagram.Core;
 using System.Windows.Threading;
-using TimeScheduler;
 using DevExpress;
 using DevExpress.Data;
 using DevExpress.Data.Filtering;

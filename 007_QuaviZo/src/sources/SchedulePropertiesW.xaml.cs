@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using QuaviZo.sources.schedule;
 
 namespace QuaviZo.sources
 {

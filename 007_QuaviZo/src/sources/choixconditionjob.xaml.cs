@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Microsoft.Win32;
-using Midabex;
 using System.Windows.Threading;
 using System.Windows.Controls.Primitives;
 using System.Data.SqlClient;

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.IO;
 using System.Globalization;
 using System.Text;
-using QuaviZo.sources.vlc;
 using DevExpress.Mvvm.UI.Native;
 
 namespace QuaviZo.sources

@@ -2,8 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using Outils;
-using Ecran;
 using System.Diagnostics;
 using System.Security.Cryptography;
 

@@ -2,7 +2,6 @@ using System.Windows.Controls;
 
 using System;
 using System.Windows;
-using QuaviZo.Classes;
 
 using System.Security.Cryptography;
 using DevComponents.WpfEditors;

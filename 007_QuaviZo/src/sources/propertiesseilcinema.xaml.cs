@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using Microsoft.Windows.Controls;
-using QuaviZo.export;
 using System.Runtime.InteropServices;
 using System.Diagnostics;
 using System.Windows.Interop;

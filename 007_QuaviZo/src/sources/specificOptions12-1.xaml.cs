@@ -6,8 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using System.Threading;
 using System.Globalization;
-using TELREVEXTools;
-using TELREVEXBase;
 
 namespace QuaviZo.sources
 {

@@ -6,7 +6,6 @@ using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using System.Windows;
 using Newtonsoft.Json;
-using static QuaviZo.shared;
 
 namespace QuaviZo.sources
 {

@@ -1,6 +1,5 @@
 using DevComponents.WpfEditors;
 using ICSharpCode.SharpZipLib.Zip;
-using SelraRel.Tools;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -11,7 +10,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Xml.Serialization;
 using QuaviZo.everyWhereService;
-using QuaviZo2;
 using UcwaSfboConsole.UcwaSfbo;
 
 namespace QuaviZo.sources

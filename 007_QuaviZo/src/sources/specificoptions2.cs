@@ -1,8 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using TVTlib;
 using ColorPicker;
-using TaskScheduler;
 using System;
 
 namespace QuaviZo.sources
