@@ -285,20 +285,28 @@ namespace QuaviZo
             return false;
         }
 
-        /// <summary>The first level the user may see for a kind of tree (1 playlists, 2 videos, 3 databases, 4 designs, 5 messages, 6 dashboards; 0 the sites).</summary>
+        /// <summary>
+        /// The first folder the user may see in the media tree of a media type (1 videos, 5 databases, 0, 2 and 4 the designs
+        /// and e-designs); 0, the whole tree, for the administrators and the types with no starting folder.
+        /// </summary>
         public int getStartingLevel(int type)
         {
             if (myTVTUser == null || masterAdmin) return 0;
             switch (type)
             {
-                case 1: return myTVTUser.startingLevelGroups;
-                case 2: return myTVTUser.startingLevelVideos;
-                case 3: return myTVTUser.startingLevelDatabase;
+                case 1: return myTVTUser.startingLevelVideos;
+                case 5: return myTVTUser.startingLevelDatabase;
+                case 0:
+                case 2:
                 case 4: return myTVTUser.startingLevelDesigns;
-                case 5: return myTVTUser.startingLevelMessage;
-                case 6: return myTVTUser.startingLevelDashboard;
-                default: return myTVTUser.startingLevel;
+                default: return 0;
             }
+        }
+
+        /// <summary>A starting level of the user (its field), 0 for the administrators.</summary>
+        private int startingLevelOf(Func<TVTUser, int> field)
+        {
+            return myTVTUser == null || masterAdmin ? 0 : field(myTVTUser);
         }
 
         /// <summary>
@@ -779,6 +787,194 @@ namespace QuaviZo
         public Schedule getSID(ref List<Schedule> sl, int i)
         {
             return sl != null && i >= 0 && i < sl.Count ? sl[i] : null;
+        }
+
+        /// <summary>
+        /// The colours of the media categories (QuaviZoColors, 46): category c is bufVX[12 + c] below 16 and bufVX1[c - 16]
+        /// after, as 0xAARRGGBB; the default palette is set first when none is.
+        /// </summary>
+        public void fabriquePaletteCouleur()
+        {
+            if (TVT.tvt.tvto.bufVX[12] == 0) fabriquePaletteCouleurParDefaut();
+            QuaviZoColors = new List<SolidColorBrush>();
+            for (int c = 0; c < 46; c++)
+            {
+                uint v = (uint)(c < 16 ? TVT.tvt.tvto.bufVX[12 + c] : TVT.tvt.tvto.bufVX1[c - 16]);
+                QuaviZoColors.Add(new SolidColorBrush(Color.FromArgb((byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v)));
+            }
+        }
+
+        /// <summary>Saves a media item's changes in the database; refresh also shows them in its tree.</summary>
+        public void updateModifsMediaItems(MediaItems mi, bool save = true, bool refresh = false)
+        {
+            if (mi == null) return;
+            if (save && TVT.tvtEVW != null) TVT.tvtEVW.updateModifsMediaItems(mi, user);
+            mi.change = false;
+            if (refresh && W1 != null) W1.changeNode(mi);
+        }
+
+        /// <summary>Moves a schedule level under another (its parent, level).</summary>
+        public void updateSLLElt(int compteur, bool save)
+        {
+            if (sll == null || !sll.ContainsKey(compteur)) return;
+            if (save && TVT.tvtEVW != null) TVT.tvtEVW.updateSLLEltSQL(compteur, sll[compteur].level);
+        }
+
+        /// <summary>
+        /// Whether the user may change an element holding a rights list: the administrators always; otherwise the list
+        /// must be empty or name the user. When refused and message is true, says so (message 490).
+        /// </summary>
+        private bool autoriseListe(List<SElementRights> rights, bool message)
+        {
+            if (checkAdmin()) return true;
+            if (rights == null || rights.Count == 0 || rights.Exists(r => r._userID == user)) return true;
+            if (message) TVTMessageBox(TVT.getMessage(490));
+            return false;
+        }
+
+        /// <summary>A media item may be changed by the user: its rights list, and it lies under the user's starting folder of its kind.</summary>
+        public bool autoriseMediaItems(MediaItems mi, bool message)
+        {
+            if (mi == null) return false;
+            if (!autoriseListe(mi.slRightL, message)) return false;
+            int start = getStartingLevel(mi.type);
+            if (start != 0 && mil != null && !dansArbre(mi.compteur, start, id => mil.ContainsKey(id) ? mil[id].level : 0))
+            {
+                if (message) TVTMessageBox(TVT.getMessage(490));
+                return false;
+            }
+            return true;
+        }
+
+        /// <summary>True when media item id is refused to the user (see autoriseMediaItems): the callers then stop.</summary>
+        public bool autoriseMediaElement(int id)
+        {
+            return mil == null || !mil.ContainsKey(id) || !autoriseMediaItems(mil[id], true);
+        }
+
+        /// <summary>Whether the user may use media item id (autoriseMediaItems, without a message).</summary>
+        public bool regardeSiMediaElementAutorise(int id)
+        {
+            return mil != null && mil.ContainsKey(id) && autoriseMediaItems(mil[id], false);
+        }
+
+        /// <summary>
+        /// Playlists: mode 0 their tree (create, rename, delete: refused to the users restricted to playlists, rights 49, 50,
+        /// 52, 53), mode 1 their content; a playlist must lie under the user's starting playlist folder.
+        /// </summary>
+        public bool autoriseScheduleGroups(int mode, ScheduleGroups sg)
+        {
+            if (checkAdmin()) return true;
+            if (mode == 0 && myTVTUser != null && (myTVTUser.R.rights[49] != 0 || myTVTUser.R.rights[50] != 0 || myTVTUser.R.rights[52] != 0 || myTVTUser.R.rights[53] != 0))
+            {
+                TVTMessageBox(TVT.getMessage(490));
+                return false;
+            }
+            int start = startingLevelOf(u => u.startingLevelGroups);
+            if (sg != null && start != 0 && sgl != null && !dansArbre(sg.compteur, start, id => sgl.ContainsKey(id) ? sgl[id].level : 0))
+            {
+                TVTMessageBox(TVT.getMessage(2320));
+                return false;
+            }
+            return true;
+        }
+
+        /// <summary>A schedule element may be changed by the user: its rights list (mode 1 says so when refused).</summary>
+        public bool autoriseSElement(int mode, SElement se)
+        {
+            return se == null ? checkAdmin() || myTVTUser == null : autoriseListe(se._seRightL, mode == 1);
+        }
+
+        /// <summary>Dashboards: under the user's starting dashboard folder.</summary>
+        public bool autoriseApplications(int mode, TELREVEXDashboard d)
+        {
+            int start = startingLevelOf(u => u.startingLevelDashboard);
+            if (checkAdmin() || d == null || start == 0 || tvapl == null || dansArbre(d.compteur, start, id => tvapl.ContainsKey(id) ? tvapl[id].level : 0)) return true;
+            TVTMessageBox(TVT.getMessage(490));
+            return false;
+        }
+
+        /// <summary>Messages: under the user's starting message folder.</summary>
+        public bool autoriseMMessages(int mode, TELREVEXMessage m)
+        {
+            int start = startingLevelOf(u => u.startingLevelMessage);
+            if (checkAdmin() || m == null || start == 0 || tvmpl == null || dansArbre(m.compteur, start, id => tvmpl.ContainsKey(id) ? tvmpl[id].level : 0)) return true;
+            TVTMessageBox(TVT.getMessage(490));
+            return false;
+        }
+
+        /// <summary>Whether the schedule levels' settings may be changed here (the administrators, or right 16).</summary>
+        public bool autoriseScheduleParameters()
+        {
+            return autorise(16, false);
+        }
+
+        /// <summary>Whether id is start or lies under it, going up by parent.</summary>
+        private static bool dansArbre(int id, int start, Func<int, int> parent)
+        {
+            for (int n = 0; id != 0 && n < 1000; n++)
+            {
+                if (id == start) return true;
+                id = parent(id);
+            }
+            return false;
+        }
+
+        private WebSocket4Net.WebSocket webSocket;
+
+        /// <summary>
+        /// Opens the web socket of the players' commands (url; "" the EveryWhere server's address): connectedWS 1 while it
+        /// opens, 2 once open, 0 closed; each message received is kept in answerWebSocket1.
+        /// </summary>
+        public void startWebSocket(string url)
+        {
+            try
+            {
+                if (url == "") url = myTVTOptions.EVWserverURL.Replace("https://", "wss://").Replace("http://", "ws://");
+                webSocket = new WebSocket4Net.WebSocket(url);
+                webSocket.Opened += (s, e) => connectedWS = 2;
+                webSocket.Closed += (s, e) => connectedWS = 0;
+                webSocket.Error += (s, e) => { connectedWS = 0; TVT.AjouteDebug("webSocket error: " + e.Exception.Message); };
+                webSocket.MessageReceived += (s, e) => answerWebSocket1 = e.Message;
+                connectedWS = 1;
+                webSocket.Open();
+            }
+            catch (Exception e)
+            {
+                connectedWS = 0;
+                TVT.AjouteDebug("startWebSocket error: " + e.Message);
+            }
+        }
+
+        public void endWebSocket()
+        {
+            if (webSocket != null) webSocket.Close();
+            webSocket = null;
+            connectedWS = 0;
+        }
+
+        public void wsSendMsg(commandWS cws)
+        {
+            if (webSocket != null && connectedWS == 2) webSocket.Send(TVT.SerializeObject(cws));
+        }
+
+        /// <summary>Sends a command to EveryWhere players (their ids) through the server (its general command, 20).</summary>
+        public void sendEVWMessage(List<int> ids, string message)
+        {
+            if (oserviceEVW == null) connectToEveryWhere();
+            if (oserviceEVW == null) return;
+            foreach (int id in ids)
+            {
+                try
+                {
+                    sources.BraraLinResponse r = oserviceEVW.genericMethod(20, id, 0, message, "");
+                    if (r != null && r.error != null) TVT.AjouteDebug("sendEVWMessage " + id + ": " + r.error);
+                }
+                catch (Exception e)
+                {
+                    TVT.AjouteDebug("sendEVWMessage error: " + e.Message);
+                }
+            }
         }
     }
 }

@@ -101,6 +101,7 @@ namespace QuaviZo
                 }
             }
             loadConfig(langue);
+            TVT.modeServer = myTVTOptions.modeServer;
         }
     }
 }

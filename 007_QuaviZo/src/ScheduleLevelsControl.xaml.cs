@@ -26,7 +26,7 @@ namespace QuaviZo
         {
             myTreeView1.Items.Clear();
             if (myApp.sll == null) return;
-            int start = myApp.getStartingLevel(0);
+            int start = myApp.myTVTUser != null && !myApp.masterAdmin ? myApp.myTVTUser.startingLevel : 0;
             if (start != 0 && myApp.sll.ContainsKey(start))
             {
                 TreeViewItem root = node(myApp.sll[start]);

@@ -56,6 +56,21 @@ namespace QuaviZo
         /// </summary>
         public void databaseConnect(int mode)
         {
+            masterTVTClass TVT = myApp.TVT;
+            if (TVT.modeServer != 1)
+            {
+                // the local database of the options (executeConfig: typeDB), and its users for the login window
+                string source = TVT.BraraLinLocalDirectory + @"\prive\QuaviZo." + TVT.extDB;
+                if (TVT.typeDB == 2)
+                {
+                    source = myApp.decryptString(myApp.myTVTOptions.sqlName);
+                    TVT.sqlOptions = myApp.decryptString(myApp.myTVTOptions.sqlOptions);
+                    TVT.sqlPrefix = myApp.myTVTOptions.sqlPrefix;
+                }
+                TVT.tvtEVW = new BraraLinLocalDatabase(TVT, source, "TVTS");
+                List<TVTUser> users = TVT.tvtEVW.getTVTUserListSQL(TVT.myCompanyID, true, 0, 0);
+                if (users != null) TVT.tvt.TVTUserL = users;
+            }
             int com;
             if (myApp.nouveauModeConnexion != 0 || myApp.modeFenlezo == 1 || myApp.commandLineMode != 0 || mode == 1)
             {
@@ -74,6 +89,7 @@ namespace QuaviZo
             if (com != 1) return;
             myApp.SEMode.Connect = true;
             UserName = myApp.myTVTUser != null ? myApp.myTVTUser.Name : "";
+            myApp.fabriquePaletteCouleur();
             initListes();
             updateGrille(0, true, 0);
             myApp.showMenu(0);
