@@ -191,7 +191,10 @@ namespace QuaviZo.sources
         public DateTime endTime = new DateTime(1900, 1, 1);
     }
 
-    /// <summary>A sensor (capteurs table) of a building: radio (IEEE address) or relay-box input (ipx800ID, ipx800Port); sorted by name.</summary>
+    /// <summary>
+    /// A sensor (capteurs table) of a building: radio (IEEE address) or relay-box input
+    /// (ipx800ID, ipx800Port). Sorted by name, or by room then name when modeAffichage is 1.
+    /// </summary>
     public class capteur : IComparable<capteur>
     {
         public int id = 0;
@@ -209,12 +212,15 @@ namespace QuaviZo.sources
         public int occupancy = 0;
         public DateTime occupancyDate = new DateTime(1900, 1, 1);
         [XmlIgnore] public bool modifs = false;
+        [XmlIgnore] public int modeAffichage = 0;
 
         [XmlIgnore] public string Name { get { return name; } set { name = value; } }
 
         public int CompareTo(capteur other)
         {
-            return other == null ? 1 : string.Compare(name, other.name, StringComparison.CurrentCultureIgnoreCase);
+            if (other == null) return 1;
+            int c = modeAffichage == 1 ? string.Compare(roomName, other.roomName, StringComparison.CurrentCultureIgnoreCase) : 0;
+            return c != 0 ? c : string.Compare(name, other.name, StringComparison.CurrentCultureIgnoreCase);
         }
     }
 

@@ -1117,5 +1117,155 @@ namespace QuaviZo.sources {
             myCommand.Dispose();
         }
 
+        /// Mets a jour les informations d'un SElement (nom, horaires, schedule, parametres) sur une connexion ouverte
+        public void updateSElementSQL(ref SqlConnection myConnection, ref SElement se)
+        {
+            se.faitArgument();
+            SqlCommand myCommand = new SqlCommand("UPDATE ScheduleElements SET [SEName]=@SEName,[StartTime]=@maDate1,[EndTime]=@maDate2,[ScheduleID]=@ScheduleID,[paramSE]=@paramSE WHERE [CompteurSE]=@CompteurSE;", myConnection);
+            myCommand.Parameters.Add("@SEName", SqlDbType.NVarChar, 50).Value = se.SEName ?? "";
+            myCommand.Parameters.Add("@maDate1", SqlDbType.DateTime).Value = se._StartTime;
+            myCommand.Parameters.Add("@maDate2", SqlDbType.DateTime).Value = se._EndTime;
+            myCommand.Parameters.Add("@ScheduleID", SqlDbType.Int).Value = se.ScheduleID;
+            myCommand.Parameters.Add("@paramSE", SqlDbType.NVarChar).Value = se.paramSE ?? "";
+            myCommand.Parameters.Add("@CompteurSE", SqlDbType.Int).Value = se.CompteurSE;
+            myCommand.ExecuteNonQuery();
+            myCommand.Dispose();
+        }
+
+        /// Lit les items d'un SElement, dans leur ordre
+        public void readAllSEItemOfSElementSQL(ref SqlConnection myConnection, SElement se)
+        {
+            SqlCommand myCommand = new SqlCommand("SELECT * FROM ScheduleElementItems WHERE SEID=@SEID ORDER BY [order];", myConnection);
+            myCommand.Parameters.Add("@SEID", SqlDbType.Int).Value = se.CompteurSE;
+            SqlDataReader myReader = myCommand.ExecuteReader();
+            se._seil = new List<SEItem>();
+            while (myReader.Read())
+            {
+                SEItem sei = readSEItemSQL(myReader);
+                sei.scheduleLevel = se.scheduleLevel;
+                se._seil.Add(sei);
+            }
+            myReader.Close();
+            myReader.Dispose();
+            myCommand.Dispose();
+        }
+
+        /// Un item de la table ScheduleElementItems, par le nom des colonnes; ses arguments sont remis dans ses champs
+        public SEItem readSEItemSQL(SqlDataReader myReader)
+        {
+            SEItem sei = new SEItem();
+            for (int i = 0; i < myReader.FieldCount; i++)
+            {
+                if (myReader.IsDBNull(i)) continue;
+                object v = myReader.GetValue(i);
+                switch (myReader.GetName(i).ToLowerInvariant())
+                {
+                    case "compteursei": sei.CompteurSEI = Convert.ToInt32(v); break;
+                    case "seid": sei.SEID = Convert.ToInt32(v); break;
+                    case "mediaitemid": sei.MediaItemID = Convert.ToInt32(v); break;
+                    case "typesei": sei.typeSEI = Convert.ToInt32(v); break;
+                    case "order": sei.order = Convert.ToInt32(v); break;
+                    case "starttime": sei.startTime = Convert.ToInt32(v); break;
+                    case "duration": sei._duration = Convert.ToInt32(v); break;
+                    case "condsei": sei._condSEI = Convert.ToString(v); break;
+                    case "paramsei": sei._paramSEI = Convert.ToString(v); break;
+                    case "schedulelevel": sei.scheduleLevel = Convert.ToInt32(v); break;
+                }
+            }
+            sei.metArgument();
+            return sei;
+        }
+
+        /// Cree la ligne d'un item; sa cle (CompteurSEI) est relue, ses valeurs sont ecrites par updateSEItemSQL
+        public void creeSEItemSQL(ref SqlConnection myConnection, ref SEItem sei)
+        {
+            SqlCommand myCommand = new SqlCommand("INSERT INTO ScheduleElementItems([SEID],[MediaItemID],[typeSEI],[order]) VALUES (@SEID,@MediaItemID,@typeSEI,@order);", myConnection);
+            myCommand.Parameters.Add("@SEID", SqlDbType.Int).Value = sei.SEID;
+            myCommand.Parameters.Add("@MediaItemID", SqlDbType.Int).Value = sei.MediaItemID;
+            myCommand.Parameters.Add("@typeSEI", SqlDbType.Int).Value = sei.typeSEI;
+            myCommand.Parameters.Add("@order", SqlDbType.Int).Value = sei.order;
+            myCommand.ExecuteNonQuery();
+            myCommand.CommandText = "Select @@Identity";
+            sei.CompteurSEI = Convert.ToInt32(myCommand.ExecuteScalar());
+            myCommand.Dispose();
+        }
+
+        /// Mets a jour toutes les valeurs d'un item, arguments compris
+        public void updateSEItemSQL(ref SqlConnection myConnection, ref SEItem sei)
+        {
+            sei.faitArgument();
+            SqlCommand myCommand = new SqlCommand("UPDATE ScheduleElementItems SET [SEID]=@SEID,[MediaItemID]=@MediaItemID,[typeSEI]=@typeSEI,[order]=@order,[startTime]=@startTime,[duration]=@duration,[condSEI]=@condSEI,[paramSEI]=@paramSEI,[scheduleLevel]=@scheduleLevel WHERE [CompteurSEI]=@CompteurSEI;", myConnection);
+            myCommand.Parameters.Add("@SEID", SqlDbType.Int).Value = sei.SEID;
+            myCommand.Parameters.Add("@MediaItemID", SqlDbType.Int).Value = sei.MediaItemID;
+            myCommand.Parameters.Add("@typeSEI", SqlDbType.Int).Value = sei.typeSEI;
+            myCommand.Parameters.Add("@order", SqlDbType.Int).Value = sei.order;
+            myCommand.Parameters.Add("@startTime", SqlDbType.Int).Value = sei.startTime;
+            myCommand.Parameters.Add("@duration", SqlDbType.Int).Value = sei._duration;
+            myCommand.Parameters.Add("@condSEI", SqlDbType.NVarChar).Value = sei._condSEI ?? "";
+            myCommand.Parameters.Add("@paramSEI", SqlDbType.NVarChar).Value = sei._paramSEI ?? "";
+            myCommand.Parameters.Add("@scheduleLevel", SqlDbType.Int).Value = sei.scheduleLevel;
+            myCommand.Parameters.Add("@CompteurSEI", SqlDbType.Int).Value = sei.CompteurSEI;
+            myCommand.ExecuteNonQuery();
+            myCommand.Dispose();
+        }
+
+        /// Ajoute une ligne a la table logs
+        public void logsInsertSQL(SqlConnection myConnection, logs myLogs)
+        {
+            SqlCommand myCommand = new SqlCommand("INSERT INTO logs([type],[idElt],[idUser],[dt],[Param1],[Param2]) VALUES (@type,@idElt,@idUser,@dt,@Param1,@Param2);", myConnection);
+            myCommand.Parameters.Add("@type", SqlDbType.Int).Value = myLogs.type;
+            myCommand.Parameters.Add("@idElt", SqlDbType.Int).Value = myLogs.idElt;
+            myCommand.Parameters.Add("@idUser", SqlDbType.Int).Value = myLogs.idUser;
+            myCommand.Parameters.Add("@dt", SqlDbType.DateTime).Value = myLogs.dt;
+            myCommand.Parameters.Add("@Param1", SqlDbType.NVarChar, 512).Value = myLogs.Param1 ?? "";
+            myCommand.Parameters.Add("@Param2", SqlDbType.NVarChar, 512).Value = myLogs.Param2 ?? "";
+            myCommand.ExecuteNonQuery();
+            myCommand.Dispose();
+        }
+
+        /// Cree un niveau sous parent et rend sa cle (0 en cas d'erreur, error dit pourquoi)
+        public int ScheduleLevelsAddSubLevelSQL(int companyID, int parent, string name, string paramSL, int masterLevel)
+        {
+            return scheduleLevelsSQL("INSERT INTO ScheduleLevels([company_ID],[level],[name],[paramSL],[masterLevel]) VALUES (@company_ID,@level,@name,@paramSL,@masterLevel); SELECT CAST(SCOPE_IDENTITY() AS INT);",
+                new SqlParameter("@company_ID", companyID), new SqlParameter("@level", parent), new SqlParameter("@name", name ?? ""),
+                new SqlParameter("@paramSL", paramSL ?? ""), new SqlParameter("@masterLevel", masterLevel));
+        }
+
+        /// Ecrit le nom, les parametres et le niveau maitre d'un niveau
+        public void ScheduleLevelsUpdateSQL(ScheduleLevels sl, int idUser)
+        {
+            scheduleLevelsSQL("UPDATE ScheduleLevels SET [name]=@name,[paramSL]=@paramSL,[masterLevel]=@masterLevel WHERE [compteur]=@compteur;",
+                new SqlParameter("@name", sl.name ?? ""), new SqlParameter("@paramSL", sl.paramSL ?? ""),
+                new SqlParameter("@masterLevel", sl.masterLevel), new SqlParameter("@compteur", sl.compteur));
+        }
+
+        /// Ecrit le parent d'un niveau
+        public void ScheduleLevelsUpdateLevelSQL(ScheduleLevels sl, int idUser)
+        {
+            scheduleLevelsSQL("UPDATE ScheduleLevels SET [level]=@level WHERE [compteur]=@compteur;",
+                new SqlParameter("@level", sl.level), new SqlParameter("@compteur", sl.compteur));
+        }
+
+        private int scheduleLevelsSQL(string sql, params SqlParameter[] parameters)
+        {
+            try
+            {
+                using (SqlConnection myConnection = new SqlConnection(myConnectionString))
+                using (SqlCommand myCommand = new SqlCommand(sql, myConnection))
+                {
+                    myCommand.Parameters.AddRange(parameters);
+                    myConnection.Open();
+                    object o = myCommand.ExecuteScalar();
+                    return o == null || o is DBNull ? 0 : Convert.ToInt32(o);
+                }
+            }
+            catch (Exception e)
+            {
+                error = e.Message;
+                AjouteDebugSQL("scheduleLevelsSQL error:" + error);
+                return 0;
+            }
+        }
+
     }
 }

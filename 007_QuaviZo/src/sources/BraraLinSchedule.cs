@@ -125,6 +125,12 @@ namespace QuaviZo.sources
         public int Id = 0;
         public string name = "";
         public int cycle = 0;
+        public int duration = 0;
+        public int inPoint = 0;
+        public int outPoint = 0;
+        public int Flag = 0;
+        public string title = "";
+        public string comment = "";
         public string cond = "";
         public string par1 = "";
         public string par2 = "";

@@ -58,6 +58,8 @@ namespace QuaviZo.sources
         /// <summary>The medias tree's node of the item (a view model: object, this file holds no view type).</summary>
         [XmlIgnore] public object _tvivm;
         [XmlIgnore] public bool IsExpanded;
+        /// <summary>The item's id while a level is exported or copied.</summary>
+        [XmlIgnore] public int tempId;
 
         [XmlIgnore] public int Compteur { get { return compteur; } set { compteur = value; } }
         [XmlIgnore] public string Name { get { return name; } set { name = value; } }

@@ -50,6 +50,8 @@ namespace QuaviZo.sources
         [XmlIgnore] public bool selected { get { return _selected; } set { _selected = value; OnPropertyChanged("selected"); } }
         /// <summary>Display name the lists show for the entry.</summary>
         [XmlIgnore] public string mname { get { return _mname; } set { _mname = value; OnPropertyChanged("mname"); } }
+        /// <summary>Writing it asks the views to read the whole entry again (after a change made on the fields).</summary>
+        [XmlIgnore] public string justToUpdate { get { return ""; } set { OnPropertyChanged(""); } }
         /// <summary>A System.Windows.Visibility for the playlist manager's marker (object: the model holds no WPF type).</summary>
         [XmlIgnore] public object playListManagerSelect { get { return _playListManagerSelect; } set { _playListManagerSelect = value; OnPropertyChanged("playListManagerSelect"); } }
 

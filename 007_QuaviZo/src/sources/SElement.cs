@@ -111,7 +111,7 @@ namespace QuaviZo.sources
         public List<medialooksExchangeLigne> lignes = new List<medialooksExchangeLigne>();
     }
 
-    /// <summary>A clip: its file, where it comes from (type 1 slot, 2 group; compteur, place) and its in and out points (ms).</summary>
+    /// <summary>A clip: its file, where it comes from (type 1 slot, 2 group; compteur, place), its in and out points and length (ms).</summary>
     public class medialooksExchangeLigne
     {
         public string filename = "";
@@ -120,5 +120,7 @@ namespace QuaviZo.sources
         public int place = 0;
         public int pe = 0;
         public int ps = 0;
+        /// <summary>The clip's full length (ms): an out point equal to it means no out point.</summary>
+        public int duration = 0;
     }
 }

@@ -32,7 +32,8 @@ namespace QuaviZo.sources
     /// <summary>The blocks of one day, in time order.</summary>
     public class hourBlockList
     {
-        public List<hourBlock> hbl = new List<hourBlock>();
+        public List<hourBlock> _hbl = new List<hourBlock>();
+        public List<hourBlock> hbl { get { return _hbl; } set { _hbl = value; } }
     }
 
     /// <summary>A stretch of the day, from _start to _end, played by the slot _se.</summary>
@@ -73,6 +74,7 @@ namespace QuaviZo.sources
         public int idElt = 0;
         public int idUser = 0;
         public string Param1 = "";
+        public string Param2 = "";
     }
 
     public enum logType { ADDSCHEDULE = 1, DELETESCHEDULE = 2, DUPLICATE = 3 }

@@ -59,7 +59,10 @@ namespace QuaviZo.sources
         public string emergencyDatabase = "";
         public int scheduleLevelId = 0;
     }
+}
 
+namespace QuaviZo
+{
     /// <summary>
     /// The folders of a published screen under the publication root: getDir(0) the screen's own
     /// folder (schedules, groups, playlist.tvt, flag.txt), getDir(1) where its media go: the
