@@ -63,6 +63,12 @@ namespace DevExpress.Pdf
             searchPage = searchIndex = 0;
         }
 
+        /// <summary>The same load: the pages are read at once, so the file is never held open after it.</summary>
+        public void LoadDocument(string path, bool detachStreamAfterLoadComplete)
+        {
+            LoadDocument(path);
+        }
+
         public void CreateEmptyDocument(string path)
         {
             createdPath = path;

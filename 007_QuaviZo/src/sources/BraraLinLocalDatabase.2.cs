@@ -9,7 +9,6 @@ using System.Security.Principal;
 using System.Security.AccessControl;
 using System.Windows;
 
-using DevExpress.Xpf.Docking;
 
 using ICSharpCode.SharpZipLib;
 using ICSharpCode.SharpZipLib.Zip;
@@ -19,7 +18,6 @@ using Newtonsoft.Json;
 using System.Net.Http;
 using System.Windows.Documents;
 using System.Windows.Controls;
-using DevExpress.Xpf.Printing;
 using Microsoft.PowerShell.Commands;
 using System.Security.Cryptography;
 

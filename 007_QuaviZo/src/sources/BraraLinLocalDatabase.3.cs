@@ -5,7 +5,6 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Text;
 
-using DevExpress.Xpf.Grid;
 using System.Windows.Controls;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -13,7 +12,6 @@ using Newtonsoft.Json.Linq;
 using System.Windows;
 using System.Security.Cryptography.X509Certificates;
 
-using DevExpress.Xpf.Layout.Native;
 using System.Runtime.Serialization.Json;
 using System.Net.Http;
 using System.Security.Principal;

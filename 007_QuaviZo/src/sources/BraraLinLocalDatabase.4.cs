@@ -6,7 +6,6 @@ using System.Windows;
 using System.Data;
 using System.Data.SqlClient;
 using System.Data.SqlTypes;
-using ChilkatHtmlToPDF = Chilkat.HtmlToPdf;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.ComponentModel;
@@ -17,25 +16,17 @@ using System.Web;
 using System.Security.Policy;
 using Microsoft.IdentityModel.Clients.ActiveDirectory;
 using Google.Apis.Auth.OAuth2;
-using Google.Apis.Calendar.v3;
-using Google.Apis.Calendar.v3.Data;
 using Google.Apis.Services;
-using Microsoft.WindowsAPICodePack.Shell;
 using System.Security.Cryptography;
 using Microsoft.SqlServer.Management.Smo;
-using QuaviZo.Controls;
 using QuaviZo.sources;
 using System.Windows.Resources;
 using System.Text.RegularExpressions;
-using Contacts;
 using System.Xml.Serialization;
 using System.Management;
 using System.Management.Automation;
-using MicrosoftExchangeWebServices;
 using WebSocket4Net;
 using System.ServiceProcess;
-using System.Data.SqlServerCe;
-using ImageProcessor.Resources;
 
 namespace QuaviZo.sources
 {

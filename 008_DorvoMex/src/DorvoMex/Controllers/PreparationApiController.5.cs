@@ -16,7 +16,6 @@ namespace DorvoMex.Controllers
 {
 
 
-    [System.Web.Http.Route("api/PreparationApi/{action}", Name = "PreparationApi")]
     public partial class PreparationApiController : ApiController
     {
         /// <summary>
