@@ -46,3 +46,9 @@ namespace DevComponents.WpfEditors
         }
     }
 }
+
+namespace DevComponents.WpfEditors.Input
+{
+    /// <summary>QuaviZo imports this namespace and calls nothing in it.</summary>
+    internal static class NamespaceDeclaration { }
+}
