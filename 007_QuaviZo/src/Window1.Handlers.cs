@@ -156,7 +156,7 @@ namespace QuaviZo
 
         private void SchedulePreview_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            myApp.openProperties(3, 1, null, 0);
+            SchedulePublish_ExecutedForLocal(2);
         }
 
         private void ScheduleNew_Executed(object sender, ExecutedRoutedEventArgs e)
@@ -665,7 +665,7 @@ namespace QuaviZo
 
         private void WindowsDatabase_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            myApp.openBDDWindow(true, true);
+            myApp.openContainerForDatabase();
         }
 
         private void WindowsDashboard_Executed(object sender, ExecutedRoutedEventArgs e)
@@ -680,7 +680,8 @@ namespace QuaviZo
 
         private void WindowsPlayerPCControl_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            myApp.openeveryWhereWindow(true);
+            myApp.openContainerForScheduleLevel();
+            myTabControlW1.SelectedItem = tabProperties7;
         }
 
         private void WindowsEveryWhereManager_Executed(object sender, ExecutedRoutedEventArgs e)

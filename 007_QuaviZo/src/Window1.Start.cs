@@ -67,9 +67,16 @@ namespace QuaviZo
                     TVT.sqlOptions = myApp.decryptString(myApp.myTVTOptions.sqlOptions);
                     TVT.sqlPrefix = myApp.myTVTOptions.sqlPrefix;
                 }
-                TVT.tvtEVW = new BraraLinLocalDatabase(TVT, source, "TVTS");
-                List<TVTUser> users = TVT.tvtEVW.getTVTUserListSQL(TVT.myCompanyID, true, 0, 0);
-                if (users != null) TVT.tvt.TVTUserL = users;
+                try
+                {
+                    TVT.tvtEVW = new BraraLinLocalDatabase(TVT, source, "TVTS");
+                    List<TVTUser> users = TVT.tvtEVW.getTVTUserListSQL(TVT.myCompanyID, true, 0, 0);
+                    if (users != null) TVT.tvt.TVTUserL = users;
+                }
+                catch (Exception e)
+                {
+                    TVT.AjouteDebug("databaseConnect " + source + " error: " + e.Message);
+                }
             }
             int com;
             if (myApp.nouveauModeConnexion != 0 || myApp.modeFenlezo == 1 || myApp.commandLineMode != 0 || mode == 1)
@@ -213,7 +220,7 @@ namespace QuaviZo
                 ScheduleSettings.MasterMode = myApp.sll[myApp.selectedScheduleLevel].masterMode;
                 if (myApp.sll[myApp.selectedScheduleLevel].timeSlot != 0) ScheduleSettings.TimeSlot = myApp.sll[myApp.selectedScheduleLevel].timeSlot;
             }
-            myApp.TVT.tvt.sl = myApp.chercheSemaine(myApp.selectedScheduleLevel, ScheduleSettings.startDay, ScheduleSettings.DayNumber, null);
+            myApp.TVT.tvt.sl = myApp.chercheSemaine(myApp.selectedScheduleLevel, ScheduleSettings.startDay, ScheduleSettings.DayNumber, ScheduleSettings.MasterMode);
             if (MyScheduler != null) MyScheduler.updateGrid();
         }
 
@@ -231,7 +238,7 @@ namespace QuaviZo
             }
         }
 
-        /// <summary>Publishes the schedule of the level chosen for the day selected (mode 2: for the local player page).</summary>
+        /// <summary>Publishes the schedule of the level chosen for the day selected (mode 2: saved for the local player, the preview).</summary>
         public void SchedulePublish_ExecutedForLocal(int mode)
         {
             int colonne = getColonneSelectionnee();
@@ -282,13 +289,26 @@ namespace QuaviZo
             myApp.openProperties(3, 0, MyScheduler.selSchedule, 0);
         }
 
-        /// <summary>Sends files to the Medialooks preview player: written to its exchange file, then announced by message.</summary>
+        /// <summary>What was last sent to the Medialooks player: 3 a playlist, 4 a schedule element.</summary>
+        private int medialooksMode = 0;
+
+        private string medialooksFile()
+        {
+            return myApp.TVT.BraraLinLocalTempDirectory + "\\prive\\temp\\medialooks.xml";
+        }
+
+        /// <summary>
+        /// Sends clips to the Medialooks preview player (mode 3 a playlist, 4 a schedule element, id its compteur): they
+        /// are written to the exchange file, then announced by message.
+        /// </summary>
         public void setFilesMedialooks(List<medialooksExchangeLigne> lines, int mode, int id)
         {
             if (hwndMedialooks == 0) return;
-            string fn = myApp.TVT.BraraLinLocalTempDirectory + "\\prive\\temp\\medialooks.xml";
-            myApp.TVT.creeTousDirectory(fn);
-            myApp.TVT.SerializeObject(lines, fn);
+            medialooksExchange gp = new medialooksExchange();
+            gp.lignes = lines;
+            myApp.TVT.creeTousDirectory(medialooksFile());
+            myApp.TVT.SerializeObject(gp, medialooksFile());
+            medialooksMode = mode;
             PostMessage((IntPtr)hwndMedialooks, 0x0400 + 117, (IntPtr)mode, (IntPtr)id);
         }
 
@@ -300,11 +320,13 @@ namespace QuaviZo
             PostMessage((IntPtr)hwndMedialooks, 0x0400 + 117, (IntPtr)5, (IntPtr)cur);
         }
 
-        /// <summary>The player sent its answer file (prive\temp\medialooksRes.xml): the in and out points go to the playlist.</summary>
+        /// <summary>The player wrote its in and out points back to the exchange file: they go to what was sent.</summary>
         private void receiveMessageFromMedialooks()
         {
-            string fn = myApp.TVT.BraraLinLocalTempDirectory + "\\prive\\temp\\medialooksRes.xml";
-            myApp.TVT.AjouteDebug("receiveMessageFromMedialooks " + fn);
+            medialooksExchange gp = myApp.TVT.DeserializeObject(medialooksFile(), (medialooksExchange)null);
+            if (gp == null) return;
+            if (medialooksMode == 3 && myApp.wscheduleGroupParameters != null) myApp.wscheduleGroupParameters.updatePEPSFromMedialooks(gp);
+            if (medialooksMode == 4 && myApp.wPropertiesSE != null) myApp.wPropertiesSE.updatePEPSFromMedialooks(gp);
         }
 
         /// <summary>Refreshes the media of the tree shown from its folder on disk (WndProc 9, TemplateC2).</summary>
