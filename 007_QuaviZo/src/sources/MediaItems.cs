@@ -168,4 +168,11 @@ namespace QuaviZo.sources
             return " (" + s + "s)";
         }
     }
+
+    /// <summary>A user allowed to upload into a media folder; the folder keeps them in descriptionRTF as "name,email$name,email".</summary>
+    public class TVTUploaderUser
+    {
+        public string name = "";
+        public string email = "";
+    }
 }
