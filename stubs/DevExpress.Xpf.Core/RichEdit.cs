@@ -156,27 +156,27 @@ namespace DevExpress.XtraRichEdit.API.Native
         {
             int start = Length;
             bool bold = false, italic = false, underline = false;
-            foreach (System.Text.RegularExpressions.Match m in System.Text.RegularExpressions.Regex.Matches(html ?? "", "<(/?)([a-zA-Z0-9]+)[^>]*>|[^<]+"))
+            void Add(string s)
             {
-                if (m.Groups[2].Success)
-                {
-                    bool on = m.Groups[1].Value.Length == 0;
-                    switch (m.Groups[2].Value.ToLowerInvariant())
-                    {
-                        case "b": case "strong": bold = on; break;
-                        case "i": case "em": italic = on; break;
-                        case "u": underline = on; break;
-                        case "br": AppendText("\n"); break;
-                        case "p": if (!on) AppendText("\n"); break;
-                    }
-                    continue;
-                }
-                DocumentRange r = AppendText(System.Net.WebUtility.HtmlDecode(m.Value));
+                DocumentRange r = AppendText(s);
                 CharacterProperties p = BeginUpdateCharacters(r);
                 p.Bold = bold;
                 p.Italic = italic;
                 p.Underline = underline ? UnderlineType.Single : UnderlineType.None;
                 EndUpdateCharacters(p);
+            }
+            foreach (System.Text.RegularExpressions.Match m in System.Text.RegularExpressions.Regex.Matches(html ?? "", "<(/?)([a-zA-Z0-9]+)[^>]*>|[^<]+"))
+            {
+                if (!m.Groups[2].Success) { Add(System.Net.WebUtility.HtmlDecode(m.Value)); continue; }
+                bool on = m.Groups[1].Value.Length == 0;
+                switch (m.Groups[2].Value.ToLowerInvariant())
+                {
+                    case "b": case "strong": bold = on; break;
+                    case "i": case "em": italic = on; break;
+                    case "u": underline = on; break;
+                    case "br": Add("\n"); break;
+                    case "p": if (!on) Add("\n"); break;
+                }
             }
             return CreateRange(start, Length - start);
         }

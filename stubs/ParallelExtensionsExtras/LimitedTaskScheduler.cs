@@ -12,6 +12,7 @@ namespace System.Threading.Tasks.Schedulers
         private readonly int maxConcurrency;
         private readonly LinkedList<Task> tasks = new LinkedList<Task>();
         private int running;
+        [ThreadStatic] private static LimitedTaskScheduler draining;
 
         protected LimitedTaskScheduler(TaskScheduler targetScheduler, int maxConcurrencyLevel)
         {
@@ -36,12 +37,13 @@ namespace System.Threading.Tasks.Schedulers
 
         private void Drain()
         {
+            draining = this;
             while (true)
             {
                 Task next;
                 lock (tasks)
                 {
-                    if (tasks.Count == 0) { running--; return; }
+                    if (tasks.Count == 0) { running--; draining = null; return; }
                     next = TakeLast ? tasks.Last.Value : tasks.First.Value;
                     if (TakeLast) tasks.RemoveLast(); else tasks.RemoveFirst();
                 }
@@ -49,8 +51,10 @@ namespace System.Threading.Tasks.Schedulers
             }
         }
 
+        /// <summary>Only a thread already running this scheduler's tasks runs one inline, so the limit holds.</summary>
         protected override bool TryExecuteTaskInline(Task task, bool taskWasPreviouslyQueued)
         {
+            if (draining != this) return false;
             if (taskWasPreviouslyQueued)
             {
                 lock (tasks) { if (!tasks.Remove(task)) return false; }
