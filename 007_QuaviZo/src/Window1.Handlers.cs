@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Input;
@@ -12,6 +13,15 @@ namespace QuaviZo
     public partial class Window1
     {
         private List<string> filters = new List<string>();
+        /// <summary>What the schedule shows: the content of the time blocks, the grid lines (two kinds), the repeated elements.</summary>
+        public bool modeShowTimeBlockContentFL = false, modeShowGrid = true, modeShowGrid1 = false, doNotShowRepetition = false;
+
+        /// <summary>Changes a setting of the schedule's view, then redraws it.</summary>
+        private void grille(Action change)
+        {
+            change();
+            updateGrille(0, true, 0);
+        }
         private const string zipFilter = "Zip (*.zip)|*.zip";
 
         /// <summary>The media tree of the properties tab shown (designs when none is).</summary>
@@ -245,203 +255,71 @@ namespace QuaviZo
             SchedulePublishAll1(myApp.selectedScheduleLevel, 0, 1, true, "");
         }
 
-        private void RibbonCommand_Schedule_Columns(object sender, ExecutedRoutedEventArgs e)
-        {
-            ScheduleSettings.DayNumber = ScheduleSettings.MaxDayNumber;
-            updateGrille(0, true, 0);
-        }
+        private void RibbonCommand_Schedule_Columns(object sender, ExecutedRoutedEventArgs e) => grille(() => ScheduleSettings.DayNumber = ScheduleSettings.MaxDayNumber);
 
-        private void RibbonCommand_Schedule_Columns1(object sender, ExecutedRoutedEventArgs e)
-        {
-            ScheduleSettings.DayNumber = 1;
-            updateGrille(0, true, 0);
-        }
+        private void RibbonCommand_Schedule_Columns1(object sender, ExecutedRoutedEventArgs e) => grille(() => ScheduleSettings.DayNumber = 1);
 
-        private void RibbonCommand_Schedule_Columns2(object sender, ExecutedRoutedEventArgs e)
-        {
-            ScheduleSettings.DayNumber = 2;
-            updateGrille(0, true, 0);
-        }
+        private void RibbonCommand_Schedule_Columns2(object sender, ExecutedRoutedEventArgs e) => grille(() => ScheduleSettings.DayNumber = 2);
 
-        private void RibbonCommand_Windows_TimeSlot1(object sender, ExecutedRoutedEventArgs e)
-        {
-            ScheduleSettings.TimeSlot = 60;
-            updateGrille(0, true, 0);
-        }
+        private void RibbonCommand_Windows_TimeSlot1(object sender, ExecutedRoutedEventArgs e) => grille(() => ScheduleSettings.TimeSlot = 60);
 
-        private void RibbonCommand_Windows_TimeSlot2(object sender, ExecutedRoutedEventArgs e)
-        {
-            ScheduleSettings.TimeSlot = 30;
-            updateGrille(0, true, 0);
-        }
+        private void RibbonCommand_Windows_TimeSlot2(object sender, ExecutedRoutedEventArgs e) => grille(() => ScheduleSettings.TimeSlot = 30);
 
-        private void RibbonCommand_Windows_TimeSlot3(object sender, ExecutedRoutedEventArgs e)
-        {
-            ScheduleSettings.TimeSlot = 15;
-            updateGrille(0, true, 0);
-        }
+        private void RibbonCommand_Windows_TimeSlot3(object sender, ExecutedRoutedEventArgs e) => grille(() => ScheduleSettings.TimeSlot = 15);
 
-        private void RibbonCommand_Windows_TimeSlot4(object sender, ExecutedRoutedEventArgs e)
-        {
-            ScheduleSettings.TimeSlot = 10;
-            updateGrille(0, true, 0);
-        }
+        private void RibbonCommand_Windows_TimeSlot4(object sender, ExecutedRoutedEventArgs e) => grille(() => ScheduleSettings.TimeSlot = 10);
 
-        private void RibbonCommand_Windows_TimeSlot5(object sender, ExecutedRoutedEventArgs e)
-        {
-            ScheduleSettings.TimeSlot = 5;
-            updateGrille(0, true, 0);
-        }
+        private void RibbonCommand_Windows_TimeSlot5(object sender, ExecutedRoutedEventArgs e) => grille(() => ScheduleSettings.TimeSlot = 5);
 
-        private void RibbonCommand_Windows_TimeSlot6(object sender, ExecutedRoutedEventArgs e)
-        {
-            ScheduleSettings.TimeSlot = 1;
-            updateGrille(0, true, 0);
-        }
+        private void RibbonCommand_Windows_TimeSlot6(object sender, ExecutedRoutedEventArgs e) => grille(() => ScheduleSettings.TimeSlot = 1);
 
-        private void RibbonCommand_Windows_TimeHour1(object sender, ExecutedRoutedEventArgs e)
-        {
-            ScheduleSettings.startHour = 0;
-            updateGrille(0, true, 0);
-        }
+        private void RibbonCommand_Windows_TimeHour1(object sender, ExecutedRoutedEventArgs e) => grille(() => ScheduleSettings.startHour = 0);
 
-        private void RibbonCommand_Windows_TimeHour2(object sender, ExecutedRoutedEventArgs e)
-        {
-            ScheduleSettings.startHour = 1;
-            updateGrille(0, true, 0);
-        }
+        private void RibbonCommand_Windows_TimeHour2(object sender, ExecutedRoutedEventArgs e) => grille(() => ScheduleSettings.startHour = 1);
 
-        private void RibbonCommand_Windows_TimeHour3(object sender, ExecutedRoutedEventArgs e)
-        {
-            ScheduleSettings.startHour = 2;
-            updateGrille(0, true, 0);
-        }
+        private void RibbonCommand_Windows_TimeHour3(object sender, ExecutedRoutedEventArgs e) => grille(() => ScheduleSettings.startHour = 2);
 
-        private void RibbonCommand_Windows_TimeHour4(object sender, ExecutedRoutedEventArgs e)
-        {
-            ScheduleSettings.startHour = 3;
-            updateGrille(0, true, 0);
-        }
+        private void RibbonCommand_Windows_TimeHour4(object sender, ExecutedRoutedEventArgs e) => grille(() => ScheduleSettings.startHour = 3);
 
-        private void RibbonCommand_Windows_TimeHour5(object sender, ExecutedRoutedEventArgs e)
-        {
-            ScheduleSettings.startHour = 4;
-            updateGrille(0, true, 0);
-        }
+        private void RibbonCommand_Windows_TimeHour5(object sender, ExecutedRoutedEventArgs e) => grille(() => ScheduleSettings.startHour = 4);
 
-        private void RibbonCommand_Windows_TimeHour6(object sender, ExecutedRoutedEventArgs e)
-        {
-            ScheduleSettings.startHour = 5;
-            updateGrille(0, true, 0);
-        }
+        private void RibbonCommand_Windows_TimeHour6(object sender, ExecutedRoutedEventArgs e) => grille(() => ScheduleSettings.startHour = 5);
 
-        private void RibbonCommand_Windows_TimeHour7(object sender, ExecutedRoutedEventArgs e)
-        {
-            ScheduleSettings.startHour = 6;
-            updateGrille(0, true, 0);
-        }
+        private void RibbonCommand_Windows_TimeHour7(object sender, ExecutedRoutedEventArgs e) => grille(() => ScheduleSettings.startHour = 6);
 
-        private void RibbonCommand_Windows_TimeHour8(object sender, ExecutedRoutedEventArgs e)
-        {
-            ScheduleSettings.startHour = 7;
-            updateGrille(0, true, 0);
-        }
+        private void RibbonCommand_Windows_TimeHour8(object sender, ExecutedRoutedEventArgs e) => grille(() => ScheduleSettings.startHour = 7);
 
-        private void RibbonCommand_Windows_TimeHour9(object sender, ExecutedRoutedEventArgs e)
-        {
-            ScheduleSettings.startHour = 8;
-            updateGrille(0, true, 0);
-        }
+        private void RibbonCommand_Windows_TimeHour9(object sender, ExecutedRoutedEventArgs e) => grille(() => ScheduleSettings.startHour = 8);
 
-        private void RibbonCommand_Windows_TimeHour10(object sender, ExecutedRoutedEventArgs e)
-        {
-            ScheduleSettings.startHour = 9;
-            updateGrille(0, true, 0);
-        }
+        private void RibbonCommand_Windows_TimeHour10(object sender, ExecutedRoutedEventArgs e) => grille(() => ScheduleSettings.startHour = 9);
 
-        private void RibbonCommand_Windows_TimeHour11(object sender, ExecutedRoutedEventArgs e)
-        {
-            ScheduleSettings.startHour = 10;
-            updateGrille(0, true, 0);
-        }
+        private void RibbonCommand_Windows_TimeHour11(object sender, ExecutedRoutedEventArgs e) => grille(() => ScheduleSettings.startHour = 10);
 
-        private void RibbonCommand_Windows_TimeHour12(object sender, ExecutedRoutedEventArgs e)
-        {
-            ScheduleSettings.startHour = 11;
-            updateGrille(0, true, 0);
-        }
+        private void RibbonCommand_Windows_TimeHour12(object sender, ExecutedRoutedEventArgs e) => grille(() => ScheduleSettings.startHour = 11);
 
-        private void RibbonCommand_Windows_TimeHour13(object sender, ExecutedRoutedEventArgs e)
-        {
-            ScheduleSettings.startHour = 12;
-            updateGrille(0, true, 0);
-        }
+        private void RibbonCommand_Windows_TimeHour13(object sender, ExecutedRoutedEventArgs e) => grille(() => ScheduleSettings.startHour = 12);
 
-        private void RibbonCommand_Windows_TimeHour14(object sender, ExecutedRoutedEventArgs e)
-        {
-            ScheduleSettings.startHour = 13;
-            updateGrille(0, true, 0);
-        }
+        private void RibbonCommand_Windows_TimeHour14(object sender, ExecutedRoutedEventArgs e) => grille(() => ScheduleSettings.startHour = 13);
 
-        private void RibbonCommand_Windows_TimeHour15(object sender, ExecutedRoutedEventArgs e)
-        {
-            ScheduleSettings.startHour = 14;
-            updateGrille(0, true, 0);
-        }
+        private void RibbonCommand_Windows_TimeHour15(object sender, ExecutedRoutedEventArgs e) => grille(() => ScheduleSettings.startHour = 14);
 
-        private void RibbonCommand_Windows_TimeHour16(object sender, ExecutedRoutedEventArgs e)
-        {
-            ScheduleSettings.startHour = 15;
-            updateGrille(0, true, 0);
-        }
+        private void RibbonCommand_Windows_TimeHour16(object sender, ExecutedRoutedEventArgs e) => grille(() => ScheduleSettings.startHour = 15);
 
-        private void RibbonCommand_Windows_TimeHour17(object sender, ExecutedRoutedEventArgs e)
-        {
-            ScheduleSettings.startHour = 16;
-            updateGrille(0, true, 0);
-        }
+        private void RibbonCommand_Windows_TimeHour17(object sender, ExecutedRoutedEventArgs e) => grille(() => ScheduleSettings.startHour = 16);
 
-        private void RibbonCommand_Windows_TimeHour18(object sender, ExecutedRoutedEventArgs e)
-        {
-            ScheduleSettings.startHour = 17;
-            updateGrille(0, true, 0);
-        }
+        private void RibbonCommand_Windows_TimeHour18(object sender, ExecutedRoutedEventArgs e) => grille(() => ScheduleSettings.startHour = 17);
 
-        private void RibbonCommand_Windows_TimeHour19(object sender, ExecutedRoutedEventArgs e)
-        {
-            ScheduleSettings.startHour = 18;
-            updateGrille(0, true, 0);
-        }
+        private void RibbonCommand_Windows_TimeHour19(object sender, ExecutedRoutedEventArgs e) => grille(() => ScheduleSettings.startHour = 18);
 
-        private void RibbonCommand_Windows_TimeHour20(object sender, ExecutedRoutedEventArgs e)
-        {
-            ScheduleSettings.startHour = 19;
-            updateGrille(0, true, 0);
-        }
+        private void RibbonCommand_Windows_TimeHour20(object sender, ExecutedRoutedEventArgs e) => grille(() => ScheduleSettings.startHour = 19);
 
-        private void RibbonCommand_Windows_TimeHour21(object sender, ExecutedRoutedEventArgs e)
-        {
-            ScheduleSettings.startHour = 20;
-            updateGrille(0, true, 0);
-        }
+        private void RibbonCommand_Windows_TimeHour21(object sender, ExecutedRoutedEventArgs e) => grille(() => ScheduleSettings.startHour = 20);
 
-        private void RibbonCommand_Windows_TimeHour22(object sender, ExecutedRoutedEventArgs e)
-        {
-            ScheduleSettings.startHour = 21;
-            updateGrille(0, true, 0);
-        }
+        private void RibbonCommand_Windows_TimeHour22(object sender, ExecutedRoutedEventArgs e) => grille(() => ScheduleSettings.startHour = 21);
 
-        private void RibbonCommand_Windows_TimeHour23(object sender, ExecutedRoutedEventArgs e)
-        {
-            ScheduleSettings.startHour = 22;
-            updateGrille(0, true, 0);
-        }
+        private void RibbonCommand_Windows_TimeHour23(object sender, ExecutedRoutedEventArgs e) => grille(() => ScheduleSettings.startHour = 22);
 
-        private void RibbonCommand_Windows_TimeHour24(object sender, ExecutedRoutedEventArgs e)
-        {
-            ScheduleSettings.startHour = 23;
-            updateGrille(0, true, 0);
-        }
+        private void RibbonCommand_Windows_TimeHour24(object sender, ExecutedRoutedEventArgs e) => grille(() => ScheduleSettings.startHour = 23);
 
         private void RibbonCommand_Windows_choixLangue(object sender, ExecutedRoutedEventArgs e)
         {
@@ -461,101 +339,40 @@ namespace QuaviZo
             myApp.opentimeBlockWindow();
         }
 
-        private void RibbonCommand_Windows_TimeBlock2(object sender, ExecutedRoutedEventArgs e)
-        {
-            ScheduleSettings.TimeSlotSliceHeight += 5;
-            updateGrille(0, true, 0);
-        }
+        private void RibbonCommand_Windows_TimeBlock2(object sender, ExecutedRoutedEventArgs e) => grille(() => ScheduleSettings.TimeSlotSliceHeight += 5);
 
-        private void RibbonCommand_Windows_TimeBlock3(object sender, ExecutedRoutedEventArgs e)
-        {
-            if (ScheduleSettings.TimeSlotSliceHeight > 10) ScheduleSettings.TimeSlotSliceHeight -= 5;
-            updateGrille(0, true, 0);
-        }
+        private void RibbonCommand_Windows_TimeBlock3(object sender, ExecutedRoutedEventArgs e) => grille(() => ScheduleSettings.TimeSlotSliceHeight = Math.Max(10, ScheduleSettings.TimeSlotSliceHeight - 5));
 
         private void RibbonCommand_Windows_TimeBlockParameters(object sender, ExecutedRoutedEventArgs e)
         {
             myApp.opentimeBlockWindow();
         }
 
-        private void RibbonCommand_Windows_TimeBlock4(object sender, ExecutedRoutedEventArgs e)
-        {
-            ScheduleSettings.TimeSlotSliceHeight = 20;
-            updateGrille(0, true, 0);
-        }
+        private void RibbonCommand_Windows_TimeBlock4(object sender, ExecutedRoutedEventArgs e) => grille(() => ScheduleSettings.TimeSlotSliceHeight = 20);
 
-        private void RibbonCommand_Windows_TimeBlock6(object sender, ExecutedRoutedEventArgs e)
-        {
-            ScheduleSettings.nbHours = 24;
-            updateGrille(0, true, 0);
-        }
+        private void RibbonCommand_Windows_TimeBlock6(object sender, ExecutedRoutedEventArgs e) => grille(() => ScheduleSettings.nbHours = 24);
 
-        private void RibbonCommand_Windows_TimeBlock7(object sender, ExecutedRoutedEventArgs e)
-        {
-            ScheduleSettings.nbHours = 12;
-            updateGrille(0, true, 0);
-        }
+        private void RibbonCommand_Windows_TimeBlock7(object sender, ExecutedRoutedEventArgs e) => grille(() => ScheduleSettings.nbHours = 12);
 
-        private void RibbonCommand_Windows_TimeBlock8(object sender, ExecutedRoutedEventArgs e)
-        {
-            ScheduleSettings.nbHours = 6;
-            updateGrille(0, true, 0);
-        }
+        private void RibbonCommand_Windows_TimeBlock8(object sender, ExecutedRoutedEventArgs e) => grille(() => ScheduleSettings.nbHours = 6);
 
-        private void RibbonCommand_Windows_TimeBlockChangeMode(object sender, ExecutedRoutedEventArgs e)
-        {
-            ScheduleSettings.DayNumber = 1;
-            updateGrille(0, true, 0);
-        }
+        private void RibbonCommand_Windows_TimeBlockChangeMode(object sender, ExecutedRoutedEventArgs e) => grille(() => ScheduleSettings.DayNumber = 1);
 
-        private void RibbonCommand_Windows_TimeBlockChangeModeInv(object sender, ExecutedRoutedEventArgs e)
-        {
-            ScheduleSettings.DayNumber = ScheduleSettings.MaxDayNumber;
-            updateGrille(0, true, 0);
-        }
+        private void RibbonCommand_Windows_TimeBlockChangeModeInv(object sender, ExecutedRoutedEventArgs e) => grille(() => ScheduleSettings.DayNumber = ScheduleSettings.MaxDayNumber);
 
-        private void RibbonCommand_Windows_TimeBlockEtendreJounee(object sender, ExecutedRoutedEventArgs e)
-        {
-            ScheduleSettings.startHour = 0;
-            ScheduleSettings.nbHours = 24;
-            updateGrille(0, true, 0);
-        }
+        private void RibbonCommand_Windows_TimeBlockEtendreJounee(object sender, ExecutedRoutedEventArgs e) => grille(() => { ScheduleSettings.startHour = 0; ScheduleSettings.nbHours = 24; });
 
-        private void RibbonCommand_Windows_ModeShowGrille(object sender, ExecutedRoutedEventArgs e)
-        {
-            myApp.SEMode.ModeShowGrille = !myApp.SEMode.ModeShowGrille;
-            updateGrille(0, true, 0);
-        }
+        private void RibbonCommand_Windows_ModeShowGrille(object sender, ExecutedRoutedEventArgs e) => grille(() => myApp.SEMode.ModeShowGrille = !myApp.SEMode.ModeShowGrille);
 
-        private void RibbonCommand_Windows_ModeShowTimeBlockContentFL(object sender, ExecutedRoutedEventArgs e)
-        {
-            myApp.SEMode.ModeShowTimeBlockContentFL = !myApp.SEMode.ModeShowTimeBlockContentFL;
-            updateGrille(0, true, 0);
-        }
+        private void RibbonCommand_Windows_ModeShowTimeBlockContentFL(object sender, ExecutedRoutedEventArgs e) => grille(() => modeShowTimeBlockContentFL = !modeShowTimeBlockContentFL);
 
-        private void RibbonCommand_Windows_ModeShowGrid(object sender, ExecutedRoutedEventArgs e)
-        {
-            myApp.SEMode.ModeShowGrid = !myApp.SEMode.ModeShowGrid;
-            updateGrille(0, true, 0);
-        }
+        private void RibbonCommand_Windows_ModeShowGrid(object sender, ExecutedRoutedEventArgs e) => grille(() => modeShowGrid = !modeShowGrid);
 
-        private void RibbonCommand_Windows_ModeShowGrid1(object sender, ExecutedRoutedEventArgs e)
-        {
-            myApp.SEMode.ModeShowGrid1 = !myApp.SEMode.ModeShowGrid1;
-            updateGrille(0, true, 0);
-        }
+        private void RibbonCommand_Windows_ModeShowGrid1(object sender, ExecutedRoutedEventArgs e) => grille(() => modeShowGrid1 = !modeShowGrid1);
 
-        private void RibbonCommand_Windows_doNotShowRepetition(object sender, ExecutedRoutedEventArgs e)
-        {
-            myApp.SEMode.doNotShowRepetition = !myApp.SEMode.doNotShowRepetition;
-            updateGrille(0, true, 0);
-        }
+        private void RibbonCommand_Windows_doNotShowRepetition(object sender, ExecutedRoutedEventArgs e) => grille(() => doNotShowRepetition = !doNotShowRepetition);
 
-        private void RibbonCommand_Windows_DayColumnWidth(object sender, ExecutedRoutedEventArgs e)
-        {
-            ScheduleSettings.DayColumnWidth = ScheduleSettings.DayColumnWidth >= 240 ? 120 : ScheduleSettings.DayColumnWidth + 60;
-            updateGrille(0, true, 0);
-        }
+        private void RibbonCommand_Windows_DayColumnWidth(object sender, ExecutedRoutedEventArgs e) => grille(() => ScheduleSettings.DayColumnWidth = ScheduleSettings.DayColumnWidth >= 240 ? 120 : ScheduleSettings.DayColumnWidth + 60);
 
         private void RibbonCommand_Template1(object sender, ExecutedRoutedEventArgs e)
         {
