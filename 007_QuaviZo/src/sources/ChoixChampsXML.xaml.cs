@@ -1,0 +1,36 @@
+using System;
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace QuaviZo.sources
+{
+    /// <summary>
+    /// Asks the designer's XML fields: the information-sheet fields chosen are written for the designer to read.
+    /// </summary>
+    public partial class ChoixChampsXML : Window
+    {
+        public ChoixChampsXML()
+        {
+            InitializeComponent();
+            App myApp = Application.Current as App;
+            Title = "XML";
+            Liste.ItemsSource = myApp.TELREVEX.telrevex.m_nomsChamps;
+        }
+
+        private void clickOK(object sender, RoutedEventArgs e)
+        {
+            // The designer reads the fields chosen, one name a line, in prive\temp\QuaviZoChampsXMLRes.txt.
+            App myApp = Application.Current as App;
+            List<string> l = new List<string>();
+            foreach (object o in Liste.SelectedItems) l.Add(((Champs)o)._nomChamp);
+            System.IO.File.WriteAllLines(myApp.TVT.BraraLinLocalTempDirectory + "\\prive\\temp\\QuaviZoChampsXMLRes.txt", l, System.Text.Encoding.UTF8);
+            Close();
+        }
+
+        private void clickCancel(object sender, RoutedEventArgs e)
+        {
+            Close();
+        }
+    }
+}
