@@ -48,7 +48,7 @@ namespace QuaviZo.sources
         public int id = 0;
         public int idBat = 0;
         public int order = 0;
-        public string name = "";
+        public string name { get; set; } = "";
         public string description = "";
         public string planName = "";
         public int planID = 0;
@@ -76,7 +76,7 @@ namespace QuaviZo.sources
     {
         public int id = 0;
         public int order = 0;
-        public string Name = "";
+        public string Name { get; set; } = "";
 
         public int CompareTo(floorRoomDetail other)
         {
@@ -228,7 +228,7 @@ namespace QuaviZo.sources
     public class IPX800
     {
         public int id = 0;
-        public string name = "";
+        public string name { get; set; } = "";
     }
 
     /// <summary>A resource of a room or building (ressourcesTVT table): Type 1 a video (Param1 its path) ...</summary>
@@ -236,7 +236,7 @@ namespace QuaviZo.sources
     {
         public int id = 0;
         public int Type = 0;
-        public string Name = "";
+        public string Name { get; set; } = "";
         public string Param1 = "";
         public string Param2 = "";
         [XmlIgnore] public bool modifs = false;

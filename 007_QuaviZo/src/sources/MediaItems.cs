@@ -172,7 +172,7 @@ namespace QuaviZo.sources
     /// <summary>A user allowed to upload into a media folder; the folder keeps them in descriptionRTF as "name,email$name,email".</summary>
     public class TVTUploaderUser
     {
-        public string name = "";
-        public string email = "";
+        public string name { get; set; } = "";
+        public string email { get; set; } = "";
     }
 }

@@ -17,7 +17,8 @@ namespace QuaviZo.sources
         public string title = "";
         public int level = 0;
         public int dirType = 0;
-        public int duration = 0;
+        private int _duration = 0;
+        public int duration { get { return _duration; } set { _duration = value; OnPropertyChanged("duration"); } }
         public string condSEI = "";
         public string statsConfig = "";
         public DateTime lastModified = new DateTime(1900, 1, 1);

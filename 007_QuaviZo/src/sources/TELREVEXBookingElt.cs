@@ -24,7 +24,7 @@ namespace QuaviZo.sources
         }
 
         public int idBElt = 0;
-        public string Name = "";
+        public string Name { get; set; } = "";
         public int mode = 0;
         public string url = "";
         public string user = "";

@@ -121,7 +121,8 @@ namespace QuaviZo.sources
     /// <summary>One user's right on a schedule element, a schedule level or a media folder.</summary>
     public class SElementRights
     {
-        public int _userID = 0;
-        public int _right = 0;
+        // Properties: the rights lists show _userID (DisplayMemberPath).
+        public int _userID { get; set; }
+        public int _right { get; set; }
     }
 }
