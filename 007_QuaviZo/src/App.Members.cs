@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using System.Windows;
 using System.Windows.Media;
@@ -975,6 +976,119 @@ namespace QuaviZo
                     TVT.AjouteDebug("sendEVWMessage error: " + e.Message);
                 }
             }
+        }
+
+        public int trouveType(string name, string defaut)
+        {
+            return TVT.retourneTypeMedia(name);
+        }
+
+        /// <summary>Whether a video is encrypted when it is encoded: the station's option (bit 2 of bufVX[9]), for videos.</summary>
+        public bool chercheSiDoitCrypterVideo(int id)
+        {
+            return getBitFromValue(TVT.tvt.tvto.bufVX[9], 2) && mil != null && mil.ContainsKey(id) && mil[id].type == 1;
+        }
+
+        /// <summary>Opens a media item: a design or e-design in the page editor, any other in its own program.</summary>
+        public void handleDoubleClick(MediaItems mi, int mode)
+        {
+            if (mi == null) return;
+            if (mi.type == 0 || mi.type == 4) openPageEdit(mi.type, mi.name, true, mi.compteur, false);
+            else openLogfile(getFullName(mi.compteur), false);
+        }
+
+        /// <summary>Tells the EveryWhere server that the licences changed, so it reloads them (its command 31).</summary>
+        public void SayLicencesHaveChanged()
+        {
+            if (oserviceEVW == null) return;
+            try
+            {
+                oserviceEVW.genericMethod(31, 0, 0, "", "");
+            }
+            catch (Exception e)
+            {
+                TVT.AjouteDebug("SayLicencesHaveChanged error: " + e.Message);
+            }
+        }
+
+        /// <summary>Installs an update package: it is unpacked into QuaviZoUpdate (beside the program's folder), whose updater then replaces the program, which ends.</summary>
+        public void MAJVersion(string zip)
+        {
+            try
+            {
+                string dir = TVT.BraraLinLocalDirectory + "\\QuaviZoUpdate";
+                new ICSharpCode.SharpZipLib.Zip.FastZip().ExtractZip(zip, dir, null);
+                lanceLancer("QuaviZoUpdate");
+                Shutdown();
+            }
+            catch (Exception e)
+            {
+                TVT.AjouteDebug("MAJVersion " + zip + " error: " + e.Message);
+                TVTMessageBox(e.Message);
+            }
+        }
+
+        /// <summary>The jobs file (prive\jobs.xml under BraraLinDir; on the server in client-server mode, through loadFile).</summary>
+        private const string jobsFile = "prive\\jobs.xml";
+
+        /// <summary>Loads the jobs (encodings, planned commands ...) into TVT.tvt.list_jobs.</summary>
+        public void getScheduledJobsList()
+        {
+            string xml = loadFile(jobsFile, 0, false, 1);
+            List<ScheduledJobs> l = xml == "" ? null : TVT.DeserializeObjectStringOrNull(xml, new List<ScheduledJobs>());
+            TVT.tvt.list_jobs = l ?? new List<ScheduledJobs>();
+            foreach (ScheduledJobs j in TVT.tvt.list_jobs) j.metArgument();
+        }
+
+        private void saveJobs()
+        {
+            saveFile(jobsFile, 0, TVT.SerializeObject(TVT.tvt.list_jobs), 1);
+        }
+
+        public ScheduledJobs getJob(int compteur)
+        {
+            return TVT.tvt.list_jobs.Find(j => j.compteur == compteur);
+        }
+
+        /// <summary>Saves a job: a new one (compteur 0) gets the next number; reload reads the list back after.</summary>
+        public void updateOrCreateJob(ScheduledJobs job, bool reload)
+        {
+            job.faitArgument();
+            int i = TVT.tvt.list_jobs.FindIndex(j => j.compteur == job.compteur && job.compteur != 0);
+            if (i >= 0) TVT.tvt.list_jobs[i] = job;
+            else
+            {
+                job.compteur = TVT.tvt.list_jobs.Count == 0 ? 1 : TVT.tvt.list_jobs.Max(j => j.compteur) + 1;
+                TVT.tvt.list_jobs.Add(job);
+            }
+            job.modified = false;
+            saveJobs();
+            if (reload) getScheduledJobsList();
+        }
+
+        public void deleteJob(int compteur, bool reload)
+        {
+            TVT.tvt.list_jobs.RemoveAll(j => j.compteur == compteur);
+            saveJobs();
+            if (reload) getScheduledJobsList();
+        }
+
+        /// <summary>
+        /// Queues the encoding of a media file (type 1 jobs, shown by the encoding window): the media item (level), the
+        /// file (name), its thumbnail and source folder (Param4), the options (id: 1 keep, 2 encrypt) and crypt.
+        /// </summary>
+        public void createNewJob(int miID, string filename, string thumbnail, int options, string sourceDir, int crypt)
+        {
+            getScheduledJobsList();
+            ScheduledJobs job = new ScheduledJobs();
+            job.type = 1;
+            job.name = filename;
+            job.level = miID;
+            job.id = options;
+            job.recurType = crypt;
+            job.user = user;
+            job.Param4 = (thumbnail ?? "") + "|" + (sourceDir ?? "");
+            updateOrCreateJob(job, false);
         }
     }
 }
