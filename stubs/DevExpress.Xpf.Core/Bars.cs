@@ -55,3 +55,9 @@ namespace DevExpress.Xpf.Office.UI
 {
     public class BarSplitButtonColorEditItem : DevExpress.Xpf.Bars.BarItem { }
 }
+
+namespace DevExpress.Xpf.Bars
+{
+    /// <summary>A bar item showing its Content as text.</summary>
+    public class BarStaticItem : Label { }
+}

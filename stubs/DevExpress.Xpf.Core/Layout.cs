@@ -43,26 +43,95 @@ namespace DevExpress.Xpf.Docking
         public static readonly DependencyProperty CaptionProperty =
             DependencyProperty.Register("Caption", typeof(object), typeof(BaseLayoutItem));
         public object Caption { get { return GetValue(CaptionProperty); } set { SetValue(CaptionProperty, value); } }
+
+        /// <summary>The width this item takes in a horizontal group (star when not set).</summary>
+        public GridLength ItemWidth { get; set; } = new GridLength(1, GridUnitType.Star);
+        public GridLength ItemHeight { get; set; } = new GridLength(1, GridUnitType.Star);
+
+        /// <summary>The group that shows this item.</summary>
+        internal LayoutGroup Group { get; set; }
     }
 
     /// <summary>A dockable panel: its content and caption.</summary>
     public class LayoutPanel : BaseLayoutItem { }
 
-    /// <summary>Panels shown together, as tabs.</summary>
-    public class LayoutGroup : TabControl
+    /// <summary>Items side by side (Orientation), each with its ItemWidth or ItemHeight.</summary>
+    [System.Windows.Markup.ContentProperty("Items")]
+    public class LayoutGroup : BaseLayoutItem
     {
-        /// <summary>Shows the panel as a tab of this group, and selects it.</summary>
+        public LayoutGroup() { Items.CollectionChanged += (s, e) => Arrange(); }
+
+        public Orientation Orientation { get; set; } = Orientation.Horizontal;
+        public ObservableCollection<BaseLayoutItem> Items { get; } = new ObservableCollection<BaseLayoutItem>();
+
+        /// <summary>Shows the item in this group (and selects it where the group shows one item at a time).</summary>
         public void Add(BaseLayoutItem item)
         {
-            var tab = new TabItem { Header = item.Caption, Content = item };
-            Items.Add(tab);
-            SelectedItem = tab;
+            Items.Add(item);
+            Select(item);
         }
 
-        internal TabItem TabOf(BaseLayoutItem item) { return Items.OfType<TabItem>().FirstOrDefault(t => t.Content == item); }
+        internal virtual void Select(BaseLayoutItem item) { }
+
+        protected virtual void Arrange()
+        {
+            var grid = new System.Windows.Controls.Grid();
+            foreach (BaseLayoutItem item in Items)
+            {
+                item.Group = this;
+                Detach(item);
+                if (Orientation == Orientation.Horizontal)
+                {
+                    grid.ColumnDefinitions.Add(new ColumnDefinition { Width = item.ItemWidth });
+                    System.Windows.Controls.Grid.SetColumn(item, grid.ColumnDefinitions.Count - 1);
+                }
+                else
+                {
+                    grid.RowDefinitions.Add(new RowDefinition { Height = item.ItemHeight });
+                    System.Windows.Controls.Grid.SetRow(item, grid.RowDefinitions.Count - 1);
+                }
+                grid.Children.Add(item);
+            }
+            Content = grid;
+        }
+
+        /// <summary>Takes the item out of the element that showed it before.</summary>
+        protected static void Detach(BaseLayoutItem item)
+        {
+            switch (item.Parent)
+            {
+                case Panel panel: panel.Children.Remove(item); break;
+                case ContentControl owner: owner.Content = null; break;
+            }
+        }
     }
 
-    public class DocumentGroup : LayoutGroup { }
+    /// <summary>Items as tabs, one shown at a time.</summary>
+    public class TabbedGroup : LayoutGroup
+    {
+        private readonly TabControl tabs = new TabControl();
+
+        internal override void Select(BaseLayoutItem item)
+        {
+            tabs.SelectedItem = tabs.Items.OfType<TabItem>().FirstOrDefault(t => t.Content == item);
+        }
+
+        protected override void Arrange()
+        {
+            tabs.Items.Clear();
+            foreach (BaseLayoutItem item in Items)
+            {
+                item.Group = this;
+                Detach(item);
+                var tab = new TabItem { Content = item };
+                tab.SetBinding(HeaderedContentControl.HeaderProperty, new System.Windows.Data.Binding("Caption") { Source = item });
+                tabs.Items.Add(tab);
+            }
+            Content = tabs;
+        }
+    }
+
+    public class DocumentGroup : TabbedGroup { }
 
     public class FloatGroup : BaseLayoutItem
     {
@@ -75,30 +144,23 @@ namespace DevExpress.Xpf.Docking
     public class DockController
     {
         private readonly DockLayoutManager manager;
-        private readonly System.Collections.Generic.Dictionary<BaseLayoutItem, LayoutGroup> closedFrom =
-            new System.Collections.Generic.Dictionary<BaseLayoutItem, LayoutGroup>();
 
         internal DockController(DockLayoutManager manager) { this.manager = manager; }
 
-        /// <summary>Brings the panel forward: selects its tab, or its floating window.</summary>
+        /// <summary>Brings the panel forward: its tab, or its floating window.</summary>
         public void Activate(BaseLayoutItem item)
         {
             if (manager.ClosedPanels.Contains(item)) Restore(item);
-            if (item.Parent is TabItem tab && tab.Parent is LayoutGroup group) group.SelectedItem = tab;
+            if (item.Group != null && item.Group.Items.Contains(item)) item.Group.Select(item);
             Window.GetWindow(item)?.Activate();
             item.Focus();
         }
 
-        /// <summary>Takes the panel out of its group into ClosedPanels.</summary>
+        /// <summary>Takes the panel out of its group or floating window into ClosedPanels.</summary>
         public bool Close(BaseLayoutItem item)
         {
-            if (item.Parent is TabItem tab && tab.Parent is LayoutGroup group)
-            {
-                tab.Content = null;
-                group.Items.Remove(tab);
-                closedFrom[item] = group;
-            }
-            else if (Window.GetWindow(item) is Window window && window.Content == item)
+            if (item.Group != null && item.Group.Items.Contains(item)) item.Group.Items.Remove(item);
+            else if (item.Parent is Window window)
             {
                 window.Content = null;
                 window.Close();
@@ -107,11 +169,11 @@ namespace DevExpress.Xpf.Docking
             return true;
         }
 
-        /// <summary>Puts a closed panel back into the group it was closed from.</summary>
+        /// <summary>Puts a closed panel back into the group it was closed from, or in a floating window.</summary>
         public bool Restore(BaseLayoutItem item)
         {
             if (!manager.ClosedPanels.Remove(item)) return false;
-            if (closedFrom.TryGetValue(item, out LayoutGroup group)) { group.Add(item); closedFrom.Remove(item); }
+            if (item.Group != null) item.Group.Add(item);
             else manager.FloatPanel(item, new Point(100, 100), new Size(400, 300));
             return true;
         }
@@ -137,6 +199,7 @@ namespace DevExpress.Xpf.Docking
 
         internal void FloatPanel(BaseLayoutItem item, Point location, Size size)
         {
+            item.Group = null;
             var window = new Window
             {
                 Title = Convert.ToString(item.Caption), Content = item, Owner = Window.GetWindow(this),
@@ -249,10 +312,6 @@ namespace DevExpress.Xpf.Core.Native
     }
 }
 
-namespace DevExpress.Xpf.Ribbon
-{
-    public class DXRibbonWindow : Window { }
-}
 
 namespace DevExpress.Xpf.Core
 {
