@@ -1209,6 +1209,31 @@ namespace QuaviZo.sources {
             myCommand.Dispose();
         }
 
+        /// Mets a jour un item sur sa propre connexion (error dit pourquoi en cas d'echec)
+        public void updateSEItemSQL(ref SEItem sei, int idUser)
+        {
+            SqlConnection myConnection = null;
+            try
+            {
+                myConnection = new SqlConnection(myConnectionString);
+                myConnection.Open();
+                updateSEItemSQL(ref myConnection, ref sei);
+            }
+            catch (Exception e)
+            {
+                error = e.Message;
+                AjouteDebugSQL("updateSEItemSQL error:" + error);
+            }
+            finally
+            {
+                if (myConnection != null)
+                {
+                    if (myConnection.State == ConnectionState.Open) myConnection.Close();
+                    myConnection.Dispose();
+                }
+            }
+        }
+
         /// Ajoute une ligne a la table logs
         public void logsInsertSQL(SqlConnection myConnection, logs myLogs)
         {
