@@ -1090,5 +1090,68 @@ namespace QuaviZo
             job.Param4 = (thumbnail ?? "") + "|" + (sourceDir ?? "");
             updateOrCreateJob(job, false);
         }
+
+        /// <summary>Creates a schedule level under parent (in the database, then in sll); its key, 0 when it fails.</summary>
+        public int ScheduleLevelsAddSubLevel(int parent, string name, string paramSL, int masterLevel)
+        {
+            if (TVT.tvtEVW == null) return 0;
+            int id = TVT.tvtEVW.ScheduleLevelsAddSubLevelSQL(TVT.myCompanyID, parent, name, paramSL, masterLevel);
+            if (id == 0) return 0;
+            ScheduleLevels sl = new ScheduleLevels();
+            sl.compteur = id;
+            sl.level = parent;
+            sl.name = name;
+            sl.paramSL = paramSL;
+            sl.masterLevel = masterLevel;
+            sl.company_ID = TVT.selectedCompaniesLevel;
+            sl.putArgument();
+            if (sll != null) sll[id] = sl;
+            return id;
+        }
+
+        /// <summary>Saves a schedule level's name, settings and master level.</summary>
+        public void ScheduleLevelsUpdate(ScheduleLevels sl)
+        {
+            sl.faitArgument();
+            if (TVT.tvtEVW != null) TVT.tvtEVW.ScheduleLevelsUpdateSQL(sl, user);
+            if (sll != null) sll[sl.compteur] = sl;
+        }
+
+        /// <summary>Clears what was published for a schedule level (its schedules folder), so that the next publication makes it all again.</summary>
+        public void RAZPublishedScheduleLevel(ScheduleLevels sl)
+        {
+            string dir = TVT.BraraLinDir + "\\schedules\\" + sl.fullName;
+            if (Directory.Exists(dir)) TVT.deleteDirectory(dir, true);
+        }
+
+        /// <summary>The level that holds the licence of schedule level id: itself or its nearest parent with one (0 when none has).</summary>
+        public int chercheSiScheduleLevelMaitreAUneLicence(int id)
+        {
+            for (int n = 0; id != 0 && sll != null && sll.ContainsKey(id) && n < 1000; n++)
+            {
+                if (sll[id].licence != 0) return id;
+                id = sll[id].level;
+            }
+            return 0;
+        }
+
+        /// <summary>The licences of a schedule level (prive\licences\ID{level}.xml, through loadFile).</summary>
+        public List<TVTLicenceItem> getTVTLicencesItemList(int level)
+        {
+            string xml = loadFile("prive\\licences\\ID" + level + ".xml", 0, false, 1);
+            List<TVTLicenceItem> l = xml == "" ? null : TVT.DeserializeObjectStringOrNull(xml, new List<TVTLicenceItem>());
+            return l ?? new List<TVTLicenceItem>();
+        }
+
+        public void LicencesItemUpdateAll(ref TVTLicence licences)
+        {
+            saveFile("prive\\licences\\ID" + licences.level + ".xml", 0, TVT.SerializeObject(licences.ldi), 1);
+        }
+
+        /// <summary>Whether a licence number (its digits, dashes aside) is already in the list.</summary>
+        public bool chercheSiLicenceExisteDeja(List<TVTLicenceItem> ldi, string numero)
+        {
+            return ldi != null && ldi.Exists(l => l.name != null && l.name.Replace("-", "") == numero);
+        }
     }
 }
