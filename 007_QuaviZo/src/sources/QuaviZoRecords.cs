@@ -70,4 +70,67 @@ namespace QuaviZo.sources
         public string Jour = "";
         public string Schedule = "";
     }
+
+    /// <summary>The RSS feeds to render (misc\rssDefinitionFile.xml).</summary>
+    public class TVTRSS
+    {
+        public List<TVTRSSElt> elts = new List<TVTRSSElt>();
+    }
+
+    public class TVTRSSElt
+    {
+        public string name = "";
+        public string url = "";
+    }
+
+    /// <summary>The screens of an ePLV widget (JSON in the database record).</summary>
+    public class ePLVScreenHead2
+    {
+        public List<ePLVScreen2> screen = new List<ePLVScreen2>();
+    }
+
+    public class ePLVScreen2
+    {
+    }
+
+    /// <summary>
+    /// What App.verifieDatabase1 found in a media database: the media each record refers to (name,
+    /// id, record name), and whether an error stopped it (catchFL).
+    /// </summary>
+    public class verifieDatabaseResult
+    {
+        public bool catchFL = false;
+        public List<verifieDatabaseResultElt> liste = new List<verifieDatabaseResultElt>();
+
+        public void AjouteAListe(string name, int id, string name2)
+        {
+            liste.Add(new verifieDatabaseResultElt { name = name, id = id, name2 = name2 });
+        }
+    }
+
+    public class verifieDatabaseResultElt
+    {
+        public string name = "";
+        public int id = 0;
+        public string name2 = "";
+    }
+
+    /// <summary>A web client that authenticates with the server's client certificate and the service user.</summary>
+    public class myWebClient : System.Net.WebClient
+    {
+        private readonly System.Security.Cryptography.X509Certificates.X509Certificate2 certificate;
+
+        public myWebClient(System.Security.Cryptography.X509Certificates.X509Certificate2 cer, string user, string password)
+        {
+            certificate = cer;
+            if (!string.IsNullOrEmpty(user)) Credentials = new System.Net.NetworkCredential(user, password);
+        }
+
+        protected override System.Net.WebRequest GetWebRequest(Uri address)
+        {
+            System.Net.WebRequest r = base.GetWebRequest(address);
+            if (certificate != null && r is System.Net.HttpWebRequest h) h.ClientCertificates.Add(certificate);
+            return r;
+        }
+    }
 }
