@@ -245,10 +245,25 @@ namespace DevExpress.Xpf.WindowsUI
 
         public Journal Journal { get; }
 
+        /// <summary>Shows the page, unless the page shown refuses to be left.</summary>
+        public bool Navigate(object source)
+        {
+            if (Content is Navigation.INavigationAware current)
+            {
+                var leaving = new Navigation.NavigatingEventArgs();
+                current.NavigatingFrom(leaving);
+                if (leaving.Cancel) return false;
+            }
+            Content = source;
+            return true;
+        }
+
         protected override void OnContentChanged(object oldContent, object newContent)
         {
             base.OnContentChanged(oldContent, newContent);
             if (!goingBack && oldContent != null) Journal.BackStack.Push(oldContent);
+            (oldContent as Navigation.INavigationAware)?.NavigatedFrom(new Navigation.NavigationEventArgs());
+            (newContent as Navigation.INavigationAware)?.NavigatedTo(new Navigation.NavigationEventArgs());
         }
 
         internal void ShowPrevious(object content)
