@@ -133,5 +133,18 @@ namespace DorvoMex.Controllers
             context = null;
             return verifyIfUserCanAccessMedia(v, name, type, mustExist, (HttpActionContext)null, isFile);
         }
+
+        /// <summary>True when user is the signed-in user or one of the users under it (the chain of Admin, the user above).</summary>
+        private bool verifieSiUserEstAccessible(myViewBag v, TVTUser user)
+        {
+            BraraLinLocalDatabase db = v.myTELREVEXHelper.TELREVEX.telrevexEVW;
+            for (int n = 0; user != null && n < 100; n++)
+            {
+                if (user.Compteur == v.tvtUser.Compteur) return true;
+                if (user.Admin == 0 || user.Admin == user.Compteur) return false;
+                user = db.getTVTUserFromIdSQL(user.Admin);
+            }
+            return false;
+        }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Security.Cryptography;
 using System.Text;
 using QuaviZo.sources;
@@ -56,6 +57,44 @@ namespace QuaviZo.Helper
             for (int i = 0; i < 12; i++)
                 sb.Append(chars[RandomNumberGenerator.GetInt32(chars.Length)]);
             return sb.ToString();
+        }
+
+        /// <summary>Every schedule level by its id (empty when the database cannot be read).</summary>
+        public Dictionary<int, ScheduleLevels> getScheduleLevels(TVTUser user, bool refresh)
+        {
+            Dictionary<int, ScheduleLevels> d = new Dictionary<int, ScheduleLevels>();
+            List<ScheduleLevels> l = TVT.tvtEVW.getScheduleLevelsList(TVT.myCompanyID, user);
+            if (l != null)
+                foreach (ScheduleLevels sl in l)
+                    d[sl.compteur] = sl;
+            return d;
+        }
+
+        /// <summary>True when startingLevel (0: the whole tree) is the level or one of the levels above it.</summary>
+        public bool verifieSiLevelDansStartingLevel(Dictionary<int, ScheduleLevels> lists, TVTUser user, int level, int startingLevel)
+        {
+            if (startingLevel == 0) return true;
+            for (int n = 0; level != 0 && n < 100; n++)
+            {
+                if (level == startingLevel) return true;
+                if (!lists.TryGetValue(level, out ScheduleLevels sl)) return false;
+                level = sl.level;
+            }
+            return false;
+        }
+
+        /// <summary>The names of the level and the levels above it, the root left out, joined by backslashes ("" for a root).</summary>
+        public string getFullScheduleLevelName(TVTUser user, int id)
+        {
+            List<string> names = new List<string>();
+            for (int n = 0; id != 0 && n < 100; n++)
+            {
+                List<ScheduleLevels> l = TVT.tvtEVW.getScheduleLevelsListSQL(TVT.myCompanyID, user, id, 0);
+                if (l == null || l.Count == 0 || l[0].level == 0) break;
+                names.Insert(0, l[0].name);
+                id = l[0].level;
+            }
+            return string.Join("\\", names);
         }
     }
 }

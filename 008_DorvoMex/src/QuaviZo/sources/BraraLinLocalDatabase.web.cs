@@ -198,6 +198,40 @@ namespace QuaviZo.sources
                 new SqlParameter("@lastModified", mi.lastModified), new SqlParameter("@compteur", mi.compteur));
         }
 
+        /// <summary>
+        /// Mode 0: the level id itself; mode 1: the levels right under it. A filter keeps the names
+        /// that contain it. Null when the query fails.
+        /// </summary>
+        public List<ScheduleLevels> getScheduleLevelsListSQL(int companyID, TVTUser user, int id, int mode, string filter = "")
+        {
+            string where = mode == 1 ? "level=@id" : "compteur=@id";
+            if (!string.IsNullOrEmpty(filter)) where += " AND name LIKE @filter";
+            List<ScheduleLevels> l = readListSQL<ScheduleLevels>("SELECT * FROM ScheduleLevels WHERE " + where + " ORDER BY compteur;", new SqlParameter("@id", id), new SqlParameter("@filter", "%" + filter + "%"));
+            l?.ForEach(sl => sl.putArgument());
+            return l;
+        }
+
+        /// <summary>Every schedule level, null when the query fails.</summary>
+        public List<ScheduleLevels> getScheduleLevelsList(int companyID, TVTUser user)
+        {
+            List<ScheduleLevels> l = readListSQL<ScheduleLevels>("SELECT * FROM ScheduleLevels ORDER BY compteur;");
+            l?.ForEach(sl => sl.putArgument());
+            return l;
+        }
+
+        public int ScheduleLevelsAddSubLevel(int companyID, int parent, string name, string paramSL, int masterLevel)
+        {
+            return ScheduleLevelsAddSubLevelSQL(companyID, parent, name, paramSL, masterLevel);
+        }
+
+        /// <summary>Writes the level's name, options and master level, and its parent.</summary>
+        public void ScheduleLevelsUpdate(ScheduleLevels sl, int idUser)
+        {
+            sl.faitArgument();
+            ScheduleLevelsUpdateSQL(sl, idUser);
+            ScheduleLevelsUpdateLevelSQL(sl, idUser);
+        }
+
         private class IdRow
         {
             public int id;
