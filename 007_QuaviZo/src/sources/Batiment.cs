@@ -176,7 +176,8 @@ namespace QuaviZo.sources
     /// <summary>A booking read from a room's calendar, as the screens show it.</summary>
     public class TELREVEXRoomEvent
     {
-        public string id = "";
+        /// <summary>The room's id.</summary>
+        public int id = 0;
         public string idEvent = "";
         public string name = "";
         public string description = "";

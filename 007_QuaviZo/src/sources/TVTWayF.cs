@@ -16,8 +16,8 @@ namespace QuaviZo.sources
         public string maskFilename = "";
         public double Width = 1920;
         public double Height = 1080;
-        public double sizePointX = 32;
-        public double sizePointY = 32;
+        public int sizePointX = 32;
+        public int sizePointY = 32;
         public int Thickness = 1;
         public List<pointW> pointWS = new List<pointW>();
 

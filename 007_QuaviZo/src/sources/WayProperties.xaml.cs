@@ -31,10 +31,10 @@ namespace QuaviZo.sources
 
         private void clickOK(object sender, RoutedEventArgs e)
         {
-            double w, h, px, py;
-            int t;
-            if (!double.TryParse(widthBox.Text, out w) || !double.TryParse(heightBox.Text, out h) || !double.TryParse(pointX.Text, out px)
-                || !double.TryParse(pointY.Text, out py) || !int.TryParse(thickness.Text, out t)) return;
+            double w, h;
+            int px, py, t;
+            if (!double.TryParse(widthBox.Text, out w) || !double.TryParse(heightBox.Text, out h) || !int.TryParse(pointX.Text, out px)
+                || !int.TryParse(pointY.Text, out py) || !int.TryParse(thickness.Text, out t)) return;
             way.Width = w;
             way.Height = h;
             way.sizePointX = px;
