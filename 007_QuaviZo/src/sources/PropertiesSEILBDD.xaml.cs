@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using QuaviZo.sources;
-using static QuaviZo.sources.App;
+using static QuaviZo.App;
 using static QuaviZo.sources.RsaKeyPair;
 using Microsoft.Win32;
 using Newtonsoft.Json;
