@@ -1153,5 +1153,67 @@ namespace QuaviZo
         {
             return ldi != null && ldi.Exists(l => l.name != null && l.name.Replace("-", "") == numero);
         }
+
+        /// <summary>The messages by their id (compteur).</summary>
+        public Dictionary<int, TELREVEXMessage> getMMessages(List<TELREVEXMessage> list)
+        {
+            Dictionary<int, TELREVEXMessage> d = new Dictionary<int, TELREVEXMessage>();
+            if (list != null) foreach (TELREVEXMessage m in list) if (m != null) d[m.compteur] = m;
+            return d;
+        }
+
+        /// <summary>
+        /// The schedules of a level for nbDays days from startDay, one a day, with their elements (as getDateSchedule
+        /// keys them: mode 1 the permanent schedule of 1900-01-01, mode 2 the weekday, 1900-02-01 Monday to 1900-02-07
+        /// Sunday, other modes the date). A day with none gets a new empty schedule, saved when it is changed.
+        /// </summary>
+        public List<Schedule> chercheSemaine(int scheduleLevel, DateTime startDay, int nbDays, int mode)
+        {
+            List<Schedule> l = new List<Schedule>();
+            System.Data.SqlClient.SqlConnection c = null;
+            try
+            {
+                if (TVT.tvtEVW != null)
+                {
+                    c = new System.Data.SqlClient.SqlConnection(TVT.tvtEVW.myConnectionString);
+                    c.Open();
+                }
+                for (int col = 0; col < nbDays; col++)
+                {
+                    DateTime day = mode == 1 ? new DateTime(1900, 1, 1)
+                        : mode == 2 ? new DateTime(1900, 2, 1 + ((startDay.Year == 1900 && startDay.Month == 2 ? startDay.Day - 1 : ((int)startDay.DayOfWeek + 6) % 7) + col) % 7)
+                        : startDay.Date.AddDays(col);
+                    Schedule found = null;
+                    if (c != null)
+                    {
+                        using (System.Data.SqlClient.SqlCommand cmd = new System.Data.SqlClient.SqlCommand("SELECT CompteurS, SName, SDay, SDefaultSchedule, SType, SDValid, SLevel, lastModifiedDate FROM Schedules WHERE SLevel=@SLevel AND SDay=@SDay;", c))
+                        {
+                            cmd.Parameters.Add("@SLevel", System.Data.SqlDbType.Int).Value = scheduleLevel;
+                            cmd.Parameters.Add("@SDay", System.Data.SqlDbType.DateTime).Value = day;
+                            using (System.Data.SqlClient.SqlDataReader r = cmd.ExecuteReader())
+                                if (r.Read()) found = TVT.tvtEVW.readScheduleSQL(r);
+                        }
+                        if (found != null) TVT.tvtEVW.readAllSElementOfScheduleSQL(ref c, found);
+                    }
+                    if (found == null)
+                    {
+                        found = new Schedule();
+                        found.SLevel = scheduleLevel;
+                        found.SDay = day;
+                        found.SName = sll != null && sll.ContainsKey(scheduleLevel) ? sll[scheduleLevel].name : "";
+                    }
+                    l.Add(found);
+                }
+            }
+            catch (Exception e)
+            {
+                TVT.AjouteDebug("chercheSemaine error: " + e.Message);
+            }
+            finally
+            {
+                if (c != null) c.Close();
+            }
+            return l;
+        }
     }
 }
