@@ -41,9 +41,9 @@ namespace Chilkat
 
         private static RSAEncryptionPadding Padding(bool oaep) { return oaep ? RSAEncryptionPadding.OaepSHA1 : RSAEncryptionPadding.Pkcs1; }
 
-        public string EncryptStringENC(string text, bool usePrivateKey)
+        public string EncryptStringENC(string text, bool oaep)
         {
-            return Encoded.Encode(rsa.Encrypt(Encoded.Charset(Charset).GetBytes(text), Padding(usePrivateKey)), EncodingMode);
+            return Encoded.Encode(rsa.Encrypt(Encoded.Charset(Charset).GetBytes(text), Padding(oaep)), EncodingMode);
         }
 
         public string DecryptStringENC(string encoded, bool oaep)
