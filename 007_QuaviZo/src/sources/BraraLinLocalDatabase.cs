@@ -1234,6 +1234,169 @@ namespace QuaviZo.sources {
             }
         }
 
+        /// Ecrit un lot de modifications (valiseAModif) : efface les items et les elements listes, puis
+        /// cree ou mets a jour les schedules avec leurs elements et items, et les items de groupes
+        public void effectueModifs(valiseAModif vm, int idUser)
+        {
+            if (vm == null) return;
+            SqlConnection myConnection = null;
+            try
+            {
+                myConnection = new SqlConnection(myConnectionString);
+                myConnection.Open();
+                foreach (int id in vm.SEItemAVirer)
+                    executeScheduleSQL(myConnection, "DELETE FROM ScheduleElementItems WHERE CompteurSEI=@id;", id);
+                foreach (int id in vm.SElementAVirer)
+                {
+                    executeScheduleSQL(myConnection, "DELETE FROM ScheduleElementItems WHERE SEID=@id;", id);
+                    executeScheduleSQL(myConnection, "DELETE FROM ScheduleElements WHERE CompteurSE=@id;", id);
+                }
+                for (int i = 0; i < vm.sl.Count; i++)
+                {
+                    Schedule sc = vm.sl[i];
+                    updateScheduleOuCreeSQL(ref myConnection, ref sc, idUser);
+                    foreach (SElement se0 in sc.sel)
+                    {
+                        SElement se = se0;
+                        se.ScheduleID = sc.CompteurS;
+                        if (se.CompteurSE == 0) creeSElementSQL(ref myConnection, ref se);
+                        updateSElementSQL(ref myConnection, ref se);
+                        foreach (SEItem sei0 in se._seil)
+                        {
+                            SEItem sei = sei0;
+                            sei.SEID = se.CompteurSE;
+                            ecritSEItemSQL(ref myConnection, ref sei);
+                        }
+                    }
+                }
+                for (int i = 0; i < vm.sei.Count; i++)
+                {
+                    SEItem sei = vm.sei[i];
+                    ecritSEItemSQL(ref myConnection, ref sei);
+                }
+            }
+            catch (Exception e)
+            {
+                error = e.Message;
+                AjouteDebugSQL("effectueModifs error:" + error);
+            }
+            finally
+            {
+                if (myConnection != null)
+                {
+                    if (myConnection.State == ConnectionState.Open) myConnection.Close();
+                    myConnection.Dispose();
+                }
+            }
+        }
+
+        private void ecritSEItemSQL(ref SqlConnection myConnection, ref SEItem sei)
+        {
+            if (sei.CompteurSEI == 0) creeSEItemSQL(ref myConnection, ref sei);
+            updateSEItemSQL(ref myConnection, ref sei);
+        }
+
+        private void executeScheduleSQL(SqlConnection myConnection, string sql, int id)
+        {
+            SqlCommand myCommand = new SqlCommand(sql, myConnection);
+            myCommand.Parameters.Add("@id", SqlDbType.Int).Value = id;
+            myCommand.ExecuteNonQuery();
+            myCommand.Dispose();
+        }
+
+        /// La cle du schedule de ce type (et de ce nom s'il est donne) au niveau level, 0 s'il n'y en a pas;
+        /// trace ecrit la recherche dans le debug
+        public int trouveSiScheduleExiste(int type, string name, int level, bool trace)
+        {
+            int res = 0;
+            try
+            {
+                using (SqlConnection myConnection = new SqlConnection(myConnectionStringRead))
+                using (SqlCommand myCommand = new SqlCommand("SELECT TOP 1 CompteurS FROM Schedules WHERE SType=@SType AND SLevel=@SLevel AND (@SName='' OR SName=@SName) ORDER BY CompteurS;", myConnection))
+                {
+                    myCommand.Parameters.Add("@SType", SqlDbType.Int).Value = type;
+                    myCommand.Parameters.Add("@SLevel", SqlDbType.Int).Value = level;
+                    myCommand.Parameters.Add("@SName", SqlDbType.NVarChar, 255).Value = name ?? "";
+                    myConnection.Open();
+                    object o = myCommand.ExecuteScalar();
+                    if (o != null && !(o is DBNull)) res = Convert.ToInt32(o);
+                }
+            }
+            catch (Exception e)
+            {
+                error = e.Message;
+                AjouteDebugSQL("trouveSiScheduleExiste error:" + error);
+            }
+            if (trace) AjouteDebugSQL("trouveSiScheduleExiste type=" + type.ToString() + " level=" + level.ToString() + " res=" + res.ToString());
+            return res;
+        }
+
+        /// Un schedule par sa cle, null s'il n'existe pas; mode 1 lit aussi ses elements et leurs items
+        public Schedule getScheduleSQL(int id, int mode)
+        {
+            Schedule s = null;
+            SqlConnection myConnection = null;
+            try
+            {
+                myConnection = new SqlConnection(myConnectionStringRead);
+                myConnection.Open();
+                SqlCommand myCommand = new SqlCommand("SELECT Schedules.* FROM Schedules WHERE CompteurS=@CompteurS;", myConnection);
+                myCommand.Parameters.Add("@CompteurS", SqlDbType.Int).Value = id;
+                SqlDataReader myReader = myCommand.ExecuteReader();
+                if (myReader.Read()) s = readScheduleSQL(myReader);
+                myReader.Close();
+                myCommand.Dispose();
+                if (s != null && mode == 1) readAllSElementOfScheduleSQL(ref myConnection, s);
+            }
+            catch (Exception e)
+            {
+                error = e.Message;
+                AjouteDebugSQL("getScheduleSQL error:" + error);
+            }
+            finally
+            {
+                if (myConnection != null)
+                {
+                    if (myConnection.State == ConnectionState.Open) myConnection.Close();
+                    myConnection.Dispose();
+                }
+            }
+            return s;
+        }
+
+        /// Un element de schedule par sa cle, avec ses items; null s'il n'existe pas
+        public SElement getSElementSQL(int id)
+        {
+            SElement se = null;
+            SqlConnection myConnection = null;
+            try
+            {
+                myConnection = new SqlConnection(myConnectionStringRead);
+                myConnection.Open();
+                SqlCommand myCommand = new SqlCommand("SELECT ScheduleElements.* FROM ScheduleElements WHERE CompteurSE=@CompteurSE;", myConnection);
+                myCommand.Parameters.Add("@CompteurSE", SqlDbType.Int).Value = id;
+                SqlDataReader myReader = myCommand.ExecuteReader();
+                if (myReader.Read()) se = readSElementSQL(myReader);
+                myReader.Close();
+                myCommand.Dispose();
+                if (se != null) readAllSEItemOfSElementSQL(ref myConnection, se);
+            }
+            catch (Exception e)
+            {
+                error = e.Message;
+                AjouteDebugSQL("getSElementSQL error:" + error);
+            }
+            finally
+            {
+                if (myConnection != null)
+                {
+                    if (myConnection.State == ConnectionState.Open) myConnection.Close();
+                    myConnection.Dispose();
+                }
+            }
+            return se;
+        }
+
         /// Ajoute une ligne a la table logs
         public void logsInsertSQL(SqlConnection myConnection, logs myLogs)
         {
