@@ -533,10 +533,10 @@ namespace DorvoMex.Controllers
                     break;
 
                 case 110:
-                    return zenbetecPlaylistPieChart(v, tvtParams);
+                    return visioscreenPlaylistPieChart(v, tvtParams);
 
                 case 111:
-                    return await zenbetecDemand(v, tvtParams);
+                    return await visioscreenDemand(v, tvtParams);
                 
                 case 112:
                     return getUserMediaDirectoryID(v, tvtParams);
@@ -545,7 +545,7 @@ namespace DorvoMex.Controllers
                     return saveBase64AsFile(v, tvtParams);
 
                 case 115:
-                    return zenbetecTechniciens(v, tvtParams);
+                    return visioscreenTechniciens(v, tvtParams);
 
                 case 116:
                     return importZipFile(v, tvtParams);

@@ -96,5 +96,11 @@ namespace QuaviZo.Helper
             }
             return string.Join("\\", names);
         }
+
+        /// <summary>Creates a directory of this type named name under parent; its id, 0 when it cannot be created.</summary>
+        public int createMediaItemsDirectory(int parent, int type, string name, bool refresh)
+        {
+            return TVT.tvtEVW.MediaItemsAddDirectorySQL(parent, type, name);
+        }
     }
 }

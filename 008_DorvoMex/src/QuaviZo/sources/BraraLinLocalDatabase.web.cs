@@ -232,6 +232,22 @@ namespace QuaviZo.sources
             ScheduleLevelsUpdateLevelSQL(sl, idUser);
         }
 
+        /// <summary>The media items right under level (a filter keeps the names that contain it), by name; null when the query fails.</summary>
+        public List<MediaItems> getMediaItemFromLevelSQL(int companyID, int level, TVTUser user, string filter, bool all, string order = "")
+        {
+            string where = "level=@level";
+            if (!string.IsNullOrEmpty(filter)) where += " AND name LIKE @filter";
+            return readListSQL<MediaItems>("SELECT * FROM MediaItems WHERE " + where + " ORDER BY name;", new SqlParameter("@level", level), new SqlParameter("@filter", "%" + filter + "%"));
+        }
+
+        /// <summary>Adds a directory (dirType 1) of this type under parent, dated now; returns its id, 0 when the insert fails.</summary>
+        public int MediaItemsAddDirectorySQL(int parent, int type, string name)
+        {
+            List<IdRow> id = readListSQL<IdRow>("INSERT INTO MediaItems([name],[title],[level],[dirType],[type],[created],[lastModified]) VALUES (@name,@name,@level,1,@type,@now,@now); SELECT CAST(SCOPE_IDENTITY() AS INT) AS id;",
+                new SqlParameter("@name", name ?? ""), new SqlParameter("@level", parent), new SqlParameter("@type", type), new SqlParameter("@now", DateTime.Now));
+            return id != null && id.Count > 0 ? id[0].id : 0;
+        }
+
         private class IdRow
         {
             public int id;
