@@ -33,6 +33,24 @@ namespace QuaviZo.Tests
         }
 
         [Fact]
+        public void CommandParametersRoundTripThroughFiles()
+        {
+            string dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "qz-gp-" + System.IO.Path.GetRandomFileName());
+            GeneralParams gp = new GeneralParams { com = 12, var2 = 5, command3 = "c¤3" };
+            gp.write(System.IO.Path.Combine(dir, "publish.xml"));
+            GeneralParams back = new GeneralParams().load(System.IO.Path.Combine(dir, "publish.xml"));
+            Assert.Equal(12, back.com);
+            Assert.Equal("c¤3", back.command3);
+            Assert.Null(new GeneralParams().loadFromString("<GeneralParams><com>x</com></GeneralParams>"));
+
+            TELREVEXAwesomiumParams tp = new TELREVEXAwesomiumParams { var1 = TVTAwesomiumParams.NAVIGATORDESIGNPLAYERSURVEY, survey = new Survey { designID = 9 } };
+            tp.survey.issues.Add(new TVIssue { name = "q1", snumber = 3 });
+            TVTAwesomiumParams tb = new TVTAwesomiumParams().loadFromString(new TVTAwesomiumParams { var1 = tp.var1, survey = tp.survey }.saveMyXMLToString());
+            Assert.Equal(9, tb.survey.designID);
+            Assert.Equal("q1", tb.survey.issues[0].name);
+        }
+
+        [Fact]
         public void PasswordsEncryptTheSameWayAndLicenceKeysAreRefused()
         {
             string e = everyWhereDatabase.CryptorEngine.TVTEncrypt("secret");
