@@ -1215,5 +1215,46 @@ namespace QuaviZo
             }
             return l;
         }
+
+        /// <summary>
+        /// Moves a media item (or, dir, a folder with all it holds) into folder dirID: in the database, and its file or
+        /// folder on disk, whose path follows the folders (getFullName). False, and nothing moved, when it fails.
+        /// </summary>
+        private bool deplaceMediaItem(int id, int dirID, bool dir)
+        {
+            if (mil == null || !mil.ContainsKey(id) || !mil.ContainsKey(dirID)) return false;
+            int oldLevel = mil[id].level;
+            string from = getFullName(id);
+            mil[id].level = dirID;
+            string to = getFullName(id);
+            try
+            {
+                if (TVT.modeServer != 1 && from != to)
+                {
+                    TVT.creeTousDirectory(to);
+                    if (dir && Directory.Exists(from)) Directory.Move(from, to);
+                    else if (!dir && File.Exists(from)) File.Move(from, to);
+                }
+                if (TVT.tvtEVW != null) TVT.tvtEVW.updateMILEltSQL(id, dirID);
+                return true;
+            }
+            catch (Exception e)
+            {
+                mil[id].level = oldLevel;
+                TVT.AjouteDebug("deplaceMediaItem " + from + " error: " + e.Message);
+                TVTMessageBox(e.Message);
+                return false;
+            }
+        }
+
+        public bool MediaItemsMove(int id, int dirID)
+        {
+            return deplaceMediaItem(id, dirID, false);
+        }
+
+        public bool MediaItemsMoveDir(int id, int dirID)
+        {
+            return deplaceMediaItem(id, dirID, true);
+        }
     }
 }
