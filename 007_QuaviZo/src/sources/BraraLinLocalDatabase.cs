@@ -1364,6 +1364,52 @@ namespace QuaviZo.sources {
             return s;
         }
 
+        /// Un groupe (playlist) par sa cle, sans ses items; null s'il n'existe pas
+        public ScheduleGroups getScheduleGroupsSQL(int id)
+        {
+            ScheduleGroups sg = null;
+            try
+            {
+                using (SqlConnection myConnection = new SqlConnection(myConnectionStringRead))
+                using (SqlCommand myCommand = new SqlCommand("SELECT * FROM ScheduleGroups WHERE compteur=@compteur;", myConnection))
+                {
+                    myCommand.Parameters.Add("@compteur", SqlDbType.Int).Value = id;
+                    myConnection.Open();
+                    using (SqlDataReader myReader = myCommand.ExecuteReader())
+                    {
+                        if (myReader.Read())
+                        {
+                            sg = new ScheduleGroups();
+                            for (int i = 0; i < myReader.FieldCount; i++)
+                            {
+                                if (myReader.IsDBNull(i)) continue;
+                                object v = myReader.GetValue(i);
+                                switch (myReader.GetName(i).ToLowerInvariant())
+                                {
+                                    case "compteur": sg.compteur = Convert.ToInt32(v); break;
+                                    case "name": sg._name = Convert.ToString(v); break;
+                                    case "title": sg.title = Convert.ToString(v); break;
+                                    case "level": sg.level = Convert.ToInt32(v); break;
+                                    case "dirtype": sg.dirType = Convert.ToInt32(v); break;
+                                    case "duration": sg.duration = Convert.ToInt32(v); break;
+                                    case "condsei": sg.condSEI = Convert.ToString(v); break;
+                                    case "statsconfig": sg.statsConfig = Convert.ToString(v); break;
+                                    case "paramsei": sg.paramSEI = Convert.ToString(v); break;
+                                    case "lastmodified": sg.lastModified = Convert.ToDateTime(v); break;
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                error = e.Message;
+                AjouteDebugSQL("getScheduleGroupsSQL error:" + error);
+            }
+            return sg;
+        }
+
         /// Un element de schedule par sa cle, avec ses items; null s'il n'existe pas
         public SElement getSElementSQL(int id)
         {
