@@ -128,8 +128,29 @@ namespace DevExpress.XtraRichEdit.API.Native
             }
         }
 
-        public void BeginUpdate() { }
-        public void EndUpdate() { }
+        private int updates;
+        private bool changedInUpdate;
+
+        /// <summary>Raised after an edit (once, at EndUpdate, for the edits between BeginUpdate and EndUpdate).</summary>
+        internal event Action Changed;
+
+        private void Touch()
+        {
+            if (updates > 0) changedInUpdate = true;
+            else Changed?.Invoke();
+        }
+
+        public void BeginUpdate() { updates++; }
+
+        public void EndUpdate()
+        {
+            if (updates > 0) updates--;
+            if (updates == 0 && changedInUpdate)
+            {
+                changedInUpdate = false;
+                Changed?.Invoke();
+            }
+        }
 
         public DocumentRange CreateRange(int start, int length)
         {
@@ -146,6 +167,7 @@ namespace DevExpress.XtraRichEdit.API.Native
             text.Insert(at, s);
             formats.InsertRange(at, s.Select(c => f.Copy()));
             CaretPosition = new DocumentPosition(at + s.Length);
+            Touch();
             return new DocumentRange(at, s.Length);
         }
 
@@ -185,6 +207,7 @@ namespace DevExpress.XtraRichEdit.API.Native
         {
             text.Remove(range.Start.ToInt, range.Length);
             formats.RemoveRange(range.Start.ToInt, range.Length);
+            Touch();
         }
 
         public CharacterProperties BeginUpdateCharacters(DocumentRange range)
@@ -203,6 +226,7 @@ namespace DevExpress.XtraRichEdit.API.Native
                 f.Apply(p);
                 formats[i] = f;
             }
+            Touch();
         }
 
         /// <summary>Runs of characters sharing one format.</summary>
@@ -224,7 +248,7 @@ namespace DevExpress.XtraRichEdit.API.Native
                 && a.AllCaps == b.AllCaps && a.Underline == b.Underline && a.ForeColor == b.ForeColor;
         }
 
-        internal void Clear() { text.Clear(); formats.Clear(); }
+        internal void Clear() { text.Clear(); formats.Clear(); Touch(); }
     }
 }
 
@@ -251,7 +275,13 @@ namespace DevExpress.XtraRichEdit
     {
         public static string GetPlain(Document d) { return d.GetText(d.Range); }
 
-        public static void SetPlain(Document d, string s) { d.Clear(); d.AppendText((s ?? "").Replace("\r\n", "\n")); }
+        public static void SetPlain(Document d, string s)
+        {
+            d.BeginUpdate();
+            d.Clear();
+            d.AppendText((s ?? "").Replace("\r\n", "\n"));
+            d.EndUpdate();
+        }
 
         public static string GetRtf(Document d)
         {
@@ -272,11 +302,12 @@ namespace DevExpress.XtraRichEdit
 
         public static void SetRtf(Document d, string rtf)
         {
-            d.Clear();
             var fd = new FlowDocument();
             var range = new TextRange(fd.ContentStart, fd.ContentEnd);
             using (var ms = new MemoryStream(Encoding.UTF8.GetBytes(rtf ?? "")))
                 range.Load(ms, DataFormats.Rtf);
+            d.BeginUpdate();
+            d.Clear();
             bool first = true;
             foreach (var block in fd.Blocks.OfType<System.Windows.Documents.Paragraph>())
             {
@@ -295,6 +326,7 @@ namespace DevExpress.XtraRichEdit
                     d.EndUpdateCharacters(p);
                 }
             }
+            d.EndUpdate();
         }
 
         public static string GetHtml(Document d)
@@ -507,10 +539,23 @@ namespace DevExpress.Xpf.RichEdit
 {
     using DevExpress.XtraRichEdit;
 
-    /// <summary>The editor of a Document: its text, RTF and HTML forms, its services and views.</summary>
-    public class RichEditControl : Control
+    /// <summary>
+    /// The editor of a Document: a WPF RichTextBox showing it, kept in step both ways (typing rewrites the
+    /// document, edits through the document API redraw the box); its text, RTF and HTML forms, services and views.
+    /// </summary>
+    public class RichEditControl : ContentControl
     {
         private readonly ServiceContainer services = new ServiceContainer();
+        private readonly RichTextBox box = new RichTextBox { AcceptsTab = true };
+        private bool syncing;
+
+        public RichEditControl()
+        {
+            Content = box;
+            box.TextChanged += (s, e) => { if (!syncing) FromBox(); };
+            box.SelectionChanged += (s, e) => { if (!syncing) FromSelection(); };
+            Document.Changed += () => { if (!syncing) ToBox(); };
+        }
 
         public Document Document { get; } = new Document();
         public string Text { get => DocumentText.GetPlain(Document); set => DocumentText.SetPlain(Document, value); }
@@ -520,12 +565,46 @@ namespace DevExpress.Xpf.RichEdit
         public RichEditViews Views { get; } = new RichEditViews();
         public RichEditControlOptions Options { get; } = new RichEditControlOptions();
         public XtraSpellChecker.ISpellChecker SpellChecker { get; set; }
-        public ScrollBarVisibility HorizontalScrollBarVisibility { get; set; }
+        public ScrollBarVisibility HorizontalScrollBarVisibility { get => box.HorizontalScrollBarVisibility; set => box.HorizontalScrollBarVisibility = value; }
 
         public T GetService<T>() where T : class { return services.GetService(typeof(T)) as T; }
         public void AddService(Type serviceType, object serviceInstance) { services.AddService(serviceType, serviceInstance); }
         public void RemoveService(Type serviceType) { services.RemoveService(serviceType); }
-        public void SelectAll() { Document.Selection = Document.Range; }
+
+        public void SelectAll()
+        {
+            box.SelectAll();
+            Document.Selection = Document.Range;
+        }
+
+        private void ToBox()
+        {
+            syncing = true;
+            using (var ms = new MemoryStream(Encoding.UTF8.GetBytes(DocumentText.GetRtf(Document))))
+                new TextRange(box.Document.ContentStart, box.Document.ContentEnd).Load(ms, DataFormats.Rtf);
+            syncing = false;
+        }
+
+        private void FromBox()
+        {
+            syncing = true;
+            using (var ms = new MemoryStream())
+            {
+                new TextRange(box.Document.ContentStart, box.Document.ContentEnd).Save(ms, DataFormats.Rtf);
+                DocumentText.SetRtf(Document, Encoding.UTF8.GetString(ms.ToArray()));
+            }
+            FromSelection();
+            syncing = false;
+        }
+
+        /// <summary>The document's selection and caret, as offsets in its text.</summary>
+        private void FromSelection()
+        {
+            int Offset(TextPointer p) { return new TextRange(box.Document.ContentStart, p).Text.Replace("\r\n", "\n").Length; }
+            int start = Offset(box.Selection.Start);
+            Document.Selection = Document.CreateRange(start, Offset(box.Selection.End) - start);
+            Document.CaretPosition = new DocumentPosition(Math.Min(Offset(box.CaretPosition), Document.Length));
+        }
     }
 
     public class RichEditUICommand : DependencyObject { }
