@@ -1256,5 +1256,40 @@ namespace QuaviZo
         {
             return deplaceMediaItem(id, dirID, true);
         }
+
+        public T FindVisualChild<T>(DependencyObject o) where T : DependencyObject
+        {
+            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(o); i++)
+            {
+                DependencyObject c = VisualTreeHelper.GetChild(o, i);
+                if (c is T t) return t;
+                T r = FindVisualChild<T>(c);
+                if (r != null) return r;
+            }
+            return null;
+        }
+
+        /// <summary>Whether a media item is used by a schedule element (it is then kept, and the user told: message 620).</summary>
+        public bool verifieSiMediasUtilise(int id)
+        {
+            if (TVT.tvtEVW == null) return false;
+            try
+            {
+                using (System.Data.SqlClient.SqlConnection c = new System.Data.SqlClient.SqlConnection(TVT.tvtEVW.myConnectionString))
+                using (System.Data.SqlClient.SqlCommand cmd = new System.Data.SqlClient.SqlCommand("SELECT COUNT(*) FROM ScheduleElementItems WHERE MediaItemID=@MediaItemID;", c))
+                {
+                    cmd.Parameters.Add("@MediaItemID", System.Data.SqlDbType.Int).Value = id;
+                    c.Open();
+                    if (Convert.ToInt32(cmd.ExecuteScalar()) == 0) return false;
+                }
+            }
+            catch (Exception e)
+            {
+                TVT.AjouteDebug("verifieSiMediasUtilise error: " + e.Message);
+                return false;
+            }
+            TVTMessageBox(TVT.getMessage(620));
+            return true;
+        }
     }
 }
