@@ -1,0 +1,92 @@
+using System;
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace QuaviZo.sources
+{
+    /// <summary>
+    /// The database panel: a database (a data page of misc\Databases) in the page editor, new, copied, imported, deleted.
+    /// </summary>
+    public partial class BDDWindow : DevExpress.Xpf.Docking.LayoutPanel
+    {
+        /// <summary>The media id of the database shown.</summary>
+        public int ID = 0;
+        private PageEdit page;
+
+        public BDDWindow()
+        {
+            InitializeComponent();
+            App myApp = Application.Current as App;
+            Caption = "Database";
+        }
+
+        public IntPtr hwndPlayer { get { return page == null ? IntPtr.Zero : page.hwndPlayer; } set { if (page != null) page.hwndPlayer = value; } }
+        public System.Windows.Threading.DispatcherTimer progressTimer { get { return page == null ? null : page.progressTimer; } set { if (page != null) page.progressTimer = value; } }
+
+        /// <summary>Opens the database of the media id in the page editor.</summary>
+        public void loadXMLFormID(int id)
+        {
+            ID = id;
+            page = new PageEdit("", true, id);
+            frame.Navigate(page);
+        }
+
+        /// <summary>A new database (a copy of the one shown when copy is set), named as asked, in misc\Databases.</summary>
+        public void nouvelleBase(bool copy)
+        {
+            App myApp = Application.Current as App;
+            AskOneString a = new AskOneString("Database", "Nom", "");
+            a.Owner = Application.Current.MainWindow;
+            a.ShowDialog();
+            if (a.com != 1 || a.res.Trim() == "") return;
+            string dir = myApp.TVT.BraraLinLocalDirectory + "\\misc\\Databases";
+            System.IO.Directory.CreateDirectory(dir);
+            string f = System.IO.Path.Combine(dir, a.res.Trim() + ".xml");
+            if (copy && ID != 0) System.IO.File.Copy(myApp.TVT.BraraLinLocalDirectory + "\\" + myApp.getFullName(ID), f, true);
+            else xmlSerial.save(new TVTTemplateDef(), f);
+        }
+
+        /// <summary>Copies the database of the media id into the one shown.</summary>
+        public void importeDatabase(int id)
+        {
+            App myApp = Application.Current as App;
+            if (ID == 0 || id == 0) return;
+            System.IO.File.Copy(myApp.TVT.BraraLinLocalDirectory + "\\" + myApp.getFullName(id), myApp.TVT.BraraLinLocalDirectory + "\\" + myApp.getFullName(ID), true);
+            loadXMLFormID(ID);
+        }
+
+        /// <summary>0 edits the database, 1 only shows it.</summary>
+        public void modeVue(int mode)
+        {
+            if (page != null) page.IsEnabled = mode == 0;
+        }
+
+        public void saveXML() { if (page != null) page.save(); }
+        public void myUndo() { if (page != null) page.undo(); }
+        public void myRedo() { if (page != null) page.redo(); }
+        public void Parametres() { if (page != null) page.parameters(); }
+        public void updatePreview() { if (page != null) page.preview(); }
+        public void updatePreview1(object editor) { if (page != null) page.updatePreview1(editor); }
+        public void selectLine(TVTTemplateDefField f) { if (page != null) page.selectLine(f); }
+
+        /// <summary>Deletes the database file shown.</summary>
+        public void deleteBase()
+        {
+            App myApp = Application.Current as App;
+            if (ID == 0) return;
+            string f = myApp.TVT.BraraLinLocalDirectory + "\\" + myApp.getFullName(ID);
+            if (myApp.TVTMessageBox(f, "Database", 0) != MessageBoxResult.Yes) return;
+            System.IO.File.Delete(f);
+            clearAll();
+        }
+
+        public void clearAll()
+        {
+            if (page != null) page.closePlayer();
+            page = null;
+            ID = 0;
+            frame.Content = null;
+        }
+    }
+}

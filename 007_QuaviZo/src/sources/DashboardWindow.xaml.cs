@@ -1,0 +1,97 @@
+using System;
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Controls;
+using System.Linq;
+
+namespace QuaviZo.sources
+{
+    /// <summary>
+    /// The dashboard designer panel: a dashboard's name and tiles, new, copied, deleted, its IPTV settings.
+    /// </summary>
+    public partial class DashboardWindow : DevExpress.Xpf.Docking.LayoutPanel
+    {
+        /// <summary>The dashboard shown.</summary>
+        public TELREVEXDashboard myD = null;
+
+        public DashboardWindow()
+        {
+            InitializeComponent();
+            App myApp = Application.Current as App;
+            Caption = "Dashboard";
+        }
+
+        private void showTiles()
+        {
+            nameBox.Text = myD == null ? "" : myD.name;
+            tiles.ItemsSource = myD == null ? null : myD.ldi.ConvertAll(i => i.name + (i.Title != "" ? " - " + i.Title : ""));
+        }
+
+        /// <summary>Shows the dashboard id.</summary>
+        public void Show(int id)
+        {
+            App myApp = Application.Current as App;
+            myD = myApp.tvapl.ContainsKey(id) ? myApp.tvapl[id] : null;
+            showTiles();
+        }
+
+        /// <summary>A new dashboard (a copy of the one shown when copy is set), kept with the others.</summary>
+        public void DNew(bool copy)
+        {
+            App myApp = Application.Current as App;
+            TELREVEXDashboard d = new TELREVEXDashboard();
+            if (copy && myD != null)
+            {
+                d.name = myD.name;
+                d.level = myD.level;
+                d.ldi = new List<TELREVEXDashboardItem>(myD.ldi);
+            }
+            d.compteur = myApp.tvapl.Count == 0 ? 1 : new List<int>(myApp.tvapl.Keys).Max() + 1;
+            myApp.tvapl[d.compteur] = d;
+            myD = d;
+            showTiles();
+        }
+
+        public void DSave()
+        {
+            if (myD != null) myD.name = nameBox.Text;
+        }
+
+        public void DDelete()
+        {
+            App myApp = Application.Current as App;
+            if (myD == null) return;
+            myApp.tvapl.Remove(myD.compteur);
+            clearAll();
+        }
+
+        /// <summary>The dashboard's IPTV settings.</summary>
+        public void DParametres()
+        {
+            if (myD == null) return;
+            DashboardIPTVSettings w = new DashboardIPTVSettings(myD, null);
+            w.Owner = Application.Current.MainWindow;
+            w.ShowDialog();
+        }
+
+        public void clearAll()
+        {
+            myD = null;
+            showTiles();
+        }
+
+        private void clickAddTile(object sender, RoutedEventArgs e)
+        {
+            if (myD == null || tileName.Text.Trim() == "") return;
+            myD.ldi.Add(new TELREVEXDashboardItem { name = tileName.Text.Trim(), compteur = myD.ldi.Count + 1 });
+            showTiles();
+        }
+
+        private void clickRemoveTile(object sender, RoutedEventArgs e)
+        {
+            if (myD == null || tiles.SelectedIndex < 0) return;
+            myD.ldi.RemoveAt(tiles.SelectedIndex);
+            showTiles();
+        }
+    }
+}

@@ -1,0 +1,23 @@
+using System;
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace QuaviZo.sources
+{
+    /// <summary>
+    /// The property page of a design item (typeSEI 0); its design opens in the page editor.
+    /// </summary>
+    public partial class PropertiesSEILDesign : PropertiesSEILBase
+    {
+        public PropertiesSEILDesign()
+        {
+            InitializeComponent();
+        }
+
+        private void clickEdit(object sender, RoutedEventArgs e)
+        {
+            if (mei != null) myApp.openPageEdit(0, mei.name, true, mei.compteur, false);
+        }
+    }
+}
