@@ -1090,5 +1090,171 @@ namespace QuaviZo
             job.Param4 = (thumbnail ?? "") + "|" + (sourceDir ?? "");
             updateOrCreateJob(job, false);
         }
+
+        /// <summary>Creates a schedule level under parent (in the database, then in sll); its key, 0 when it fails.</summary>
+        public int ScheduleLevelsAddSubLevel(int parent, string name, string paramSL, int masterLevel)
+        {
+            if (TVT.tvtEVW == null) return 0;
+            int id = TVT.tvtEVW.ScheduleLevelsAddSubLevelSQL(TVT.myCompanyID, parent, name, paramSL, masterLevel);
+            if (id == 0) return 0;
+            ScheduleLevels sl = new ScheduleLevels();
+            sl.compteur = id;
+            sl.level = parent;
+            sl.name = name;
+            sl.paramSL = paramSL;
+            sl.masterLevel = masterLevel;
+            sl.company_ID = TVT.selectedCompaniesLevel;
+            sl.putArgument();
+            if (sll != null) sll[id] = sl;
+            return id;
+        }
+
+        /// <summary>Saves a schedule level's name, settings and master level.</summary>
+        public void ScheduleLevelsUpdate(ScheduleLevels sl)
+        {
+            sl.faitArgument();
+            if (TVT.tvtEVW != null) TVT.tvtEVW.ScheduleLevelsUpdateSQL(sl, user);
+            if (sll != null) sll[sl.compteur] = sl;
+        }
+
+        /// <summary>Clears what was published for a schedule level (its schedules folder), so that the next publication makes it all again.</summary>
+        public void RAZPublishedScheduleLevel(ScheduleLevels sl)
+        {
+            string dir = TVT.BraraLinDir + "\\schedules\\" + sl.fullName;
+            if (Directory.Exists(dir)) TVT.deleteDirectory(dir, true);
+        }
+
+        /// <summary>The level that holds the licence of schedule level id: itself or its nearest parent with one (0 when none has).</summary>
+        public int chercheSiScheduleLevelMaitreAUneLicence(int id)
+        {
+            for (int n = 0; id != 0 && sll != null && sll.ContainsKey(id) && n < 1000; n++)
+            {
+                if (sll[id].licence != 0) return id;
+                id = sll[id].level;
+            }
+            return 0;
+        }
+
+        /// <summary>The licences of a schedule level (prive\licences\ID{level}.xml, through loadFile).</summary>
+        public List<TVTLicenceItem> getTVTLicencesItemList(int level)
+        {
+            string xml = loadFile("prive\\licences\\ID" + level + ".xml", 0, false, 1);
+            List<TVTLicenceItem> l = xml == "" ? null : TVT.DeserializeObjectStringOrNull(xml, new List<TVTLicenceItem>());
+            return l ?? new List<TVTLicenceItem>();
+        }
+
+        public void LicencesItemUpdateAll(ref TVTLicence licences)
+        {
+            saveFile("prive\\licences\\ID" + licences.level + ".xml", 0, TVT.SerializeObject(licences.ldi), 1);
+        }
+
+        /// <summary>Whether a licence number (its digits, dashes aside) is already in the list.</summary>
+        public bool chercheSiLicenceExisteDeja(List<TVTLicenceItem> ldi, string numero)
+        {
+            return ldi != null && ldi.Exists(l => l.name != null && l.name.Replace("-", "") == numero);
+        }
+
+        /// <summary>The messages by their id (compteur).</summary>
+        public Dictionary<int, TELREVEXMessage> getMMessages(List<TELREVEXMessage> list)
+        {
+            Dictionary<int, TELREVEXMessage> d = new Dictionary<int, TELREVEXMessage>();
+            if (list != null) foreach (TELREVEXMessage m in list) if (m != null) d[m.compteur] = m;
+            return d;
+        }
+
+        /// <summary>
+        /// The schedules of a level for nbDays days from startDay, one a day, with their elements (as getDateSchedule
+        /// keys them: mode 1 the permanent schedule of 1900-01-01, mode 2 the weekday, 1900-02-01 Monday to 1900-02-07
+        /// Sunday, other modes the date). A day with none gets a new empty schedule, saved when it is changed.
+        /// </summary>
+        public List<Schedule> chercheSemaine(int scheduleLevel, DateTime startDay, int nbDays, int mode)
+        {
+            List<Schedule> l = new List<Schedule>();
+            System.Data.SqlClient.SqlConnection c = null;
+            try
+            {
+                if (TVT.tvtEVW != null)
+                {
+                    c = new System.Data.SqlClient.SqlConnection(TVT.tvtEVW.myConnectionString);
+                    c.Open();
+                }
+                for (int col = 0; col < nbDays; col++)
+                {
+                    DateTime day = mode == 1 ? new DateTime(1900, 1, 1)
+                        : mode == 2 ? new DateTime(1900, 2, 1 + ((startDay.Year == 1900 && startDay.Month == 2 ? startDay.Day - 1 : ((int)startDay.DayOfWeek + 6) % 7) + col) % 7)
+                        : startDay.Date.AddDays(col);
+                    Schedule found = null;
+                    if (c != null)
+                    {
+                        using (System.Data.SqlClient.SqlCommand cmd = new System.Data.SqlClient.SqlCommand("SELECT CompteurS, SName, SDay, SDefaultSchedule, SType, SDValid, SLevel, lastModifiedDate FROM Schedules WHERE SLevel=@SLevel AND SDay=@SDay;", c))
+                        {
+                            cmd.Parameters.Add("@SLevel", System.Data.SqlDbType.Int).Value = scheduleLevel;
+                            cmd.Parameters.Add("@SDay", System.Data.SqlDbType.DateTime).Value = day;
+                            using (System.Data.SqlClient.SqlDataReader r = cmd.ExecuteReader())
+                                if (r.Read()) found = TVT.tvtEVW.readScheduleSQL(r);
+                        }
+                        if (found != null) TVT.tvtEVW.readAllSElementOfScheduleSQL(ref c, found);
+                    }
+                    if (found == null)
+                    {
+                        found = new Schedule();
+                        found.SLevel = scheduleLevel;
+                        found.SDay = day;
+                        found.SName = sll != null && sll.ContainsKey(scheduleLevel) ? sll[scheduleLevel].name : "";
+                    }
+                    l.Add(found);
+                }
+            }
+            catch (Exception e)
+            {
+                TVT.AjouteDebug("chercheSemaine error: " + e.Message);
+            }
+            finally
+            {
+                if (c != null) c.Close();
+            }
+            return l;
+        }
+
+        /// <summary>
+        /// Moves a media item (or, dir, a folder with all it holds) into folder dirID: in the database, and its file or
+        /// folder on disk, whose path follows the folders (getFullName). False, and nothing moved, when it fails.
+        /// </summary>
+        private bool deplaceMediaItem(int id, int dirID, bool dir)
+        {
+            if (mil == null || !mil.ContainsKey(id) || !mil.ContainsKey(dirID)) return false;
+            int oldLevel = mil[id].level;
+            string from = getFullName(id);
+            mil[id].level = dirID;
+            string to = getFullName(id);
+            try
+            {
+                if (TVT.modeServer != 1 && from != to)
+                {
+                    TVT.creeTousDirectory(to);
+                    if (dir && Directory.Exists(from)) Directory.Move(from, to);
+                    else if (!dir && File.Exists(from)) File.Move(from, to);
+                }
+                if (TVT.tvtEVW != null) TVT.tvtEVW.updateMILEltSQL(id, dirID);
+                return true;
+            }
+            catch (Exception e)
+            {
+                mil[id].level = oldLevel;
+                TVT.AjouteDebug("deplaceMediaItem " + from + " error: " + e.Message);
+                TVTMessageBox(e.Message);
+                return false;
+            }
+        }
+
+        public bool MediaItemsMove(int id, int dirID)
+        {
+            return deplaceMediaItem(id, dirID, false);
+        }
+
+        public bool MediaItemsMoveDir(int id, int dirID)
+        {
+            return deplaceMediaItem(id, dirID, true);
+        }
     }
 }

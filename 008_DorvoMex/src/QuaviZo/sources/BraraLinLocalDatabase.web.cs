@@ -198,6 +198,56 @@ namespace QuaviZo.sources
                 new SqlParameter("@lastModified", mi.lastModified), new SqlParameter("@compteur", mi.compteur));
         }
 
+        /// <summary>
+        /// Mode 0: the level id itself; mode 1: the levels right under it. A filter keeps the names
+        /// that contain it. Null when the query fails.
+        /// </summary>
+        public List<ScheduleLevels> getScheduleLevelsListSQL(int companyID, TVTUser user, int id, int mode, string filter = "")
+        {
+            string where = mode == 1 ? "level=@id" : "compteur=@id";
+            if (!string.IsNullOrEmpty(filter)) where += " AND name LIKE @filter";
+            List<ScheduleLevels> l = readListSQL<ScheduleLevels>("SELECT * FROM ScheduleLevels WHERE " + where + " ORDER BY compteur;", new SqlParameter("@id", id), new SqlParameter("@filter", "%" + filter + "%"));
+            l?.ForEach(sl => sl.putArgument());
+            return l;
+        }
+
+        /// <summary>Every schedule level, null when the query fails.</summary>
+        public List<ScheduleLevels> getScheduleLevelsList(int companyID, TVTUser user)
+        {
+            List<ScheduleLevels> l = readListSQL<ScheduleLevels>("SELECT * FROM ScheduleLevels ORDER BY compteur;");
+            l?.ForEach(sl => sl.putArgument());
+            return l;
+        }
+
+        public int ScheduleLevelsAddSubLevel(int companyID, int parent, string name, string paramSL, int masterLevel)
+        {
+            return ScheduleLevelsAddSubLevelSQL(companyID, parent, name, paramSL, masterLevel);
+        }
+
+        /// <summary>Writes the level's name, options and master level, and its parent.</summary>
+        public void ScheduleLevelsUpdate(ScheduleLevels sl, int idUser)
+        {
+            sl.faitArgument();
+            ScheduleLevelsUpdateSQL(sl, idUser);
+            ScheduleLevelsUpdateLevelSQL(sl, idUser);
+        }
+
+        /// <summary>The media items right under level (a filter keeps the names that contain it), by name; null when the query fails.</summary>
+        public List<MediaItems> getMediaItemFromLevelSQL(int companyID, int level, TVTUser user, string filter, bool all, string order = "")
+        {
+            string where = "level=@level";
+            if (!string.IsNullOrEmpty(filter)) where += " AND name LIKE @filter";
+            return readListSQL<MediaItems>("SELECT * FROM MediaItems WHERE " + where + " ORDER BY name;", new SqlParameter("@level", level), new SqlParameter("@filter", "%" + filter + "%"));
+        }
+
+        /// <summary>Adds a directory (dirType 1) of this type under parent, dated now; returns its id, 0 when the insert fails.</summary>
+        public int MediaItemsAddDirectorySQL(int parent, int type, string name)
+        {
+            List<IdRow> id = readListSQL<IdRow>("INSERT INTO MediaItems([name],[title],[level],[dirType],[type],[created],[lastModified]) VALUES (@name,@name,@level,1,@type,@now,@now); SELECT CAST(SCOPE_IDENTITY() AS INT) AS id;",
+                new SqlParameter("@name", name ?? ""), new SqlParameter("@level", parent), new SqlParameter("@type", type), new SqlParameter("@now", DateTime.Now));
+            return id != null && id.Count > 0 ? id[0].id : 0;
+        }
+
         private class IdRow
         {
             public int id;
