@@ -127,7 +127,12 @@ namespace DevExpress.Xpf.Grid
             "SelectionChanged", RoutingStrategy.Bubble, typeof(GridSelectionChangedEventHandler), typeof(GridControl));
         public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register(
             "ItemsSource", typeof(object), typeof(GridControl),
-            new PropertyMetadata(null, (d, e) => ((GridControl)d).grid.ItemsSource = e.NewValue as IEnumerable));
+            new PropertyMetadata(null, (d, e) =>
+            {
+                var control = (GridControl)d;
+                control.grid.ItemsSource = e.NewValue as IEnumerable;
+                control.Group();
+            }));
 
         private readonly DataGrid grid = new DataGrid { AutoGenerateColumns = false, CanUserAddRows = false };
         private DataViewBase view;
@@ -181,6 +186,25 @@ namespace DevExpress.Xpf.Grid
             grid.AutoGenerateColumns = autoGenerate != AutoGenerateColumnsMode.None;
             grid.IsReadOnly = view != null && !view.AllowEditing;
             grid.SelectionMode = selectionMode == MultiSelectMode.MultipleRow ? DataGridSelectionMode.Extended : DataGridSelectionMode.Single;
+            Group();
+        }
+
+        /// <summary>Groups the rows by the columns that have a GroupIndex, in its order.</summary>
+        private void Group()
+        {
+            if (grid.ItemsSource == null) return;
+            System.ComponentModel.ICollectionView rows = CollectionViewSource.GetDefaultView(grid.ItemsSource);
+            if (rows?.GroupDescriptions == null) return;
+            rows.GroupDescriptions.Clear();
+            foreach (GridColumn c in Columns.Where(c => c.GroupIndex >= 0).OrderBy(c => c.GroupIndex))
+                rows.GroupDescriptions.Add(new PropertyGroupDescription(c.FieldName));
+            if (rows.GroupDescriptions.Count > 0 && grid.GroupStyle.Count == 0)
+            {
+                var header = new FrameworkElementFactory(typeof(TextBlock));
+                header.SetBinding(TextBlock.TextProperty, new Binding("Name"));
+                header.SetValue(TextBlock.FontWeightProperty, FontWeights.Bold);
+                grid.GroupStyle.Add(new GroupStyle { HeaderTemplate = new DataTemplate { VisualTree = header } });
+            }
         }
 
         /// <summary>The rows of ItemsSource, in order.</summary>
