@@ -282,7 +282,6 @@ namespace QuaviZo.sources
     {
         public int rType = 0;
         public string name = "";
-        public string description = "";
 
         public ressourceType copy()
         {

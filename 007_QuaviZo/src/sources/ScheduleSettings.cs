@@ -27,5 +27,5 @@ namespace QuaviZo.sources
     }
 
     /// <summary>How a level's schedules are kept: by date, one week repeated (WEEKLY, "schedule.xml"), or a day repeated (DAILY).</summary>
-    public enum MasterMode { DATED = 0, WEEKLY = 1, DAILY = 2 }
+    public enum MasterMode { WEEKLY = 1, DAILY = 2 }
 }

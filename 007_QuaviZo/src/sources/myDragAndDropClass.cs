@@ -9,7 +9,7 @@ namespace QuaviZo.sources
     /// </summary>
     public class myDragAndDropClass
     {
-        public enum DDCType { SIMPLEMEDIA = 1, SEITEMS = 3, SELEMENT = 4, FOLDER = 10 }
+        public enum DDCType { SIMPLEMEDIA = 1 }
 
         public int type = 0;
         public myFirstDragObject mf = null;
@@ -53,12 +53,13 @@ namespace QuaviZo.sources
 
     public enum myDragAndDropTypes { GROUPE_GROUPES = 1 }
 
-    public enum myFirstDragTypes { MF_TYPE_MEDIA = 0, MF_TYPE_GROUPE = 2 }
+    public enum myFirstDragTypes { MF_TYPE_GROUPE = 2 }
 
     public static class TypeDragAndDrop
     {
         public const int unSEI = 1;
     }
 
-    public enum copyOrMoveOrCutMode { COPY = 0, MOVE = 1, CUT = 2, COPYITEM = 3 }
+    /// <summary>copyScheduleElementsSQL's modes: COPYITEM copies one slot's entries; the default (0) copies a whole level.</summary>
+    public enum copyOrMoveOrCutMode { COPYITEM = 1 }
 }
