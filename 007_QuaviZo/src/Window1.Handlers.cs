@@ -94,7 +94,7 @@ namespace QuaviZo
 
         private void Options_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            sources.EcranOptions eo = new sources.EcranOptions();
+            EcranOptions eo = new EcranOptions();
             eo.Owner = this;
             eo.ShowDialog();
         }
