@@ -248,6 +248,29 @@ namespace QuaviZo.sources
             return id != null && id.Count > 0 ? id[0].id : 0;
         }
 
+        /// <summary>The schedule group of this id, null when there is none or the query fails.</summary>
+        public ScheduleGroups getScheduleGroupsSQL(int id)
+        {
+            return readListSQL<ScheduleGroups>("SELECT * FROM ScheduleGroups WHERE compteur=@id;", new SqlParameter("@id", id))?.FirstOrDefault();
+        }
+
+        /// <summary>
+        /// Deletes the media item; mode 1 deletes the items under it too, level by level. False when
+        /// a deletion fails (error holds why).
+        /// </summary>
+        public bool MediaItemsDelete(int id, int mode, int userID, string source)
+        {
+            if (mode == 1)
+            {
+                List<MediaItems> children = getMediaItemFromLevelSQL(0, id, null, "", false);
+                if (children == null) return false;
+                foreach (MediaItems child in children)
+                    if (!MediaItemsDelete(child.compteur, 1, userID, source)) return false;
+            }
+            AjouteDebugSQL("MediaItemsDelete " + id + " by " + userID + " (" + source + ")");
+            return executeSQL("DELETE FROM MediaItems WHERE compteur=@id;", new SqlParameter("@id", id)) >= 0;
+        }
+
         private class IdRow
         {
             public int id;
