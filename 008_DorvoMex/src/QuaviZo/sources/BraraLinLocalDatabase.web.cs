@@ -248,12 +248,6 @@ namespace QuaviZo.sources
             return id != null && id.Count > 0 ? id[0].id : 0;
         }
 
-        /// <summary>The schedule group of this id, null when there is none or the query fails.</summary>
-        public ScheduleGroups getScheduleGroupsSQL(int id)
-        {
-            return readListSQL<ScheduleGroups>("SELECT * FROM ScheduleGroups WHERE compteur=@id;", new SqlParameter("@id", id))?.FirstOrDefault();
-        }
-
         /// <summary>
         /// Deletes the media item; mode 1 deletes the items under it too, level by level. False when
         /// a deletion fails (error holds why).
