@@ -19,13 +19,13 @@ namespace QuaviZo.sources
             InitializeComponent();
             Title = title;
             TitleBox.Text = title;
-            Liste.ItemsSource = bat.IPX800s;
+            Liste.ItemsSource = PickerList.named(bat.IPX800s, x => x.name);
             if (bat.IPX800s.Count > 0) Liste.SelectedIndex = 0;
         }
 
         private void clickOK(object sender, RoutedEventArgs e)
         {
-            IPX800 ipx = Liste.SelectedItem as IPX800;
+            IPX800 ipx = Liste.SelectedValue as IPX800;
             int port;
             if (ipx == null || !int.TryParse(portBox.Text, out port) || port < 0) return;
             com = ipx.id;

@@ -27,12 +27,12 @@ namespace QuaviZo.sources
                 foreach (TELREVEXBookingElt b in p.TELREVEXBookingElts)
                     if (b.idBElt == idBElt)
                         foreach (Batiment bat in b.Batiments) rooms.AddRange(bat.Rooms);
-            Liste.ItemsSource = rooms;
+            Liste.ItemsSource = PickerList.named(rooms, r => r.name);
         }
 
         private void clickOK(object sender, RoutedEventArgs e)
         {
-            com = Liste.SelectedItem as Room;
+            com = Liste.SelectedValue as Room;
             Close();
         }
 

@@ -17,12 +17,12 @@ namespace QuaviZo.sources
         {
             InitializeComponent();
             Title = "Ressources";
-            if (rtm != null) Liste.ItemsSource = rtm.types;
+            if (rtm != null) Liste.ItemsSource = PickerList.named(rtm.types, r => r.name);
         }
 
         private void clickOK(object sender, RoutedEventArgs e)
         {
-            com = Liste.SelectedItem as ressourceType;
+            com = Liste.SelectedValue as ressourceType;
             Close();
         }
 

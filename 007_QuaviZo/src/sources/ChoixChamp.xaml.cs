@@ -18,12 +18,12 @@ namespace QuaviZo.sources
             InitializeComponent();
             App myApp = Application.Current as App;
             Title = "Champs";
-            Liste.ItemsSource = myApp.TELREVEX.telrevex.m_nomsChamps;
+            Liste.ItemsSource = PickerList.named(myApp.TELREVEX.telrevex.m_nomsChamps, c => c._nomChamp);
         }
 
         private void clickOK(object sender, RoutedEventArgs e)
         {
-            res = Liste.SelectedItem as Champs;
+            res = Liste.SelectedValue as Champs;
             Close();
         }
 

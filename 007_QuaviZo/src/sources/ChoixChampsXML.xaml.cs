@@ -15,7 +15,7 @@ namespace QuaviZo.sources
             InitializeComponent();
             App myApp = Application.Current as App;
             Title = "XML";
-            Liste.ItemsSource = myApp.TELREVEX.telrevex.m_nomsChamps;
+            Liste.ItemsSource = PickerList.named(myApp.TELREVEX.telrevex.m_nomsChamps, c => c._nomChamp);
         }
 
         private void clickOK(object sender, RoutedEventArgs e)
@@ -23,7 +23,7 @@ namespace QuaviZo.sources
             // The designer reads the fields chosen, one name a line, in prive\temp\QuaviZoChampsXMLRes.txt.
             App myApp = Application.Current as App;
             List<string> l = new List<string>();
-            foreach (object o in Liste.SelectedItems) l.Add(((Champs)o)._nomChamp);
+            foreach (KeyValuePair<string, Champs> o in Liste.SelectedItems) l.Add(o.Key);
             System.IO.File.WriteAllLines(myApp.TVT.BraraLinLocalTempDirectory + "\\prive\\temp\\QuaviZoChampsXMLRes.txt", l, System.Text.Encoding.UTF8);
             Close();
         }

@@ -53,7 +53,7 @@ namespace QuaviZo.sources
     /// <summary>An entry of a server's folder: type 0 a folder, 1 a file.</summary>
     public class directoryInfos
     {
-        public int type = 0;
-        public string filename = "";
+        public int type { get; set; }
+        public string filename { get; set; } = "";
     }
 }

@@ -25,13 +25,13 @@ namespace QuaviZo.sources
             if (def == null)
                 foreach (RensListeDef d in myApp.TELREVEX.telrevex.m_RensListeDef)
                     if (d._compteur == typeChamp) def = d;
-            if (def != null) Liste.ItemsSource = def._m_RensListe;
+            if (def != null) Liste.ItemsSource = PickerList.named(def._m_RensListe, r => r._Nom);
         }
 
         private void clickOK(object sender, RoutedEventArgs e)
         {
             lsel.Clear();
-            foreach (object o in Liste.SelectedItems) lsel.Add((RensListe)o);
+            foreach (KeyValuePair<string, RensListe> o in Liste.SelectedItems) lsel.Add(o.Value);
             Close();
         }
 

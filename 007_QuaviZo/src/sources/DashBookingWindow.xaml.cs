@@ -21,17 +21,20 @@ namespace QuaviZo.sources
         {
             App myApp = Application.Current as App;
             dataGrid.ItemsSource = null;
-            dataGrid.ItemsSource = bookingSources(myApp);
+            sources = bookingSources(myApp);
+            dataGrid.ItemsSource = sources.ConvertAll(b => new { b.idBElt, b.Name, b.url });
         }
 
         private void clickOpen(object sender, RoutedEventArgs e)
         {
-            TELREVEXBookingElt b = dataGrid.SelectedItem as TELREVEXBookingElt;
+            TELREVEXBookingElt b = dataGrid.SelectedIndex >= 0 ? sources[dataGrid.SelectedIndex] : null;
             specificOptions12V2 w = new specificOptions12V2(b == null ? 0 : b.idBElt, 0);
             w.Owner = Application.Current.MainWindow;
             w.ShowDialog();
             clickRefresh(null, null);
         }
+
+        private List<TELREVEXBookingElt> sources;
 
         private static List<TELREVEXBookingElt> bookingSources(App myApp)
         {

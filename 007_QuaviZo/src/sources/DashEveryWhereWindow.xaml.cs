@@ -21,7 +21,7 @@ namespace QuaviZo.sources
         {
             App myApp = Application.Current as App;
             dataGrid.ItemsSource = null;
-            dataGrid.ItemsSource = myApp.listeComputers == null ? null : myApp.listeComputers.FindAll(c => myApp.dashBoardValue == 0 || c.level == myApp.dashBoardValue);
+            dataGrid.ItemsSource = myApp.listeComputers == null ? null : myApp.listeComputers.FindAll(c => myApp.dashBoardValue == 0 || c.level == myApp.dashBoardValue).ConvertAll(c => (object)new { c.counterID, c.PCName, c.Description, c.IP, c.level });
         }
 
         private void clickConnect(object sender, RoutedEventArgs e)

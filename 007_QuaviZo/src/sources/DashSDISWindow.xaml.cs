@@ -21,7 +21,7 @@ namespace QuaviZo.sources
         {
             App myApp = Application.Current as App;
             dataGrid.ItemsSource = null;
-            dataGrid.ItemsSource = new List<MediaItems> { myApp.mil.ContainsKey(myApp.dashBoardValue) ? myApp.mil[myApp.dashBoardValue] : null }.FindAll(m => m != null);
+            dataGrid.ItemsSource = new List<MediaItems> { myApp.mil.ContainsKey(myApp.dashBoardValue) ? myApp.mil[myApp.dashBoardValue] : null }.FindAll(m => m != null).ConvertAll(m => new { m.compteur, m.name, m.title, m.description, m.duration });
         }
     }
 }

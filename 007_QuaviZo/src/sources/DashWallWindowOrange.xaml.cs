@@ -21,7 +21,7 @@ namespace QuaviZo.sources
         {
             App myApp = Application.Current as App;
             dataGrid.ItemsSource = null;
-            dataGrid.ItemsSource = myApp.listeComputers == null ? null : myApp.listeComputers.FindAll(c => c.level.ToString() == myApp.dashBoardValueS3);
+            dataGrid.ItemsSource = myApp.listeComputers == null ? null : myApp.listeComputers.FindAll(c => c.level.ToString() == myApp.dashBoardValueS3).ConvertAll(c => (object)new { c.counterID, c.PCName, c.Description, c.IP, c.level });
         }
     }
 }

@@ -18,12 +18,12 @@ namespace QuaviZo.sources
             InitializeComponent();
             App myApp = Application.Current as App;
             Title = "Database";
-            usersList.ItemsSource = myApp.TELREVEX.telrevex.TELREVEXUserL;
+            usersList.ItemsSource = PickerList.named(myApp.TELREVEX.telrevex.TELREVEXUserL, u => u.Name);
         }
 
         private TVTUser selectedUser()
         {
-            return usersList.SelectedItem as TVTUser;
+            return usersList.SelectedValue as TVTUser;
         }
 
         private void clickRights(object sender, RoutedEventArgs e)

@@ -19,12 +19,12 @@ namespace QuaviZo.sources
             App myApp = Application.Current as App;
             Title = "Users";
             // A level administrator sees the users below his starting level.
-            usersList.ItemsSource = myApp.TELREVEX.telrevex.TELREVEXUserL.FindAll(u => myApp.myTELREVEXUser == null || u.startingLevel == myApp.myTELREVEXUser.startingLevel || u.Compteur == myApp.myTELREVEXUser.Compteur);
+            usersList.ItemsSource = PickerList.named(myApp.TELREVEX.telrevex.TELREVEXUserL.FindAll(u => myApp.myTELREVEXUser == null || u.startingLevel == myApp.myTELREVEXUser.startingLevel || u.Compteur == myApp.myTELREVEXUser.Compteur), u => u.Name);
         }
 
         private TVTUser selectedUser()
         {
-            return usersList.SelectedItem as TVTUser;
+            return usersList.SelectedValue as TVTUser;
         }
 
         private void clickRights(object sender, RoutedEventArgs e)

@@ -42,6 +42,12 @@ namespace QuaviZo.sources
             liste.ItemsSource = all.Where(e => e.level == level).OrderBy(e => !e.folder).ThenBy(e => e.name).ToList();
         }
 
+        /// <summary>A list shown by name (DisplayMemberPath "Key"), the item itself being the Value (SelectedValuePath "Value"): the models hold fields, which a binding cannot read.</summary>
+        public static List<KeyValuePair<string, T>> named<T>(IEnumerable<T> l, System.Func<T, string> name)
+        {
+            return l.Select(x => new KeyValuePair<string, T>(name(x), x)).ToList();
+        }
+
         public static IEnumerable<PickerEntry> medias(Dictionary<int, MediaItems> mil)
         {
             return mil.Values.Select(m => new PickerEntry { id = m.compteur, level = m.level, folder = m.dirType != 0, name = m.name });

@@ -18,16 +18,17 @@ namespace QuaviZo.sources
             Title = champ._nomChamp;
             nameText.Text = champ._nomChamp;
             // The users who may change the field are listed in its parameters (3, comma separated ids).
-            Liste.ItemsSource = myApp.TELREVEX.telrevex.TELREVEXUserL;
+            List<KeyValuePair<string, TVTUser>> users = PickerList.named(myApp.TELREVEX.telrevex.TELREVEXUserL, u => u.Name);
+            Liste.ItemsSource = users;
             string allowed = "," + packedArguments.get(champ.paramSEI, 3) + ",";
-            foreach (TVTUser u in myApp.TELREVEX.telrevex.TELREVEXUserL)
-                if (allowed.Contains("," + u.Compteur + ",")) Liste.SelectedItems.Add(u);
+            foreach (KeyValuePair<string, TVTUser> u in users)
+                if (allowed.Contains("," + u.Value.Compteur + ",")) Liste.SelectedItems.Add(u);
         }
 
         private void clickOK(object sender, RoutedEventArgs e)
         {
             List<string> ids = new List<string>();
-            foreach (object o in Liste.SelectedItems) ids.Add(((TVTUser)o).Compteur.ToString());
+            foreach (KeyValuePair<string, TVTUser> o in Liste.SelectedItems) ids.Add(o.Value.Compteur.ToString());
             champ.faitArgument();
             champ.paramSEI = packedArguments.add(champ.paramSEI, 3, string.Join(",", ids));
             Close();

@@ -18,18 +18,19 @@ namespace QuaviZo.sources
             Title = mei.name;
             nameText.Text = mei.name;
             // The folder's rights: a user listed in slRightL may use it.
-            Liste.ItemsSource = myApp.TELREVEX.telrevex.TELREVEXUserL;
-            foreach (TVTUser u in myApp.TELREVEX.telrevex.TELREVEXUserL)
-                if (mei._slRightL.Exists(r => r._userID == u.Compteur)) Liste.SelectedItems.Add(u);
+            List<KeyValuePair<string, TVTUser>> users = PickerList.named(myApp.TELREVEX.telrevex.TELREVEXUserL, u => u.Name);
+            Liste.ItemsSource = users;
+            foreach (KeyValuePair<string, TVTUser> u in users)
+                if (mei._slRightL.Exists(r => r._userID == u.Value.Compteur)) Liste.SelectedItems.Add(u);
         }
 
         private void clickOK(object sender, RoutedEventArgs e)
         {
             List<SElementRights> l = new List<SElementRights>();
-            foreach (object o in Liste.SelectedItems)
+            foreach (KeyValuePair<string, TVTUser> o in Liste.SelectedItems)
             {
-                SElementRights r = mei._slRightL.Find(x => x._userID == ((TVTUser)o).Compteur);
-                l.Add(r ?? new SElementRights { _userID = ((TVTUser)o).Compteur, _right = 0 });
+                SElementRights r = mei._slRightL.Find(x => x._userID == o.Value.Compteur);
+                l.Add(r ?? new SElementRights { _userID = o.Value.Compteur, _right = 0 });
             }
             mei._slRightL = l;
             App myApp = Application.Current as App;

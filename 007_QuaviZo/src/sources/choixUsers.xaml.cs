@@ -18,14 +18,14 @@ namespace QuaviZo.sources
             InitializeComponent();
             App myApp = Application.Current as App;
             Title = "Utilisateurs";
-            Liste.ItemsSource = myApp.TELREVEX.telrevex.TELREVEXUserL;
+            Liste.ItemsSource = PickerList.named(myApp.TELREVEX.telrevex.TELREVEXUserL, u => u.Name);
             foreach (TVTUser u in myApp.TELREVEX.telrevex.TELREVEXUserL)
-                if (u.Compteur == id) Liste.SelectedItem = u;
+                if (u.Compteur == id) Liste.SelectedValue = u;
         }
 
         private void clickOK(object sender, RoutedEventArgs e)
         {
-            TVTUser sel = Liste.SelectedItem as TVTUser;
+            TVTUser sel = Liste.SelectedValue as TVTUser;
             if (sel == null) return;
             com = sel.Compteur;
             Close();

@@ -22,7 +22,7 @@ namespace QuaviZo.sources
         {
             App myApp = Application.Current as App;
             Liste.ItemsSource = null;
-            Liste.ItemsSource = myApp.TELREVEX.telrevex.TELREVEXUserL;
+            Liste.ItemsSource = PickerList.named(myApp.TELREVEX.telrevex.TELREVEXUserL, u => u.Name);
         }
     }
 }
