@@ -16,7 +16,15 @@ namespace DevExpress.Xpf.Bars
         public BarContainerType ContainerType { get; set; }
     }
 
-    public class BarItem : Button { }
+    public class BarItem : Button
+    {
+        /// <summary>Whether the item shows (collapsed when not).</summary>
+        public new bool IsVisible
+        {
+            get { return Visibility == Visibility.Visible; }
+            set { Visibility = value ? Visibility.Visible : Visibility.Collapsed; }
+        }
+    }
 
     public class BarButtonItem : BarItem { }
 

@@ -288,6 +288,9 @@ namespace DevExpress.Xpf.WindowsUI
         {
             if (CanGoBack) frame.ShowPrevious(BackStack.Pop());
         }
+
+        /// <summary>Goes back; the parameter is for the page gone back to, which takes none here.</summary>
+        public void GoBack(object navigationParameter) { GoBack(); }
     }
 }
 

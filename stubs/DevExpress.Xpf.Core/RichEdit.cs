@@ -565,7 +565,24 @@ namespace DevExpress.Xpf.RichEdit
         public RichEditViews Views { get; } = new RichEditViews();
         public RichEditControlOptions Options { get; } = new RichEditControlOptions();
         public XtraSpellChecker.ISpellChecker SpellChecker { get; set; }
-        public ScrollBarVisibility HorizontalScrollBarVisibility { get => box.HorizontalScrollBarVisibility; set => box.HorizontalScrollBarVisibility = value; }
+        /// <summary>Visible: a scroll bar when needed; Hidden: none shown; Collapsed: lines wrap.</summary>
+        public Visibility HorizontalScrollBarVisibility
+        {
+            get
+            {
+                switch (box.HorizontalScrollBarVisibility)
+                {
+                    case ScrollBarVisibility.Disabled: return Visibility.Collapsed;
+                    case ScrollBarVisibility.Hidden: return Visibility.Hidden;
+                    default: return Visibility.Visible;
+                }
+            }
+            set
+            {
+                box.HorizontalScrollBarVisibility = value == Visibility.Visible ? ScrollBarVisibility.Auto
+                    : value == Visibility.Hidden ? ScrollBarVisibility.Hidden : ScrollBarVisibility.Disabled;
+            }
+        }
 
         public T GetService<T>() where T : class { return services.GetService(typeof(T)) as T; }
         public void AddService(Type serviceType, object serviceInstance) { services.AddService(serviceType, serviceInstance); }

@@ -669,7 +669,7 @@ namespace QuaviZo.sources
             try
             {
                 System.Console.WriteLine("Trying to acquire token");
-                Microsoft.IdentityModel.Clients.ActiveDirectory.PlatformParameters pp = new Microsoft.IdentityModel.Clients.ActiveDirectory.PlatformParameters(Microsoft.IdentityModel.Clients.ActiveDirectory.PromptBehavior.Auto); 
+                Microsoft.IdentityModel.Clients.ActiveDirectory.PlatformParameters pp = new Microsoft.IdentityModel.Clients.ActiveDirectory.PlatformParameters(Microsoft.IdentityModel.Clients.ActiveDirectory.PromptBehavior.Auto, null); 
                 authResult = authContext.AcquireTokenAsync("https://outlook.office365.com/EWS/Exchange.asmx", ClientId, redirectUri,
                    
                     pp).Result;
