@@ -133,4 +133,9 @@ namespace QuaviZo.sources
             return r;
         }
     }
+
+    /// <summary>The column settings of the EveryWhere device list (everyWhereWindow.defaultParams).</summary>
+    public class everyWhereColumnsParameters
+    {
+    }
 }
