@@ -18,9 +18,11 @@ namespace DevExpress.XtraRichEdit.API.Native
 
     public class DocumentPosition
     {
-        internal DocumentPosition(int offset) { ToInt = offset; }
-        public int ToInt { get; }
-        public override string ToString() { return ToInt.ToString(); }
+        private readonly int offset;
+        internal DocumentPosition(int offset) { this.offset = offset; }
+        /// <summary>The offset of the position in the document's text.</summary>
+        public int ToInt() { return offset; }
+        public override string ToString() { return offset.ToString(); }
     }
 
     public class DocumentRange
@@ -158,11 +160,11 @@ namespace DevExpress.XtraRichEdit.API.Native
             return new DocumentRange(start, Math.Max(0, Math.Min(length, Length - start)));
         }
 
-        public string GetText(DocumentRange range) { return text.ToString(range.Start.ToInt, range.Length); }
+        public string GetText(DocumentRange range) { return text.ToString(range.Start.ToInt(), range.Length); }
 
         public DocumentRange InsertText(DocumentPosition pos, string s)
         {
-            int at = Math.Max(0, Math.Min(pos.ToInt, Length));
+            int at = Math.Max(0, Math.Min(pos.ToInt(), Length));
             var f = at > 0 ? formats[at - 1] : DefaultCharacterProperties;
             text.Insert(at, s);
             formats.InsertRange(at, s.Select(c => f.Copy()));
@@ -205,14 +207,14 @@ namespace DevExpress.XtraRichEdit.API.Native
 
         public void Delete(DocumentRange range)
         {
-            text.Remove(range.Start.ToInt, range.Length);
-            formats.RemoveRange(range.Start.ToInt, range.Length);
+            text.Remove(range.Start.ToInt(), range.Length);
+            formats.RemoveRange(range.Start.ToInt(), range.Length);
             Touch();
         }
 
         public CharacterProperties BeginUpdateCharacters(DocumentRange range)
         {
-            var common = CharacterPropertiesBase.Common(formats.Skip(range.Start.ToInt).Take(range.Length));
+            var common = CharacterPropertiesBase.Common(formats.Skip(range.Start.ToInt()).Take(range.Length));
             var p = new CharacterProperties { Range = range };
             p.Apply(common);
             return p;
@@ -220,7 +222,7 @@ namespace DevExpress.XtraRichEdit.API.Native
 
         public void EndUpdateCharacters(CharacterProperties p)
         {
-            for (int i = p.Range.Start.ToInt; i < p.Range.End.ToInt && i < formats.Count; i++)
+            for (int i = p.Range.Start.ToInt(); i < p.Range.End.ToInt() && i < formats.Count; i++)
             {
                 var f = formats[i].Copy();
                 f.Apply(p);
