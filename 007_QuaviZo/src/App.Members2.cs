@@ -1,0 +1,443 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.SqlClient;
+using System.IO;
+using System.Linq;
+using QuaviZo.sources;
+
+namespace QuaviZo
+{
+    /// <summary>
+    /// App members that the callers use and no other piece holds: the day engine of the publication (the weeks of a
+    /// level and of its masters cut into hour blocks), the changes of the groups, messages and dashboards in the
+    /// database, the entries of the slots, the EveryWhere list and the multi-language texts.
+    /// </summary>
+    public partial class App
+    {
+        // ---------------------------------------------------------------- publication: days and hour blocks
+
+        /// <summary>
+        /// The weeks of the master levels of scheduleLevel (its parents, nearest first, up to the root), each read as
+        /// chercheSemaine reads the level itself, addWeeks weeks later.
+        /// </summary>
+        public List<List<Schedule>> chercheSemaineMaster(int scheduleLevel, DateTime startDay, int DayNumber, int mode, int addWeeks)
+        {
+            List<List<Schedule>> l = new List<List<Schedule>>();
+            if (sll == null || !sll.ContainsKey(scheduleLevel)) return l;
+            DateTime dt = mode == 0 ? startDay.AddDays(7 * addWeeks) : startDay;
+            int id = sll[scheduleLevel].level;
+            for (int n = 0; id != 0 && sll.ContainsKey(id) && n < 1000; n++)
+            {
+                l.Add(chercheSemaine(id, dt, DayNumber, sll[id].masterMode));
+                if (sll[id].heritage != 0) break;
+                id = sll[id].level;
+            }
+            return l;
+        }
+
+        /// <summary>
+        /// Cuts schedule s into its hour blocks (s.hB): its slots in start order, each from its start to its end;
+        /// a slot is numbered baseNum + its rank (tempId). With cut, a slot that runs past the next one's start ends there.
+        /// </summary>
+        public void faitListHB(Schedule s, int baseNum, bool cut)
+        {
+            if (s == null) return;
+            s.hB = new hourBlockList();
+            List<SElement> sel = s.sel.OrderBy(se => se._StartTime).ToList();
+            for (int i = 0; i < sel.Count; i++)
+            {
+                SElement se = sel[i];
+                se.tempId = baseNum + i;
+                DateTime end = se._EndTime;
+                if (cut && i + 1 < sel.Count && sel[i + 1]._StartTime < end) end = sel[i + 1]._StartTime;
+                if (end <= se._StartTime) continue;
+                s.hB.hbl.Add(new hourBlock { _start = se._StartTime, _end = end, _se = se });
+            }
+        }
+
+        /// <summary>
+        /// The hour blocks of each day of schedules: the day's own blocks, and where merge is set and masters are
+        /// given, the masters' blocks of the same day filling the times the day leaves empty (nearest master first).
+        /// </summary>
+        public List<hourBlockList> HeadFaitListHB(ref List<Schedule> schedules, ref List<List<Schedule>> masters, int scheduleLevel, int baseNum, bool merge, bool pourDiffusion)
+        {
+            List<hourBlockList> res = new List<hourBlockList>();
+            if (schedules == null) return res;
+            for (int d = 0; d < schedules.Count; d++)
+            {
+                Schedule s = schedules[d];
+                faitListHB(s, baseNum, true);
+                List<hourBlock> blocks = new List<hourBlock>(s.hB.hbl);
+                if (merge && masters != null)
+                {
+                    for (int m = 0; m < masters.Count; m++)
+                    {
+                        List<Schedule> ml = masters[m];
+                        Schedule ms = getSID(ref ml, d);
+                        if (ms == null) continue;
+                        faitListHB(ms, baseNum + (m + 1) * 100, true);
+                        foreach (hourBlock hb in ms.hB.hbl) blocks.AddRange(libre(blocks, hb));
+                        blocks.Sort((a, b) => a._start.CompareTo(b._start));
+                    }
+                }
+                s.hB.hbl = blocks;
+                res.Add(s.hB);
+            }
+            return res;
+        }
+
+        /// <summary>The parts of block hb that none of blocks covers.</summary>
+        private static List<hourBlock> libre(List<hourBlock> blocks, hourBlock hb)
+        {
+            List<hourBlock> parts = new List<hourBlock> { new hourBlock { _start = hb._start, _end = hb._end, _se = hb._se } };
+            foreach (hourBlock b in blocks)
+            {
+                List<hourBlock> next = new List<hourBlock>();
+                foreach (hourBlock p in parts)
+                {
+                    if (b._end <= p._start || b._start >= p._end) { next.Add(p); continue; }
+                    if (b._start > p._start) next.Add(new hourBlock { _start = p._start, _end = b._start, _se = p._se });
+                    if (b._end < p._end) next.Add(new hourBlock { _start = b._end, _end = p._end, _se = p._se });
+                }
+                parts = next;
+            }
+            return parts;
+        }
+
+        /// <summary>The schedule published when a day has no block: no item.</summary>
+        public BraraLinSchedule fabriqueGrilleVide()
+        {
+            return new BraraLinSchedule();
+        }
+
+        /// <summary>Creates an empty schedule for schedule level level in the database; null when it fails.</summary>
+        public Schedule creeSchedule(int level)
+        {
+            if (TVT.tvtEVW == null) return null;
+            Schedule s = new Schedule();
+            s.SLevel = level;
+            s.SName = sll != null && sll.ContainsKey(level) ? sll[level].name : "";
+            SqlConnection c = new SqlConnection(TVT.tvtEVW.myConnectionString);
+            try
+            {
+                c.Open();
+                TVT.tvtEVW.creeScheduleSQL(ref c, ref s, user);
+                return s;
+            }
+            catch (Exception e)
+            {
+                TVT.AjouteDebug("creeSchedule error: " + e.Message);
+                return null;
+            }
+            finally { c.Close(); }
+        }
+
+        /// <summary>Publishes the files of a publication (the list the schedules and groups were converted into).</summary>
+        public void publishTVSlide(List<TVTSInfoFile> lsTVSlide)
+        {
+            if (lsTVSlide == null || lsTVSlide.Count == 0) return;
+            publishTVSlideLocal(lsTVSlide);
+        }
+
+        // ---------------------------------------------------------------- slot entries
+
+        /// <summary>Saves an entry of a slot changed by its properties window, and marks its schedule changed.</summary>
+        public void updateSEFromSEItem(SEItem sei)
+        {
+            if (sei == null || TVT.tvtEVW == null) return;
+            TVT.tvtEVW.updateSEItemSQL(ref sei, user);
+            SElement se = TVT.tvtEVW.getSElementSQL(sei.SEID);
+            if (se != null) TVT.tvtEVW.updateScheduleLastModifiedSQL(se.ScheduleID, DateTime.Now);
+            metReadyToTestAFalse();
+        }
+
+        /// <summary>False once something changed since the publication was last checked.</summary>
+        public bool readyToTest;
+
+        /// <summary>A publication is to be checked again before it is sent.</summary>
+        public void metReadyToTestAFalse()
+        {
+            readyToTest = false;
+        }
+
+        // ---------------------------------------------------------------- groups (playlists)
+
+        /// <summary>Reads the entries of group sg (ScheduleGroupItems, in order) once.</summary>
+        public void readAllSEItemOfScheduleGroup(ScheduleGroups sg)
+        {
+            if (sg == null || sg.loaded || TVT.tvtEVW == null) return;
+            sg._seil = new List<SEItem>();
+            try
+            {
+                using (SqlConnection c = new SqlConnection(TVT.tvtEVW.myConnectionString))
+                using (SqlCommand cmd = new SqlCommand("SELECT * FROM ScheduleGroupItems WHERE SGID=@SGID ORDER BY [order];", c))
+                {
+                    cmd.Parameters.Add("@SGID", SqlDbType.Int).Value = sg.compteur;
+                    c.Open();
+                    using (SqlDataReader r = cmd.ExecuteReader())
+                        while (r.Read()) sg._seil.Add(TVT.tvtEVW.readSEItemSQL(r));
+                }
+                sg._seilo = new List<SEItem>(sg._seil);
+                sg.loaded = true;
+            }
+            catch (Exception e)
+            {
+                TVT.AjouteDebug("readAllSEItemOfScheduleGroup error: " + e.Message);
+            }
+        }
+
+        /// <summary>Saves group sg (its name, settings and, its entries unless flags bit 1 says only the group) in the database.</summary>
+        public void updateModifsGroup(ScheduleGroups sg, int flags)
+        {
+            if (sg == null || TVT.tvtEVW == null) return;
+            execSQL("UPDATE ScheduleGroups SET name=@name, title=@title, level=@level, dirType=@dirType, duration=@duration, condSEI=@condSEI, statsConfig=@statsConfig, paramSEI=@paramSEI, lastModified=@lastModified WHERE compteur=@compteur;",
+                "@name", sg._name, "@title", sg.title, "@level", sg.level, "@dirType", sg.dirType, "@duration", sg.duration, "@condSEI", sg.condSEI,
+                "@statsConfig", sg.statsConfig, "@paramSEI", sg.paramSEI, "@lastModified", DateTime.Now, "@compteur", sg.compteur);
+            if ((flags & 1) != 0 || !sg.loaded) return;
+            execSQL("DELETE FROM ScheduleGroupItems WHERE SGID=@SGID;", "@SGID", sg.compteur);
+            for (int i = 0; i < sg._seil.Count; i++)
+            {
+                SEItem e = sg._seil[i];
+                e.order = i;
+                execSQL("INSERT INTO ScheduleGroupItems (SGID, MediaItemID, typeSEI, [order], startTime, duration, condSEI, paramSEI) VALUES (@SGID, @MediaItemID, @typeSEI, @order, @startTime, @duration, @condSEI, @paramSEI);",
+                    "@SGID", sg.compteur, "@MediaItemID", e.MediaItemID, "@typeSEI", e.typeSEI, "@order", e.order, "@startTime", e.startTime, "@duration", e._duration, "@condSEI", e._condSEI, "@paramSEI", e._paramSEI);
+            }
+            sg._seilo = new List<SEItem>(sg._seil);
+        }
+
+        /// <summary>Puts group sg in the groups' list and shows it changed.</summary>
+        public void updateModifsScheduleGroups(ScheduleGroups sg)
+        {
+            if (sg == null || sgl == null) return;
+            sgl[sg.compteur] = sg;
+            metReadyToTestAFalse();
+        }
+
+        /// <summary>Creates a group or folder (dirType 1) under level; null when the database refuses it.</summary>
+        public ScheduleGroups creeScheduleGroup(string name, int level, int dirType, string company)
+        {
+            int id = insertSQL("INSERT INTO ScheduleGroups (name, title, level, dirType, company_ID, lastModified) VALUES (@name, @name, @level, @dirType, @company, @lastModified); SELECT CAST(SCOPE_IDENTITY() AS int);",
+                "@name", name, "@level", level, "@dirType", dirType, "@company", company, "@lastModified", DateTime.Now);
+            if (id == 0) return null;
+            ScheduleGroups sg = new ScheduleGroups();
+            sg.compteur = id;
+            sg._name = name;
+            sg.title = name;
+            sg.level = level;
+            sg.dirType = dirType;
+            sg.loaded = true;
+            if (sgl != null) sgl[id] = sg;
+            return sg;
+        }
+
+        /// <summary>Adds a group (dirType 0) or folder (1) named name under parent; its key, 0 when refused.</summary>
+        public int ScheduleGroupsAddSubLevel(int parent, int dirType, string name, bool select)
+        {
+            if (sgl != null && sgl.ContainsKey(parent) && !autoriseScheduleGroups(1, sgl[parent])) return 0;
+            ScheduleGroups sg = creeScheduleGroup(name, parent, dirType, TVT.selectedCompaniesLevel);
+            if (sg == null) return 0;
+            if (select) selectedScheduleGroups = sg.compteur;
+            return sg.compteur;
+        }
+
+        public void ScheduleGroupsRename(int id, string name)
+        {
+            if (sgl == null || !sgl.ContainsKey(id) || !autoriseScheduleGroups(1, sgl[id])) return;
+            sgl[id].name = name;
+            updateModifsGroup(sgl[id], 1);
+        }
+
+        /// <summary>Deletes group id and what lies under it; unless force, the user confirms (message 37) and the rights are checked.</summary>
+        public void ScheduleGroupsDelete(int id, bool force, bool silent)
+        {
+            if (sgl == null || !sgl.ContainsKey(id)) return;
+            if (!force && !autoriseScheduleGroups(2, sgl[id])) return;
+            if (!force && !silent && TVTMessageBox(TVT.getMessage(37), "QuaviZo", System.Windows.MessageBoxButton.YesNo) != System.Windows.MessageBoxResult.Yes) return;
+            foreach (int k in sgl.Keys.Where(k => sgl[k].level == id).ToList()) ScheduleGroupsDelete(k, true, true);
+            execSQL("DELETE FROM ScheduleGroupItems WHERE SGID=@id; DELETE FROM ScheduleGroups WHERE compteur=@id;", "@id", id);
+            sgl.Remove(id);
+            if (selectedScheduleGroups == id) selectedScheduleGroups = 0;
+        }
+
+        // ---------------------------------------------------------------- messages and dashboards (applications)
+
+        /// <summary>The first message whose folder is level (0 when none).</summary>
+        public int chercheMMessagesID(int level)
+        {
+            return tvmpl == null ? 0 : tvmpl.Values.Where(m => m.level == level).Select(m => m.compteur).FirstOrDefault();
+        }
+
+        /// <summary>The first dashboard whose folder is level (0 when none).</summary>
+        public int chercheApplicationsID(int level)
+        {
+            return tvapl == null ? 0 : tvapl.Values.Where(d => d.level == level).Select(d => d.compteur).FirstOrDefault();
+        }
+
+        public int MMessagesAddSubLevel(int parent, int dirType, string name, bool select)
+        {
+            if (tvmpl != null && tvmpl.ContainsKey(parent) && !autoriseMMessages(1, tvmpl[parent])) return 0;
+            int id = insertSQL("INSERT INTO TELREVEXMessages (name, level, dirType) VALUES (@name, @level, @dirType); SELECT CAST(SCOPE_IDENTITY() AS int);",
+                "@name", name, "@level", parent, "@dirType", dirType);
+            if (id == 0) return 0;
+            if (tvmpl != null) tvmpl[id] = new TELREVEXMessage { compteur = id, name = name, level = parent, dirType = dirType };
+            if (select) selectedMMessage = id;
+            return id;
+        }
+
+        public void MMessagesRename(int id, string name)
+        {
+            if (tvmpl == null || !tvmpl.ContainsKey(id) || !autoriseMMessages(1, tvmpl[id])) return;
+            execSQL("UPDATE TELREVEXMessages SET name=@name WHERE compteur=@id;", "@name", name, "@id", id);
+            tvmpl[id].name = name;
+        }
+
+        public void MMessagesDelete(int id, bool force)
+        {
+            if (tvmpl == null || !tvmpl.ContainsKey(id) || (!force && !autoriseMMessages(2, tvmpl[id]))) return;
+            foreach (int k in tvmpl.Keys.Where(k => tvmpl[k].level == id).ToList()) MMessagesDelete(k, true);
+            execSQL("DELETE FROM TELREVEXMessages WHERE compteur=@id;", "@id", id);
+            tvmpl.Remove(id);
+            if (selectedMMessage == id) selectedMMessage = 0;
+        }
+
+        /// <summary>No message is selected any more.</summary>
+        public void MMessageItemClear()
+        {
+            selectedMMessage = 0;
+        }
+
+        public int ApplicationsAddSubLevel(int parent, int dirType, string name, bool select)
+        {
+            if (tvapl != null && tvapl.ContainsKey(parent) && !autoriseApplications(1, tvapl[parent])) return 0;
+            int id = insertSQL("INSERT INTO TELREVEXDashboards (name, level, dirType) VALUES (@name, @level, @dirType); SELECT CAST(SCOPE_IDENTITY() AS int);",
+                "@name", name, "@level", parent, "@dirType", dirType);
+            if (id == 0) return 0;
+            if (tvapl != null) tvapl[id] = new TELREVEXDashboard { compteur = id, name = name, level = parent, dirType = dirType };
+            if (select) selectedApplication = id;
+            return id;
+        }
+
+        public void ApplicationsRename(int id, string name)
+        {
+            if (tvapl == null || !tvapl.ContainsKey(id) || !autoriseApplications(1, tvapl[id])) return;
+            execSQL("UPDATE TELREVEXDashboards SET name=@name WHERE compteur=@id;", "@name", name, "@id", id);
+            tvapl[id].name = name;
+        }
+
+        public void ApplicationsDelete(int id, bool force)
+        {
+            if (tvapl == null || !tvapl.ContainsKey(id) || (!force && !autoriseApplications(2, tvapl[id]))) return;
+            foreach (int k in tvapl.Keys.Where(k => tvapl[k].level == id).ToList()) ApplicationsDelete(k, true);
+            execSQL("DELETE FROM TELREVEXDashboards WHERE compteur=@id;", "@id", id);
+            tvapl.Remove(id);
+            if (selectedApplication == id) selectedApplication = 0;
+        }
+
+        // ---------------------------------------------------------------- EveryWhere, options, notifications
+
+        /// <summary>
+        /// Brings the EveryWhere players up to date: connects when not connected, makes the schedule levels of the players
+        /// known (listeComputers) and shows them again in the EveryWhere window when it is open.
+        /// </summary>
+        public void updateListEveryWhere(bool silent)
+        {
+            if (connectedEVW == 0) connectToEveryWhere();
+            if (connectedEVW == 0 || listeComputers == null) return;
+            creeScheduleLevelsFromComputers();
+            if (weveryWhereWindow != null) weveryWhereWindow.UpdateListe();
+        }
+
+        /// <summary>Tells the EveryWhere server (and so the other clients) that the database changed: what is the change.</summary>
+        public void notifyBDDChange(string what)
+        {
+            if (oserviceEVW == null || connectedEVW == 0) return;
+            try { oserviceEVW.genericMethod(31, user, 0, what, ""); }
+            catch (Exception e) { TVT.AjouteDebug("notifyBDDChange error: " + e.Message); }
+        }
+
+        /// <summary>Saves the options (QuaviZoOptions.xml).</summary>
+        public void sauveOptions()
+        {
+            saveConfig();
+        }
+
+        // ---------------------------------------------------------------- multi-language texts
+
+        // A multi-language text holds one part per language, each "[[n]]" followed by its text (n = myTVTOptions.langue);
+        // a text without any part is the default language's.
+        private const string mlMark = "[[";
+
+        private static Dictionary<int, string> mlParts(string s)
+        {
+            Dictionary<int, string> d = new Dictionary<int, string>();
+            if (string.IsNullOrEmpty(s)) return d;
+            if (!s.StartsWith(mlMark)) { d[0] = s; return d; }
+            foreach (string p in s.Split(new[] { mlMark }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                int e = p.IndexOf("]]");
+                if (e > 0 && int.TryParse(p.Substring(0, e), out int n)) d[n] = p.Substring(e + 2);
+            }
+            return d;
+        }
+
+        private static string mlJoin(Dictionary<int, string> d)
+        {
+            return string.Concat(d.OrderBy(k => k.Key).Select(k => mlMark + k.Key + "]]" + k.Value));
+        }
+
+        /// <summary>The text of the current language in a multi-language text (the default language's when it has none).</summary>
+        public string setStringMultiLangue(string s)
+        {
+            Dictionary<int, string> d = mlParts(s);
+            int l = myTVTOptions != null ? myTVTOptions.langue : 0;
+            return d.ContainsKey(l) ? d[l] : getStringDefaultLangue(s);
+        }
+
+        /// <summary>Multi-language text s with the current language's part set to text.</summary>
+        public string getStringMultiLangue(string s, string text)
+        {
+            Dictionary<int, string> d = mlParts(s);
+            d[myTVTOptions != null ? myTVTOptions.langue : 0] = text ?? "";
+            return mlJoin(d);
+        }
+
+        /// <summary>The default language's text of a multi-language text ("" when it has none).</summary>
+        public string getStringDefaultLangue(string s)
+        {
+            Dictionary<int, string> d = mlParts(s);
+            return d.ContainsKey(0) ? d[0] : d.Values.FirstOrDefault() ?? "";
+        }
+
+        // ---------------------------------------------------------------- database helpers
+
+        private SqlCommand commande(SqlConnection c, string sql, object[] p)
+        {
+            SqlCommand cmd = new SqlCommand(sql, c);
+            for (int i = 0; i + 1 < p.Length; i += 2) cmd.Parameters.AddWithValue((string)p[i], p[i + 1] ?? DBNull.Value);
+            return cmd;
+        }
+
+        private void execSQL(string sql, params object[] p)
+        {
+            if (TVT.tvtEVW == null) return;
+            try
+            {
+                using (SqlConnection c = new SqlConnection(TVT.tvtEVW.myConnectionString))
+                using (SqlCommand cmd = commande(c, sql, p)) { c.Open(); cmd.ExecuteNonQuery(); }
+            }
+            catch (Exception e) { TVT.AjouteDebug("execSQL error: " + e.Message); }
+        }
+
+        private int insertSQL(string sql, params object[] p)
+        {
+            if (TVT.tvtEVW == null) return 0;
+            try
+            {
+                using (SqlConnection c = new SqlConnection(TVT.tvtEVW.myConnectionString))
+                using (SqlCommand cmd = commande(c, sql, p)) { c.Open(); return Convert.ToInt32(cmd.ExecuteScalar()); }
+            }
+            catch (Exception e) { TVT.AjouteDebug("insertSQL error: " + e.Message); return 0; }
+        }
+    }
+}
