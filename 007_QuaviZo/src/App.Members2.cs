@@ -140,6 +140,125 @@ namespace QuaviZo
             publishTVSlideLocal(lsTVSlide);
         }
 
+        // ---------------------------------------------------------------- publication: files and entries of a screen
+
+        /// <summary>
+        /// Copies source into the screen's folder (fileName relative to it, or a full path), unless the same file (same
+        /// size and date) is there already; fileName becomes the copied path. outDir gets its folder.
+        /// </summary>
+        public void copyFileAndroid(string source, ref string fileName, ref string outDir, CTVSlideDir TVSlideDir, int mode)
+        {
+            string dest = Path.IsPathRooted(fileName) ? fileName : TVSlideDir.getDir(0) + "\\" + fileName;
+            fileName = dest;
+            outDir = Path.GetDirectoryName(dest);
+            try
+            {
+                if (!File.Exists(source)) { AjouteDebugPart("copyFileAndroid missing " + source); return; }
+                FileInfo fs = new FileInfo(source), fd = new FileInfo(dest);
+                if (fd.Exists && fd.Length == fs.Length && fd.LastWriteTimeUtc == fs.LastWriteTimeUtc) return;
+                TVT.creeTousDirectory(dest);
+                File.Copy(source, dest, true);
+                File.SetLastWriteTimeUtc(dest, fs.LastWriteTimeUtc);
+            }
+            catch (Exception e)
+            {
+                AjouteDebugPart("copyFileAndroid error " + source + ": " + e.Message);
+            }
+        }
+
+        /// <summary>Tidies the screen's publication folder before it is listed: removes the folders left empty.</summary>
+        public void menageAndroid(CTVSlideDir TVSlideDir)
+        {
+            string root = TVSlideDir.getDir(1);
+            if (!Directory.Exists(root)) return;
+            foreach (string d in Directory.GetDirectories(root, "*", SearchOption.AllDirectories).OrderByDescending(d => d.Length))
+            {
+                try { if (!Directory.EnumerateFileSystemEntries(d).Any()) Directory.Delete(d); }
+                catch (Exception e) { AjouteDebugPart("menageAndroid " + d + ": " + e.Message); }
+            }
+        }
+
+        /// <summary>An entry of tb playing name with the cycle, id, condition and parameters of the schedule's entry sourceI.</summary>
+        private void ajouteItem(ref TimeBlock tb, Item sourceI, string name, int duration, int inPoint, int outPoint, int flag, string title, string comment)
+        {
+            if (tb == null) return;
+            ItemA a = new ItemA { name = name, duration = duration, inPoint = inPoint, outPoint = outPoint, Flag = flag, title = title ?? "", comment = comment ?? "" };
+            if (sourceI != null)
+            {
+                a.cycle = sourceI.cycle;
+                a.Id = sourceI.Id;
+                a.cond = sourceI.cond;
+                a.par1 = sourceI.par1;
+                a.par2 = sourceI.par2;
+            }
+            tb.items.Add(a);
+        }
+
+        /// <summary>Copies a video (name under the videos folder) to the screen's media folder and plays it in tb.</summary>
+        public void publishTVSlideLocal1Video(string name, int duration, int inPoint, int outPoint, int totalDuration, string title, string comment, int flag, CTVSlideDir TVSlideDir, Item sourceI, ref TimeBlock tb, int playlistMode)
+        {
+            if (stringStartWith(name, @"c:\braralin\videos\")) name = name.Substring(@"c:\braralin\videos\".Length);
+            string fileName = TVSlideDir.getDir(1) + "\\videos\\" + name;
+            string outDir = null;
+            copyFileAndroid(TVT.VideosDir + "\\" + name, ref fileName, ref outDir, TVSlideDir, 0);
+            ajouteItem(ref tb, sourceI, @"c:\braralin\videos\" + name, duration, inPoint, outPoint, flag, title, comment);
+        }
+
+        /// <summary>Copies a PDF (its full path) to the screen's media folder and shows it in tb.</summary>
+        public void publishTVSLidePDF(string name, CTVSlideDir TVSlideDir, Item sourceI, ref TimeBlock tb)
+        {
+            string rel = stringStartWith(name, TVT.VideosDir + "\\") ? name.Substring(TVT.VideosDir.Length + 1) : Path.GetFileName(name);
+            string fileName = TVSlideDir.getDir(1) + "\\videos\\" + rel;
+            string outDir = null;
+            copyFileAndroid(name, ref fileName, ref outDir, TVSlideDir, 0);
+            ajouteItem(ref tb, sourceI, @"c:\braralin\videos\" + rel, 0, 0, 0, 0, "", "");
+        }
+
+        /// <summary>A presentation (name under the videos folder) is shown as the pictures of its slides (getPPTVignettes).</summary>
+        public void publishTVSLidePPT(string name, int id, CTVSlideDir TVSlideDir, Item sourceI, ref TimeBlock tb)
+        {
+            List<string> pictures = getPPTVignettes(TVT.VideosDir + "\\" + name);
+            if (pictures == null || pictures.Count == 0) { publishTVSlideLocal1Video(name, 0, 0, 0, 0, "", "", 0, TVSlideDir, sourceI, ref tb, 0); return; }
+            foreach (string p in pictures)
+            {
+                string fileName = TVSlideDir.getDir(1) + "\\videos\\" + Path.GetFileName(p);
+                string outDir = null;
+                copyFileAndroid(p, ref fileName, ref outDir, TVSlideDir, 0);
+            }
+            ajouteListeImage(pictures.Select(p => @"c:\braralin\videos\" + Path.GetFileName(p)).ToList(), TVSlideDir, sourceI, ref tb);
+        }
+
+        /// <summary>The pictures of a presentation's slides: the images of the folder that bears its name beside it, in name order.</summary>
+        public List<string> getPPTVignettes(string name)
+        {
+            string dir = Path.Combine(Path.GetDirectoryName(name) ?? "", Path.GetFileNameWithoutExtension(name));
+            if (!Directory.Exists(dir)) return new List<string>();
+            return Directory.GetFiles(dir).Where(f => new[] { ".jpg", ".jpeg", ".png", ".bmp" }.Contains(Path.GetExtension(f).ToLowerInvariant())).OrderBy(f => f, StringComparer.OrdinalIgnoreCase).ToList();
+        }
+
+        /// <summary>
+        /// Publishes a design (name relative to dir, e.g. designs\a.xml): the design and the files it uses
+        /// (getListeFichiersUtilisesParUnDesignLocal) are copied to the screen, and tb plays it; template marks a page template.
+        /// </summary>
+        public void publishTVSlideLocal1Design(string dir, string name, int id, CTVSlideDir TVSlideDir, TVTSInfoFile lsTVSlide, Item sourceI, ref TimeBlock tb, bool template)
+        {
+            string source = Path.IsPathRooted(name) ? name : dir + "\\" + name;
+            string rel = stringStartWith(source, TVT.BraraLinDir + "\\") ? source.Substring(TVT.BraraLinDir.Length + 1) : Path.GetFileName(source);
+            string fileName = TVSlideDir.getDir(1) + "\\" + rel;
+            string outDir = null;
+            copyFileAndroid(source, ref fileName, ref outDir, TVSlideDir, 0);
+            List<TVTSInfoFile> used = getListeFichiersUtilisesParUnDesignLocal(source, 0, 0, false);
+            if (used != null)
+                foreach (TVTSInfoFile f in used)
+                {
+                    if (!stringStartWith(f.name, TVT.BraraLinDir + "\\")) continue;
+                    string fn = TVSlideDir.getDir(1) + "\\" + f.name.Substring(TVT.BraraLinDir.Length + 1);
+                    string od = null;
+                    copyFileAndroid(f.name, ref fn, ref od, TVSlideDir, 0);
+                }
+            ajouteItem(ref tb, sourceI, @"c:\braralin\" + rel, 0, 0, 0, template ? 1 : 0, "", "");
+        }
+
         // ---------------------------------------------------------------- slot entries
 
         /// <summary>Saves an entry of a slot changed by its properties window, and marks its schedule changed.</summary>
