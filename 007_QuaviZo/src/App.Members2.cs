@@ -259,6 +259,64 @@ namespace QuaviZo
             ajouteItem(ref tb, sourceI, @"c:\braralin\" + rel, 0, 0, 0, template ? 1 : 0, "", "");
         }
 
+        // ---------------------------------------------------------------- files, pictures and small look-ups
+
+        /// <summary>Deletes file name (relative to the folder of mode, as loadFile reads it).</summary>
+        public void deleteFileF(string name, int mode)
+        {
+            string fn = Path.IsPathRooted(name) ? name : racine(mode) + "\\" + name;
+            try { if (File.Exists(fn)) File.Delete(fn); }
+            catch (Exception e) { TVT.AjouteDebug("deleteFileF " + fn + " error: " + e.Message); }
+        }
+
+        /// <summary>Deletes the files matching pattern in folder dir (relative to the folder of mode).</summary>
+        public void deleteFileW(string dir, int mode, string pattern)
+        {
+            string d = Path.IsPathRooted(dir) ? dir : racine(mode) + "\\" + dir;
+            if (!Directory.Exists(d)) return;
+            foreach (string f in Directory.GetFiles(d, pattern))
+            {
+                try { File.Delete(f); }
+                catch (Exception e) { TVT.AjouteDebug("deleteFileW " + f + " error: " + e.Message); }
+            }
+        }
+
+        /// <summary>The picture of file name, or, with no name, the thumbnail of media item id; null when there is none.</summary>
+        public System.Windows.Media.ImageSource GetBitmap(string name, int id, int mode)
+        {
+            if (string.IsNullOrEmpty(name))
+            {
+                if (mil == null || !mil.ContainsKey(id)) return null;
+                name = getVideoThumbnailName(getFullName(id));
+            }
+            return string.IsNullOrEmpty(name) || !TVT.isFileExist(name) ? null : getBitmapImage(name);
+        }
+
+        /// <summary>The recurrence of a job on one line (getJobRecurenceText without its line breaks).</summary>
+        public string getJobRecurenceTextOneLine(ScheduledJobs job)
+        {
+            return getJobRecurenceText(job).Replace("\r", "").Replace("\n", " ").Trim();
+        }
+
+        /// <summary>Whether a media item of type type named name already stands in folder level.</summary>
+        public bool chercheSiNomExisteDeja(int level, int type, string name)
+        {
+            return mil != null && mil.Values.Any(m => m.level == level && m.type == type && string.Equals(m.name, name, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>Renames a player's schedule level.</summary>
+        public void PlayerPCRename(ScheduleLevels sl, string name)
+        {
+            if (sl == null || name == null || name.Trim() == "") return;
+            sl.name = name.Trim();
+            ScheduleLevelsUpdate(sl);
+        }
+
+        public bool isFileExist(string name)
+        {
+            return TVT.isFileExist(name);
+        }
+
         // ---------------------------------------------------------------- slot entries
 
         /// <summary>Saves an entry of a slot changed by its properties window, and marks its schedule changed.</summary>
