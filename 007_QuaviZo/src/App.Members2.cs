@@ -317,6 +317,53 @@ namespace QuaviZo
             return TVT.isFileExist(name);
         }
 
+        // ---------------------------------------------------------------- media items
+
+        /// <summary>
+        /// Deletes media item id (a folder with what it holds) from the database and the list, when the user may change it
+        /// and, unless force, no schedule uses it (verifieSiMediasUtilise); silent asks no confirmation (message 37).
+        /// </summary>
+        public bool MediaItemsDelete(int id, bool force, int mode, bool silent)
+        {
+            if (mil == null || !mil.ContainsKey(id) || TVT.tvtEVW == null) return false;
+            if (autoriseMediaElement(id)) return false;
+            if (!force && verifieSiMediasUtilise(id)) return false;
+            if (!silent && mode == 0 && TVTMessageBox(TVT.getMessage(37), "QuaviZo", System.Windows.MessageBoxButton.YesNo) != System.Windows.MessageBoxResult.Yes) return false;
+            if (!TVT.tvtEVW.MediaItemsDelete(id, mil[id].dirType != 0 ? 1 : 0, user, "QuaviZo")) return false;
+            foreach (int k in mil.Keys.Where(k => mil[k].level == id).ToList()) mil.Remove(k);
+            mil.Remove(id);
+            metReadyToTestAFalse();
+            return true;
+        }
+
+        /// <summary>Whether a schedule element uses one of the media items ids (no message: the caller asks).</summary>
+        public bool testeSiMediaItemUtilise(List<int> ids)
+        {
+            if (TVT.tvtEVW == null || ids == null) return false;
+            foreach (int id in ids)
+            {
+                int n = scalarSQL("SELECT COUNT(*) FROM ScheduleElementItems WHERE MediaItemID=@MediaItemID;", "@MediaItemID", id);
+                if (n > 0) return true;
+            }
+            return false;
+        }
+
+        /// <summary>Renames media item id (its name, or with mode 1 its title) and saves it.</summary>
+        public void renameMediaItems(int id, int mode, string name)
+        {
+            if (mil == null || !mil.ContainsKey(id) || !autoriseMediaItems(mil[id], true)) return;
+            if (mode == 1) mil[id].title = name; else mil[id].name = name;
+            updateModifsMediaItems(mil[id], true, false);
+        }
+
+        /// <summary>Sets the encoding state of media item id and saves it.</summary>
+        public void updateMediaItemsEncoded(int id, int encoded)
+        {
+            if (mil == null || !mil.ContainsKey(id)) return;
+            mil[id].encoded = encoded;
+            updateModifsMediaItems(mil[id], true, false);
+        }
+
         // ---------------------------------------------------------------- slot entries
 
         /// <summary>Saves an entry of a slot changed by its properties window, and marks its schedule changed.</summary>
@@ -394,7 +441,7 @@ namespace QuaviZo
         /// <summary>Creates a group or folder (dirType 1) under level; null when the database refuses it.</summary>
         public ScheduleGroups creeScheduleGroup(string name, int level, int dirType, string company)
         {
-            int id = insertSQL("INSERT INTO ScheduleGroups (name, title, level, dirType, company_ID, lastModified) VALUES (@name, @name, @level, @dirType, @company, @lastModified); SELECT CAST(SCOPE_IDENTITY() AS int);",
+            int id = scalarSQL("INSERT INTO ScheduleGroups (name, title, level, dirType, company_ID, lastModified) VALUES (@name, @name, @level, @dirType, @company, @lastModified); SELECT CAST(SCOPE_IDENTITY() AS int);",
                 "@name", name, "@level", level, "@dirType", dirType, "@company", company, "@lastModified", DateTime.Now);
             if (id == 0) return null;
             ScheduleGroups sg = new ScheduleGroups();
@@ -454,7 +501,7 @@ namespace QuaviZo
         public int MMessagesAddSubLevel(int parent, int dirType, string name, bool select)
         {
             if (tvmpl != null && tvmpl.ContainsKey(parent) && !autoriseMMessages(1, tvmpl[parent])) return 0;
-            int id = insertSQL("INSERT INTO TELREVEXMessages (name, level, dirType) VALUES (@name, @level, @dirType); SELECT CAST(SCOPE_IDENTITY() AS int);",
+            int id = scalarSQL("INSERT INTO TELREVEXMessages (name, level, dirType) VALUES (@name, @level, @dirType); SELECT CAST(SCOPE_IDENTITY() AS int);",
                 "@name", name, "@level", parent, "@dirType", dirType);
             if (id == 0) return 0;
             if (tvmpl != null) tvmpl[id] = new TELREVEXMessage { compteur = id, name = name, level = parent, dirType = dirType };
@@ -487,7 +534,7 @@ namespace QuaviZo
         public int ApplicationsAddSubLevel(int parent, int dirType, string name, bool select)
         {
             if (tvapl != null && tvapl.ContainsKey(parent) && !autoriseApplications(1, tvapl[parent])) return 0;
-            int id = insertSQL("INSERT INTO TELREVEXDashboards (name, level, dirType) VALUES (@name, @level, @dirType); SELECT CAST(SCOPE_IDENTITY() AS int);",
+            int id = scalarSQL("INSERT INTO TELREVEXDashboards (name, level, dirType) VALUES (@name, @level, @dirType); SELECT CAST(SCOPE_IDENTITY() AS int);",
                 "@name", name, "@level", parent, "@dirType", dirType);
             if (id == 0) return 0;
             if (tvapl != null) tvapl[id] = new TELREVEXDashboard { compteur = id, name = name, level = parent, dirType = dirType };
@@ -606,7 +653,7 @@ namespace QuaviZo
             catch (Exception e) { TVT.AjouteDebug("execSQL error: " + e.Message); }
         }
 
-        private int insertSQL(string sql, params object[] p)
+        private int scalarSQL(string sql, params object[] p)
         {
             if (TVT.tvtEVW == null) return 0;
             try
@@ -614,7 +661,7 @@ namespace QuaviZo
                 using (SqlConnection c = new SqlConnection(TVT.tvtEVW.myConnectionString))
                 using (SqlCommand cmd = commande(c, sql, p)) { c.Open(); return Convert.ToInt32(cmd.ExecuteScalar()); }
             }
-            catch (Exception e) { TVT.AjouteDebug("insertSQL error: " + e.Message); return 0; }
+            catch (Exception e) { TVT.AjouteDebug("scalarSQL error: " + e.Message); return 0; }
         }
     }
 }
