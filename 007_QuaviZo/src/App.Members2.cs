@@ -321,14 +321,14 @@ namespace QuaviZo
 
         /// <summary>
         /// Deletes media item id (a folder with what it holds) from the database and the list, when the user may change it
-        /// and, unless force, no schedule uses it (verifieSiMediasUtilise); silent asks no confirmation (message 37).
+        /// and, unless force, no schedule uses it (verifieSiMediasUtilise); silent asks no confirmation ("Delete " name, message 113).
         /// </summary>
         public bool MediaItemsDelete(int id, bool force, int mode, bool silent)
         {
             if (mil == null || !mil.ContainsKey(id) || TVT.tvtEVW == null) return false;
             if (autoriseMediaElement(id)) return false;
             if (!force && verifieSiMediasUtilise(id)) return false;
-            if (!silent && mode == 0 && TVTMessageBox(TVT.getMessage(37), "QuaviZo", System.Windows.MessageBoxButton.YesNo) != System.Windows.MessageBoxResult.Yes) return false;
+            if (!silent && mode == 0 && TVTMessageBox(TVT.getMessage(113) + mil[id].name + " ?", "QuaviZo", System.Windows.MessageBoxButton.YesNo) != System.Windows.MessageBoxResult.Yes) return false;
             if (!TVT.tvtEVW.MediaItemsDelete(id, mil[id].dirType != 0 ? 1 : 0, user, "QuaviZo")) return false;
             foreach (int k in mil.Keys.Where(k => mil[k].level == id).ToList()) mil.Remove(k);
             mil.Remove(id);
@@ -362,6 +362,70 @@ namespace QuaviZo
             if (mil == null || !mil.ContainsKey(id)) return;
             mil[id].encoded = encoded;
             updateModifsMediaItems(mil[id], true, false);
+        }
+
+        // ---------------------------------------------------------------- IPTV configuration
+
+        /// <summary>Reads the IPTV configuration of a dashboard (the file its Param2 names, else config.xml).</summary>
+        public void loadIPTVConfig(TELREVEXDashboard d)
+        {
+            currentIPTVConfig = d != null && d.Param2 != "" ? d.Param2 : "config.xml";
+            reloadIPTVConfig();
+        }
+
+        /// <summary>Reads the current IPTV configuration (IPTV\currentIPTVConfig) and keeps a copy to see its changes.</summary>
+        public void reloadIPTVConfig()
+        {
+            string s = loadFile("IPTV\\" + (currentIPTVConfig == "" ? "config.xml" : currentIPTVConfig), 0, true, 1);
+            if (s != "") config = new IPTVConfig().loadFromString(s);
+            if (config == null) config = new IPTVConfig();
+            oldConfig = config.copy();
+        }
+
+        /// <summary>
+        /// Saves the IPTV configuration: with onlyIfChanged only when it differs from the copy read, with ask when the
+        /// user agrees (message 1617); silent logs a failure instead of showing it.
+        /// </summary>
+        public void saveIPTVConfig(bool onlyIfChanged, bool ask, bool silent)
+        {
+            if (config == null) return;
+            string s = xmlSerial.saveToString(config);
+            if (onlyIfChanged && oldConfig != null && s == xmlSerial.saveToString(oldConfig)) return;
+            if (ask && TVTMessageBox(TVT.getMessage(1617), "QuaviZo", System.Windows.MessageBoxButton.YesNo) != System.Windows.MessageBoxResult.Yes) return;
+            try
+            {
+                saveFile("IPTV\\" + (currentIPTVConfig == "" ? "config.xml" : currentIPTVConfig), 0, s, 1);
+                oldConfig = config.copy();
+            }
+            catch (Exception e)
+            {
+                TVT.AjouteDebug("saveIPTVConfig error: " + e.Message);
+                if (!silent) TVTMessageBox(e.Message);
+            }
+        }
+
+        // ---------------------------------------------------------------- search presets
+
+        private const int nbPresetsRecherche = 5;
+
+        /// <summary>Reads the names of the search presets (prive\searchPresets.xml), five, unnamed when none is saved.</summary>
+        public void initPresetRecherche()
+        {
+            RechercheElementInfoPresetList = xmlSerial.loadFromString<List<RechercheElementInfoPreset>>(loadFile("prive\\searchPresets.xml", 1, false, 1)) ?? new List<RechercheElementInfoPreset>();
+            while (RechercheElementInfoPresetList.Count < nbPresetsRecherche) RechercheElementInfoPresetList.Add(new RechercheElementInfoPreset());
+        }
+
+        /// <summary>Saves the criteria of search preset num, and the presets' names.</summary>
+        public void savePresetRecherche(int num, List<RechercheElementInfo> criteria)
+        {
+            saveFile("prive\\searchPreset" + num + ".xml", 1, xmlSerial.saveToString(criteria ?? new List<RechercheElementInfo>()), 1);
+            if (RechercheElementInfoPresetList != null) saveFile("prive\\searchPresets.xml", 1, xmlSerial.saveToString(RechercheElementInfoPresetList), 1);
+        }
+
+        /// <summary>The criteria of search preset num (an empty list when it was never saved).</summary>
+        public List<RechercheElementInfo> loadPresetRecherche(int num)
+        {
+            return xmlSerial.loadFromString<List<RechercheElementInfo>>(loadFile("prive\\searchPreset" + num + ".xml", 1, false, 1)) ?? new List<RechercheElementInfo>();
         }
 
         // ---------------------------------------------------------------- slot entries
@@ -472,12 +536,12 @@ namespace QuaviZo
             updateModifsGroup(sgl[id], 1);
         }
 
-        /// <summary>Deletes group id and what lies under it; unless force, the user confirms (message 37) and the rights are checked.</summary>
+        /// <summary>Deletes group id and what lies under it; unless force, the user confirms ("Delete " name, message 113) and the rights are checked.</summary>
         public void ScheduleGroupsDelete(int id, bool force, bool silent)
         {
             if (sgl == null || !sgl.ContainsKey(id)) return;
             if (!force && !autoriseScheduleGroups(2, sgl[id])) return;
-            if (!force && !silent && TVTMessageBox(TVT.getMessage(37), "QuaviZo", System.Windows.MessageBoxButton.YesNo) != System.Windows.MessageBoxResult.Yes) return;
+            if (!force && !silent && TVTMessageBox(TVT.getMessage(113) + sgl[id].name + " ?", "QuaviZo", System.Windows.MessageBoxButton.YesNo) != System.Windows.MessageBoxResult.Yes) return;
             foreach (int k in sgl.Keys.Where(k => sgl[k].level == id).ToList()) ScheduleGroupsDelete(k, true, true);
             execSQL("DELETE FROM ScheduleGroupItems WHERE SGID=@id; DELETE FROM ScheduleGroups WHERE compteur=@id;", "@id", id);
             sgl.Remove(id);
