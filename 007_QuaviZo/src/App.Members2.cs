@@ -548,6 +548,26 @@ namespace QuaviZo
             if (selectedScheduleGroups == id) selectedScheduleGroups = 0;
         }
 
+        /// <summary>Shows the changed group again in the group windows that are open (playlist manager, group settings).</summary>
+        public void updateScheduleGroup(bool properties)
+        {
+            if (wDashPlaylistManager != null) wDashPlaylistManager.updateScheduleGroup(properties);
+            if (wscheduleGroupParameters != null) wscheduleGroupParameters.updateScheduleGroup(properties);
+        }
+
+        /// <summary>A group file (a full path, or a name under the groups folder); null when it is not there or does not read.</summary>
+        public BraraLinGroup chargeBraraLinGroup(string name)
+        {
+            string fn = Path.IsPathRooted(name) ? name : TVT.BraraLinDir + "\\groups\\" + name;
+            return TVT.isFileExist(fn) ? new BraraLinGroup().load(fn) : null;
+        }
+
+        /// <summary>Saves a player's schedule level (its settings, playerPCParams) in the database.</summary>
+        public void updatePlayerPC(ScheduleLevels sl)
+        {
+            ScheduleLevelsUpdate(sl);
+        }
+
         // ---------------------------------------------------------------- messages and dashboards (applications)
 
         /// <summary>The first message whose folder is level (0 when none).</summary>
