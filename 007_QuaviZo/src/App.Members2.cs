@@ -364,6 +364,13 @@ namespace QuaviZo
             updateModifsMediaItems(mil[id], true, false);
         }
 
+        /// <summary>Writes the settings of a web / stream media item (its .xml file) after its edit window.</summary>
+        public void saveTVTAwesomiumParams(TVTAwesomiumParams gp, int id)
+        {
+            if (gp == null || mil == null || !mil.ContainsKey(id)) return;
+            saveFile(getFullName(id), 0, gp.saveMyXMLToString(), 1);
+        }
+
         // ---------------------------------------------------------------- IPTV configuration
 
         /// <summary>Reads the IPTV configuration of a dashboard (the file its Param2 names, else config.xml).</summary>
