@@ -4,6 +4,7 @@ using System.IO;
 using System.IO.Packaging;
 using System.Windows;
 using System.Windows.Controls;
+using QuaviZo.sources;
 
 namespace QuaviZo
 {

@@ -27,6 +27,11 @@ namespace QuaviZo
         private System.Windows.Threading.DispatcherTimer messageTimerBackground;
         private ScreenCaptureDoIt ScreenCaptureDoItW;
 
+        /// <summary>Window1.xaml sets no event in a style, so no style part is connected.</summary>
+        void System.Windows.Markup.IStyleConnector.Connect(int connectionId, object target)
+        {
+        }
+
         public Window1()
         {
             myApp = Application.Current as App;

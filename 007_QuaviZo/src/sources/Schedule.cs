@@ -78,4 +78,24 @@ namespace QuaviZo.sources
     }
 
     public enum logType { ADDSCHEDULE = 1, DELETESCHEDULE = 2, DUPLICATE = 3 }
+    /// <summary>
+    /// The undo history of the schedules of a level: addUndo keeps an XML copy of the schedules
+    /// as they are before a change (level and selection with it).
+    /// </summary>
+    public class ScheduleUndo
+    {
+        private readonly masterTVTClass tvt;
+        private readonly Stack<Tuple<string, int, object>> undo = new Stack<Tuple<string, int, object>>();
+
+        public ScheduleUndo(masterTVTClass tvt1)
+        {
+            tvt = tvt1;
+        }
+
+        public void addUndo(List<Schedule> sl, int scheduleLevel, object selection)
+        {
+            if (sl == null) return;
+            undo.Push(Tuple.Create(tvt.SerializeObject(sl), scheduleLevel, selection));
+        }
+    }
 }
