@@ -118,4 +118,52 @@ namespace DorvoMex.Models
 
         public proxyBraraLin load(string filename) { return xmlSerial.load<proxyBraraLin>(filename); }
     }
+
+    /// <summary>
+    /// The ids of the fentavan customer's folders, levels and users in this cloud's database. Each
+    /// installation has its own: they are read from fentavanInfo.xml in the application folder of
+    /// the settings (one element per field, e.g. &lt;playlistSalonId&gt;12&lt;/playlistSalonId&gt;).
+    /// </summary>
+    public class fentavanInfo
+    {
+        public int headScheduleLevelId;
+        public int playlistSalonId;
+        public int genericPlaylistSalonId;
+        public int mediaSalonId;
+        public int gallevioSalonScheduleLevelId;
+        public int fiducialSalonScheduleLevelId;
+        public int ralbenexSalonScheduleLevelId;
+        public int gallevioMarquesUserId;
+        public int fiducialMarquesUserId;
+        public int ralbenexMarquesUserId;
+
+        public fentavanInfo()
+        {
+            string f = System.IO.Path.Combine(DorvoMexSettings.current.applicationDir, "fentavanInfo.xml");
+            if (!System.IO.File.Exists(f)) return;
+            foreach (System.Xml.Linq.XElement e in System.Xml.Linq.XDocument.Load(f).Root.Elements())
+            {
+                System.Reflection.FieldInfo fi = typeof(fentavanInfo).GetField(e.Name.LocalName);
+                if (fi != null && int.TryParse(e.Value, out int id)) fi.SetValue(this, id);
+            }
+        }
+    }
+
+    /// <summary>One salon of the fentavan spreadsheet: its supplier, brand, playlist, player and contacts.</summary>
+    public class fentavanExchange
+    {
+        public string fournisseur = "";
+        public string marque = "";
+        public string playlistLevel = "";
+        public string playlistName = "";
+        public string nomDiffuseur = "";
+        public string codeSalon = "";
+        public string email = "";
+        public string telephone = "";
+        public string animateur = "";
+        public string coordinateur = "";
+        public string domaine = "";
+        public string sage = "";
+        public string url = "";
+    }
 }
