@@ -395,6 +395,8 @@ namespace QuaviZo.sources
             }
         }
 
+        public void cleanBackupDatabase(string databasePath, string databaseName) => cleanBackupDatabaseSQL(databasePath, databaseName);
+
         public void cleanBackupDatabaseSQL(string databasePath, string databaseName)
         {
             try

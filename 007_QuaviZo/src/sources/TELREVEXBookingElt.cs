@@ -152,6 +152,9 @@ namespace QuaviZo.sources
         public List<TELREVEXBookingElt> TELREVEXBookingElts = new List<TELREVEXBookingElt>();
         public string mediasDir = "";
         public string mediasDirURL = "";
+        /// <summary>The most bookings one calendar reading of a room returns; modeDebug logs more.</summary>
+        public int maxEvents = 100;
+        public bool modeDebug = false;
         [XmlIgnore] public List<int> deletedBookingElts = new List<int>();
 
         /// <summary>The configuration read from its XML text, or null when the text is not one.</summary>

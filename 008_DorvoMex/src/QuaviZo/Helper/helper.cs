@@ -49,6 +49,26 @@ namespace QuaviZo.Helper
             return Convert.ToBase64String(SHA256.HashData(Encoding.UTF8.GetBytes(password ?? "")));
         }
 
+        /// <summary>A password the options window stored encrypted (App.Encrypt's AES form); "" when it cannot be read.</summary>
+        public string Decrypt(string cipherText)
+        {
+            try
+            {
+                using (PasswordDeriveBytes pdb = new PasswordDeriveBytes("YOUR_PASSPHRASE", null))
+                using (Aes aes = Aes.Create())
+                {
+                    byte[] b = Convert.FromBase64String(cipherText ?? "");
+                    if (b.Length == 0) return "";
+                    aes.Key = pdb.GetBytes(32);
+                    return Encoding.UTF8.GetString(aes.DecryptCbc(b, Encoding.ASCII.GetBytes("YOUR_16BYTE_SALT")));
+                }
+            }
+            catch (Exception e) when (e is FormatException || e is CryptographicException)
+            {
+                return "";
+            }
+        }
+
         /// <summary>A new random password of 12 letters and digits.</summary>
         public string generatePassword()
         {
