@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.Threading.Tasks;
 using System.Web.Http;
 using DorvoMex.Models;
 using Newtonsoft.Json;
@@ -160,6 +161,167 @@ namespace DorvoMex.Controllers
             user.Admin = parent.Compteur;
             db.TVTUserUpdate(user);
             return answer(p, "OK");
+        }
+
+        /// <summary>
+        /// The names of the user and the users above it (Admin chain within users, the top one left
+        /// out when it is the root), from the top down, joined by backslashes.
+        /// </summary>
+        private string getFullUserName2(myViewBag v, TVTUser user, List<TVTUser> users)
+        {
+            List<string> names = new List<string>();
+            for (int n = 0; user != null && n < 100; n++)
+            {
+                names.Insert(0, user.Name);
+                if (user.Admin == 0 || user.Admin == user.Compteur) break;
+                int admin = user.Admin;
+                user = users.FirstOrDefault(u => u.Compteur == admin);
+            }
+            return string.Join("\\", names);
+        }
+
+        /// <summary>
+        /// The id of the media item at this path ("videos\\_users\\12": below the medias' root,
+        /// "videos" naming that root), 0 when a part of it does not exist.
+        /// </summary>
+        private int getIDFromName(myViewBag v, string name)
+        {
+            BraraLinLocalDatabase db = v.myTVTHelper.TVT.tvtEVW;
+            List<string> parts = (name ?? "").Split(new char[] { '\\', '/' }, StringSplitOptions.RemoveEmptyEntries).ToList();
+            if (parts.Count > 0 && parts[0].Equals("videos", StringComparison.OrdinalIgnoreCase)) parts.RemoveAt(0);
+            int id = db.getRootMediaItemIDSQL(v.myTVTHelper.TVT.myCompanyID, 1);
+            foreach (string part in parts)
+            {
+                if (id == 0) return 0;
+                MediaItems mi = db.getMediaItemFromNameSQL(id, part);
+                id = mi == null ? 0 : mi.compteur;
+            }
+            return id;
+        }
+
+        /// <summary>The ticket of this id when the caller wrote it or may reach its level's user, else null.</summary>
+        private BraraLinDemande getDemandeAccessible(myViewBag v, int id)
+        {
+            List<BraraLinDemande> l = v.myTVTHelper.TVT.tvtEVW.getBraraLinDemandeSQL(id, out int total, "", 1);
+            if (l == null || l.Count != 1) return null;
+            BraraLinDemande d = l[0];
+            if (d.CreatedId == v.tvtUser.Compteur) return d;
+            return verifieSiUserEstAccessible(v, v.myTVTHelper.TVT.tvtEVW.getTVTUserFromIdSQL(d.userLevelId)) ? d : null;
+        }
+
+        /// <summary>A new ticket written now by the caller.</summary>
+        private BraraLinDemande newDemande(myViewBag v)
+        {
+            BraraLinDemande d = new BraraLinDemande();
+            d.Created = d.LastUpdated = DateTime.UtcNow;
+            d.CreatedId = d.AuthorId = d.LastUpdatedId = v.tvtUser.Compteur;
+            d.CreatedName = d.AuthorName = d.LastUpdatedName = v.tvtUser.Name;
+            return d;
+        }
+
+        /// <summary>
+        /// visioscreen ticket 1: a new ticket for the user var3 (its store level): command2 title,
+        /// command3 text, command4 store, command5 extra, var4 category, var5 priority. Its id comes back in var1.
+        /// </summary>
+        private Task<TVTAwesomiumParams> visioscreenDemandNew(myViewBag v, TVTAwesomiumParams p)
+        {
+            TVTUser level = v.myTVTHelper.TVT.tvtEVW.getTVTUserFromIdSQL(p.var3);
+            if (level == null || !verifieSiUserEstAccessible(v, level)) return Task.FromResult(answer(p, "Error: not authorized"));
+            if (string.IsNullOrEmpty(p.command2)) return Task.FromResult(answer(p, "Error: missing parameters"));
+            BraraLinDemande d = newDemande(v);
+            d.userLevelId = level.Compteur;
+            d.Title = p.command2;
+            d.ContentForFrontEnd = p.command3 ?? "";
+            d.StoreName = p.command4 ?? "";
+            d.Extra = p.command5 ?? "";
+            d.CategoryId = p.var4;
+            d.Priority = p.var5;
+            d = v.myTVTHelper.TVT.tvtEVW.BraraLinDemandeAddSQL(d);
+            if (d == null) return Task.FromResult(answer(p, "Error: cannot create demand"));
+            p.var1 = d.compteur;
+            return Task.FromResult(answer(p, "OK"));
+        }
+
+        /// <summary>visioscreen ticket 2: deletes ticket var4 and those listed in command1 (ids joined by commas).</summary>
+        private TVTAwesomiumParams visioscreenDemandDelete(myViewBag v, TVTAwesomiumParams p)
+        {
+            List<int> ids = new List<int>();
+            if (p.var4 != 0) ids.Add(p.var4);
+            foreach (string s in (p.command1 ?? "").Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+                if (int.TryParse(s, out int x) && x > 0) ids.Add(x);
+            if (ids.Count == 0) return answer(p, "Error: missing parameters");
+            foreach (int id in ids)
+            {
+                if (getDemandeAccessible(v, id) == null) return answer(p, "Error: not authorized");
+                v.myTVTHelper.TVT.tvtEVW.BraraLinDemandeDeleteSQL(id);
+            }
+            return answer(p, "OK");
+        }
+
+        /// <summary>visioscreen ticket 3: an answer (command3) to ticket var4; its id comes back in var1.</summary>
+        private Task<TVTAwesomiumParams> visioscreenDemandAddAnswer(myViewBag v, TVTAwesomiumParams p)
+        {
+            BraraLinDemande parent = getDemandeAccessible(v, p.var4);
+            if (parent == null) return Task.FromResult(answer(p, "Error: not authorized"));
+            BraraLinDemande d = newDemande(v);
+            d.demandParentId = parent.compteur;
+            d.userLevelId = parent.userLevelId;
+            d.Title = parent.Title;
+            d.StoreName = parent.StoreName;
+            d.CategoryId = parent.CategoryId;
+            d.ContentForFrontEnd = p.command3 ?? "";
+            d = v.myTVTHelper.TVT.tvtEVW.BraraLinDemandeAddSQL(d);
+            if (d == null) return Task.FromResult(answer(p, "Error: cannot create answer"));
+            p.var1 = d.compteur;
+            return Task.FromResult(answer(p, "OK"));
+        }
+
+        /// <summary>
+        /// visioscreen ticket 4: ticket var4 takes state var2, priority var5, category var3, title
+        /// command2 and text command3 (the empty ones are left as they are).
+        /// </summary>
+        private Task<TVTAwesomiumParams> visioscreenDemandUpdate(myViewBag v, TVTAwesomiumParams p)
+        {
+            BraraLinDemande d = getDemandeAccessible(v, p.var4);
+            if (d == null) return Task.FromResult(answer(p, "Error: not authorized"));
+            d.Status = p.var2;
+            d.Priority = p.var5;
+            if (p.var3 != 0) d.CategoryId = p.var3;
+            if (!string.IsNullOrEmpty(p.command2)) d.Title = p.command2;
+            if (!string.IsNullOrEmpty(p.command3)) d.ContentForFrontEnd = p.command3;
+            return Task.FromResult(updateDemande(v, p, d, "Error: cannot update demand"));
+        }
+
+        /// <summary>visioscreen ticket 5: answer var4 takes the text command3; only its writer may change it.</summary>
+        private Task<TVTAwesomiumParams> visioscreenDemandAnswerUpdate(myViewBag v, TVTAwesomiumParams p)
+        {
+            BraraLinDemande d = getDemandeAccessible(v, p.var4);
+            if (d == null || d.demandParentId == 0 || d.CreatedId != v.tvtUser.Compteur) return Task.FromResult(answer(p, "Error: not authorized"));
+            d.ContentForFrontEnd = p.command3 ?? "";
+            return Task.FromResult(updateDemande(v, p, d, "Error: cannot update answer"));
+        }
+
+        /// <summary>Writes the ticket, dated now by the caller; its id in var1.</summary>
+        private TVTAwesomiumParams updateDemande(myViewBag v, TVTAwesomiumParams p, BraraLinDemande d, string error)
+        {
+            d.LastUpdated = DateTime.UtcNow;
+            d.LastUpdatedId = v.tvtUser.Compteur;
+            d.LastUpdatedName = v.tvtUser.Name;
+            if (v.myTVTHelper.TVT.tvtEVW.BraraLinDemandeUpdateSQL(d) == null) return answer(p, error);
+            p.var1 = d.compteur;
+            return answer(p, "OK");
+        }
+
+        /// <summary>com 76: adds the town to the towns whose trains the scanner fetches (prive\dotNET\QuaviZoScanner\wantedTrain.xml), once.</summary>
+        private void addNewTownInWantedTrain(myViewBag v, string town)
+        {
+            if (string.IsNullOrWhiteSpace(town)) return;
+            string f = BraraLinDir + "\\prive\\dotNET\\QuaviZoScanner\\wantedTrain.xml";
+            List<string> towns = xmlSerial.load<List<string>>(f) ?? new List<string>();
+            if (towns.Any(t => string.Equals(t, town.Trim(), StringComparison.OrdinalIgnoreCase))) return;
+            towns.Add(town.Trim());
+            creeTousDirectory(f);
+            if (!xmlSerial.save(towns, f)) AjouteDebug("addNewTownInWantedTrain cannot write " + f);
         }
     }
 }
