@@ -1181,7 +1181,7 @@ System.Diagnostics.ProcessStartInfo myInfo = new System.Diagnostics.ProcessStart
                                                 {
 
                                                     FileStream fs = File.OpenRead(fName[i]);
-                                                    CRC32 crc = new CRC32();
+                                                    sources.CRC32 crc = new sources.CRC32();
                                                     //suivant le mode on aura besoin d'une valeur int ou long
                                                     uint myValue = crc.GetCrc32(fs);
                                                     fs.Close();

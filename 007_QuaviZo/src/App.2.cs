@@ -716,8 +716,8 @@ namespace QuaviZo
         /// Creates an item with a default or given name in the level resolved from ID. It returns
         /// its counter, or 0 when no level is found.
         /// </summary>
-        public int createMediaItems(int ID, int type, string newName, string newFilename,
-            int duration, bool updateListe)
+        public int createMediaItems(int ID, int type, string newName = null, string newFilename = null,
+            int duration = 0, bool updateListe = false)
         {
             int i51 = 0;
             if (ID == 0)
@@ -1229,7 +1229,7 @@ namespace QuaviZo
             try
             {
                 
-                TreeViewItemViewModel item1 = mi._tvivm;
+                TreeViewItemViewModel item1 = (TreeViewItemViewModel)mi._tvivm;
                 if (item1 != null)
                 {
                     item1.ID = mi.compteur;

@@ -386,7 +386,7 @@ namespace QuaviZo
             return 0;
         }
 
-        public int creeIDFromName(string filename, int type, bool fullName, bool masterLevel,bool returnOnlyID)
+        public int creeIDFromName(string filename, int type, bool fullName, bool masterLevel,bool returnOnlyID = false)
         {
             int index;
             int itemID = 0;

@@ -89,7 +89,7 @@ namespace QuaviZo
         public PropertiesSEILPage wPropertiesSEILPage;
         public LoopWindow wLoopWindow;
         public userActiveWindow wuserActiveWindow;
-        public List<TVTSlideExport> lTVTSlideExport;
+        public static List<TVTSlideExport> lTVTSlideExport;
         public bool doNotUpdate;
         public searchWindow1 wSearchWindow1;
         public List<string> listeElements;
@@ -362,7 +362,7 @@ namespace QuaviZo
             r.v1 = r.v2 = r.v3 = r.v4 = 0;
         }
 
-        public void initBraraLinResponseByte1(ref sources.BraraLinResponseByte1 r)
+        public void initBraraLinResponseByte1<T>(ref T r) where T : sources.BraraLinResponseByte1
         {
             r.res = null;
             r.error = null;

@@ -144,25 +144,28 @@ namespace QuaviZo
 
         /// <summary>
         /// Copies source into the screen's folder (fileName relative to it, or a full path), unless the same file (same
-        /// size and date) is there already; fileName becomes the copied path. outDir gets its folder.
+        /// size and date) is there already; fileName becomes the copied path. outDir gets its folder. True when the
+        /// file is in place.
         /// </summary>
-        public void copyFileAndroid(string source, ref string fileName, ref string outDir, CTVSlideDir TVSlideDir, int mode)
+        public bool copyFileAndroid(string source, ref string fileName, ref string outDir, CTVSlideDir TVSlideDir, int mode)
         {
             string dest = Path.IsPathRooted(fileName) ? fileName : TVSlideDir.getDir(0) + "\\" + fileName;
             fileName = dest;
             outDir = Path.GetDirectoryName(dest);
             try
             {
-                if (!File.Exists(source)) { AjouteDebugPart("copyFileAndroid missing " + source); return; }
+                if (!File.Exists(source)) { AjouteDebugPart("copyFileAndroid missing " + source); return false; }
                 FileInfo fs = new FileInfo(source), fd = new FileInfo(dest);
-                if (fd.Exists && fd.Length == fs.Length && fd.LastWriteTimeUtc == fs.LastWriteTimeUtc) return;
+                if (fd.Exists && fd.Length == fs.Length && fd.LastWriteTimeUtc == fs.LastWriteTimeUtc) return true;
                 TVT.creeTousDirectory(dest);
                 File.Copy(source, dest, true);
                 File.SetLastWriteTimeUtc(dest, fs.LastWriteTimeUtc);
+                return true;
             }
             catch (Exception e)
             {
                 AjouteDebugPart("copyFileAndroid error " + source + ": " + e.Message);
+                return false;
             }
         }
 

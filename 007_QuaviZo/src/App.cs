@@ -883,7 +883,7 @@ namespace QuaviZo
         /// <summary>
         /// Sized from the widest of the three lines.
         /// </summary>
-        public MessageBoxResult TVTMessageBox(string message, string message1, string message2, string title, int mode)
+        public MessageBoxResult TVTMessageBox(string message, string message1, string message2, string title, int mode = 0)
         {
             try
             {

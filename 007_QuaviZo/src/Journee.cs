@@ -5,6 +5,7 @@ using System.Windows.Media.Animation;
 using System.Windows;
 using System.Windows.Controls;
 using QuaviZo;
+using QuaviZo.sources;
 
 namespace QuaviZo
 {

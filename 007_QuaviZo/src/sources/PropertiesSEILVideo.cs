@@ -48,6 +48,13 @@ namespace QuaviZo.sources
             myProcess = Process.Start(new ProcessStartInfo("vlc.exe", "\"" + myApp.TVT.BraraLinLocalDirectory + "\\" + myApp.getFullName(mei.compteur) + "\""));
         }
 
+        /// <summary>Writes the page back; closePreview also stops the VLC preview first.</summary>
+        public void updateParams(bool closePreview)
+        {
+            if (closePreview) closeVLC();
+            updateParams();
+        }
+
         public void closeVLC()
         {
             if (myProcess != null && !myProcess.HasExited) myProcess.Kill();

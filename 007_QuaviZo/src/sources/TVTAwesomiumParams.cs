@@ -64,6 +64,8 @@ namespace QuaviZo.sources
         public string _downloadUrl = "";
         public string _extension = "";
         public int _status = 0;
+        /// <summary>1 this quality is played once downloaded, 2 it is played as it stands (streamed).</summary>
+        public int _diffusion = 0;
 
         [System.Xml.Serialization.XmlIgnore] public string name { get { return _name; } set { _name = value; } }
     }

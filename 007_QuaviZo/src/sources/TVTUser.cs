@@ -10,10 +10,12 @@ namespace QuaviZo.sources
     /// A user of the database (App.myTVTUser, TVT.tvt.TVTUserL). The web-access and per-module
     /// settings are packed in param2: faitArgument writes them there, putArgument reads them back.
     /// </summary>
-    public class TVTUser
+    public class TVTUser : System.IComparable<TVTUser>
     {
         public int Compteur;
         public string Name = "";
+        /// <summary>The full name the lists show and sort on (App.refaitUserList).</summary>
+        [System.Xml.Serialization.XmlIgnore] public string Name1 = "";
         public string email = "";
         public string password = "";
         public int flag;
@@ -64,6 +66,11 @@ namespace QuaviZo.sources
             webAccessval2 = packedArguments.getInt(param2, 5);
             webAccessRights = packedArguments.getInt(param2, 6);
             separateur = packedArguments.get(param2, 7);
+        }
+
+        public int CompareTo(TVTUser other)
+        {
+            return string.Compare(Name1, other?.Name1, System.StringComparison.CurrentCultureIgnoreCase);
         }
     }
 

@@ -95,6 +95,7 @@ namespace QuaviZo.sources
         public string filename = "";
         public int duration;
         public DateTime startDate;
+        public string ScheduleLevel = "";
         public Dictionary<int, statsEnregDiff> sdiffs = new Dictionary<int, statsEnregDiff>();
 
         /// <summary>Counts a play at dt on player idDiff: its list of times and its count of that day.</summary>
@@ -122,12 +123,19 @@ namespace QuaviZo.sources
         public int id;
         public List<DateTime> listDt = new List<DateTime>();
         public int[] total = new int[366];
+        /// <summary>The plays of every day of the report.</summary>
+        public int totalDuTotal { get { int n = 0; foreach (int t in total) n += t; return n; } }
     }
 
-    public class deviceAndName
+    public class deviceAndName : IComparable<deviceAndName>
     {
         public int id;
         public string name = "";
         public string ScheduleLevel = "";
+
+        public int CompareTo(deviceAndName other)
+        {
+            return string.Compare(name, other?.name, StringComparison.CurrentCulture);
+        }
     }
 }
