@@ -532,7 +532,7 @@ namespace QuaviZo
         /// reserves a unique .emi name, registers the item and opens the composer. It returns false
         /// on refusal, cancel or error.
         /// </summary>
-        public bool createDesign(ref string newName, ref int mid, int tx, int ty)
+        public bool createDesign(ref string newName, ref int mid, int tx, int ty = 0)
         {
             if (myTVTUser != null)
             {
@@ -716,8 +716,8 @@ namespace QuaviZo
         /// Creates an item with a default or given name in the level resolved from ID. It returns
         /// its counter, or 0 when no level is found.
         /// </summary>
-        public int createMediaItems(int ID, int type, string newName, string newFilename,
-            int duration, bool updateListe)
+        public int createMediaItems(int ID, int type, string newName = null, string newFilename = null,
+            int duration = 0, bool updateListe = false)
         {
             int i51 = 0;
             if (ID == 0)

@@ -510,7 +510,7 @@ namespace QuaviZo
         /// name. Outputs are reset first, so on any parse failure the caller gets id 0, type 0 and
         /// an empty name.
         /// </summary>
-        public void extraitMZRens(string source, ref int id, ref int type,ref string name,int mode)
+        public void extraitMZRens(string source, ref int id, ref int type,ref string name,int mode = 0)
         {
             name = "";
             type = 0;

@@ -199,8 +199,8 @@ namespace QuaviZo
         public int modePasteSpecial;
         public bool mustDisconnect;
         public int numDeviceForPreviewAndroid;
-        public ImageSource biclear;
-        public ImageSource biquitter;
+        public BitmapImage biclear;
+        public BitmapImage biquitter;
         public List<SolidColorBrush> QuaviZoColors;
         public MainDashboard wMainDashboard;
         public int dashBoardValue3;
@@ -395,7 +395,7 @@ namespace QuaviZo
         /// The text of a file: a relative name is under the root of mode (racine), and is asked of the server in
         /// client-server mode (command 63, v1 2). "" when there is none; fl logs it. encoding 1 is UTF-8.
         /// </summary>
-        public string loadFile(string name, int mode, bool fl, int encoding = 0)
+        public string loadFile(string name, int mode = 0, bool fl = true, int encoding = 0)
         {
             try
             {
@@ -834,7 +834,7 @@ namespace QuaviZo
         }
 
         /// <summary>A media item may be changed by the user: its rights list, and it lies under the user's starting folder of its kind.</summary>
-        public bool autoriseMediaItems(MediaItems mi, bool message)
+        public bool autoriseMediaItems(MediaItems mi, bool message = true)
         {
             if (mi == null) return false;
             if (!autoriseListe(mi.slRightL, message)) return false;
@@ -990,7 +990,7 @@ namespace QuaviZo
         }
 
         /// <summary>Opens a media item: a design or e-design in the page editor, any other in its own program.</summary>
-        public void handleDoubleClick(MediaItems mi, int mode)
+        public void handleDoubleClick(MediaItems mi, int mode = 0)
         {
             if (mi == null) return;
             if (mi.type == 0 || mi.type == 4) openPageEdit(mi.type, mi.name, true, mi.compteur, false);

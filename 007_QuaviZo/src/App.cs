@@ -578,7 +578,7 @@ namespace QuaviZo
         /// mode 2 gives "dir\temp\name.png", and any other mode gives the "_vign\" folder. Returns
         /// null for an unknown type or a path without a folder.
         /// </summary>
-        public string getImageName(int ID, int type, int mode)
+        public string getImageName(int ID, int type, int mode = 0)
         {
             string dn = null;
             try

@@ -14,7 +14,7 @@ namespace QuaviZo
     public partial class App : System.Windows.Application
     {
         // V12
-        public BraraLinSchedule converti(hourBlockList hB, int modePreview, DateTime dt, ref List<TVTSInfoFile> tvtsIL, int flags)
+        public BraraLinSchedule converti(hourBlockList hB, int modePreview, DateTime dt, ref List<TVTSInfoFile> tvtsIL, int flags = 0)
         {
             // modeShuffle latches on once any block has _modeCycle1 set and is never cleared, so
             // every later gap in the day is handled by the shuffle branches.

@@ -107,7 +107,7 @@ namespace QuaviZo
             {
                 // The entry's level is taken as the ID of its parent folder, whose node must
                 // already exist in the tree; otherwise nothing is added.
-                TreeViewItemViewModelApplications myDirA = myApp.tvapl[mi.level]._tvivm;
+                TreeViewItemViewModelApplications myDirA = (TreeViewItemViewModelApplications)myApp.tvapl[mi.level]._tvivm;
                 if (myDirA == null) return;
                 if (mi.dirType == 1)
                 {

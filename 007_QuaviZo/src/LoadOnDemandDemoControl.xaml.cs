@@ -492,7 +492,7 @@ namespace QuaviZo
                             myApp.doNotUpdate = true;
                             // The node is captured before MediaItemsDelete, because the mil entry
                             // may be gone afterwards.
-                            TreeViewItemViewModel tvm1 = myApp.mil[selMediaItems]._tvivm;
+                            TreeViewItemViewModel tvm1 = (TreeViewItemViewModel)myApp.mil[selMediaItems]._tvivm;
                             if (myApp.MediaItemsDelete(selMediaItems, false, 2, false))
                             {
                                 myApp.doNotUpdate = true;
@@ -742,7 +742,7 @@ namespace QuaviZo
                             }
                         }
                         int id = selMediaItems;
-                        TreeViewItemViewModel tvm1 = myApp.mil[id]._tvivm;
+                        TreeViewItemViewModel tvm1 = (TreeViewItemViewModel)myApp.mil[id]._tvivm;
                         myApp.doNotUpdate = true;
                         // The node is removed before MediaItemsDelete, so the tree loses it even
                         // if the deletion then fails.
@@ -1364,8 +1364,8 @@ namespace QuaviZo
                                         }
                                         if (myApp.MediaItemsMove(id, dirID))
                                         {
-                                            TreeViewItemViewModel tvm1 = myApp.mil[id]._tvivm;
-                                            TreeViewItemViewModel tvm2 = myApp.mil[dirID]._tvivm;
+                                            TreeViewItemViewModel tvm1 = (TreeViewItemViewModel)myApp.mil[id]._tvivm;
+                                            TreeViewItemViewModel tvm2 = (TreeViewItemViewModel)myApp.mil[dirID]._tvivm;
 
                                             // The node is added under the new parent before the
                                             // old node is removed; addElement replaces the item's
@@ -1441,8 +1441,8 @@ namespace QuaviZo
                                             // The moved folder is collapsed before its node is
                                             // rebuilt under the new parent.
                                             myApp.mil[id].IsExpanded = false;
-                                            TreeViewItemViewModel tvm1 = myApp.mil[id]._tvivm;
-                                            TreeViewItemViewModel tvm2 = myApp.mil[dirID]._tvivm;
+                                            TreeViewItemViewModel tvm1 = (TreeViewItemViewModel)myApp.mil[id]._tvivm;
+                                            TreeViewItemViewModel tvm2 = (TreeViewItemViewModel)myApp.mil[dirID]._tvivm;
 
                                             addNode(tvm2, id);
                                             deleteNode(tvm1);

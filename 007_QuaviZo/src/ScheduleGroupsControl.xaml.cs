@@ -105,7 +105,7 @@ namespace QuaviZo
             if (mi == null) return;
             try
             {
-                TreeViewItemViewModelScheduleGroups tv = myApp.sgl[mi.level]._tvivm;
+                TreeViewItemViewModelScheduleGroups tv = (TreeViewItemViewModelScheduleGroups)myApp.sgl[mi.level]._tvivm;
                 if (tv == null) return;
                 // dirType 1 marks a level, anything else a group; the parent node is looked up
                 // through the parent's stored view model, and an entry whose parent was never

@@ -99,6 +99,11 @@ namespace QuaviZo
                     return myApp.mil[_ID].name;
                 return "";
             }
+            set
+            {
+                if (_ID != 0 && myApp.mil.ContainsKey(_ID)) myApp.mil[_ID].name = value;
+                this.OnPropertyChanged("name");
+            }
         }
 
         public bool IsSelected

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using QuaviZo.sources;
 using System.Windows;
 using System.Windows.Interop;
@@ -332,6 +333,32 @@ namespace QuaviZo
             if (gp == null) return;
             if (medialooksMode == 3 && myApp.wscheduleGroupParameters != null) myApp.wscheduleGroupParameters.updatePEPSFromMedialooks(gp);
             if (medialooksMode == 4 && myApp.wPropertiesSE != null) myApp.wPropertiesSE.updatePEPSFromMedialooks(gp);
+        }
+
+        /// <summary>An item of the views was deleted by the zone editor (WndProc M_MLPLAYER+3, 15): the media shown are read again.</summary>
+        private void messageFromZone(int mode)
+        {
+            RibbonCommand_MediaUpdate();
+        }
+
+        /// <summary>
+        /// The designer received or stopped editing a design (WndProc 12380, value v): the design it names in
+        /// QuaviZoDesign.txt goes to the server in client-server mode (when it is a file of the user directory), and
+        /// its item is shown again.
+        /// </summary>
+        private void messageFromDesigner(int mode, int v)
+        {
+            string f = myApp.TVT.BraraLinLocalTempDirectory + @"\prive\temp\QuaviZoDesign.txt";
+            string design = System.IO.File.Exists(f) ? System.IO.File.ReadLines(f, System.Text.Encoding.Default).FirstOrDefault() : null;
+            if (string.IsNullOrEmpty(design)) return;
+            myApp.TVT.AjouteDebug("messageFromDesigner " + mode + "," + v + ": " + design);
+            if (myApp.TVT.modeServer == 1 && design.StartsWith(myApp.TVT.BraraLinLocalUserDirectory, StringComparison.CurrentCultureIgnoreCase))
+            {
+                myApp.saveDesignToServer(design, 0, 0, 0);
+                return;
+            }
+            int id = myApp.getIDFromName(0, design, false);
+            if (id != 0) changeNode(myApp.mil[id]);
         }
 
         /// <summary>Refreshes the media of the tree shown from its folder on disk (WndProc 9, TemplateC2).</summary>

@@ -120,7 +120,7 @@ namespace QuaviZo
                 return;
             try
             {
-                TreeViewItemViewModelMMessages tvi = myApp.tvmpl[mi.level]._tvivm;
+                TreeViewItemViewModelMMessages tvi = (TreeViewItemViewModelMMessages)myApp.tvmpl[mi.level]._tvivm;
                 if (tvi == null)
                     return;
                 if (mi.dirType == 1)

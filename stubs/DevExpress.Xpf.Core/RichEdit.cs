@@ -535,6 +535,12 @@ namespace DevExpress.XtraRichEdit.Services
 namespace DevExpress.XtraSpellChecker
 {
     public interface ISpellChecker { }
+
+    /// <summary>A spell checker of a language (Culture): the editor it is given to underlines the unknown words (WPF's own checker).</summary>
+    public class SpellChecker : ISpellChecker
+    {
+        public System.Globalization.CultureInfo Culture { get; set; } = System.Globalization.CultureInfo.CurrentUICulture;
+    }
 }
 
 namespace DevExpress.Xpf.RichEdit
@@ -566,7 +572,17 @@ namespace DevExpress.Xpf.RichEdit
         public RichEditViewType ActiveViewType { get; set; }
         public RichEditViews Views { get; } = new RichEditViews();
         public RichEditControlOptions Options { get; } = new RichEditControlOptions();
-        public XtraSpellChecker.ISpellChecker SpellChecker { get; set; }
+        private XtraSpellChecker.ISpellChecker spellChecker;
+        public XtraSpellChecker.ISpellChecker SpellChecker
+        {
+            get { return spellChecker; }
+            set
+            {
+                spellChecker = value;
+                box.SpellCheck.IsEnabled = value != null;
+                if (value is XtraSpellChecker.SpellChecker sc) box.Language = System.Windows.Markup.XmlLanguage.GetLanguage(sc.Culture.IetfLanguageTag);
+            }
+        }
         /// <summary>Visible: a scroll bar when needed; Hidden: none shown; Collapsed: lines wrap.</summary>
         public Visibility HorizontalScrollBarVisibility
         {

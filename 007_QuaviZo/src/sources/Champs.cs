@@ -22,6 +22,7 @@ namespace QuaviZo.sources
 
         [XmlIgnore] public int typeChamp { get { return _typeChamp; } set { _typeChamp = value; } }
         [XmlIgnore] public int typeCategorieID { get { return _typeCategorieID; } set { _typeCategorieID = value; } }
+        [XmlIgnore] public int ordreChamp { get { return _ordreChamp; } set { _ordreChamp = value; } }
 
         /// <summary>Writes the field's type and category into its parameters (1 type, 2 category).</summary>
         public void faitArgument()
@@ -126,14 +127,28 @@ namespace QuaviZo.sources
     }
 
     /// <summary>One criterion of a media search: a field (mChamps) and its value, or a fixed criterion by type.</summary>
+    /// <summary>
+    /// _type: 1 title or name, 2 category, 3 description, 4 file name, 5 title, 0 a field (mChamps). The value
+    /// searched is _valString, _valNum (yes-no: 0 or 1) or _valDate; critere 6 takes any value; _sort shows the
+    /// criterion as a column of the results. The properties are the edited names (the criterion row binds them).
+    /// </summary>
     public class RechercheElementInfo
     {
-        public int type = 0;
         public int _type = 0;
         public int _categorie = 0;
         public int critere = 0;
         public Champs mChamps = null;
         public RensListe rens = null;
+        public int _sort = 0;
+        public string _valString = "";
+        public int _valNum = 0;
+        public DateTime _valDate = DateTime.Now;
+
+        [XmlIgnore] public int type { get { return _type; } set { _type = value; } }
+        [XmlIgnore] public bool sort { get { return _sort != 0; } set { _sort = value ? 1 : 0; } }
+        [XmlIgnore] public string valString { get { return _valString; } set { _valString = value ?? ""; int.TryParse(_valString, out _valNum); } }
+        [XmlIgnore] public bool valBool { get { return _valNum != 0; } set { _valNum = value ? 1 : 0; } }
+        [XmlIgnore] public DateTime valDate { get { return _valDate; } set { _valDate = value; } }
     }
 
     public class RechercheElementInfoPreset

@@ -23,12 +23,29 @@ namespace QuaviZo.sources
     public class XLMCommandPart
     {
         public int num = 0;
-        public string DURATION = "";
+        public commandFlag DURATION = "";
         public XLMCommandValue[] Items = new XLMCommandValue[0];
         public XLMCommandValue VALUE0;
         public XLMCommandValue VALUE1;
         public XLMCommandValue VALUE2;
         public XLMCommandValue VALUE3;
+    }
+
+    /// <summary>
+    /// A yes-no of a command file, written as its text ("TRUE", "true" ...): the publication compares the text, the
+    /// editors test it as a bool (true when the text is "true", case ignored).
+    /// </summary>
+    public struct commandFlag : System.Xml.Serialization.IXmlSerializable
+    {
+        private string text;
+
+        public static implicit operator bool(commandFlag f) { return string.Equals(f.text, "true", System.StringComparison.OrdinalIgnoreCase); }
+        public static implicit operator string(commandFlag f) { return f.text ?? ""; }
+        public static implicit operator commandFlag(string s) { return new commandFlag { text = s }; }
+
+        public System.Xml.Schema.XmlSchema GetSchema() { return null; }
+        public void ReadXml(System.Xml.XmlReader reader) { text = reader.ReadElementContentAsString(); }
+        public void WriteXml(System.Xml.XmlWriter writer) { writer.WriteString(text ?? ""); }
     }
 
     /// <summary>One value of a command: its label and its type (0 free text).</summary>

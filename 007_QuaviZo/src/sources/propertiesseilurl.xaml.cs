@@ -794,7 +794,7 @@ namespace QuaviZo.sources
                         duration.TC = d * 1000;
                         if (mei != null)
                         {
-                            mei.duration = (uint)duration.TC;
+                            mei.duration = (int)duration.TC;
                             mei.faitArgument();
                             mei.change = true;
                             myApp.updateModifsMediaItems(mei, true, false);
