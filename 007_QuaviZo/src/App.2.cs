@@ -532,7 +532,7 @@ namespace QuaviZo
         /// reserves a unique .emi name, registers the item and opens the composer. It returns false
         /// on refusal, cancel or error.
         /// </summary>
-        public bool createDesign(ref string newName, ref int mid, int tx, int ty)
+        public bool createDesign(ref string newName, ref int mid, int tx, int ty = 0)
         {
             if (myTVTUser != null)
             {
