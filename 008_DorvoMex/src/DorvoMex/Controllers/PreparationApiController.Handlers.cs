@@ -323,5 +323,219 @@ namespace DorvoMex.Controllers
             creeTousDirectory(f);
             if (!xmlSerial.save(towns, f)) AjouteDebug("addNewTownInWantedTrain cannot write " + f);
         }
+
+        /// <summary>The booking configuration's file: prive\dotnet\TELREVEXBooking\config.xml under BraraLinDir.</summary>
+        private string bookingConfigFile { get { return BraraLinDir + "\\prive\\dotnet\\TELREVEXBooking\\config.xml"; } }
+
+        /// <summary>
+        /// The booking configuration and its source idBElt when the caller may change it (its own
+        /// booking configuration, or all of them when it has none); null otherwise.
+        /// </summary>
+        private TELREVEXBookingElt getBookingElt(myViewBag v, int idBElt, out TELREVEXBookingParam param)
+        {
+            string error = "";
+            param = braraLinXml.load<TELREVEXBookingParam>(bookingConfigFile, ref error) ?? new TELREVEXBookingParam();
+            if (v.tvtUser.bookingConfigurationNum != 0 && v.tvtUser.bookingConfigurationNum != idBElt) return null;
+            return param.TELREVEXBookingElts.FirstOrDefault(e => e.idBElt == idBElt);
+        }
+
+        private TVTAwesomiumParams saveBookingParam(TELREVEXBookingParam param, TVTAwesomiumParams p)
+        {
+            string error = "";
+            creeTousDirectory(bookingConfigFile);
+            braraLinXml.save(param, bookingConfigFile, ref error);
+            return answer(p, error == "" ? "OK" : "Error: " + error);
+        }
+
+        /// <summary>The next free id among the configuration's buildings and rooms.</summary>
+        private static int newBookingId(TELREVEXBookingParam param)
+        {
+            IEnumerable<Batiment> sites = param.TELREVEXBookingElts.SelectMany(e => e.Batiments);
+            return sites.Select(b => b.id).Concat(sites.SelectMany(b => b.Rooms).Select(r => r.id)).DefaultIfEmpty(0).Max() + 1;
+        }
+
+        private TVTAwesomiumParams bookingAnswer(int idBElt, Func<TELREVEXBookingElt, TELREVEXBookingParam, TVTAwesomiumParams, string> change, myViewBag v)
+        {
+            TVTAwesomiumParams p = new TVTAwesomiumParams();
+            TELREVEXBookingElt elt = getBookingElt(v, idBElt, out TELREVEXBookingParam param);
+            if (elt == null) return answer(p, "Error: not authorized");
+            string res = change(elt, param, p);
+            return res == "OK" ? saveBookingParam(param, p) : answer(p, res);
+        }
+
+        /// <summary>com 20: a new building named name in booking source idBElt; its id in var1.</summary>
+        private TVTAwesomiumParams addNewBookingSite(myViewBag v, int idBElt, string name)
+        {
+            return bookingAnswer(idBElt, (elt, param, p) =>
+            {
+                if (string.IsNullOrEmpty(name)) return "Error: missing parameters";
+                Batiment b = new Batiment { id = newBookingId(param), name = name };
+                elt.Batiments.Add(b);
+                p.var1 = b.id;
+                return "OK";
+            }, v);
+        }
+
+        /// <summary>com 21: a copy named name of building siteId, with copies of its rooms; its id in var1.</summary>
+        private TVTAwesomiumParams pasteBookingSite(myViewBag v, int idBElt, int siteId, string name)
+        {
+            return bookingAnswer(idBElt, (elt, param, p) =>
+            {
+                Batiment source = elt.Batiments.FirstOrDefault(b => b.id == siteId);
+                if (source == null) return "Error: site not found";
+                Batiment copy = braraLinXml.fromString<Batiment>(braraLinXml.toString(source));
+                copy.id = newBookingId(param);
+                copy.name = string.IsNullOrEmpty(name) ? source.name : name;
+                elt.Batiments.Add(copy);
+                foreach (Room r in copy.Rooms)
+                {
+                    r.id = newBookingId(param);
+                    r.site = copy.id;
+                }
+                p.var1 = copy.id;
+                return "OK";
+            }, v);
+        }
+
+        /// <summary>com 22: deletes building siteId and its rooms.</summary>
+        private TVTAwesomiumParams deleteBookingSite(myViewBag v, int idBElt, int siteId)
+        {
+            return bookingAnswer(idBElt, (elt, param, p) => elt.Batiments.RemoveAll(b => b.id == siteId) > 0 ? "OK" : "Error: site not found", v);
+        }
+
+        /// <summary>com 23: a new room named command1 in building var2 of source var1; its id in var1.</summary>
+        private TVTAwesomiumParams addBookingRoom(myViewBag v, TVTAwesomiumParams tvtParams)
+        {
+            return bookingAnswer(tvtParams.var1, (elt, param, p) =>
+            {
+                Batiment site = elt.Batiments.FirstOrDefault(b => b.id == tvtParams.var2);
+                if (site == null) return "Error: site not found";
+                if (string.IsNullOrEmpty(tvtParams.command1)) return "Error: missing parameters";
+                Room r = new Room { id = newBookingId(param), site = site.id, name = tvtParams.command1 };
+                site.Rooms.Add(r);
+                p.var1 = r.id;
+                return "OK";
+            }, v);
+        }
+
+        /// <summary>com 24: a copy named name of room roomId of building siteId; its id in var1.</summary>
+        private TVTAwesomiumParams pasteBookingRoom(myViewBag v, int idBElt, int siteId, int roomId, string name)
+        {
+            return bookingAnswer(idBElt, (elt, param, p) =>
+            {
+                Batiment site = elt.Batiments.FirstOrDefault(b => b.id == siteId);
+                Room source = site?.Rooms.FirstOrDefault(r => r.id == roomId);
+                if (source == null) return "Error: room not found";
+                Room copy = braraLinXml.fromString<Room>(braraLinXml.toString(source));
+                copy.id = newBookingId(param);
+                copy.name = string.IsNullOrEmpty(name) ? source.name : name;
+                site.Rooms.Add(copy);
+                p.var1 = copy.id;
+                return "OK";
+            }, v);
+        }
+
+        /// <summary>com 25: deletes room roomId of building siteId.</summary>
+        private TVTAwesomiumParams deleteBookingRoom(myViewBag v, int idBElt, int siteId, int roomId)
+        {
+            return bookingAnswer(idBElt, (elt, param, p) =>
+            {
+                Batiment site = elt.Batiments.FirstOrDefault(b => b.id == siteId);
+                return site != null && site.Rooms.RemoveAll(r => r.id == roomId) > 0 ? "OK" : "Error: room not found";
+            }, v);
+        }
+
+        /// <summary>The source as JSON in Base64, its passwords and tokens left out.</summary>
+        private static string bookingEltWithoutSecrets(object o)
+        {
+            Newtonsoft.Json.Linq.JToken t = Newtonsoft.Json.Linq.JToken.FromObject(o);
+            foreach (Newtonsoft.Json.Linq.JProperty secret in t.SelectTokens("$..*").OfType<Newtonsoft.Json.Linq.JObject>()
+                .SelectMany(x => x.Properties()).Where(x => x.Name == "password" || x.Name == "cryptedPassword" || x.Name == "Param6").ToList())
+                secret.Value = "";
+            return Convert.ToBase64String(Encoding.UTF8.GetBytes(t.ToString(Formatting.None)));
+        }
+
+        /// <summary>What pick finds in booking source idBElt, in command2 without its secrets.</summary>
+        private TVTAwesomiumParams bookingRead(myViewBag v, int idBElt, Func<TELREVEXBookingElt, object> pick)
+        {
+            TVTAwesomiumParams p = new TVTAwesomiumParams();
+            TELREVEXBookingElt elt = getBookingElt(v, idBElt, out TELREVEXBookingParam param);
+            if (elt == null) return answer(p, "Error: not authorized");
+            object o = pick(elt);
+            if (o == null) return answer(p, "Error: not found");
+            p.var1 = idBElt;
+            p.command2 = bookingEltWithoutSecrets(o);
+            return answer(p, "OK");
+        }
+
+        /// <summary>com 26: booking source idBElt (its buildings and rooms) in command2, without its secrets.</summary>
+        private TVTAwesomiumParams getBookingParameters1(myViewBag v, int idBElt)
+        {
+            return bookingRead(v, idBElt, elt => elt);
+        }
+
+        /// <summary>
+        /// com 27: booking source var1 takes the values of command2 (as getBookingParameters1 gives
+        /// it); the passwords and the token it was sent without stay as they were.
+        /// </summary>
+        private TVTAwesomiumParams saveBookingParameters1(myViewBag v, TVTAwesomiumParams tvtParams)
+        {
+            TELREVEXBookingElt sent;
+            try
+            {
+                sent = JsonConvert.DeserializeObject<TELREVEXBookingElt>(Encoding.UTF8.GetString(Convert.FromBase64String(tvtParams.command2 ?? "")));
+            }
+            catch (Exception e) when (e is FormatException || e is JsonException)
+            {
+                return answer(tvtParams, "Error: bad parameters");
+            }
+            if (sent == null) return answer(tvtParams, "Error: bad parameters");
+            TELREVEXBookingElt elt = getBookingElt(v, tvtParams.var1, out TELREVEXBookingParam param);
+            if (elt == null) return answer(tvtParams, "Error: not authorized");
+            sent.idBElt = elt.idBElt;
+            if (sent.password == "") sent.password = elt.password;
+            if (sent.cryptedPassword == "") sent.cryptedPassword = elt.cryptedPassword;
+            if (sent.Param6 == "") sent.Param6 = elt.Param6;
+            Dictionary<int, Room> rooms = elt.Batiments.SelectMany(b => b.Rooms).GroupBy(r => r.id).ToDictionary(g => g.Key, g => g.First());
+            foreach (Room r in sent.Batiments.SelectMany(b => b.Rooms))
+                if (rooms.TryGetValue(r.id, out Room old))
+                {
+                    if (r.password == "") r.password = old.password;
+                    if (r.cryptedPassword == "") r.cryptedPassword = old.cryptedPassword;
+                }
+            param.TELREVEXBookingElts[param.TELREVEXBookingElts.IndexOf(elt)] = sent;
+            return saveBookingParam(param, tvtParams);
+        }
+
+        /// <summary>com 28: booking source var1 takes the password command1.</summary>
+        private TVTAwesomiumParams changeBookingPassword(myViewBag v, TVTAwesomiumParams tvtParams)
+        {
+            TELREVEXBookingElt elt = getBookingElt(v, tvtParams.var1, out TELREVEXBookingParam param);
+            if (elt == null) return answer(tvtParams, "Error: not authorized");
+            if (string.IsNullOrEmpty(tvtParams.command1)) return answer(tvtParams, "Error: missing parameters");
+            elt.password = tvtParams.command1;
+            elt.cryptedPassword = "";
+            tvtParams.command1 = "";
+            return saveBookingParam(param, tvtParams);
+        }
+
+        /// <summary>com 29: booking source var1 keeps the access token command1, dated now.</summary>
+        private TVTAwesomiumParams saveBookingToken(myViewBag v, TVTAwesomiumParams tvtParams)
+        {
+            TELREVEXBookingElt elt = getBookingElt(v, tvtParams.var1, out TELREVEXBookingParam param);
+            if (elt == null) return answer(tvtParams, "Error: not authorized");
+            if (string.IsNullOrEmpty(tvtParams.command1)) return answer(tvtParams, "Error: missing parameters");
+            elt.Param6 = tvtParams.command1;
+            elt.tokenOriginalDate = DateTime.UtcNow.ToString("o");
+            elt.faitArgument();
+            tvtParams.command1 = "";
+            return saveBookingParam(param, tvtParams);
+        }
+
+        /// <summary>com 31: room roomId of building siteId of source idBElt in command2, without its secrets.</summary>
+        private TVTAwesomiumParams getBookingDatasRoom(myViewBag v, int idBElt, int siteId, int roomId)
+        {
+            return bookingRead(v, idBElt, elt => elt.Batiments.FirstOrDefault(b => b.id == siteId)?.Rooms.FirstOrDefault(x => x.id == roomId));
+        }
     }
 }
