@@ -35,8 +35,8 @@ namespace QuaviZo
             if (!string.IsNullOrEmpty(sourceFile)) mi.realName = Path.GetFileName(sourceFile);
             if (level != 0 && mil != null && mil.ContainsKey(level)) mi.masterLevel = mil[level].masterLevel;
             mi.faitArgument();
-            mi.compteur = scalarSQL("INSERT INTO MediaItems ([name],[title],[level],[masterLevel],[dirType],[type],[paramSEI],[created],[lastModified]) VALUES (@name,@title,@level,@masterLevel,@dirType,@type,@paramSEI,@created,@lastModified); SELECT CAST(SCOPE_IDENTITY() AS int);",
-                "@name", mi.name, "@title", mi.title, "@level", level, "@masterLevel", mi.masterLevel, "@dirType", dirType, "@type", type, "@paramSEI", mi.paramSEI, "@created", mi.created, "@lastModified", mi.lastModified);
+            mi.compteur = scalarSQL("INSERT INTO MediaItems ([name],[title],[level],[masterLevel],[dirType],[type],[duration],[paramSEI],[created],[lastModified]) VALUES (@name,@title,@level,@masterLevel,@dirType,@type,@duration,@paramSEI,@created,@lastModified); SELECT CAST(SCOPE_IDENTITY() AS int);",
+                "@name", mi.name, "@title", mi.title, "@level", level, "@masterLevel", mi.masterLevel, "@dirType", dirType, "@type", type, "@duration", duration, "@paramSEI", mi.paramSEI, "@created", mi.created, "@lastModified", mi.lastModified);
             if (mi.compteur == 0)
             {
                 TVT.AjouteDebug("createMediaItems " + name + " under " + level + " (" + company + ") refused");
@@ -121,8 +121,8 @@ namespace QuaviZo
         private int scanneDossier(int folder)
         {
             if (!mil.ContainsKey(folder) || mil[folder].dirType == 0) return 0;
-            string dir = getFullName(folder, false, true);
-            if (mil[folder].dirType == 2) dir = mil[folder].name;
+            string dir = mil[folder].dirType == 2 && mil[folder].level == 0 ? mil[folder].name
+                : mil[folder].level == 0 ? Path.GetDirectoryName(getFullName(folder, false, true)) : getFullName(folder, false, false);
             if (!Directory.Exists(dir)) return 0;
             int type = mil[folder].type, n = 0;
             List<MediaItems> enfants = mil.Values.Where(m => m.level == folder).ToList();
@@ -174,7 +174,7 @@ namespace QuaviZo
 
         private string ficheIDName(MediaItems mi)
         {
-            return TELREVEX.BraraLinDir + "\\IDs\\" + mi.compteur + "\\ID.xml";
+            return "IDs\\" + mi.compteur + "\\ID.xml";
         }
 
         /// <summary>The information sheet of media item mi (IDs\&lt;id&gt;\ID.xml); an empty one of its kind when it has none.</summary>
@@ -192,7 +192,7 @@ namespace QuaviZo
             if (newID == null || mi == null) return;
             string s = TELREVEX.SerializeObject(newID);
             if (s == null) return;
-            if (old != null && TELREVEX.isFileExist(ficheIDName(mi)) && s == TELREVEX.SerializeObject(old)) return;
+            if (old != null && loadFile(ficheIDName(mi), 0, false, 1) != "" && s == TELREVEX.SerializeObject(old)) return;
             saveFile(ficheIDName(mi), 0, s, 1);
         }
 
@@ -201,21 +201,21 @@ namespace QuaviZo
         {
             string s = sauveIDPourTri(id, mi) ?? "";
             if (!string.IsNullOrEmpty(autre)) s += TELREVEX.getMessage(860) + "," + autre.Replace("\r\n", " ") + "\r\n";
-            saveFile(TELREVEX.BraraLinDir + "\\IDs\\" + mi.compteur + "\\tri.txt", 0, s, 1);
+            saveFile("IDs\\" + mi.compteur + "\\tri.txt", 0, s, 1);
         }
 
         // ---------------------------------------------------------------- designs
 
         private string texteDesign(int id)
         {
-            return mil.ContainsKey(id) ? loadFile(getFullName(id), 0, false, 1) : "";
+            return mil.ContainsKey(id) ? loadFile(getFullName(id, true, false), 0, false, 1) : "";
         }
 
         private bool remplaceChemin(int id, string cheminO, string cheminD)
         {
             string s = texteDesign(id);
             if (s == "" || string.IsNullOrEmpty(cheminO) || s.IndexOf(cheminO, StringComparison.OrdinalIgnoreCase) < 0) return false;
-            saveFile(getFullName(id), 0, s.Replace(cheminO, cheminD ?? "", StringComparison.OrdinalIgnoreCase), 1);
+            saveFile(getFullName(id, true, false), 0, s.Replace(cheminO, cheminD ?? "", StringComparison.OrdinalIgnoreCase), 1);
             return true;
         }
 
@@ -257,7 +257,7 @@ namespace QuaviZo
                 d.LoadXml(s);
                 if (d.DocumentElement == null || d.DocumentElement.GetAttribute("uniqueID") == mi.compteur.ToString()) return;
                 d.DocumentElement.SetAttribute("uniqueID", mi.compteur.ToString());
-                saveFile(getFullName(mi.compteur), 0, d.OuterXml, 1);
+                saveFile(getFullName(mi.compteur, true, false), 0, d.OuterXml, 1);
                 n++;
                 rep += mi.name + "\r\n";
             }
