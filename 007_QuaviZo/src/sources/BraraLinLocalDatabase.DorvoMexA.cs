@@ -54,6 +54,24 @@ namespace QuaviZo.sources
             return n;
         }
 
+        /// <summary>The records waiting for validation, oldest first; null when the query fails.</summary>
+        public List<databaseValidation> getDatabaseValidationsSQL()
+        {
+            return readListSQL<databaseValidation>("SELECT compteur AS id, databaseId, databaseLevelId, type, databaseName, dt, Param1, Param2, recordId FROM databaseValidation ORDER BY dt;");
+        }
+
+        /// <summary>The playlists and playlist directories right under level, by name; null when the query fails.</summary>
+        public List<ScheduleGroups> getScheduleGroupsFromLevelSQL(int level)
+        {
+            return readListSQL<ScheduleGroups>("SELECT compteur, name AS _name, title, level, dirType, condSEI, lastModified FROM ScheduleGroups WHERE level=@level ORDER BY name;", new SqlParameter("@level", level));
+        }
+
+        /// <summary>Writes a media directory's uploaders (descriptionRTF) and dates it now.</summary>
+        public bool updateMediaItemDescriptionRTFSQL(int id, string descriptionRTF)
+        {
+            return executeSQL("UPDATE MediaItems SET descriptionRTF=@d, lastModified=@now WHERE compteur=@id;", new SqlParameter("@d", descriptionRTF ?? ""), new SqlParameter("@now", System.DateTime.Now), new SqlParameter("@id", id)) > 0;
+        }
+
         private class StateDataRow
         {
             public string StateData;

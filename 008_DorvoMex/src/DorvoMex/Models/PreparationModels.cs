@@ -166,4 +166,43 @@ namespace DorvoMex.Models
         public string sage = "";
         public string url = "";
     }
+
+    /// <summary>A data table as the web editor sends it: the fields of its file (misc\Databases\{name}.xml) with their records.</summary>
+    public class TelrevexAngTable
+    {
+        public List<myXMLField> fields = new List<myXMLField>();
+    }
+
+    /// <summary>One property of a media or playlist directory: its name and value as text.</summary>
+    public class TelrevexMediaProperties
+    {
+        public string name = "";
+        public string value = "";
+    }
+
+    /// <summary>The properties of the media or directory id to write.</summary>
+    public class TelrevexMediaPropertiesSave
+    {
+        public int id;
+        public List<TelrevexMediaProperties> properties = new List<TelrevexMediaProperties>();
+    }
+
+    /// <summary>
+    /// A media item, directory, group, schedule level or user as the web client lists it; thumbnail
+    /// is the picture as a base64 PNG, or its TELREVEXCloud: name when base64 was not asked.
+    /// </summary>
+    public class TelrevexAngMediaItem
+    {
+        public int id;
+        public int level;
+        public int type;
+        public int dirType;
+        public string name = "";
+        public string title = "";
+        public string fullName = "";
+        public int duration;
+        public string created = "";
+        public string lastModified = "";
+        public string thumbnail = "";
+    }
 }
