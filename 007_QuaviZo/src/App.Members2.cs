@@ -374,7 +374,7 @@ namespace QuaviZo
         // ---------------------------------------------------------------- IPTV configuration
 
         /// <summary>Reads the IPTV configuration of a dashboard (the file its Param2 names, else config.xml).</summary>
-        public void loadIPTVConfig(TELREVEXDashboard d)
+        public void loadIPTVConfig(TVTDashboard d)
         {
             currentIPTVConfig = d != null && d.Param2 != "" ? d.Param2 : "config.xml";
             reloadIPTVConfig();

@@ -159,7 +159,30 @@ namespace Microsoft.Exchange.WebServices.Data
         public string Location { get; set; }
         public int ReminderMinutesBeforeStart { get; set; }
         public AttendeeCollection RequiredAttendees { get; } = new AttendeeCollection();
+        public ItemId Id { get; internal set; }
+        public EmailAddress Organizer { get; internal set; }
         public void Save(FolderId destinationFolderId, SendInvitationsMode sendInvitationsMode) { service.Send("CreateItem"); }
+    }
+
+    public class ItemId
+    {
+        public ItemId(string uniqueId) { UniqueId = uniqueId; }
+        public string UniqueId { get; }
+        public override string ToString() { return UniqueId; }
+    }
+
+    public class CalendarView
+    {
+        public CalendarView(DateTime startDate, DateTime endDate) { StartDate = startDate; EndDate = endDate; }
+        public DateTime StartDate { get; }
+        public DateTime EndDate { get; }
+    }
+
+    public class FindItemsResults<T> : IEnumerable<T>
+    {
+        public Collection<T> Items { get; } = new Collection<T>();
+        public IEnumerator<T> GetEnumerator() { return Items.GetEnumerator(); }
+        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
     public class FileAttachment
@@ -190,6 +213,7 @@ namespace Microsoft.Exchange.WebServices.Data
         public EmailAddressCollection GetRoomLists() { Send("GetRoomLists"); return null; }
         public Collection<EmailAddress> GetRooms(EmailAddress emailAddress) { Send("GetRooms"); return null; }
         public FindFoldersResults FindFolders(FolderId parentFolderId, FolderView view) { Send("FindFolder"); return null; }
+        public FindItemsResults<Appointment> FindAppointments(FolderId parentFolderId, CalendarView calendarView) { Send("FindItem"); return null; }
 
         public NameResolutionCollection ResolveName(string nameToResolve, ResolveNameSearchLocation searchScope, bool returnContactDetails, PropertySet contactDataPropertySet)
         {

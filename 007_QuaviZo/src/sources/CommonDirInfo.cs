@@ -13,6 +13,8 @@ namespace QuaviZo.sources
         public int _id = 0;
         public bool _checked = false;
         public bool _canSave = false;
+        /// <summary>What the directory tells of the row (a room's contact notes).</summary>
+        public string _rens = "";
 
         public int CompareTo(CommonDirInfo other)
         {

@@ -64,6 +64,14 @@ namespace QuaviZo.sources
             condDate = packedArguments.get(Param1, 8);
         }
 
+        /// <summary>A copy with its own list of computers.</summary>
+        public ScheduledJobs copy()
+        {
+            ScheduledJobs j = (ScheduledJobs)MemberwiseClone();
+            j.sessionIDs = new List<int>(sessionIDs ?? new List<int>());
+            return j;
+        }
+
         /// <summary>True when j stores the same job (the values saved, not the run time).</summary>
         public bool compare(ScheduledJobs j)
         {

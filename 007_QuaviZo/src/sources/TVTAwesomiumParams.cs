@@ -64,6 +64,8 @@ namespace QuaviZo.sources
         public string _downloadUrl = "";
         public string _extension = "";
         public int _status = 0;
+        /// <summary>How the quality is played: 1 once downloaded (_status 2), 2 always.</summary>
+        public int _diffusion = 0;
 
         [System.Xml.Serialization.XmlIgnore] public string name { get { return _name; } set { _name = value; } }
     }

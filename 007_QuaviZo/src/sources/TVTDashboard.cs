@@ -52,6 +52,7 @@ namespace QuaviZo.sources
         [XmlIgnore] public int userID4 = 0;
         [XmlIgnore] public string userIDS1 = "";
         [XmlIgnore] public string userIDS2 = "";
+        [XmlIgnore] public string Name { get { return name; } set { name = value; } }
 
         public void putArgument()
         {

@@ -10,10 +10,17 @@ namespace QuaviZo.sources
     /// A user of the database (App.myTVTUser, TVT.tvt.TVTUserL). The web-access and per-module
     /// settings are packed in param2: faitArgument writes them there, putArgument reads them back.
     /// </summary>
-    public class TVTUser
+    public class TVTUser : System.IComparable<TVTUser>
     {
         public int Compteur;
         public string Name = "";
+        /// <summary>The full name (the admins' names before it), by which the users sort.</summary>
+        [System.Xml.Serialization.XmlIgnore] public string Name1 = "";
+
+        public int CompareTo(TVTUser other)
+        {
+            return string.Compare(Name1, other?.Name1, System.StringComparison.CurrentCultureIgnoreCase);
+        }
         public string email = "";
         public string password = "";
         public int flag;

@@ -95,6 +95,8 @@ namespace QuaviZo.sources
         public string filename = "";
         public int duration;
         public DateTime startDate;
+        /// <summary>The full name of the player's level.</summary>
+        public string ScheduleLevel = "";
         public Dictionary<int, statsEnregDiff> sdiffs = new Dictionary<int, statsEnregDiff>();
 
         /// <summary>Counts a play at dt on player idDiff: its list of times and its count of that day.</summary>
@@ -122,6 +124,9 @@ namespace QuaviZo.sources
         public int id;
         public List<DateTime> listDt = new List<DateTime>();
         public int[] total = new int[366];
+
+        /// <summary>The plays of all the days.</summary>
+        public int totalDuTotal { get { int n = 0; foreach (int t in total) n += t; return n; } }
     }
 
     public class deviceAndName

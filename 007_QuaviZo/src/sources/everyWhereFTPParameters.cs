@@ -42,5 +42,9 @@ namespace QuaviZo.sources
         public int uploadEveryTo = 0;
         public int downloadFromMedias = 0;
         public int doNotBreakCycle = 0;
+        /// <summary>When the web access fonts last changed (the fonts window sets it).</summary>
+        public string lastModifiedFontFace = "";
+        /// <summary>The media folders kept in step on players.</summary>
+        public System.Collections.Generic.List<evWSynchoDirectory> synchoDirectories = new System.Collections.Generic.List<evWSynchoDirectory>();
     }
 }

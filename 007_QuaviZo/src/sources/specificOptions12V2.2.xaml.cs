@@ -670,7 +670,7 @@ namespace QuaviZo.sources
             {
                 System.Console.WriteLine("Trying to acquire token");
                 Microsoft.IdentityModel.Clients.ActiveDirectory.PlatformParameters pp = new Microsoft.IdentityModel.Clients.ActiveDirectory.PlatformParameters(Microsoft.IdentityModel.Clients.ActiveDirectory.PromptBehavior.Auto, null); 
-                authResult = authContext.AcquireTokenAsync("https://outlook.office365.com/EWS/Exchange.asmx", ClientId, redirectUri,
+                authResult = authContext.AcquireTokenAsync("https://outlook.office365.com/EWS/Exchange.asmx", ClientID, redirectUri,
                    
                     pp).Result;
 

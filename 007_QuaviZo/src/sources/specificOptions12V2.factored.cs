@@ -462,6 +462,81 @@ namespace QuaviZo.sources
             AjouteDebug("fin de getAppointmentsForRoom");
         }
 
+        /// <summary>This window's lines go to the program's debug log.</summary>
+        public void AjouteDebug(string mes)
+        {
+            myApp.TELREVEX.AjouteDebug("specificOptions12V2 " + mes);
+        }
+
+        /// <summary>The id of the sub-folder of baseFolderId named folderName (case ignored), read page by page; null when none.</summary>
+        public FolderId FindPublicFolder(ExchangeService myService, FolderId baseFolderId, String folderName)
+        {
+            try
+            {
+                FolderView view = new FolderView(50);
+                view.PropertySet = new PropertySet(FolderSchema.DisplayName, FolderSchema.Id);
+                FindFoldersResults found;
+                do
+                {
+                    found = myService.FindFolders(baseFolderId, view);
+                    if (found == null) return null;
+                    Folder f = found.FirstOrDefault(x => String.Compare(x.DisplayName, folderName, StringComparison.OrdinalIgnoreCase) == 0);
+                    if (f != null) return f.Id;
+                    if (found.NextPageOffset != null) view.Offset = (int)found.NextPageOffset;
+                } while (found.MoreAvailable);
+            }
+            catch (Exception e)
+            {
+                AjouteDebug("FindPublicFolder " + folderName + " Exception:" + e.Message);
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Reads the appointments of a calendar from today 00:00 for nbreJours days into r.tvtr (an appointment
+        /// already there is not added twice). fId null reads the room's stored calendarId, else the default
+        /// calendar. A folder found by name is remembered in r.calendarId unless doNotSaveID.
+        /// </summary>
+        public void getAppointments(ExchangeService myService, TELREVEXBookingElt BElt, FolderId fId, Room r, int nbreJours, bool doNotSaveID)
+        {
+            FolderId folder = fId;
+            if (folder == null) folder = r.calendarId != "" ? new FolderId(r.calendarId) : new FolderId(WellKnownFolderName.Calendar);
+            DateTime start = DateTime.Today;
+            FindItemsResults<Appointment> found = myService.FindAppointments(folder, new CalendarView(start, start.AddDays(nbreJours)));
+            if (found == null)
+            {
+                AjouteDebug("getAppointments no answer for " + r.name);
+                return;
+            }
+            if (r.tvtr == null) r.tvtr = new List<TELREVEXRoomEvent>();
+            foreach (Appointment a in found)
+            {
+                string idEvent = a.Id == null ? "" : a.Id.UniqueId;
+                if (idEvent != "" && r.tvtr.Exists(x => x.idEvent == idEvent)) continue;
+                TELREVEXRoomEvent ev = new TELREVEXRoomEvent();
+                ev.id = r.id;
+                ev.idEvent = idEvent;
+                ev.name = a.Subject ?? "";
+                ev.description = a.Body == null ? "" : a.Body.Text ?? "";
+                ev.participants = string.Join(",", a.RequiredAttendees.Select(x => x.Name ?? x.Address));
+                ev.author = a.Organizer == null ? "" : a.Organizer.Name ?? "";
+                ev.authorMail = a.Organizer == null ? "" : a.Organizer.Address ?? "";
+                ev.room_name = r.name;
+                ev.signage_name = r.signageName;
+                ev.startTime = a.Start;
+                ev.endTime = a.End;
+                ev.start_time = a.Start.ToString("yyyy-MM-dd HH:mm:ss");
+                ev.end_time = a.End.ToString("yyyy-MM-dd HH:mm:ss");
+                r.tvtr.Add(ev);
+            }
+            AjouteDebug("getAppointments " + r.name + ": " + r.tvtr.Count + " appointments");
+            if (!doNotSaveID && fId != null && fId.UniqueId != null && fId.UniqueId != r.calendarId)
+            {
+                r.calendarId = fId.UniqueId;
+                r.modifs = true;
+            }
+        }
+
         /// <summary>
         /// Saves the attachment under the local misc\booking\files folder and skips the download
         /// when a file there already has the attachment's last-modified time. ret is never

@@ -635,6 +635,137 @@ namespace QuaviZo.sources
             }
         }
 
+        /// <summary>
+        /// Shows the source selected in Liste1 (curGroup): the reverse of putModifs. The provider controls of its
+        /// calendar type are shown (1 Exchange, 5 Office 365), then its buildings are loaded.
+        /// </summary>
+        public void metInfos()
+        {
+            curGroup = Liste1.SelectedItem as TELREVEXBookingElt;
+            firstTime = false;
+            if (curGroup == null)
+            {
+                clearAll0();
+                return;
+            }
+            curGroup.metArgument();
+            oldParam2 = curGroup.Param2;
+            oldParam6 = curGroup.Param6;
+            taskName.Text = curGroup.Name;
+            taskNameID.Text = curGroup.idBElt.ToString();
+            int level = 0;
+            int.TryParse(curGroup.Param2, out level);
+            attribuerSchedulerLevelText.Text = (level != 0 && myApp.sll != null && myApp.sll.ContainsKey(level)) ? myApp.sll[level].fullName : "";
+            calendarType.SelectedIndex = curGroup.mode;
+            nomURLT.Text = curGroup.url;
+            mailReportT.Text = curGroup.mailForReport;
+            daysNumber.Text = curGroup.nbreJours.ToString();
+            daysNumber1.Text = curGroup.nbreJours1.ToString();
+            nbreJours2.Text = curGroup.nbreJours2.ToString();
+            nomUser.Text = curGroup.user;
+            Password.Password = curGroup.password != "" ? myApp.Decrypt(curGroup.password) : "";
+            tenantID.Text = curGroup.office365TenantId;
+            int f = curGroup.Flags1;
+            CheckBox[] bits = { autoriser1, autoriser2, autoriser3, tls10, exchangeBookinPolicy, exchange2007, doNotUseNotification, autoriser4, useImpersonation, useWebSocket, mecanisme1, autoriser5, autoriser6, autoriser7, autoriser8, MicrosoftGraph, null, autoriser9, autoriser10, autoriser11, autoriser12, autoriser14, autoriser15, autoriser16, disableButton, autoriser17, autoriser18, autoriser19, autoriser20, autoriser21, autoriser22, autoriser24 };
+            for (int b = 0; b < bits.Length; b++)
+                if (bits[b] != null) bits[b].IsChecked = myApp.getBitFromValue(f, b);
+            autoriser18Params.Text = curGroup.halfdayParams;
+            bookingWebMode.SelectedIndex = (curGroup.Flags2 & 0xf) < bookingWebMode.Items.Count ? (curGroup.Flags2 & 0xf) : -1;
+            doNotUsePersistentConnection.IsChecked = myApp.getBitFromValue(curGroup.Flags2, 5);
+            timeZoneCombo.SelectedIndex = curGroup.btimezoneId - 1;
+            dureeMaxEvenement.Text = curGroup.dureeMaxEvenement.ToString();
+            securitySID.Text = curGroup.securitySID;
+
+            Visibility ews = (curGroup.mode == 1 || curGroup.mode == 5) ? Visibility.Visible : Visibility.Hidden;
+            foreach (UIElement u in new UIElement[] { exchange2007, exchangeBookinPolicy, tls10, doNotUseNotification, useImpersonation, useWebSocket, tokenButton, tokenButton_Copy, tenantID, tenantIDL })
+                u.Visibility = ews;
+            MicrosoftGraph.Visibility = curGroup.mode == 5 ? Visibility.Visible : Visibility.Hidden;
+            sboButton.Visibility = curGroup.mode == 5 ? Visibility.Visible : Visibility.Hidden;
+            nomURL.Visibility = Visibility.Visible;
+            Visibility tok = curGroup.Param6 != "" ? Visibility.Visible : Visibility.Hidden;
+            tokenT1.Text = "got for " + curGroup.tokenIssuer;
+            DateTime dt;
+            CultureInfo culture = new CultureInfo("fr-FR");
+            tokenT.Text = DateTime.TryParseExact(curGroup.tokenOriginalDate, "dd/MM/yyyy", culture, DateTimeStyles.None, out dt) ? "expire on " + dt.AddDays(90).ToString("dd/MM/yyyy", culture) : "";
+            tokenT.Visibility = tok;
+            tokenT1.Visibility = tok;
+            tokenT2.Visibility = tok;
+
+            clearAll();
+            clearAllCapteur();
+            clearAllCapteurIPX();
+            updateBatimentsList(true);
+        }
+
+        /// <summary>Copies the room fields into the room being edited (curGroup1) and marks it modified when one differs.</summary>
+        public void putModifs1()
+        {
+            if (curGroup1 == null) return;
+            int cap = 0;
+            int.TryParse(capacity.Text, out cap);
+            string pass = roomPassword.Password != "" ? myApp.Encrypt(roomPassword.Password) : "";
+            bool modif = curGroup1.name != nomSalle.Text || curGroup1.calendarName != calendarName.Text || curGroup1.calendarId != calendarID.Text
+                || curGroup1.user != roomUser.Text || curGroup1.password != pass || curGroup1.signageName != signageName.Text || curGroup1.capacity != cap;
+            if (!modif) return;
+            curGroup1.name = nomSalle.Text;
+            curGroup1.calendarName = calendarName.Text;
+            curGroup1.calendarId = calendarID.Text;
+            curGroup1.user = roomUser.Text;
+            curGroup1.password = pass;
+            curGroup1.signageName = signageName.Text;
+            curGroup1.capacity = cap;
+            curGroup1.modifs = true;
+        }
+
+        /// <summary>Empties the room fields.</summary>
+        public void clearAll()
+        {
+            foreach (TextBox b in new TextBox[] { nomSalle, calendarName, calendarID, roomUser, roomID, capacity, signageName })
+                b.Text = "";
+            roomPassword.Password = "";
+        }
+
+        /// <summary>Empties the source fields (no source left).</summary>
+        public void clearAll0()
+        {
+            foreach (TextBox b in new TextBox[] { taskName, taskNameID, attribuerSchedulerLevelText, nomURLT, mailReportT, daysNumber, daysNumber1, nbreJours2, nomUser, tenantID, autoriser18Params, dureeMaxEvenement, securitySID })
+                b.Text = "";
+            Password.Password = "";
+            calendarType.SelectedIndex = -1;
+            batiments.ItemsSource = null;
+            Liste2.ItemsSource = null;
+        }
+
+        /// <summary>Empties the sensor fields.</summary>
+        public void clearAllCapteur()
+        {
+            foreach (TextBox b in new TextBox[] { capteurIEEE, capteurName, capteurRoomName, capteurID, occupancyDateT, batteryDateT, batteryT, stateLumT, stateDateT })
+                b.Text = "";
+            occupancyButton.IsChecked = false;
+            occupancyFlagButton.IsChecked = false;
+        }
+
+        /// <summary>Empties the relay-box input fields.</summary>
+        public void clearAllCapteurIPX()
+        {
+            foreach (TextBox b in new TextBox[] { capteurNameIPX, capteurRoomNameIPX, capteurIDIPX, capteurIPX, occupancyIPXDateT, stateLumIPXT })
+                b.Text = "";
+            occupancyIPXButton.IsChecked = false;
+            occupancyFlagButtonIPX.IsChecked = false;
+        }
+
+        /// <summary>Shows the domotic server's state (statutDomoticServer): -1 unknown blue, 0 red, 1 not found yellow, 2 ok green.</summary>
+        public void metVisibiliteStatutWall()
+        {
+            Image[] imgs = { statutBleu, statutRouge, statutJaune, statutVert };
+            Image[] imgsIPX = { statutBleuIPX, statutRougeIPX, statutJauneIPX, statutVertIPX };
+            for (int i = 0; i < 4; i++)
+            {
+                imgs[i].Visibility = (statutDomoticServer + 1 == i) ? Visibility.Visible : Visibility.Hidden;
+                imgsIPX[i].Visibility = imgs[i].Visibility;
+            }
+        }
+
         string _graphAPIEndpoint = "https://graph.microsoft.com/v1.0/me";
         string[] _scopes = new[] { "https://outlook.office365.com/calendars.readwrite" };
         PublicClientApplication PublicClientApp = null;
