@@ -33,18 +33,5 @@ namespace QuaviZo.sources
         public string var1 = "";
         public string var2 = "";
         public string S1 = "";
-
-        /// <summary>S1 packed ("1,name"): the full name of the device's level, as the server keeps it.</summary>
-        public void faitArgument()
-        {
-            S1 = packedArguments.add("", 1, S1);
-        }
-
-        /// <summary>Reads S1 back from its packed form; a plain S1 stays as it is.</summary>
-        public void metArgument()
-        {
-            string n = packedArguments.get(S1, 1);
-            if (n != "") S1 = n;
-        }
     }
 }
