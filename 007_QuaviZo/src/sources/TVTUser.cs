@@ -14,13 +14,8 @@ namespace QuaviZo.sources
     {
         public int Compteur;
         public string Name = "";
-        /// <summary>The full name (the admins' names before it), by which the users sort.</summary>
+        /// <summary>The full name the lists show and sort on (App.refaitUserList).</summary>
         [System.Xml.Serialization.XmlIgnore] public string Name1 = "";
-
-        public int CompareTo(TVTUser other)
-        {
-            return string.Compare(Name1, other?.Name1, System.StringComparison.CurrentCultureIgnoreCase);
-        }
         public string email = "";
         public string password = "";
         public int flag;
@@ -71,6 +66,11 @@ namespace QuaviZo.sources
             webAccessval2 = packedArguments.getInt(param2, 5);
             webAccessRights = packedArguments.getInt(param2, 6);
             separateur = packedArguments.get(param2, 7);
+        }
+
+        public int CompareTo(TVTUser other)
+        {
+            return string.Compare(Name1, other?.Name1, System.StringComparison.CurrentCultureIgnoreCase);
         }
     }
 

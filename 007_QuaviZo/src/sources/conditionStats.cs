@@ -95,7 +95,6 @@ namespace QuaviZo.sources
         public string filename = "";
         public int duration;
         public DateTime startDate;
-        /// <summary>The full name of the player's level.</summary>
         public string ScheduleLevel = "";
         public Dictionary<int, statsEnregDiff> sdiffs = new Dictionary<int, statsEnregDiff>();
 
@@ -124,15 +123,19 @@ namespace QuaviZo.sources
         public int id;
         public List<DateTime> listDt = new List<DateTime>();
         public int[] total = new int[366];
-
-        /// <summary>The plays of all the days.</summary>
+        /// <summary>The plays of every day of the report.</summary>
         public int totalDuTotal { get { int n = 0; foreach (int t in total) n += t; return n; } }
     }
 
-    public class deviceAndName
+    public class deviceAndName : IComparable<deviceAndName>
     {
         public int id;
         public string name = "";
         public string ScheduleLevel = "";
+
+        public int CompareTo(deviceAndName other)
+        {
+            return string.Compare(name, other?.name, StringComparison.CurrentCulture);
+        }
     }
 }
