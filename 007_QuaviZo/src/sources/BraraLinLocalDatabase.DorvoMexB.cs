@@ -6,7 +6,7 @@ namespace QuaviZo.sources
 {
     /// <summary>
     /// The SQL Server methods the handlers of DorvoMex's genericCommand call: schedule levels
-    /// deleted with what hangs under them, the players of a level, and the levels whose schedules
+    /// deleted with what hangs under them, their schedules cleared or copied, the players of a level, and the levels whose schedules
     /// use a media item. Values are sent as parameters.
     /// </summary>
     public partial class BraraLinLocalDatabase
@@ -21,26 +21,78 @@ namespace QuaviZo.sources
             if (children == null) return false;
             foreach (ScheduleLevels child in children)
                 if (!ScheduleLevelsDeleteSQL(child.compteur, idUser)) return false;
+            if (!SchedulesOfLevelDeleteSQL(id, idUser)) return false;
+            return executeSQL("DELETE FROM ScheduleLevels WHERE compteur=@compteur;", new SqlParameter("@compteur", id)) >= 0;
+        }
+
+        /// <summary>The ids of the schedules of a level; null when the query fails.</summary>
+        private List<int> getScheduleIdsOfLevelSQL(int level)
+        {
+            return readListSQL<ScheduleId>("SELECT CompteurS FROM Schedules WHERE SLevel=@SLevel ORDER BY CompteurS;", new SqlParameter("@SLevel", level))?.ConvertAll(s => s.CompteurS);
+        }
+
+        private class ScheduleId
+        {
+            public int CompteurS;
+        }
+
+        /// <summary>Deletes the schedules of a level with their elements and items. False when a step fails (error holds why).</summary>
+        public bool SchedulesOfLevelDeleteSQL(int level, int idUser)
+        {
+            List<int> schedules = getScheduleIdsOfLevelSQL(level);
+            if (schedules == null) return false;
             try
             {
-                using (SqlConnection myConnection = new SqlConnection(myConnectionString))
+                using (SqlConnection connection = new SqlConnection(myConnectionString))
                 {
+                    SqlConnection myConnection = connection;
                     myConnection.Open();
-                    List<int> schedules = new List<int>();
-                    using (SqlCommand myCommand = new SqlCommand("SELECT CompteurS FROM Schedules WHERE SLevel=@SLevel;", myConnection))
-                    {
-                        myCommand.Parameters.AddWithValue("@SLevel", id);
-                        using (SqlDataReader myReader = myCommand.ExecuteReader())
-                            while (myReader.Read())
-                                schedules.Add(Convert.ToInt32(myReader.GetValue(0)));
-                    }
-                    SqlConnection connection = myConnection;
                     foreach (int s in schedules)
-                        detruitScheduleSQL(ref connection, s, idUser, 0);
-                    using (SqlCommand myCommand = new SqlCommand("DELETE FROM ScheduleLevels WHERE compteur=@compteur;", myConnection))
+                        detruitScheduleSQL(ref myConnection, s, idUser, 0);
+                }
+                return true;
+            }
+            catch (Exception e)
+            {
+                error = e.Message;
+                AjouteDebugSQL("SchedulesOfLevelDeleteSQL error:" + error);
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Copies the schedules of level source (their elements and items with all their values)
+        /// to level dest. False when a step fails (error holds why).
+        /// </summary>
+        public bool copySchedulesOfLevelSQL(int source, int dest, int idUser)
+        {
+            List<int> schedules = getScheduleIdsOfLevelSQL(source);
+            if (schedules == null) return false;
+            try
+            {
+                using (SqlConnection connection = new SqlConnection(myConnectionString))
+                {
+                    SqlConnection myConnection = connection;
+                    myConnection.Open();
+                    foreach (int id in schedules)
                     {
-                        myCommand.Parameters.AddWithValue("@compteur", id);
-                        myCommand.ExecuteNonQuery();
+                        Schedule s = getScheduleSQL(id, 1);
+                        if (s == null) return false;
+                        s.SLevel = dest;
+                        creeScheduleSQL(ref myConnection, ref s, idUser);
+                        foreach (SElement se0 in s.sel)
+                        {
+                            SElement se = se0;
+                            se.ScheduleID = s.CompteurS;
+                            creeSElementSQL(ref myConnection, ref se);
+                            foreach (SEItem sei0 in se._seil)
+                            {
+                                SEItem sei = sei0;
+                                sei.SEID = se.CompteurSE;
+                                creeSEItemSQL(ref myConnection, ref sei);
+                                updateSEItemSQL(ref myConnection, ref sei);
+                            }
+                        }
                     }
                 }
                 return true;
@@ -48,7 +100,7 @@ namespace QuaviZo.sources
             catch (Exception e)
             {
                 error = e.Message;
-                AjouteDebugSQL("ScheduleLevelsDeleteSQL error:" + error);
+                AjouteDebugSQL("copySchedulesOfLevelSQL error:" + error);
                 return false;
             }
         }
@@ -64,6 +116,17 @@ namespace QuaviZo.sources
         {
             return readListSQL<ScheduleLevels>("SELECT ScheduleLevels.* FROM ScheduleLevels WHERE compteur IN (SELECT Schedules.SLevel FROM Schedules JOIN ScheduleElements ON ScheduleElements.ScheduleID=Schedules.CompteurS JOIN ScheduleElementItems ON ScheduleElementItems.SEID=ScheduleElements.CompteurSE WHERE ScheduleElementItems.MediaItemID=@MediaItemID) ORDER BY compteur;",
                 new SqlParameter("@MediaItemID", mediaItemID));
+        }
+
+        /// <summary>
+        /// A copy of media item id under newLevel named newName (all its other values kept, dated
+        /// now); the copy's id, 0 when it fails (error holds why).
+        /// </summary>
+        public int copyMediaItemSQL(int id, int newLevel, string newName)
+        {
+            List<IdRow> l = readListSQL<IdRow>("SELECT * INTO #copy FROM MediaItems WHERE compteur=@id; ALTER TABLE #copy DROP COLUMN compteur; UPDATE #copy SET level=@level, name=@name, lastModified=@now; INSERT INTO MediaItems SELECT * FROM #copy; SELECT CAST(SCOPE_IDENTITY() AS INT) AS id; DROP TABLE #copy;",
+                new SqlParameter("@id", id), new SqlParameter("@level", newLevel), new SqlParameter("@name", newName ?? ""), new SqlParameter("@now", DateTime.Now));
+            return l != null && l.Count > 0 ? l[0].id : 0;
         }
     }
 }

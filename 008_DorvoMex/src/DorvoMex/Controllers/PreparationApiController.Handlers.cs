@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
 using System.Web.Http;
@@ -536,6 +537,158 @@ namespace DorvoMex.Controllers
         private TVTAwesomiumParams getBookingDatasRoom(myViewBag v, int idBElt, int siteId, int roomId)
         {
             return bookingRead(v, idBElt, elt => elt.Batiments.FirstOrDefault(b => b.id == siteId)?.Rooms.FirstOrDefault(x => x.id == roomId));
+        }
+
+        /// <summary>com 10 and 12: clears the schedules of level var1 (the level stays).</summary>
+        private TVTAwesomiumParams scheduleRaz(myViewBag v, TVTAwesomiumParams p)
+        {
+            if (!verifieSiScheduleLevelEstAccessible(v, p.var1, 0)) return answer(p, "Error: not authorized");
+            return answer(p, v.myTVTHelper.TVT.tvtEVW.SchedulesOfLevelDeleteSQL(p.var1, v.tvtUser.Compteur) ? "OK" : "Error: database");
+        }
+
+        /// <summary>com 62: the schedules of level var2 are replaced by copies of those of level var1.</summary>
+        private TVTAwesomiumParams pasteSchedule(myViewBag v, TVTAwesomiumParams p)
+        {
+            if (p.var1 == p.var2 || !verifieSiScheduleLevelEstAccessible(v, p.var1, 0) || !verifieSiScheduleLevelEstAccessible(v, p.var2, 0)) return answer(p, "Error: not authorized");
+            BraraLinLocalDatabase db = v.myTVTHelper.TVT.tvtEVW;
+            if (!db.SchedulesOfLevelDeleteSQL(p.var2, v.tvtUser.Compteur) || !db.copySchedulesOfLevelSQL(p.var1, p.var2, v.tvtUser.Compteur)) return answer(p, "Error: database");
+            return answer(p, "OK");
+        }
+
+        /// <summary>
+        /// A copy of level source (its options and schedules) under destParent, named newName (the
+        /// source's name when empty); withSubLevels copies the levels under it too, each under its
+        /// own name. levels is the list of levels to find them in. The copy's id, 0 when it fails.
+        /// </summary>
+        private int pasteScheduleLevel1(myViewBag v, List<ScheduleLevels> levels, int source, int destParent, string newName, bool withSubLevels)
+        {
+            ScheduleLevels sl = levels.FirstOrDefault(x => x.compteur == source);
+            if (sl == null) return 0;
+            BraraLinLocalDatabase db = v.myTVTHelper.TVT.tvtEVW;
+            int id = db.ScheduleLevelsAddSubLevel(v.myTVTHelper.TVT.myCompanyID, destParent, string.IsNullOrEmpty(newName) ? sl.name : newName, sl.paramSL, sl.masterLevel);
+            if (id == 0) return 0;
+            if (!db.copySchedulesOfLevelSQL(source, id, v.tvtUser.Compteur)) AjouteDebug("pasteScheduleLevel1 cannot copy the schedules of " + source + ": " + db.error);
+            if (withSubLevels)
+                foreach (ScheduleLevels child in levels.Where(x => x.level == source && x.compteur != id).ToList())
+                    pasteScheduleLevel1(v, levels, child.compteur, id, child.name, true);
+            return id;
+        }
+
+        /// <summary>
+        /// Hands the publication of level scheduleLevel to the scanner, which holds the publishing
+        /// engine: a job in BraraLinDir\prive\dotNET\QuaviZoScanner\jobs\publishSchedule_n.xml (the
+        /// folder com 91 writes the other clouds' jobs to) with the arguments as given; mode 1
+        /// publishes a master level, masterString giving its "device,level" pairs. "OK", or "error"
+        /// when the job cannot be written.
+        /// </summary>
+        private string publishSchedule(myViewBag v, int mode, int scheduleLevel, int subLevel, ScheduleLevels sl, int addDays, int publishPourDiffusion, string command2, string command3, string command4, string masterString)
+        {
+            GeneralParams gp = new GeneralParams();
+            gp.com = mode;
+            gp.var1 = scheduleLevel;
+            gp.var2 = subLevel;
+            gp.var3 = addDays;
+            gp.var4 = publishPourDiffusion;
+            gp.var5 = v.tvtUser.Compteur;
+            gp.command1 = "publishSchedule";
+            gp.command2 = command2;
+            gp.command3 = command3;
+            gp.command4 = command4;
+            gp.command5 = masterString;
+            gp.command6 = sl == null ? "" : sl.name;
+            string jobs = BraraLinDir + "\\prive\\dotNET\\QuaviZoScanner\\jobs\\";
+            int n = 1;
+            while (System.IO.File.Exists(jobs + "publishSchedule_" + n + ".xml")) n++;
+            try
+            {
+                creeTousDirectory(jobs + "publishSchedule_" + n + ".xml");
+                gp.write(jobs + "publishSchedule_" + n + ".xml");
+                return "OK";
+            }
+            catch (Exception e)
+            {
+                AjouteDebug("publishSchedule " + scheduleLevel + " error: " + e.Message);
+                return "error";
+            }
+        }
+
+        /// <summary>Switches a relay of the Shelly cloud on or off ("on"/"off"): POST /device/relay/control.</summary>
+        private async Task controlRelay(string id, string token, HttpClient client, string onOff)
+        {
+            FormUrlEncodedContent content = new FormUrlEncodedContent(new Dictionary<string, string> { { "id", id }, { "auth_key", token }, { "channel", "0" }, { "turn", onOff } });
+            HttpResponseMessage response = await client.PostAsync("/device/relay/control", content);
+            response.EnsureSuccessStatusCode();
+        }
+
+        /// <summary>The answer of the Shelly cloud at path (such as /device/status) for the device.</summary>
+        private async Task<string> getStatus(string id, string token, string path, HttpClient client)
+        {
+            FormUrlEncodedContent content = new FormUrlEncodedContent(new Dictionary<string, string> { { "id", id }, { "auth_key", token } });
+            HttpResponseMessage response = await client.PostAsync(path, content);
+            return await response.Content.ReadAsStringAsync();
+        }
+
+        /// <summary>The folder under mediasDir of the media items of a type: 5 the databases, 0 the designs, else the videos.</summary>
+        private static string mediaTypeDir(int type)
+        {
+            return type == 5 ? "misc\\Databases" : type == 0 ? "designs" : "videos";
+        }
+
+        /// <summary>
+        /// Copies media directory sourceId (the rows of it and of everything under it, and its
+        /// folder under mediasDir) into destParent under newName. substituteName also gives the
+        /// new name to the items right under the copy that bear the source's name. The callers pass
+        /// false for option2 and option3, and none tells what they change: they change nothing.
+        /// </summary>
+        private void pasteDirectoryTVT(int destParent, int sourceId, int type, string newName, bool substituteName, bool option2, bool option3)
+        {
+            myViewBag v = new myViewBag { myTELREVEXHelper = Program.createHelper(DorvoMexSettings.current) };
+            BraraLinLocalDatabase db = v.myTVTHelper.TVT.tvtEVW;
+            MediaItems source = db.getMediaItemFromIdSQL(v.myTVTHelper.TVT.myCompanyID, sourceId);
+            if (source == null) return;
+            int id = copyMediaItemTree(db, source, destParent, newName);
+            if (id == 0) return;
+            if (substituteName)
+                foreach (MediaItems mi in db.getMediaItemFromLevelSQL(0, id, null, "", false) ?? new List<MediaItems>())
+                    if (mi.name.Contains(source.name) && source.name != "")
+                    {
+                        mi.name = mi.name.Replace(source.name, newName);
+                        db.updateModifsMediaItems(mi, 0);
+                    }
+            string from = mediasDir + "\\" + mediaTypeDir(type) + "\\" + getFullMediaItemName1(v, sourceId);
+            string to = mediasDir + "\\" + mediaTypeDir(type) + "\\" + getFullMediaItemName1(v, id);
+            if (System.IO.Directory.Exists(from))
+                v.myTVTHelper.TVT.DirectoryCopy(from, to, true);
+            if (substituteName && System.IO.Directory.Exists(to))
+                foreach (string f in System.IO.Directory.GetFileSystemEntries(to))
+                {
+                    string name = System.IO.Path.GetFileName(f);
+                    if (!name.Contains(source.name) || source.name == "") continue;
+                    string dest = System.IO.Path.Combine(to, name.Replace(source.name, newName));
+                    if (System.IO.Directory.Exists(f)) System.IO.Directory.Move(f, dest);
+                    else System.IO.File.Move(f, dest);
+                }
+        }
+
+        /// <summary>The same copy under the second name of the engine.</summary>
+        private void pasteDirectoryTELREVEX(int destParent, int sourceId, int type, string newName, bool substituteName, bool option2, bool option3)
+        {
+            pasteDirectoryTVT(destParent, sourceId, type, newName, substituteName, option2, option3);
+        }
+
+        /// <summary>Copies item mi and everything under it into parent (named name); the copy's id, 0 when it fails.</summary>
+        private int copyMediaItemTree(BraraLinLocalDatabase db, MediaItems mi, int parent, string name)
+        {
+            int id = db.copyMediaItemSQL(mi.compteur, parent, name);
+            if (id == 0)
+            {
+                AjouteDebug("copyMediaItemTree " + mi.compteur + " error: " + db.error);
+                return 0;
+            }
+            if (mi.dirType == TVTConst.mediaItemDirType.directory)
+                foreach (MediaItems child in db.getMediaItemFromLevelSQL(0, mi.compteur, null, "", false) ?? new List<MediaItems>())
+                    copyMediaItemTree(db, child, id, child.name);
+            return id;
         }
     }
 }
