@@ -694,6 +694,38 @@ namespace QuaviZo
         }
 
         /// <summary>
+        /// The move of the local database to SQL Server that the first start chose (doitImportDatabase): the database
+        /// (BraraLin, with the prefix) is created when missing, then the export of the local database (prive\QuaviZo_Export.txt,
+        /// or its parts QuaviZo_Export_0000.txt ...) runs into it, and each part done is removed.
+        /// </summary>
+        public void importDatabase()
+        {
+            doitImportDatabase = false;
+            string server = decryptString(myTVTOptions.sqlName), o = decryptString(myTVTOptions.sqlOptions), p = myTVTOptions.sqlPrefix;
+            string name = p != "" ? p + "_BraraLin" : "BraraLin", dir = TVT.BraraLinLocalDirectory + "\\prive";
+            string cs = "Data Source=" + server + ";" + (o == "" ? "Trusted_Connection=true" : o);
+            List<string> files = File.Exists(dir + "\\QuaviZo_Export.txt") ? new List<string> { dir + "\\QuaviZo_Export.txt" }
+                : Directory.GetFiles(dir, "QuaviZo_Export_*.txt").OrderBy(f => f).ToList();
+            try
+            {
+                if (!BraraLinLocalDatabase.CheckDatabaseExists(cs, name, out string er)) CreateDatabase(server, name, dir);
+                using (ErikEJ.SqlCeScripting.IRepository r = new ErikEJ.SqlCeScripting.ServerDBRepository(cs + ";Initial Catalog=" + name, false))
+                {
+                    foreach (string f in files)
+                    {
+                        r.ExecuteSqlFile(f);
+                        File.Delete(f);
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                TVT.AjouteDebug("importDatabase error: " + e.Message);
+                TVTMessageBox("importDatabase: " + e.Message);
+            }
+        }
+
+        /// <summary>
         /// Makes the EveryWhere database (braralinEVW, with the prefix) beside the program's SQL Server database: created
         /// when missing, then its tables made by BraraLinEveryWhereDatabase. silent logs a failure instead of showing it.
         /// </summary>

@@ -560,6 +560,7 @@ namespace QuaviZo
 
             if (prendreEnCompte != 0)
             {
+                if (doitImportDatabase) importDatabase();
                 saveConfig();
 
                 Window1 W1 = new Window1();

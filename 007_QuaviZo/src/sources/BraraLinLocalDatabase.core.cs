@@ -39,6 +39,27 @@ namespace QuaviZo.sources
         {
             TVT.AjouteDebug("SQL: " + mes);
         }
+
+        /// <summary>Whether SQL Server (connectionString, no catalog) holds database databaseName; error tells why it could not be asked.</summary>
+        public static bool CheckDatabaseExists(string connectionString, string databaseName, out string error)
+        {
+            error = "";
+            try
+            {
+                using (System.Data.SqlClient.SqlConnection c = new System.Data.SqlClient.SqlConnection(connectionString))
+                using (System.Data.SqlClient.SqlCommand cmd = new System.Data.SqlClient.SqlCommand("SELECT COUNT(*) FROM sys.databases WHERE name=@name;", c))
+                {
+                    cmd.Parameters.AddWithValue("@name", databaseName);
+                    c.Open();
+                    return System.Convert.ToInt32(cmd.ExecuteScalar()) > 0;
+                }
+            }
+            catch (System.Exception e)
+            {
+                error = e.Message;
+                return false;
+            }
+        }
     }
 
     /// <summary>A company of the database (table Companies): its name and its password.</summary>
