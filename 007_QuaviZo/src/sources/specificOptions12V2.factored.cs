@@ -495,13 +495,15 @@ namespace QuaviZo.sources
         /// <summary>
         /// Reads the appointments of a calendar from today 00:00 for nbreJours days into r.tvtr (an appointment
         /// already there is not added twice). fId null reads the room's stored calendarId, else the default
-        /// calendar. A folder found by name is remembered in r.calendarId unless doNotSaveID.
+        /// calendar. A folder found by name is remembered in r.calendarId unless doNotSaveID. A room with no number
+        /// of days of its own (0) takes the source's.
         /// </summary>
         public void getAppointments(ExchangeService myService, TELREVEXBookingElt BElt, FolderId fId, Room r, int nbreJours, bool doNotSaveID)
         {
             FolderId folder = fId;
             if (folder == null) folder = r.calendarId != "" ? new FolderId(r.calendarId) : new FolderId(WellKnownFolderName.Calendar);
             DateTime start = DateTime.Today;
+            if (nbreJours == 0) nbreJours = BElt.nbreJours;
             FindItemsResults<Appointment> found = myService.FindAppointments(folder, new CalendarView(start, start.AddDays(nbreJours)));
             if (found == null)
             {

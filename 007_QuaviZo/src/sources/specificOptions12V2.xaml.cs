@@ -677,7 +677,7 @@ namespace QuaviZo.sources
             securitySID.Text = curGroup.securitySID;
 
             Visibility ews = (curGroup.mode == 1 || curGroup.mode == 5) ? Visibility.Visible : Visibility.Hidden;
-            foreach (UIElement u in new UIElement[] { exchange2007, exchangeBookinPolicy, tls10, doNotUseNotification, useImpersonation, useWebSocket, tokenButton, tokenButton_Copy, tenantID, tenantIDL })
+            foreach (UIElement u in new UIElement[] { exchange2007, exchangeBookinPolicy, tls10, doNotUseNotification, useImpersonation, useWebSocket, tokenButton, tokenButton_Copy, tenantID, tenantIDL, roomUserL, roomUser, roomPasswordL, roomPassword, testButton })
                 u.Visibility = ews;
             MicrosoftGraph.Visibility = curGroup.mode == 5 ? Visibility.Visible : Visibility.Hidden;
             sboButton.Visibility = curGroup.mode == 5 ? Visibility.Visible : Visibility.Hidden;
@@ -715,6 +715,53 @@ namespace QuaviZo.sources
             curGroup1.signageName = signageName.Text;
             curGroup1.capacity = cap;
             curGroup1.modifs = true;
+        }
+
+        /// <summary>The room chosen in Liste2 becomes the one edited (curGroup1), after the one edited before is kept.</summary>
+        private void Liste2_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (doNotUpdate2)
+            {
+                doNotUpdate2 = false;
+                return;
+            }
+            putModifs1();
+            curGroup1 = Liste2.SelectedItem as Room;
+            if (curGroup1 == null)
+            {
+                clearAll();
+                return;
+            }
+            nomSalle.Text = curGroup1.name;
+            calendarName.Text = curGroup1.calendarName;
+            calendarID.Text = curGroup1.calendarId;
+            roomUser.Text = curGroup1.user;
+            roomID.Text = curGroup1.id.ToString();
+            roomPassword.Password = curGroup1.password != "" ? myApp.Decrypt(curGroup1.password) : "";
+            signageName.Text = curGroup1.signageName;
+            capacity.Text = curGroup1.capacity.ToString();
+        }
+
+        /// <summary>
+        /// Reads the calendar of the room edited for the days of the source (Microsoft Graph with the source's token,
+        /// else Exchange) and shows what came.
+        /// </summary>
+        private async void testClick(object sender, RoutedEventArgs e)
+        {
+            if (curGroup == null || curGroup1 == null) return;
+            putModifs(false);
+            putModifs1();
+            if (myApp.getBitFromValue(curGroup.Flags1, 15))
+            {
+                string mail = curGroup1.calendarName.StartsWith("mail:") ? curGroup1.calendarName.Substring(5) : curGroup1.calendarName;
+                MessageBox.Show(await GetAppointments_Microsoft_Graph(curGroup.Param6, mail, curGroup1, curGroup.nbreJours));
+                return;
+            }
+            curGroup1.tvtr.Clear();
+            await getAppointmentsForRoom(curGroup, curGroup1);
+            string s = curGroup1.name + ": " + curGroup1.tvtr.Count + " appointments";
+            foreach (TELREVEXRoomEvent ev in curGroup1.tvtr) s += "\r\n" + ev.start_time + " - " + ev.end_time + " " + ev.name;
+            MessageBox.Show(s);
         }
 
         /// <summary>Empties the room fields.</summary>
