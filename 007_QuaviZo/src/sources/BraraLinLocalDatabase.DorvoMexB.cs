@@ -128,5 +128,19 @@ namespace QuaviZo.sources
                 new SqlParameter("@id", id), new SqlParameter("@level", newLevel), new SqlParameter("@name", newName ?? ""), new SqlParameter("@now", DateTime.Now));
             return l != null && l.Count > 0 ? l[0].id : 0;
         }
+
+        /// <summary>Adds a file (dirType 0) of this type under parent, dated now; returns its id, 0 when the insert fails.</summary>
+        public int MediaItemsAddFileSQL(int parent, int type, string name)
+        {
+            List<IdRow> id = readListSQL<IdRow>("INSERT INTO MediaItems([name],[title],[level],[dirType],[type],[created],[lastModified]) VALUES (@name,@name,@level,0,@type,@now,@now); SELECT CAST(SCOPE_IDENTITY() AS INT) AS id;",
+                new SqlParameter("@name", name ?? ""), new SqlParameter("@level", parent), new SqlParameter("@type", type), new SqlParameter("@now", DateTime.Now));
+            return id != null && id.Count > 0 ? id[0].id : 0;
+        }
+
+        /// <summary>Deletes the player (its Computers row); false when it fails (error holds why).</summary>
+        public bool ComputersDeleteSQL(int counterID)
+        {
+            return executeSQL("DELETE FROM Computers WHERE counterID=@counterID;", new SqlParameter("@counterID", counterID)) >= 0;
+        }
     }
 }

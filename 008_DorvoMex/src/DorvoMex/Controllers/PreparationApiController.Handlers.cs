@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO.Compression;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
@@ -689,6 +690,183 @@ namespace DorvoMex.Controllers
                 foreach (MediaItems child in db.getMediaItemFromLevelSQL(0, mi.compteur, null, "", false) ?? new List<MediaItems>())
                     copyMediaItemTree(db, child, id, child.name);
             return id;
+        }
+
+        /// <summary>The name of this cloud: the host of its medias' URL ("" when the settings give none).</summary>
+        private string getNomCloud(myViewBag v)
+        {
+            return Uri.TryCreate(mediasURL ?? "", UriKind.Absolute, out Uri u) ? u.Host.ToLowerInvariant() : "";
+        }
+
+        /// <summary>
+        /// Sends a mail to the addresses of to (joined by ';') and cc through the SMTP server of
+        /// optionsDir\mail.xml (host, port, ssl, user, password, from); attachments are file names
+        /// joined by ';'; the body is HTML unless plainText. Logged and dropped when it fails.
+        /// </summary>
+        private async Task mySendMail(string optionsDir, string to, string subject, string body, string cc, string attachments, bool plainText, int priority)
+        {
+            try
+            {
+                string file = System.IO.Path.Combine(optionsDir ?? "", "mail.xml");
+                System.Xml.Linq.XElement ms = System.IO.File.Exists(file) ? System.Xml.Linq.XElement.Load(file) : null;
+                string host = (string)ms?.Element("host") ?? "";
+                if (host == "" || string.IsNullOrWhiteSpace(to))
+                {
+                    AjouteDebug("mySendMail: no mail server (" + file + ") or no address");
+                    return;
+                }
+                char[] sep = new char[] { ';', ',' };
+                using (System.Net.Mail.MailMessage m = new System.Net.Mail.MailMessage())
+                using (System.Net.Mail.SmtpClient c = new System.Net.Mail.SmtpClient(host, (int?)ms.Element("port") ?? 25))
+                {
+                    m.From = new System.Net.Mail.MailAddress((string)ms.Element("from"));
+                    foreach (string a in to.Split(sep, StringSplitOptions.RemoveEmptyEntries)) m.To.Add(a.Trim());
+                    foreach (string a in (cc ?? "").Split(sep, StringSplitOptions.RemoveEmptyEntries)) m.CC.Add(a.Trim());
+                    foreach (string f in (attachments ?? "").Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries)) m.Attachments.Add(new System.Net.Mail.Attachment(f));
+                    m.Subject = subject;
+                    m.Body = body;
+                    m.IsBodyHtml = !plainText;
+                    m.Priority = (System.Net.Mail.MailPriority)priority;
+                    c.EnableSsl = (bool?)ms.Element("ssl") ?? false;
+                    string user = (string)ms.Element("user") ?? "";
+                    if (user != "") c.Credentials = new System.Net.NetworkCredential(user, (string)ms.Element("password") ?? "");
+                    await c.SendMailAsync(m);
+                }
+            }
+            catch (Exception e)
+            {
+                AjouteDebug("mySendMail error: " + e.Message);
+            }
+        }
+
+        /// <summary>com 67: deletes the players var1 and those listed in command1 (ids joined by commas), each when its level is in the caller's tree.</summary>
+        private TVTAwesomiumParams deleteDevices(myViewBag v, TVTAwesomiumParams p)
+        {
+            List<int> ids = new List<int>();
+            if (p.var1 != 0) ids.Add(p.var1);
+            foreach (string s in (p.command1 ?? "").Split(new char[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries))
+                if (int.TryParse(s, out int x) && x > 0) ids.Add(x);
+            if (ids.Count == 0) return answer(p, "Error: missing parameters");
+            int deleted = 0;
+            foreach (int id in ids)
+            {
+                BraraLinResponseComputersEVW c = v.myTVTHelper.getComputer(id);
+                if (c == null || !verifieSiScheduleLevelEstAccessible(v, c.level, 0)) continue;
+                if (v.myTVTHelper.TVT.tvtEVW.ComputersDeleteSQL(id)) deleted++;
+            }
+            p.var2 = deleted;
+            return answer(p, deleted == ids.Count ? "OK" : "Error: not all deleted");
+        }
+
+        /// <summary>The media item of this id when the caller may reach it, else null.</summary>
+        private MediaItems getMediaItemAccessible(myViewBag v, int id)
+        {
+            MediaItems mi = v.myTVTHelper.TVT.tvtEVW.getMediaItemFromIdSQL(v.myTVTHelper.TVT.myCompanyID, id);
+            if (mi == null) return null;
+            return verifyIfUserCanAccessMedia(v, getFullMediaItemName1(v, id).TrimEnd('\\'), mi.type, true, (System.Web.Http.Controllers.HttpActionContext)null) == null ? null : mi;
+        }
+
+        /// <summary>com 51: media item (or playlist folder) var1 moves, with its folder, into directory var2 of the same tree.</summary>
+        private TVTAwesomiumParams movePlaylist(myViewBag v, TVTAwesomiumParams p)
+        {
+            MediaItems mi = getMediaItemAccessible(v, p.var1);
+            MediaItems dest = getMediaItemAccessible(v, p.var2);
+            if (mi == null || dest == null || dest.dirType != TVTConst.mediaItemDirType.directory || dest.type != mi.type) return answer(p, "Error: not authorized");
+            BraraLinLocalDatabase db = v.myTVTHelper.TVT.tvtEVW;
+            for (MediaItems up = dest; up != null; up = up.level == 0 ? null : db.getMediaItemFromIdSQL(v.myTVTHelper.TVT.myCompanyID, up.level))
+                if (up.compteur == mi.compteur) return answer(p, "Error: cannot move a folder into itself");
+            string from = mediasDir + "\\" + mediaTypeDir(mi.type) + "\\" + getFullMediaItemName1(v, mi.compteur).TrimEnd('\\');
+            mi.level = dest.compteur;
+            db.updateModifsMediaItems(mi, v.tvtUser.Compteur);
+            string to = mediasDir + "\\" + mediaTypeDir(mi.type) + "\\" + getFullMediaItemName1(v, mi.compteur).TrimEnd('\\');
+            creeTousDirectory(to);
+            if (System.IO.Directory.Exists(from)) System.IO.Directory.Move(from, to);
+            else if (System.IO.File.Exists(from)) System.IO.File.Move(from, to);
+            return answer(p, "OK");
+        }
+
+        /// <summary>
+        /// com 116: the zip mediasDir\Uploads\command1 is unpacked into media directory var1: each
+        /// file goes to the directory's folder and gets its media item (folders of the zip become
+        /// directories). The number of files in var2.
+        /// </summary>
+        private TVTAwesomiumParams importZipFile(myViewBag v, TVTAwesomiumParams p)
+        {
+            MediaItems dir = getMediaItemAccessible(v, p.var1);
+            if (dir == null || dir.dirType != TVTConst.mediaItemDirType.directory) return answer(p, "Error: not authorized");
+            string zip = mediasDir + "\\Uploads\\" + System.IO.Path.GetFileName(p.command1 ?? "");
+            if (!System.IO.File.Exists(zip)) return answer(p, "Error: file not found");
+            BraraLinLocalDatabase db = v.myTVTHelper.TVT.tvtEVW;
+            string baseDir = System.IO.Path.GetFullPath(mediasDir + "\\" + mediaTypeDir(dir.type) + "\\" + getFullMediaItemName1(v, dir.compteur).TrimEnd('\\'));
+            int files = 0;
+            using (System.IO.Compression.ZipArchive a = System.IO.Compression.ZipFile.OpenRead(zip))
+                foreach (System.IO.Compression.ZipArchiveEntry e in a.Entries.Where(x => x.Name != ""))
+                {
+                    string[] parts = e.FullName.Split(new char[] { '/', '\\' }, StringSplitOptions.RemoveEmptyEntries);
+                    if (parts.Any(x => x == "..") || !System.IO.Path.GetFullPath(System.IO.Path.Combine(baseDir, string.Join("\\", parts))).StartsWith(baseDir, StringComparison.OrdinalIgnoreCase)) continue;
+                    int parent = dir.compteur;
+                    for (int i = 0; i < parts.Length - 1; i++)
+                    {
+                        MediaItems sub = db.getMediaItemFromNameSQL(parent, parts[i]);
+                        parent = sub != null ? sub.compteur : v.myTVTHelper.createMediaItemsDirectory(parent, dir.type, parts[i], false);
+                    }
+                    string dest = System.IO.Path.Combine(baseDir, string.Join("\\", parts));
+                    creeTousDirectory(dest);
+                    e.ExtractToFile(dest, true);
+                    if (db.getMediaItemFromNameSQL(parent, e.Name) == null) db.MediaItemsAddFileSQL(parent, dir.type, e.Name);
+                    files++;
+                }
+            p.var2 = files;
+            return answer(p, "OK");
+        }
+
+        /// <summary>
+        /// com 80: the users of command1, one a line "name;email", are added under the caller, each
+        /// with a new password; the number added in var2. A line whose email is already used is skipped.
+        /// </summary>
+        private TVTAwesomiumParams importeUtilisateurs(myViewBag v, TVTAwesomiumParams p)
+        {
+            BraraLinLocalDatabase db = v.myTVTHelper.TVT.tvtEVW;
+            int added = 0;
+            foreach (string line in (p.command1 ?? "").Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                string[] f = line.Split(';');
+                if (f.Length < 2 || f[1].Trim() == "" || db.getTVTUserSQL(f[1].Trim(), v.myTVTHelper.TVT.myCompanyID, 0) != null) continue;
+                TVTUser u = new TVTUser();
+                u.Name = f[0].Trim();
+                u.email = f[1].Trim();
+                u.password = v.myTVTHelper.passwordHash(v.myTVTHelper.generatePassword());
+                u.Admin = v.tvtUser.Compteur;
+                u.startingLevel = v.tvtUser.startingLevel;
+                u.startingLevelVideos = v.tvtUser.startingLevelVideos;
+                u.startingLevelDatabase = v.tvtUser.startingLevelDatabase;
+                if (db.TVTUserAdd(u, v.myTVTHelper.TVT.myCompanyID) != 0) added++;
+            }
+            p.var2 = added;
+            return answer(p, "OK");
+        }
+
+        /// <summary>com 78: the names of the files at FTP address command1 (user command2, password command3), one a line in command2.</summary>
+        private TVTAwesomiumParams getFTPFileList(myViewBag v, TVTAwesomiumParams p)
+        {
+            try
+            {
+#pragma warning disable SYSLIB0014
+                System.Net.FtpWebRequest r = (System.Net.FtpWebRequest)System.Net.WebRequest.Create(p.command1);
+#pragma warning restore SYSLIB0014
+                r.Method = System.Net.WebRequestMethods.Ftp.ListDirectory;
+                r.Credentials = new System.Net.NetworkCredential(p.command2 ?? "", p.command3 ?? "");
+                using (System.Net.WebResponse response = r.GetResponse())
+                using (System.IO.StreamReader sr = new System.IO.StreamReader(response.GetResponseStream()))
+                    p.command2 = sr.ReadToEnd();
+                p.command3 = "";
+                return answer(p, "OK");
+            }
+            catch (Exception e) when (e is System.Net.WebException || e is NotSupportedException || e is UriFormatException || e is InvalidCastException)
+            {
+                p.command2 = p.command3 = "";
+                return answer(p, "Error: " + e.Message);
+            }
         }
     }
 }
