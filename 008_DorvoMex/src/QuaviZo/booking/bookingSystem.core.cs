@@ -7,6 +7,8 @@ using Microsoft.Identity.Client;
 using QuaviZo.Helper;
 using QuaviZo.sources;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("QuaviZo.Tests")]
+
 namespace QuaviZo.booking
 {
     /// <summary>
