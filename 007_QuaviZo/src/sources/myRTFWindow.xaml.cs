@@ -19,6 +19,16 @@ namespace QuaviZo.sources
             Caption = "RTF";
         }
 
+        /// <summary>Shows the panel floating over the main window (its own FloatGroup in the main window's dock manager).</summary>
+        public void Show()
+        {
+            DevExpress.Xpf.Docking.DockLayoutManager m = Application.Current.MainWindow == null ? null : Application.Current.MainWindow.FindName("DemoDockContainer") as DevExpress.Xpf.Docking.DockLayoutManager;
+            if (m == null) return;
+            DevExpress.Xpf.Docking.FloatGroup g = new DevExpress.Xpf.Docking.FloatGroup { FloatSize = new Size(640, 480), FloatLocation = new Point(100, 100) };
+            g.Items.Add(this);
+            m.FloatGroups.Add(g);
+        }
+
         /// <summary>Shows an RTF file; mode 1 lets it be edited and saved.</summary>
         public void affiche(string filename, int mode)
         {
