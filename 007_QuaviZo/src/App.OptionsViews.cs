@@ -122,7 +122,6 @@ namespace QuaviZo
             {
                 if (sll == null || !sll.ContainsKey(level)) return;
                 sll[level].metParamPlayerPC("downloadRules", xmlSerial.saveToString(ep));
-                sll[level].faitArgument();
                 ScheduleLevelsUpdate(sll[level]);
                 return;
             }
@@ -172,7 +171,7 @@ namespace QuaviZo
                 TVTMessageBox("No licence left for a new screen under " + parent.name);
                 return;
             }
-            AskOneString a = new AskOneString(parent.name, TVT.getMessage(17), "");
+            AskOneString a = new AskOneString("New screen under " + parent.name, "name", "");
             a.Owner = MainWindow;
             a.ShowDialog();
             if (a.com == 0 || a.res == null || a.res.Trim() == "") return;
