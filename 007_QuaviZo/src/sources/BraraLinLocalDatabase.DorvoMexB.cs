@@ -142,5 +142,20 @@ namespace QuaviZo.sources
         {
             return executeSQL("DELETE FROM Computers WHERE counterID=@counterID;", new SqlParameter("@counterID", counterID)) >= 0;
         }
+
+        /// <summary>Creates a playlist (dirType 0) or a folder of playlists (dirType 1) under level; its id, 0 when the insert fails.</summary>
+        public int ScheduleGroupsAddSQL(string name, int level, int dirType, int companyID)
+        {
+            List<IdRow> id = readListSQL<IdRow>("INSERT INTO ScheduleGroups (name, title, level, dirType, company_ID, lastModified) VALUES (@name, @name, @level, @dirType, @company, @now); SELECT CAST(SCOPE_IDENTITY() AS INT) AS id;",
+                new SqlParameter("@name", name ?? ""), new SqlParameter("@level", level), new SqlParameter("@dirType", dirType), new SqlParameter("@company", companyID.ToString()), new SqlParameter("@now", DateTime.Now));
+            return id != null && id.Count > 0 ? id[0].id : 0;
+        }
+
+        /// <summary>Appends media item mediaItemID at the end of playlist sgid and dates the playlist now; false when it fails.</summary>
+        public bool ScheduleGroupItemsAddSQL(int sgid, int mediaItemID)
+        {
+            return executeSQL("INSERT INTO ScheduleGroupItems (SGID, MediaItemID, typeSEI, [order], startTime, duration, condSEI, paramSEI) SELECT @SGID, @MediaItemID, 0, ISNULL(MAX([order]), 0) + 1, 0, 0, '', '' FROM ScheduleGroupItems WHERE SGID=@SGID; UPDATE ScheduleGroups SET lastModified=@now WHERE compteur=@SGID;",
+                new SqlParameter("@SGID", sgid), new SqlParameter("@MediaItemID", mediaItemID), new SqlParameter("@now", DateTime.Now)) >= 0;
+        }
     }
 }

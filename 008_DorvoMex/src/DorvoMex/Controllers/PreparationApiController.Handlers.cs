@@ -247,10 +247,8 @@ namespace DorvoMex.Controllers
         /// <summary>visioscreen ticket 2: deletes ticket var4 and those listed in command1 (ids joined by commas).</summary>
         private TVTAwesomiumParams visioscreenDemandDelete(myViewBag v, TVTAwesomiumParams p)
         {
-            List<int> ids = new List<int>();
-            if (p.var4 != 0) ids.Add(p.var4);
-            foreach (string s in (p.command1 ?? "").Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
-                if (int.TryParse(s, out int x) && x > 0) ids.Add(x);
+            List<int> ids = idList(p.command1);
+            if (p.var4 != 0) ids.Insert(0, p.var4);
             if (ids.Count == 0) return answer(p, "Error: missing parameters");
             foreach (int id in ids)
             {
@@ -742,10 +740,8 @@ namespace DorvoMex.Controllers
         /// <summary>com 67: deletes the players var1 and those listed in command1 (ids joined by commas), each when its level is in the caller's tree.</summary>
         private TVTAwesomiumParams deleteDevices(myViewBag v, TVTAwesomiumParams p)
         {
-            List<int> ids = new List<int>();
-            if (p.var1 != 0) ids.Add(p.var1);
-            foreach (string s in (p.command1 ?? "").Split(new char[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries))
-                if (int.TryParse(s, out int x) && x > 0) ids.Add(x);
+            List<int> ids = idList(p.command1);
+            if (p.var1 != 0) ids.Insert(0, p.var1);
             if (ids.Count == 0) return answer(p, "Error: missing parameters");
             int deleted = 0;
             foreach (int id in ids)
@@ -785,6 +781,13 @@ namespace DorvoMex.Controllers
             return answer(p, "OK");
         }
 
+        /// <summary>The uploaded file of this name (mediasDir\Uploads), null when there is none.</summary>
+        private string uploadedFile(string name)
+        {
+            string f = mediasDir + "\\Uploads\\" + System.IO.Path.GetFileName(name ?? "");
+            return System.IO.File.Exists(f) ? f : null;
+        }
+
         /// <summary>
         /// com 116: the zip mediasDir\Uploads\command1 is unpacked into media directory var1: each
         /// file goes to the directory's folder and gets its media item (folders of the zip become
@@ -794,8 +797,8 @@ namespace DorvoMex.Controllers
         {
             MediaItems dir = getMediaItemAccessible(v, p.var1);
             if (dir == null || dir.dirType != TVTConst.mediaItemDirType.directory) return answer(p, "Error: not authorized");
-            string zip = mediasDir + "\\Uploads\\" + System.IO.Path.GetFileName(p.command1 ?? "");
-            if (!System.IO.File.Exists(zip)) return answer(p, "Error: file not found");
+            string zip = uploadedFile(p.command1);
+            if (zip == null) return answer(p, "Error: file not found");
             BraraLinLocalDatabase db = v.myTVTHelper.TVT.tvtEVW;
             string baseDir = System.IO.Path.GetFullPath(mediasDir + "\\" + mediaTypeDir(dir.type) + "\\" + getFullMediaItemName1(v, dir.compteur).TrimEnd('\\'));
             int files = 0;
@@ -867,6 +870,149 @@ namespace DorvoMex.Controllers
                 p.command2 = p.command3 = "";
                 return answer(p, "Error: " + e.Message);
             }
+        }
+
+        /// <summary>
+        /// True when playlist (or playlist folder) id lies in the caller's tree of playlists: its
+        /// starting level of playlists (0: all) is the item or a folder above it.
+        /// </summary>
+        private bool verifieSiPlaylistEstAccessible(myViewBag v, int id)
+        {
+            int start = v.tvtUser.startingLevelGroups;
+            for (int n = 0; n < 100; n++)
+            {
+                if (start == 0 || id == start) return true;
+                ScheduleGroups sg = id == 0 ? null : v.myTVTHelper.TVT.tvtEVW.getScheduleGroupsSQL(id);
+                if (sg == null) return false;
+                id = sg.level;
+            }
+            return false;
+        }
+
+        private static List<int> idList(string s)
+        {
+            List<int> ids = new List<int>();
+            foreach (string x in (s ?? "").Split(new char[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries))
+                if (int.TryParse(x, out int id) && id > 0) ids.Add(id);
+            return ids;
+        }
+
+        /// <summary>com 1: the media items of command1 (ids joined by commas) are appended to playlist var1; the number added in var2.</summary>
+        private TVTAwesomiumParams AddMediasToPlayList(myViewBag v, TVTAwesomiumParams p)
+        {
+            ScheduleGroups sg = v.myTVTHelper.TVT.tvtEVW.getScheduleGroupsSQL(p.var1);
+            if (sg == null || sg.dirType != 0 || !verifieSiPlaylistEstAccessible(v, sg.compteur)) return answer(p, "Error: not authorized");
+            int added = 0;
+            foreach (int id in idList(p.command1))
+                if (getMediaItemAccessible(v, id) != null && v.myTVTHelper.TVT.tvtEVW.ScheduleGroupItemsAddSQL(sg.compteur, id)) added++;
+            p.var2 = added;
+            return answer(p, "OK");
+        }
+
+        /// <summary>
+        /// com 4: a new playlist named command1 in playlist folder var1, holding the files of the
+        /// media folder of user var2 (videos\_users\id, which getUserMediaDirectoryID creates); its id in var1.
+        /// </summary>
+        private TVTAwesomiumParams createPlaylistFromUser(myViewBag v, TVTAwesomiumParams p)
+        {
+            if (string.IsNullOrEmpty(p.command1)) return answer(p, "Error: missing parameters");
+            if (!verifieSiPlaylistEstAccessible(v, p.var1)) return answer(p, "Error: not authorized");
+            TVTUser user = v.myTVTHelper.TVT.tvtEVW.getTVTUserFromIdSQL(p.var2);
+            if (user == null || !verifieSiUserEstAccessible(v, user)) return answer(p, "Error: not authorized");
+            int dir = getIDFromName(v, "videos\\_users\\" + user.Compteur);
+            if (dir == 0) return answer(p, "Error: no media folder");
+            BraraLinLocalDatabase db = v.myTVTHelper.TVT.tvtEVW;
+            int id = db.ScheduleGroupsAddSQL(p.command1, p.var1, 0, v.myTVTHelper.TVT.myCompanyID);
+            if (id == 0) return answer(p, "Error: cannot create playlist");
+            foreach (MediaItems mi in db.getMediaItemFromLevelSQL(0, dir, null, "", false) ?? new List<MediaItems>())
+                if (mi.dirType == TVTConst.mediaItemDirType.file) db.ScheduleGroupItemsAddSQL(id, mi.compteur);
+            p.var1 = id;
+            return answer(p, "OK");
+        }
+
+        /// <summary>com 35: the id of the database (media item of the databases' tree) at path command1, in var1; 0 when there is none or it is out of reach.</summary>
+        private TVTAwesomiumParams findDatabaseID(myViewBag v, TVTAwesomiumParams p)
+        {
+            MediaItems mi = verifyIfUserCanAccessMedia(v, p.command1, 5, true, (System.Web.Http.Controllers.HttpActionContext)null);
+            p.var1 = mi == null ? 0 : mi.compteur;
+            return answer(p, mi == null ? "Error: not found" : "OK");
+        }
+
+        /// <summary>
+        /// com 42: the caller's own profile: its name becomes command1 (when given); its password
+        /// becomes command3 when command2 is the current one.
+        /// </summary>
+        private TVTAwesomiumParams saveUserProfile(myViewBag v, TVTAwesomiumParams p)
+        {
+            BraraLinLocalDatabase db = v.myTVTHelper.TVT.tvtEVW;
+            TVTUser u = db.getTVTUserFromIdSQL(v.tvtUser.Compteur);
+            if (u == null) return answer(p, "Error: user not found");
+            if (!string.IsNullOrEmpty(p.command3))
+            {
+                if (u.password != v.myTVTHelper.passwordHash(p.command2)) return answer(p, "Error: bad password");
+                u.password = v.myTVTHelper.passwordHash(p.command3);
+            }
+            if (!string.IsNullOrEmpty(p.command1)) u.Name = p.command1;
+            db.TVTUserUpdate(u);
+            v.tvtUser.Name = u.Name;
+            p.command2 = p.command3 = "";
+            return answer(p, "OK");
+        }
+
+        /// <summary>com 52: "OK" when schedule level var1 (in the caller's tree) holds a licence, else an error; no licence is made here.</summary>
+        private TVTAwesomiumParams verifyLicence(myViewBag v, TVTAwesomiumParams p)
+        {
+            if (!verifieSiScheduleLevelEstAccessible(v, p.var1, 0)) return answer(p, "Error: not authorized");
+            ScheduleLevels sl = getScheduleLevel(v, p.var1);
+            if (sl == null) return answer(p, "Error: level not found");
+            p.var2 = sl.licence;
+            return answer(p, sl.licence != 0 ? "OK" : "Error: no licence");
+        }
+
+        /// <summary>com 68: media item var1 takes the time conditions of command1 (a timeConditions in XML) as its conditions.</summary>
+        private TVTAwesomiumParams saveDateConditionsForMediaInLegalDir(myViewBag v, TVTAwesomiumParams p)
+        {
+            MediaItems mi = getMediaItemAccessible(v, p.var1);
+            if (mi == null) return answer(p, "Error: not authorized");
+            if (!string.IsNullOrEmpty(p.command1) && xmlSerial.loadFromString<timeConditions>(p.command1) == null) return answer(p, "Error: bad conditions");
+            mi.condSEI = p.command1 ?? "";
+            v.myTVTHelper.TVT.tvtEVW.updateModifsMediaItems(mi, v.tvtUser.Compteur);
+            return answer(p, "OK");
+        }
+
+        /// <summary>com 89: the media folders of the caller's medias whose name holds command1 (id, path).</summary>
+        private TVTAwesomiumParams searchLevel2(myViewBag v, TVTAwesomiumParams p)
+        {
+            if (string.IsNullOrEmpty(p.command1)) return answer(p, "Error: missing parameters");
+            BraraLinLocalDatabase db = v.myTVTHelper.TVT.tvtEVW;
+            int start = v.tvtUser.startingLevelVideos != 0 ? v.tvtUser.startingLevelVideos : db.getRootMediaItemIDSQL(v.myTVTHelper.TVT.myCompanyID, 1);
+            List<object> found = new List<object>();
+            Queue<int> dirs = new Queue<int>(new int[] { start });
+            while (dirs.Count > 0 && found.Count < 500)
+                foreach (MediaItems mi in db.getMediaItemFromLevelSQL(0, dirs.Dequeue(), null, "", false) ?? new List<MediaItems>())
+                {
+                    if (mi.dirType != TVTConst.mediaItemDirType.directory) continue;
+                    dirs.Enqueue(mi.compteur);
+                    if (mi.name.IndexOf(p.command1, StringComparison.OrdinalIgnoreCase) >= 0) found.Add(new { id = mi.compteur, mi.name, fullName = getFullMediaItemName1(v, mi.compteur).TrimEnd('\\') });
+                }
+            p.var1 = found.Count;
+            p.command2 = toBase64Json(found);
+            return answer(p, "OK");
+        }
+
+        /// <summary>com 90: the file of media item var1 is replaced by the upload mediasDir\Uploads\command1 (the item keeps its name), and the item is dated now.</summary>
+        private TVTAwesomiumParams replaceMedia(myViewBag v, TVTAwesomiumParams p)
+        {
+            MediaItems mi = getMediaItemAccessible(v, p.var1);
+            if (mi == null || mi.dirType != TVTConst.mediaItemDirType.file) return answer(p, "Error: not authorized");
+            string upload = uploadedFile(p.command1);
+            if (upload == null) return answer(p, "Error: file not found");
+            string dest = mediasDir + "\\" + mediaTypeDir(mi.type) + "\\" + getFullMediaItemName1(v, mi.compteur);
+            creeTousDirectory(dest);
+            System.IO.File.Copy(upload, dest, true);
+            System.IO.File.Delete(upload);
+            v.myTVTHelper.TVT.tvtEVW.updateModifsMediaItems(mi, v.tvtUser.Compteur);
+            return answer(p, "OK");
         }
     }
 }
