@@ -286,26 +286,36 @@ namespace QuaviZo
         }
 
         /// <summary>
-        /// Makes the pictures of design name (id) through QuaviZoCommand.exe (command 4, its pictures into the screen's
-        /// folder), and lists them in homeFileList as the screen plays them; source, when given, is the design's file.
+        /// Makes the pictures of design name (id) the way a schedule's are exported: a one-entry schedule playing it goes
+        /// to QuaviZoCommand.exe (command 4: pictures and JSON, without the media files, in a zip); the pictures go into
+        /// the screen's folder (pictures\ID&lt;id&gt;) and are listed in homeFileList as the screen plays them. source, when
+        /// given, is the design's file instead of name (a name relative to the BraraLin folder, or a full path).
         /// </summary>
         public void generePicturesFromDesign(string source, string name, int id, CTVSlideDir TVSlideDir, ref List<string> homeFileList)
         {
-            string outDir = TVSlideDir.getDir(1) + "\\pictures\\ID" + id;
+            string temp = TVT.BraraLinLocalTempDirectory + "\\prive\\temp\\";
+            string outDir = TVSlideDir.getDir(1) + "\\pictures\\ID" + id, zip = temp + "pictures" + id + ".zip";
             try
             {
-                if (Directory.Exists(outDir)) Directory.Delete(outDir, true);
-                Directory.CreateDirectory(outDir);
-                EcranCommandParams p = new EcranCommandParams { typeCommande = 4, command = source ?? name, nomGrille = name, scheduleLevel = outDir, ID = id, duration = 1 };
-                string fp = TVT.BraraLinLocalTempDirectory + "\\prive\\temp\\ecranCommand" + TVT.IDMachine + ".xml";
+                string design = source ?? name;
+                if (!Path.IsPathRooted(design)) design = "c:\\braralin\\" + design;
+                BraraLinSchedule sch = new BraraLinSchedule();
+                sch.Items = new[] { new Item { Id = id, type = 0, name = design, duration = 250, end = 1 } };
+                sch.save(temp + "pictures" + id + ".xml");
+                EcranCommandParams p = new EcranCommandParams { typeCommande = 4, nomGrille = temp + "pictures" + id + ".xml", scheduleLevel = zip, duration = 1 };
+                string fp = temp + "ecranCommand" + TVT.IDMachine + ".xml";
                 p.write(fp);
+                if (File.Exists(zip)) File.Delete(zip);
                 System.Diagnostics.ProcessStartInfo pi = new System.Diagnostics.ProcessStartInfo("QuaviZoCommand.exe", fp);
                 pi.WorkingDirectory = TVT.BraraLinLocalDirectory + "\\prive";
                 using (System.Diagnostics.Process pr = System.Diagnostics.Process.Start(pi))
                 {
                     if (pr != null && !pr.WaitForExit(300000)) pr.Kill();
                 }
-                foreach (string f in Directory.GetFiles(outDir).OrderBy(f => f))
+                if (!File.Exists(zip)) { AjouteDebugPart("generePicturesFromDesign " + name + ": no pictures"); return; }
+                if (Directory.Exists(outDir)) Directory.Delete(outDir, true);
+                System.IO.Compression.ZipFile.ExtractToDirectory(zip, outDir);
+                foreach (string f in Directory.GetFiles(outDir, "*", SearchOption.AllDirectories).OrderBy(f => f))
                 {
                     string ext = Path.GetExtension(f).ToLowerInvariant();
                     if (ext == ".png" || ext == ".jpg" || ext == ".jpeg") homeFileList.Add("c:\\braralin\\" + f.Substring(TVSlideDir.getDir(1).Length + 1));
@@ -579,7 +589,7 @@ namespace QuaviZo
         /// </summary>
         public Item convertiElement(SEItem sei, int start, ref int realEnd, int cycle, int next, SElement se, DateTime dt, int flags, ref List<TVTSInfoFile> tvtsIL)
         {
-            if (sei == null || !mil.ContainsKey(sei.ID)) return null;
+            if (sei == null) return null;
             ItemGroup g = convertiElement(sei, flags, ref tvtsIL);
             Item it = new Item { Id = g.Id, type = g.type, name = g.name, duration = g.duration, inPoint = g.inPoint, outPoint = g.outPoint, totalDuration = g.totalDuration, lwt = g.lwt, Flag = g.Flag, title = g.title, comment = g.comment, cond = g.cond, par1 = g.par1, par2 = g.par2 };
             if (next == 0 && realEnd < start * 60 * 25) realEnd = start * 60 * 25;
