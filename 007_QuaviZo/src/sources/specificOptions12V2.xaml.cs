@@ -677,7 +677,7 @@ namespace QuaviZo.sources
             securitySID.Text = curGroup.securitySID;
 
             Visibility ews = (curGroup.mode == 1 || curGroup.mode == 5) ? Visibility.Visible : Visibility.Hidden;
-            foreach (UIElement u in new UIElement[] { exchange2007, exchangeBookinPolicy, tls10, doNotUseNotification, useImpersonation, useWebSocket, tokenButton, tokenButton_Copy, tenantID, tenantIDL, roomUserL, roomUser, roomPasswordL, roomPassword, testButton })
+            foreach (UIElement u in new UIElement[] { exchange2007, exchangeBookinPolicy, tls10, doNotUseNotification, useImpersonation, useWebSocket, tokenButton, tokenButton_Copy, tenantID, tenantIDL, roomUserL, roomUser, roomPasswordL, roomPassword, testButton, configureButton1 })
                 u.Visibility = ews;
             MicrosoftGraph.Visibility = curGroup.mode == 5 ? Visibility.Visible : Visibility.Hidden;
             sboButton.Visibility = curGroup.mode == 5 ? Visibility.Visible : Visibility.Hidden;
@@ -740,6 +740,29 @@ namespace QuaviZo.sources
             roomPassword.Password = curGroup1.password != "" ? myApp.Decrypt(curGroup1.password) : "";
             signageName.Text = curGroup1.signageName;
             capacity.Text = curGroup1.capacity.ToString();
+        }
+
+        /// <summary>
+        /// Adds to the building the rooms ticked in a room list of the calendar server (AskRoomsFromExchangeList), its
+        /// calendar being the room's address; a room already there (same calendar) is not added twice.
+        /// </summary>
+        private void roomsFromExchangeClick(object sender, RoutedEventArgs e)
+        {
+            if (curGroup == null || curSite == null) return;
+            putModifs(false);
+            putModifs1();
+            List<CommonDirInfo> l = new List<CommonDirInfo>();
+            foreach (Room r in curSite.Rooms) l.Add(new CommonDirInfo { _dirName = r.name, _idt = r.calendarName, _checked = true });
+            AskRoomsFromExchangeList a = new AskRoomsFromExchangeList(curGroup.Name, curGroup, l, "");
+            a.Owner = this;
+            a.ShowDialog();
+            if (!a.res) return;
+            foreach (CommonDirInfo c in a.cList)
+                if (c._checked && !curSite.Rooms.Exists(r => r.calendarName == c._idt))
+                    curSite.Rooms.Add(new Room { name = c._dirName, calendarName = c._idt, modifs = true });
+            curGroup1 = null;
+            Liste2.ItemsSource = null;
+            Liste2.ItemsSource = curSite.Rooms;
         }
 
         /// <summary>
