@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using System.Web.Http;
 using DorvoMex.Models;
 using Newtonsoft.Json;
+using QuaviZo.Helper;
 using QuaviZo.sources;
 
 namespace DorvoMex.Controllers
@@ -1012,6 +1013,77 @@ namespace DorvoMex.Controllers
             System.IO.File.Copy(upload, dest, true);
             System.IO.File.Delete(upload);
             v.myTVTHelper.TVT.tvtEVW.updateModifsMediaItems(mi, v.tvtUser.Compteur);
+            return answer(p, "OK");
+        }
+
+        /// <summary>The caller's two-factor secret: BraraLinDir\prive\googleAuthenticator\{user id}.xml (active or still to be confirmed).</summary>
+        private string googleAuthenticatorFile(myViewBag v)
+        {
+            return BraraLinDir + "\\prive\\googleAuthenticator\\" + v.tvtUser.Compteur + ".xml";
+        }
+
+        private GeneralParams loadGoogleAuthenticator(myViewBag v)
+        {
+            return xmlSerial.load<GeneralParams>(googleAuthenticatorFile(v));
+        }
+
+        /// <summary>True when code is the secret's code of now (one step either side is allowed for the clocks).</summary>
+        private static bool googleAuthenticatorCode(string secret, string code)
+        {
+            return !string.IsNullOrEmpty(code) && new OtpNet.Totp(OtpNet.Base32Encoding.ToBytes(secret)).VerifyTotp(code.Trim(), out long step, new OtpNet.VerificationWindow(1, 1));
+        }
+
+        /// <summary>
+        /// com 38: a new secret for the caller, to be confirmed by com 39 (an active one stays in
+        /// force until then): command2 the otpauth address for the phone's application, command3 the secret.
+        /// </summary>
+        private TVTAwesomiumParams googleAuthenticator(myViewBag v, TVTAwesomiumParams p)
+        {
+            GeneralParams gp = loadGoogleAuthenticator(v) ?? new GeneralParams();
+            gp.command2 = OtpNet.Base32Encoding.ToString(OtpNet.KeyGeneration.GenerateRandomKey(20));
+            creeTousDirectory(googleAuthenticatorFile(v));
+            gp.write(googleAuthenticatorFile(v));
+            string issuer = Uri.EscapeDataString(helper.QuaviZoName);
+            p.command2 = "otpauth://totp/" + issuer + ":" + Uri.EscapeDataString(v.tvtUser.email) + "?secret=" + gp.command2 + "&issuer=" + issuer;
+            p.command3 = gp.command2;
+            return answer(p, "OK");
+        }
+
+        /// <summary>com 39: the new secret becomes the active one when command1 is its code of now.</summary>
+        private TVTAwesomiumParams googleAuthenticator2(myViewBag v, TVTAwesomiumParams p)
+        {
+            GeneralParams gp = loadGoogleAuthenticator(v);
+            if (gp == null || string.IsNullOrEmpty(gp.command2)) return answer(p, "Error: no new secret");
+            if (!googleAuthenticatorCode(gp.command2, p.command1)) return answer(p, "Error: bad code");
+            gp.command1 = gp.command2;
+            gp.command2 = "";
+            gp.write(googleAuthenticatorFile(v));
+            return answer(p, "OK");
+        }
+
+        /// <summary>com 40: "OK" when command1 is the code of now of the caller's active secret (the sign-in's second step).</summary>
+        private TVTAwesomiumParams googleAuthenticator3(myViewBag v, TVTAwesomiumParams p)
+        {
+            GeneralParams gp = loadGoogleAuthenticator(v);
+            if (gp == null || string.IsNullOrEmpty(gp.command1)) return answer(p, "Error: not active");
+            return answer(p, googleAuthenticatorCode(gp.command1, p.command1) ? "OK" : "Error: bad code");
+        }
+
+        /// <summary>com 41: the caller's two-factor sign-in is turned off when command1 is the code of now of its active secret.</summary>
+        private TVTAwesomiumParams googleAuthenticator4(myViewBag v, TVTAwesomiumParams p)
+        {
+            GeneralParams gp = loadGoogleAuthenticator(v);
+            if (gp == null || string.IsNullOrEmpty(gp.command1)) return answer(p, "Error: not active");
+            if (!googleAuthenticatorCode(gp.command1, p.command1)) return answer(p, "Error: bad code");
+            System.IO.File.Delete(googleAuthenticatorFile(v));
+            return answer(p, "OK");
+        }
+
+        /// <summary>com 45: var1 1 when the caller's two-factor sign-in is active, else 0.</summary>
+        private TVTAwesomiumParams googleAuthenticator5(myViewBag v, TVTAwesomiumParams p)
+        {
+            GeneralParams gp = loadGoogleAuthenticator(v);
+            p.var1 = gp != null && !string.IsNullOrEmpty(gp.command1) ? 1 : 0;
             return answer(p, "OK");
         }
     }
