@@ -559,7 +559,12 @@ namespace QuaviZo
         public void openHeadDashboard(int compteur)
         {
             dashBoardID = compteur;
-            if (Window2W == null) Window2W = new Window2();
+            if (Window2W == null)
+            {
+                Window2W = new Window2();
+                // closed (not hidden by tile 107): the main window comes back, and the next opening makes a new one
+                Window2W.Closed += (s, e) => { Window2W = null; W1.Show(); };
+            }
             Window2W.myFrame.Navigate(new MainDashboard());
             W1.Hide();
             Window2W.Show();

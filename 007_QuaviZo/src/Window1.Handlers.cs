@@ -513,12 +513,13 @@ namespace QuaviZo
 
         private void WindowsIPTVManager_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            myApp.openHeadDashboard(0);
+            myApp.openHeadDashboard(myApp.selectedApplication);
         }
 
         private void WindowsCalendarEditor_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            myApp.openHeadDashboard(0);
+            // the booking calendars' editor, on the user's booking configuration as the head dashboard's tile 122 opens it
+            new specificOptions12V2(myApp.myTELREVEXUser != null ? myApp.myTELREVEXUser.bookingConfigurationNum : 0, 0) { Owner = this }.ShowDialog();
         }
 
         private void RibbonCommand_Windows_Parameters1(object sender, ExecutedRoutedEventArgs e)

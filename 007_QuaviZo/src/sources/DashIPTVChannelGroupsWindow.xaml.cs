@@ -31,6 +31,16 @@ namespace QuaviZo.sources
             clickRefresh(null, null);
         }
 
+        /// <summary>The channels of the group selected are the ones ticked in the channel chooser.</summary>
+        private void clickChannels(object sender, RoutedEventArgs e)
+        {
+            App myApp = Application.Current as App;
+            if (!(dataGrid.SelectedItem is IPTVChannelGroup g)) return;
+            ChannelChooser w = new ChannelChooser(myApp.config) { Owner = Window.GetWindow(this) };
+            w.ShowDialog();
+            if (w.com == 1) g.channelIDs = new System.Collections.ObjectModel.ObservableCollection<int>(myApp.config.IPTVChannels.Where(c => c.Selected).Select(c => c.compteur));
+        }
+
         private void clickDelete(object sender, RoutedEventArgs e)
         {
             App myApp = Application.Current as App;

@@ -31,6 +31,16 @@ namespace QuaviZo.sources
             clickRefresh(null, null);
         }
 
+        /// <summary>The channel groups of the tariff selected are the ones ticked in the group chooser.</summary>
+        private void clickGroups(object sender, RoutedEventArgs e)
+        {
+            App myApp = Application.Current as App;
+            if (!(dataGrid.SelectedItem is IPTVTariff t)) return;
+            ChannelGroupChooser w = new ChannelGroupChooser(myApp.config) { Owner = Window.GetWindow(this) };
+            w.ShowDialog();
+            if (w.com == 1) t.channelGroupIDs = new System.Collections.ObjectModel.ObservableCollection<int>(myApp.config.IPTVChannelGroups.Where(g => g.Selected).Select(g => g.compteur));
+        }
+
         private void clickDelete(object sender, RoutedEventArgs e)
         {
             App myApp = Application.Current as App;

@@ -31,6 +31,14 @@ namespace QuaviZo.sources
             clickRefresh(null, null);
         }
 
+        /// <summary>The channel double-clicked is edited in its settings window (channelConfig).</summary>
+        private void clickEdit(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+            if (!(dataGrid.SelectedItem is IPTVChannel c)) return;
+            new channelConfig(c) { Owner = Window.GetWindow(this) }.ShowDialog();
+            clickRefresh(null, null);
+        }
+
         private void clickDelete(object sender, RoutedEventArgs e)
         {
             App myApp = Application.Current as App;

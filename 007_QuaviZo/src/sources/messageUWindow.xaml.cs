@@ -6,7 +6,8 @@ using System.Windows.Controls;
 namespace QuaviZo.sources
 {
     /// <summary>
-    /// The document panel of the scrolling messages (MMessagesControl).
+    /// The document panel of the scrolling messages: their tree (MMessagesControl) and the message chosen, as the
+    /// head dashboard's message page shows them (the tree hands each choice on to that page).
     /// </summary>
     public partial class messageUWindow : DevExpress.Xpf.Docking.LayoutPanel
     {
@@ -21,8 +22,8 @@ namespace QuaviZo.sources
         /// <summary>Reloads the messages tree.</summary>
         public void update()
         {
-            messages.clearControl();
-            messages.initControl(null);
+            messages.messages.clearControl();
+            messages.messages.initControl(messages);
         }
     }
 }
