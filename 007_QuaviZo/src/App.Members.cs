@@ -978,9 +978,30 @@ namespace QuaviZo
             }
         }
 
+        /// <summary>
+        /// The kind of a media file, as the property pages and the publication tell them apart: 0 picture, 3 web page,
+        /// 4 stream, 5 PDF, 6 Kiss stream, 7 PowerPoint, 8 survey, 9 cinema, CMD_OPENMEDIA Excel, CMD_MEDIAHANDLE weather,
+        /// CMD_FORCESYNC RSS, 1 any other (a video). A parameter file (.xml) is known by its subtype (defaut).
+        /// </summary>
         public int trouveType(string name, string defaut)
         {
-            return TVT.retourneTypeMedia(name);
+            switch (defaut ?? "")
+            {
+                case "url": case "mapbox": case "sharepoint": return 3;
+                case "stream": return 4;
+                case "kiss": return 6;
+                case "question": return 8;
+                case "cinema": return 9;
+                case "meteo": return CMD_MEDIAHANDLE;
+                case "rss": return CMD_FORCESYNC;
+            }
+            switch (System.IO.Path.GetExtension(name ?? "").ToLowerInvariant())
+            {
+                case ".pdf": return (int)mediaType.PDF;
+                case ".ppt": case ".pptx": case ".pps": case ".ppsx": return (int)mediaType.PPT;
+                case ".xls": case ".xlsx": case ".xlsm": return CMD_OPENMEDIA;
+            }
+            return TVT.retourneTypeMedia(name) == (int)masterTVTClass.MEDIAITEM_TYPE.TVT_MEDIA_PICTURE ? 0 : 1;
         }
 
         /// <summary>Whether a video is encrypted when it is encoded: the station's option (bit 2 of bufVX[9]), for videos.</summary>

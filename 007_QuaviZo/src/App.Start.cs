@@ -101,7 +101,6 @@ namespace QuaviZo
                 }
             }
             loadConfig(langue);
-            TVT.modeServer = myTVTOptions.modeServer;
         }
     }
 }

@@ -562,6 +562,7 @@ namespace QuaviZo
             {
                 if (doitImportDatabase) importDatabase();
                 saveConfig();
+                TVT.modeServer = myTVTOptions.modeServer;
 
                 Window1 W1 = new Window1();
                 if (myTVTOptions.theme != "") DevExpress.Xpf.Core.ThemeManager.SetThemeName(W1, myTVTOptions.theme);
@@ -630,6 +631,7 @@ namespace QuaviZo
 
         public void executeConfig(int langue)
         {
+            TVT.modeServer = myTVTOptions.modeServer;
             switch (myTVTOptions.typeBase)
             {
                 case 0:

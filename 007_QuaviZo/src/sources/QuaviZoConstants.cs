@@ -64,9 +64,9 @@ namespace QuaviZo.sources
     public enum ActionsInterdites { AI_GERER_GRILLE = 1 }
 
     /// <summary>The kinds of media App.trouveType tells apart when publishing.</summary>
-    public enum mediaType { PDF = 3, PPT = 4 }
+    public enum mediaType { PDF = 5, PPT = 7 }
 
-    public enum MyMedias { IDSPP = 5 }
+    public enum MyMedias { IDSPP = 7 }
 
     /// <summary>Where a multi-zone value comes from: the media library.</summary>
     public enum inputType { MEDIATHEQUE = 0 }
