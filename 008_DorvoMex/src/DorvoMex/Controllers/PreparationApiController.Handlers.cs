@@ -1086,5 +1086,15 @@ namespace DorvoMex.Controllers
             p.var1 = gp != null && !string.IsNullOrEmpty(gp.command1) ? 1 : 0;
             return answer(p, "OK");
         }
+
+        /// <summary>com 11: a full publication of level var1 (publishSchedule's job, marked "clean"); its answer in command1.</summary>
+        private TVTAwesomiumParams scheduleCleanPublish(myViewBag v, TVTAwesomiumParams p)
+        {
+            if (!verifieSiScheduleLevelEstAccessible(v, p.var1, 0)) return answer(p, "Error: not authorized");
+            ScheduleLevels sl = getScheduleLevel(v, p.var1);
+            if (sl == null) return answer(p, "Error: level not found");
+            sl.putArgument();
+            return answer(p, publishSchedule(v, 0, sl.compteur, 0, sl, 0, 1, "clean", "", "", ""));
+        }
     }
 }
