@@ -970,12 +970,15 @@ namespace DorvoMex.Controllers
             return answer(p, sl.licence != 0 ? "OK" : "Error: no licence");
         }
 
-        /// <summary>com 68: media item var1 takes the time conditions of command1 (a timeConditions in XML) as its conditions.</summary>
+        /// <summary>
+        /// com 68: media item var1 takes the time conditions of command1 as its conditions, in the
+        /// text form of condSEI ("st:870,et:1020,sd:01/02/2024,ed:..,jj:bits"; "" for none).
+        /// </summary>
         private TVTAwesomiumParams saveDateConditionsForMediaInLegalDir(myViewBag v, TVTAwesomiumParams p)
         {
             MediaItems mi = getMediaItemAccessible(v, p.var1);
             if (mi == null) return answer(p, "Error: not authorized");
-            if (!string.IsNullOrEmpty(p.command1) && xmlSerial.loadFromString<timeConditions>(p.command1) == null) return answer(p, "Error: bad conditions");
+            if ((p.command1 ?? "").Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Any(c => c.Length < 4 || c[2] != ':')) return answer(p, "Error: bad conditions");
             mi.condSEI = p.command1 ?? "";
             v.myTVTHelper.TVT.tvtEVW.updateModifsMediaItems(mi, v.tvtUser.Compteur);
             return answer(p, "OK");
