@@ -18,7 +18,7 @@ namespace QuaviZo.sources
         private void clickSurvey(object sender, RoutedEventArgs e)
         {
             if (mei == null) return;
-            myApp.openQuestionWindow(true, false);
+            myApp.openQuestionWindow(true, true);
             if (myApp.wQuestionWindow != null) myApp.wQuestionWindow.loadXMLFormID(mei.compteur, 0);
         }
     }
