@@ -1099,5 +1099,30 @@ namespace DorvoMex.Controllers
             sl.putArgument();
             return answer(p, publishSchedule(v, 0, sl.compteur, 0, sl, 0, 1, "clean", "", "", ""));
         }
+
+        /// <summary>
+        /// The conditions of a record or media from their text ("st:870,et:1020,sd:01/02/2024,
+        /// ed:..,jj:bits,in:1": minutes of the day, fr-FR dates, the days as bits from Sunday, in 1
+        /// when set by the automatic distribution); the parts it does not know are passed over.
+        /// </summary>
+        private timeConditions prendConditions(myViewBag v, string cond)
+        {
+            timeConditions tc = new timeConditions();
+            System.Globalization.CultureInfo fr = new System.Globalization.CultureInfo("fr-FR");
+            foreach (string part in (cond ?? "").Split(','))
+            {
+                if (part.Length < 4 || part[2] != ':') continue;
+                string value = part.Substring(3);
+                string key = part.Substring(0, 2);
+                if (key == "st") int.TryParse(value, out tc.st);
+                else if (key == "et") int.TryParse(value, out tc.et);
+                else if (key == "sd") DateTime.TryParseExact(value, "d/M/yyyy", fr, System.Globalization.DateTimeStyles.None, out tc.sd);
+                else if (key == "ed") DateTime.TryParseExact(value, "d/M/yyyy", fr, System.Globalization.DateTimeStyles.None, out tc.ed);
+                else if (key == "in") int.TryParse(value, out tc.setIN);
+                else if (key == "jj" && int.TryParse(value, out tc.jj))
+                    for (int d = 0; d < 7; d++) tc.days[d] = v.myTVTHelper.getBitFromValue(tc.jj, d);
+            }
+            return tc;
+        }
     }
 }

@@ -32,4 +32,17 @@ namespace DorvoMex.Models
             public const int directory = 1;
         }
     }
+
+    /// <summary>A file of a media folder as the list of its files gives it: its path below the folder and its dates (none: 1 January 2000, as in timeConditions), ordered by path.</summary>
+    public class getAllMediasFromLevelItem : System.IComparable<getAllMediasFromLevelItem>
+    {
+        public string name = "";
+        public System.DateTime sd = new System.DateTime(2000, 1, 1);
+        public System.DateTime ed = new System.DateTime(2000, 1, 1);
+
+        public int CompareTo(getAllMediasFromLevelItem other)
+        {
+            return string.Compare(name, other?.name, System.StringComparison.OrdinalIgnoreCase);
+        }
+    }
 }
