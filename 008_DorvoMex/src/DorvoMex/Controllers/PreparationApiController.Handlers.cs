@@ -1124,5 +1124,19 @@ namespace DorvoMex.Controllers
             }
             return tc;
         }
+
+        /// <summary>
+        /// com 66: the licences held for schedule level var1 (BraraLinDir\prive\licences\ID{level}.xml,
+        /// where the licences window keeps them): their number in var2, in command2 each one's name,
+        /// dates and number of players. Read only: no licence is made here.
+        /// </summary>
+        private TVTAwesomiumParams getLicenceTypes(myViewBag v, TVTAwesomiumParams p)
+        {
+            if (!verifieSiScheduleLevelEstAccessible(v, p.var1, 0)) return answer(p, "Error: not authorized");
+            List<TVTLicenceItem> l = xmlSerial.load<List<TVTLicenceItem>>(BraraLinDir + "\\prive\\licences\\ID" + p.var1 + ".xml") ?? new List<TVTLicenceItem>();
+            p.var2 = l.Count;
+            p.command2 = toBase64Json(l.Select(x => new { x.name, x.dtStart, x.dtEnd, x.nbreDiffs }));
+            return answer(p, "OK");
+        }
     }
 }
