@@ -44,7 +44,7 @@ namespace QuaviZo
         public int selectedScheduleGroups;
         public List<BraraLinResponseComputersEVW> listeComputers;
         public PageEditWindow wPageEditWindow;
-        public IPTVConfig config;
+        public IPTVConfig config = new IPTVConfig();
         public Window2 Window2W;
         public scheduleGroupParameters wscheduleGroupParameters;
         public cinemaWindow wCinemaWindow;
