@@ -287,12 +287,17 @@ namespace QuaviZo
             if (myApp.commandLineMode == 0) myApp.TVTMessageBox(myApp.report);
         }
 
-        /// <summary>Shows the properties of the schedule of the column selected (page 3 of the properties panel).</summary>
+        /// <summary>
+        /// The properties window of the schedule of the column selected (its default flag), as the ribbon, a double click
+        /// on a day and the Apply button of the schedule's page (page 3, which shows the column) ask for it.
+        /// </summary>
         public void ScheduleProperties1()
         {
-            if (MyScheduler == null) return;
-            myApp.openParameters();
-            myApp.openProperties(3, 0, MyScheduler.selSchedule, 0);
+            int colonne = MyScheduler == null ? 0 : MyScheduler.getColonneSelectionnee();
+            if (colonne < 1 || colonne > myApp.TVT.tvt.sl.Count) return;
+            sources.SchedulePropertiesW w = new sources.SchedulePropertiesW(myApp.TVT.tvt.sl[colonne - 1]);
+            w.Owner = this;
+            w.ShowDialog();
         }
 
         /// <summary>What was last sent to the Medialooks player: 3 a playlist, 4 a schedule element.</summary>

@@ -21,8 +21,9 @@ namespace QuaviZo.sources
         private void clickRefresh(object sender, RoutedEventArgs e)
         {
             App myApp = Application.Current as App;
-            Liste.ItemsSource = null;
-            Liste.ItemsSource = myApp.TELREVEX.telrevex.list_jobs;
+            // the jobs as saved (prive\jobs.xml); the columns bind to properties, which the jobs' fields are not
+            myApp.getScheduledJobsList();
+            Liste.ItemsSource = myApp.TELREVEX.telrevex.list_jobs.ConvertAll(j => new { j.name, j.type, j.lastExecuted });
         }
     }
 }
