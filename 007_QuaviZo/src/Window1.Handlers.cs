@@ -229,7 +229,7 @@ namespace QuaviZo
         private void RibbonCommand_ScheduleTransforme(object sender, ExecutedRoutedEventArgs e)
         {
             string f = myApp.choisirFichier(myApp.TVT.getMessage(132), myApp.customImportDir, myApp.TVT.getMessage(922), "xlsx", ref filters);
-            if (f != null) myApp.importeExcel(f, System.IO.Path.GetFileNameWithoutExtension(f));
+            if (f != null) myApp.importeExcel(System.IO.Path.GetFileNameWithoutExtension(f), f);
         }
 
         private void RibbonCommand_Schedule_ExportBesat(object sender, ExecutedRoutedEventArgs e)
