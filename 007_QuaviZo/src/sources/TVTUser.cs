@@ -1,9 +1,12 @@
 namespace QuaviZo.sources
 {
-    /// <summary>The rights of a user or of a profile: one value a right, 0 meaning refused.</summary>
+    /// <summary>
+    /// The rights of a user or of a profile: one value a right, 0 meaning refused; the folder pairs of the trees
+    /// (EcranDatabaseProperties_UserCommonDIr) run from 460 to 539.
+    /// </summary>
     public class TVTUserRights
     {
-        public int[] rights = new int[512];
+        public int[] rights = new int[540];
     }
 
     /// <summary>
