@@ -5,6 +5,9 @@ using System.Collections.Generic;
 using System.Drawing;
 
 namespace DevExpress.Office {
+	/// <summary>The unit a workbook's sizes are given in.</summary>
+	public enum DocumentUnit { Document, Inch, Millimeter, Centimeter, Point }
+
 	public interface IDocumentModelUnitConverter {
 	}
 

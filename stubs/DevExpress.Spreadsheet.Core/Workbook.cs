@@ -25,6 +25,8 @@ namespace DevExpress.Spreadsheet
 
         internal XLWorkbook Book => book;
         public WorksheetCollection Worksheets { get; }
+        /// <summary>The unit of the sizes set in points, inches ... (column widths in characters do not use it).</summary>
+        public DevExpress.Office.DocumentUnit Unit { get; set; }
 
         private static XLWorkbook NewBook()
         {

@@ -4,6 +4,21 @@ namespace QuaviZo.sources
     public class TVTUserRights
     {
         public int[] rights = new int[512];
+
+        /// <summary>Loads the rights from their stored form (saveRights'), all others 0.</summary>
+        public void chargeRights(string s)
+        {
+            rights = new int[512];
+            for (int i = 0; i < rights.Length; i++) rights[i] = packedArguments.getInt(s, i);
+        }
+
+        /// <summary>The rights in their stored form: "num,value" for each right that is not 0, joined by ¤.</summary>
+        public string saveRights()
+        {
+            string s = "";
+            for (int i = 0; i < rights.Length; i++) s = packedArguments.add(s, i, rights[i]);
+            return s;
+        }
     }
 
     /// <summary>
@@ -18,6 +33,13 @@ namespace QuaviZo.sources
         [System.Xml.Serialization.XmlIgnore] public string Name1 = "";
         public string email = "";
         public string password = "";
+        /// <summary>The web pages' name of password.</summary>
+        [System.Xml.Serialization.XmlIgnore] public string Password { get { return password; } set { password = value; } }
+        public string info = "";
+        public string phone = "";
+        /// <summary>The stored form of R (TVTUserRights.saveRights).</summary>
+        public string rightString = "";
+        public System.DateTime lastModified = System.DateTime.Now;
         public int flag;
         public int Admin;
         public int startingLevel;
@@ -66,6 +88,14 @@ namespace QuaviZo.sources
             webAccessval2 = packedArguments.getInt(param2, 5);
             webAccessRights = packedArguments.getInt(param2, 6);
             separateur = packedArguments.get(param2, 7);
+        }
+
+        /// <summary>A copy of this user, its rights a copy too.</summary>
+        public TVTUser copyUser()
+        {
+            TVTUser u = (TVTUser)MemberwiseClone();
+            u.R = new TVTUserRights { rights = (int[])R.rights.Clone() };
+            return u;
         }
 
         public int CompareTo(TVTUser other)

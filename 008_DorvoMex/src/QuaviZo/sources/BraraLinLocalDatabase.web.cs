@@ -14,7 +14,7 @@ namespace QuaviZo.sources
     /// </summary>
     public partial class BraraLinLocalDatabase
     {
-        private const string userColumns = "[Name],[email],[password],[flag],[Admin],[startingLevel],[startingLevelGroups],[startingLevelVideos],[startingLevelDatabase],[startingLevelDesigns],[startingLevelMessage],[startingLevelDashboard],[bookingConfigurationNum],[param1],[param2],[param3],[param4],[param5]";
+        private const string userColumns = "[Name],[email],[password],[flag],[Admin],[startingLevel],[startingLevelGroups],[startingLevelVideos],[startingLevelDatabase],[startingLevelDesigns],[startingLevelMessage],[startingLevelDashboard],[bookingConfigurationNum],[param1],[param2],[param3],[param4],[param5],[info],[phone],[rightString],[lastModified]";
 
         /// <summary>Reads every row of the query into a new T each, or null when the query fails (error holds why).</summary>
         private List<T> readListSQL<T>(string sql, params SqlParameter[] parameters) where T : new()
@@ -93,7 +93,8 @@ namespace QuaviZo.sources
                 new SqlParameter("@startingLevelMessage", u.startingLevelMessage), new SqlParameter("@startingLevelDashboard", u.startingLevelDashboard),
                 new SqlParameter("@bookingConfigurationNum", u.bookingConfigurationNum), new SqlParameter("@param1", u.param1 ?? ""),
                 new SqlParameter("@param2", u.param2 ?? ""), new SqlParameter("@param3", u.param3 ?? ""), new SqlParameter("@param4", u.param4 ?? ""),
-                new SqlParameter("@param5", u.param5 ?? "")
+                new SqlParameter("@param5", u.param5 ?? ""), new SqlParameter("@info", u.info ?? ""), new SqlParameter("@phone", u.phone ?? ""),
+                new SqlParameter("@rightString", u.rightString ?? ""), new SqlParameter("@lastModified", u.lastModified)
             };
         }
 
@@ -102,7 +103,10 @@ namespace QuaviZo.sources
             List<TELREVEXUser> l = readListSQL<TELREVEXUser>("SELECT * FROM users" + where + " ORDER BY compteur;", parameters);
             if (l != null)
                 foreach (TELREVEXUser u in l)
+                {
                     u.putArgument();
+                    u.R.chargeRights(u.rightString);
+                }
             return l;
         }
 

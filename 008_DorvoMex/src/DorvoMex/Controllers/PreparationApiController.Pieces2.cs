@@ -1,0 +1,128 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Web.Http;
+using System.Xml.Linq;
+using DorvoMex.Models;
+using QuaviZo.sources;
+
+namespace DorvoMex.Controllers
+{
+    /// <summary>The members the pieces .2, .10, .11 and .12 call and no piece held (second part).</summary>
+    public partial class PreparationApiController : ApiController
+    {
+        /// <summary>The value stored under num in a packed "num,value¤num,value" string, "" when absent.</summary>
+        private string getArgument(string source, int num)
+        {
+            return packedArguments.get(source, num);
+        }
+
+        /// <summary>
+        /// The ticket server of BraraLinDir\prive\redmine.xml (url, key: an administrator's API key,
+        /// project and tracker of new tickets), with its users; null when the file or the server
+        /// cannot be read.
+        /// </summary>
+        private redmineDatas getRedmineDatas()
+        {
+            try
+            {
+                string f = Path.Combine(BraraLinDir, "prive", "redmine.xml");
+                if (!File.Exists(f))
+                {
+                    AjouteDebug("getRedmineDatas: no " + f);
+                    return null;
+                }
+                XElement x = XElement.Load(f);
+                redmineDatas rd = new redmineDatas();
+                rd.r = new Redmine.RedmineClient((string)x.Element("url") ?? "", (string)x.Element("key") ?? "");
+                rd.proj = (int?)x.Element("project") ?? 0;
+                rd.tracker = (int?)x.Element("tracker") ?? 0;
+                rd.rus = rd.r.getUsers();
+                if (rd.rus == null)
+                {
+                    AjouteDebug("getRedmineDatas: " + rd.r.error);
+                    return null;
+                }
+                return rd;
+            }
+            catch (Exception e)
+            {
+                AjouteDebug("getRedmineDatas Exception error:" + e.Message);
+                return null;
+            }
+        }
+
+        /// <summary>The players with their state (DeviceStates; 0 when it has none); null when they cannot be read.</summary>
+        private List<everyWhereDatas> getEtatDiffuseurs(myViewBag v)
+        {
+            List<BraraLinResponseComputersEVW> l = v.myTVTHelper.connectToEveryWhere();
+            if (l == null) return null;
+            Dictionary<int, string> states = (v.myTVTHelper.TVT.tvtEVW.getPlayerPCStatesSQL() ?? new List<PlayerPCState>()).GroupBy(s => s.id).ToDictionary(g => g.Key, g => g.First().state);
+            return l.Select(c =>
+            {
+                int.TryParse(states.TryGetValue(c.counterID, out string s) ? s : "", out int state);
+                return new everyWhereDatas { id = c.counterID, state = state, computer = c };
+            }).ToList();
+        }
+
+        /// <summary>Deletes user id; withUsersUnder deletes the users under it (Admin) first, down their whole tree.</summary>
+        private void deleteUser(int id, bool withUsersUnder)
+        {
+            BraraLinLocalDatabase db = Program.createHelper(DorvoMexSettings.current).TELREVEX.telrevexEVW;
+            if (withUsersUnder)
+                foreach (TELREVEXUser u in db.getTELREVEXUserListSQL(0, false, id, 1) ?? new List<TELREVEXUser>())
+                    if (u.Compteur != id && u.Compteur != 0) deleteUser(u.Compteur, true);
+            AjouteDebug("deleteUser " + id);
+            db.TELREVEXUserDelete(id);
+        }
+
+        /// <summary>
+        /// Deletes media directory id, the rows of everything under it and its folder under mediasDir
+        /// (type 5: misc\Databases, otherwise the folder of the item's own type).
+        /// </summary>
+        private void deleteDirectoryTVT(int id, int type)
+        {
+            myViewBag v = new myViewBag { myTELREVEXHelper = Program.createHelper(DorvoMexSettings.current) };
+            BraraLinLocalDatabase db = v.myTVTHelper.TVT.tvtEVW;
+            MediaItems mi = db.getMediaItemFromIdSQL(v.myTVTHelper.TVT.myCompanyID, id);
+            if (mi == null) return;
+            string dir = mediasDir + "\\" + mediaTypeDir(type == 5 ? 5 : mi.type) + "\\" + getFullMediaItemName1(v, id).TrimEnd('\\');
+            if (!db.MediaItemsDelete(id, 1, 0, "deleteDirectoryTVT"))
+            {
+                AjouteDebug("deleteDirectoryTVT " + id + " error: " + db.error);
+                return;
+            }
+            try
+            {
+                if (Directory.Exists(dir)) Directory.Delete(dir, true);
+            }
+            catch (Exception e)
+            {
+                AjouteDebug("deleteDirectoryTVT " + dir + " error: " + e.Message);
+            }
+        }
+
+        /// <summary>
+        /// The content of schedule level id: the first element of its daily schedule (type 1), with
+        /// its items, its scheduleLevel set; null when the level has none.
+        /// </summary>
+        private SElement getScheduleContent(myViewBag v, int id)
+        {
+            BraraLinLocalDatabase db = v.myTVTHelper.TVT.tvtEVW;
+            int sid = db.trouveSiScheduleExiste(1, "", id, false);
+            Schedule sc = sid == 0 ? null : db.getScheduleSQL(sid, 1);
+            SElement se = sc?.sel?.FirstOrDefault();
+            if (se != null) se.scheduleLevel = id;
+            return se;
+        }
+
+        /// <summary>The records of database databaseId that have an emergency time (EmergencyTimes), when the user may reach the database.</summary>
+        private IEnumerable<int> getEmergencyTimes1(int databaseId)
+        {
+            myViewBag v = getViewBag(true);
+            if (v == null || getAccessibleMediaItem(v, databaseId) == null) return null;
+            return v.myTELREVEXHelper.TELREVEX.telrevexEVW.getEmergencyTimesSQL(databaseId);
+        }
+    }
+}
