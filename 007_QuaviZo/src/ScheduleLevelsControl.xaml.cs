@@ -81,7 +81,7 @@ namespace QuaviZo
             if (ti == null) return;
             int level = (int)ti.Tag;
             myApp.selectedScheduleLevel = level;
-            if (!neDoitPasFaire && myApp.sll.ContainsKey(level)) myApp.openProperties(7, 0, myApp.sll[level], 0);
+            if (!neDoitPasFaire && myApp.sll.ContainsKey(level)) myApp.openProperties(7, 0, level, 0);
         }
     }
 }

@@ -261,17 +261,17 @@ namespace QuaviZo
 
         private void RibbonCommand_Schedule_Columns2(object sender, ExecutedRoutedEventArgs e) => grille(() => ScheduleSettings.DayNumber = 2);
 
-        private void RibbonCommand_Windows_TimeSlot1(object sender, ExecutedRoutedEventArgs e) => grille(() => ScheduleSettings.TimeSlot = 60);
+        private void RibbonCommand_Windows_TimeSlot1(object sender, ExecutedRoutedEventArgs e) => grille(() => ScheduleSettings.TimeSlot = 60 * 60);
 
-        private void RibbonCommand_Windows_TimeSlot2(object sender, ExecutedRoutedEventArgs e) => grille(() => ScheduleSettings.TimeSlot = 30);
+        private void RibbonCommand_Windows_TimeSlot2(object sender, ExecutedRoutedEventArgs e) => grille(() => ScheduleSettings.TimeSlot = 30 * 60);
 
-        private void RibbonCommand_Windows_TimeSlot3(object sender, ExecutedRoutedEventArgs e) => grille(() => ScheduleSettings.TimeSlot = 15);
+        private void RibbonCommand_Windows_TimeSlot3(object sender, ExecutedRoutedEventArgs e) => grille(() => ScheduleSettings.TimeSlot = 15 * 60);
 
-        private void RibbonCommand_Windows_TimeSlot4(object sender, ExecutedRoutedEventArgs e) => grille(() => ScheduleSettings.TimeSlot = 10);
+        private void RibbonCommand_Windows_TimeSlot4(object sender, ExecutedRoutedEventArgs e) => grille(() => ScheduleSettings.TimeSlot = 10 * 60);
 
-        private void RibbonCommand_Windows_TimeSlot5(object sender, ExecutedRoutedEventArgs e) => grille(() => ScheduleSettings.TimeSlot = 5);
+        private void RibbonCommand_Windows_TimeSlot5(object sender, ExecutedRoutedEventArgs e) => grille(() => ScheduleSettings.TimeSlot = 5 * 60);
 
-        private void RibbonCommand_Windows_TimeSlot6(object sender, ExecutedRoutedEventArgs e) => grille(() => ScheduleSettings.TimeSlot = 1);
+        private void RibbonCommand_Windows_TimeSlot6(object sender, ExecutedRoutedEventArgs e) => grille(() => ScheduleSettings.TimeSlot = 1 * 60);
 
         private void RibbonCommand_Windows_TimeHour1(object sender, ExecutedRoutedEventArgs e) => grille(() => ScheduleSettings.startHour = 0);
 

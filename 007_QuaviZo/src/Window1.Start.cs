@@ -223,11 +223,7 @@ namespace QuaviZo
         {
             if (!myApp.SEMode.Connect || myApp.selectedScheduleLevel == 0) return;
             myApp.AjouteDebugPart("updateGrille mode=" + mode + " appel=" + appel);
-            if (mode == 1 && myApp.sll.ContainsKey(myApp.selectedScheduleLevel))
-            {
-                ScheduleSettings.MasterMode = myApp.sll[myApp.selectedScheduleLevel].masterMode;
-                if (myApp.sll[myApp.selectedScheduleLevel].timeSlot != 0) ScheduleSettings.TimeSlot = myApp.sll[myApp.selectedScheduleLevel].timeSlot;
-            }
+            if (mode == 1 && myApp.sll.ContainsKey(myApp.selectedScheduleLevel)) myApp.setScheduleSettingsOptions();
             myApp.TVT.tvt.sl = myApp.chercheSemaine(myApp.selectedScheduleLevel, ScheduleSettings.startDay, ScheduleSettings.DayNumber, ScheduleSettings.MasterMode);
             if (MyScheduler != null) MyScheduler.updateGrid();
         }

@@ -19,8 +19,8 @@ namespace QuaviZo.sources
         public static int nbHours = 24;
         public static int DayNumber = 7;
         public static int MaxDayNumber = 7;
-        /// <summary>Minutes per slot of the grid.</summary>
-        public static double TimeSlot = 30;
+        /// <summary>Seconds per slot of the grid (a slot is TimeSlotSliceHeight pixels high).</summary>
+        public static double TimeSlot = 30 * 60;
         public static double TimeSlotSliceHeight = 20;
         public static double DayColumnWidth = 120;
         public static double TimeRulerWidth = 50;
