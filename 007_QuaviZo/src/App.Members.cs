@@ -449,8 +449,8 @@ namespace QuaviZo
         }
 
         /// <summary>
-        /// Connects to the EveryWhere server of the options (EVWserverURL): the client, then the list of its players
-        /// (genericMethod1 30 lists the players' folders; connectedEVW 1 when it answers).
+        /// Connects to the EveryWhere server of the options (EVWserverURL): the client (connectedEVW and
+        /// SEMode.EveryWhereConnect when it answers), then the list of its players (listeComputers).
         /// </summary>
         public void connectToEveryWhere()
         {
@@ -470,7 +470,11 @@ namespace QuaviZo
                 connectedEVW = 0;
                 TVT.AjouteDebug("connectToEveryWhere error: " + e.Message);
             }
-            if (connectedEVW == 1) sayIAmConnected();
+            SEMode.EveryWhereConnect = connectedEVW == 1;
+            if (connectedEVW == 0) return;
+            sayIAmConnected();
+            // the players (the database's Computers), as the server's own helper reads them
+            if (TVT.tvtEVW != null) listeComputers = TVT.tvtEVW.getComputersSQL(0);
         }
 
         /// <summary>Tells the EveryWhere server this station is signed in (its client log, command 29).</summary>

@@ -82,6 +82,8 @@ namespace QuaviZo
             int level = (int)ti.Tag;
             myApp.selectedScheduleLevel = level;
             if (!neDoitPasFaire && myApp.sll.ContainsKey(level)) myApp.openProperties(7, 0, level, 0);
+            // the schedule shown is the level chosen's, with its settings
+            if (!neDoitPasFaire) myApp.W1.updateGrille(1, true, 0);
         }
     }
 }
