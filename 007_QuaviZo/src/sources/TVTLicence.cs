@@ -65,6 +65,20 @@ namespace QuaviZo.sources
         public string TelFixe_Contact_A = "";
         public string TelMobile_Contact_A = "";
         public string Commentaires = "";
+        public int? DistributeurId;
+        public int? InstallateurId;
+
+        public string saveMyXMLToString() { return xmlSerial.saveToString(this); }
+    }
+
+    /// <summary>The customer register's answer to a record saved (root ResultatJJ3): statut "ok" or "echec", message, the customer as stored.</summary>
+    public class ResultatJJ3
+    {
+        public string statut = "";
+        public string message = "";
+        public ClientFinal1 client = new ClientFinal1();
+
+        public ResultatJJ3 loadFromString(string xml) { return xmlSerial.loadFromString<ResultatJJ3>(xml); }
     }
 
     /// <summary>A licence server's entry: its company, keys, address and problem count.</summary>
