@@ -566,8 +566,9 @@ namespace QuaviZo
             if (Window2W == null)
             {
                 Window2W = new Window2();
-                // closed (not hidden by tile 107): the main window comes back, and the next opening makes a new one
-                Window2W.Closed += (s, e) => { Window2W = null; W1.Show(); };
+                // closed (not hidden by tile 107): the main window comes back unless it is closed itself (the program ends),
+                // and the next opening makes a new one
+                Window2W.Closed += (s, e) => { Window2W = null; if (PresentationSource.FromVisual(W1) != null) W1.Show(); };
             }
             Window2W.myFrame.Navigate(new MainDashboard());
             W1.Hide();
