@@ -124,5 +124,52 @@ namespace DorvoMex.Controllers
             if (v == null || getAccessibleMediaItem(v, databaseId) == null) return null;
             return v.myTELREVEXHelper.TELREVEX.telrevexEVW.getEmergencyTimesSQL(databaseId);
         }
+
+        /// <summary>
+        /// Copies the start and end hours of the elements of headId's schedule of this type (1: the
+        /// daily one, 10 to 16: Monday to Sunday) onto the elements of levelId's, element by element
+        /// in start order, as many as both hold. False when either schedule is missing.
+        /// </summary>
+        private bool copyScheduleHours(myViewBag v, int type, int headId, int levelId)
+        {
+            BraraLinLocalDatabase db = v.myTELREVEXHelper.TELREVEX.telrevexEVW;
+            int hs = db.trouveSiScheduleExiste(type, "", headId, false);
+            int ls = db.trouveSiScheduleExiste(type, "", levelId, false);
+            Schedule head = hs == 0 ? null : db.getScheduleSQL(hs, 1);
+            Schedule sc = ls == 0 ? null : db.getScheduleSQL(ls, 1);
+            if (head == null || sc == null)
+            {
+                AjouteDebug("copyScheduleHours type=" + type + " no schedule for " + (head == null ? headId : levelId));
+                return false;
+            }
+            DateTime now = DateTime.Now;
+            for (int i = 0; i < Math.Min(head.sel.Count, sc.sel.Count); i++)
+            {
+                SElement se = sc.sel[i];
+                se._StartTime = head.sel[i]._StartTime;
+                se._EndTime = head.sel[i]._EndTime;
+                db.updateSElementSQL(ref se, now);
+            }
+            return true;
+        }
+
+        /// <summary>The start and end hours of headId's daily schedule copied onto scheduleLevelId's.</summary>
+        private void pasteScheduleStartAndEndHoursOneSE(myViewBag v, int headId, int scheduleLevelId)
+        {
+            copyScheduleHours(v, 1, headId, scheduleLevelId);
+        }
+
+        /// <summary>The same for the schedule of one weekday, day 1 (Monday) to 7 (Sunday): types 10 to 16.</summary>
+        private void pasteScheduleStartAndEndHoursOneSEP(myViewBag v, int day, int headId, int scheduleLevelId)
+        {
+            copyScheduleHours(v, 9 + day, headId, scheduleLevelId);
+        }
+
+        /// <summary>Clears the schedules of level scheduleLevelId (their elements and items), so that they are made again.</summary>
+        private void resetSchedule(myViewBag v, int scheduleLevelId, int mode)
+        {
+            if (!v.myTELREVEXHelper.TELREVEX.telrevexEVW.SchedulesOfLevelDeleteSQL(scheduleLevelId, v.telrevexUser.Compteur))
+                AjouteDebug("resetSchedule " + scheduleLevelId + " error: " + v.myTELREVEXHelper.TELREVEX.telrevexEVW.error);
+        }
     }
 }
