@@ -8,7 +8,7 @@ namespace QuaviZo
     /// <summary>
     /// The main window's tree of the schedule levels (sites, screens, players: App.sll, each under its parent level),
     /// from the user's starting level. Choosing one makes it App.selectedScheduleLevel and shows its properties
-    /// (App.openProperties 7, the PropertiesScheduleLevel page).
+    /// (App.openProperties 7, the PropertiesScheduleLevel page; a player's page 14 or 9).
     /// </summary>
     public partial class ScheduleLevelsControl : UserControl
     {
@@ -81,9 +81,18 @@ namespace QuaviZo
             if (ti == null) return;
             int level = (int)ti.Tag;
             myApp.selectedScheduleLevel = level;
-            if (!neDoitPasFaire && myApp.sll.ContainsKey(level)) myApp.openProperties(7, 0, level, 0);
-            // the schedule shown is the level chosen's, with its settings
-            if (!neDoitPasFaire) myApp.W1.updateGrille(1, true, 0);
+            if (neDoitPasFaire || !myApp.sll.ContainsKey(level)) return;
+            // a player (key below 0, App.creeScheduleLevelsFromEVW and creeScheduleLevelsFromPlayerPC): an EveryWhere one
+            // (type 1) shows its device's page (14), a local one its own (9); a level its page (7) and its schedule
+            ScheduleLevels sl = myApp.sll[level];
+            BraraLinResponseComputersEVW c = level < 0 && sl.type == 1 && myApp.listeComputers != null ? myApp.listeComputers.Find(x => -(x.counterID + 1000) == level) : null;
+            if (c != null) myApp.openProperties(14, 0, c, 0);
+            else if (level < 0 && sl.type == 0) myApp.openProperties(9, 0, level, 0);
+            else
+            {
+                myApp.openProperties(7, 0, level, 0);
+                myApp.W1.updateGrille(1, true, 0);
+            }
         }
     }
 }
