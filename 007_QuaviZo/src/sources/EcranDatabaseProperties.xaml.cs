@@ -33,6 +33,7 @@ namespace QuaviZo.sources
             EcranDatabaseProperties_UserRights w = new EcranDatabaseProperties_UserRights(ref u.R);
             w.Owner = this;
             w.ShowDialog();
+            saveUser(u, w.com);
         }
 
         private void clickDirs(object sender, RoutedEventArgs e)
@@ -42,6 +43,16 @@ namespace QuaviZo.sources
             EcranDatabaseProperties_UserCommonDIr w = new EcranDatabaseProperties_UserCommonDIr(ref u, 0, true);
             w.Owner = this;
             w.ShowDialog();
+            saveUser(u, w.com);
+        }
+
+        /// <summary>Writes a user whose rights or folders were changed (com 1) to the database, its rights in their stored form.</summary>
+        public static void saveUser(TVTUser u, int com)
+        {
+            App myApp = Application.Current as App;
+            if (com != 1 || myApp.TVT.tvtEVW == null) return;
+            u.rightString = u.R.saveRights();
+            myApp.TVT.tvtEVW.TVTUserUpdate(u);
         }
 
         private void clickLogAs(object sender, RoutedEventArgs e)

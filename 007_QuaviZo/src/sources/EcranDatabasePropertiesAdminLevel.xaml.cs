@@ -34,6 +34,7 @@ namespace QuaviZo.sources
             EcranDatabaseProperties_UserRights w = new EcranDatabaseProperties_UserRights(ref u.R);
             w.Owner = this;
             w.ShowDialog();
+            EcranDatabaseProperties.saveUser(u, w.com);
         }
 
         private void clickDirs(object sender, RoutedEventArgs e)
@@ -43,6 +44,7 @@ namespace QuaviZo.sources
             EcranDatabaseProperties_UserCommonDIr w = new EcranDatabaseProperties_UserCommonDIr(ref u, 0, true);
             w.Owner = this;
             w.ShowDialog();
+            EcranDatabaseProperties.saveUser(u, w.com);
         }
 
         private void clickLogAs(object sender, RoutedEventArgs e)
