@@ -71,8 +71,14 @@ namespace QuaviZo
             {
                 sources.ChoixLangue choixLangue = new sources.ChoixLangue(dx, dy);
                 choixLangue.ShowDialog();
-                MainWindow = null;
+                // startNormal's dialogs are owned by the main window, which must be shown and open (a window created
+                // while there is none would become the main window and its own owner): an empty window stands as it
+                // until Window1 replaces it
+                Window owner = new Window { WindowStyle = WindowStyle.None, ShowInTaskbar = false, Width = 0, Height = 0, Left = dx, Top = dy };
+                owner.Show();
+                MainWindow = owner;
                 if (choixLangue.com != 0) startNormal(choixLangue.com, dx, dy);
+                owner.Close();
             }
             // the program lives as long as its main window; with none (set-up cancelled) it ends here
             if (MainWindow is Window1) ShutdownMode = ShutdownMode.OnMainWindowClose;
