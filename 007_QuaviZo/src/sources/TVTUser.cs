@@ -1,14 +1,17 @@
 namespace QuaviZo.sources
 {
-    /// <summary>The rights of a user or of a profile: one value a right, 0 meaning refused.</summary>
+    /// <summary>
+    /// The rights of a user or of a profile: one value a right, 0 meaning refused; the folder pairs of the trees
+    /// (EcranDatabaseProperties_UserCommonDIr) run from 460 to 539.
+    /// </summary>
     public class TVTUserRights
     {
-        public int[] rights = new int[512];
+        public int[] rights = new int[540];
 
         /// <summary>Loads the rights from their stored form (saveRights'), all others 0.</summary>
         public void chargeRights(string s)
         {
-            rights = new int[512];
+            rights = new int[540];
             for (int i = 0; i < rights.Length; i++) rights[i] = packedArguments.getInt(s, i);
         }
 
