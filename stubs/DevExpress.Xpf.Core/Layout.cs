@@ -248,14 +248,18 @@ namespace DevExpress.Xpf.WindowsUI
         /// <summary>Shows the page, unless the page shown refuses to be left.</summary>
         public bool Navigate(object source)
         {
-            if (Content is Navigation.INavigationAware current)
-            {
-                var leaving = new Navigation.NavigatingEventArgs();
-                current.NavigatingFrom(leaving);
-                if (leaving.Cancel) return false;
-            }
+            if (!CanLeave()) return false;
             Content = source;
             return true;
+        }
+
+        /// <summary>The page shown is told it is being left (going forward or back); false when it refuses.</summary>
+        internal bool CanLeave()
+        {
+            if (!(Content is Navigation.INavigationAware current)) return true;
+            var leaving = new Navigation.NavigatingEventArgs();
+            current.NavigatingFrom(leaving);
+            return !leaving.Cancel;
         }
 
         protected override void OnContentChanged(object oldContent, object newContent)
@@ -286,7 +290,7 @@ namespace DevExpress.Xpf.WindowsUI
 
         public void GoBack()
         {
-            if (CanGoBack) frame.ShowPrevious(BackStack.Pop());
+            if (CanGoBack && frame.CanLeave()) frame.ShowPrevious(BackStack.Pop());
         }
 
         /// <summary>Goes back; the parameter is for the page gone back to, which takes none here.</summary>
