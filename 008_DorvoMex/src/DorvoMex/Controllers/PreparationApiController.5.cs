@@ -24,7 +24,7 @@ namespace DorvoMex.Controllers
         /// when the caller is missing, has no email or lacks schedule-edit rights; otherwise
         /// command1 carries "OK" or an error code naming the check that failed.
         /// </summary>
-        private TELREVEXAwesomiumParams deleteZenbetecStore(myViewBag v, TELREVEXAwesomiumParams telrevexParams)
+        private TVTAwesomiumParams deleteZenbetecStore(myViewBag v, TVTAwesomiumParams telrevexParams)
         {
             try
             {
@@ -491,7 +491,7 @@ namespace DorvoMex.Controllers
         /// command2 holds "name;;tel;mobile", with the second field unused, and command5 holds
         /// "city;postcode;country".
         /// </summary>
-        private TELREVEXAwesomiumParams getZenbetecCustomerDatas(myViewBag v, TELREVEXAwesomiumParams telrevexParams)//FIX19_08_05_7
+        private TVTAwesomiumParams getZenbetecCustomerDatas(myViewBag v, TVTAwesomiumParams telrevexParams)//FIX19_08_05_7
         {
             try
             {
@@ -991,7 +991,7 @@ namespace DorvoMex.Controllers
         /// publishes the result. Both levels must be accessible to the caller; otherwise null is
         /// returned.
         /// </summary>
-        private TELREVEXAwesomiumParams pasteScheduleLevel(myViewBag v, TELREVEXAwesomiumParams telrevexParams)
+        private TVTAwesomiumParams pasteScheduleLevel(myViewBag v, TVTAwesomiumParams telrevexParams)
         {
             try
             {

@@ -20,7 +20,7 @@ namespace DorvoMex.Controllers
         /// on success, otherwise an error text. Any exception is turned into "error", so the caller
         /// only ever sees a status text.
         /// </summary>
-        private TELREVEXAwesomiumParams createIKEAHFB5Tablette(myViewBag v, TELREVEXAwesomiumParams telrevexParams, ScheduleLevels mySlHead, ScheduleLevels mySlspe)
+        private TVTAwesomiumParams createIKEAHFB5Tablette(myViewBag v, TVTAwesomiumParams telrevexParams, ScheduleLevels mySlHead, ScheduleLevels mySlspe)
         {
             try
             {

@@ -12,7 +12,7 @@ namespace DorvoMex.Controllers
 {
     public partial class PreparationApiController : ApiController
     {
-        private TELREVEXAwesomiumParams createNORVANIXBorne(myViewBag v, TELREVEXAwesomiumParams telrevexParams, ScheduleLevels mySlHead, ScheduleLevels mySlspe)
+        private TVTAwesomiumParams createNORVANIXBorne(myViewBag v, TVTAwesomiumParams telrevexParams, ScheduleLevels mySlHead, ScheduleLevels mySlspe)
         {
             try
             {
