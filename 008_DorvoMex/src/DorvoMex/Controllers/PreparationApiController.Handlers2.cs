@@ -922,63 +922,53 @@ namespace DorvoMex.Controllers
         // ---------------------------------------------------------------- legal solutions
 
         /// <summary>The legal solutions (misc\LegalParameters\config_{media}.xml) whose schedule level is in the caller's tree.</summary>
-        private List<System.Xml.Linq.XElement> legalSolutions(myViewBag v)
+        private List<legalParameters> legalSolutions(myViewBag v)
         {
             string dir = mediasDir + "\\misc\\LegalParameters\\";
-            List<System.Xml.Linq.XElement> l = new List<System.Xml.Linq.XElement>();
-            if (!Directory.Exists(dir)) return l;
-            foreach (string f in Directory.GetFiles(dir, "config_*.xml"))
-            {
-                try
-                {
-                    System.Xml.Linq.XElement x = System.Xml.Linq.XElement.Load(f);
-                    if (verifieSiScheduleLevelEstAccessible(v, (int?)x.Element("scheduleLevelId") ?? 0, 0)) l.Add(x);
-                }
-                catch (System.Xml.XmlException e)
-                {
-                    AjouteDebug("legalSolutions " + f + " error: " + e.Message);
-                }
-            }
-            return l;
+            if (!Directory.Exists(dir)) return new List<legalParameters>();
+            return Directory.GetFiles(dir, "config_*.xml").Select(f => new legalParameters().load(f))
+                .Where(lp => lp != null && verifieSiScheduleLevelEstAccessible(v, lp.scheduleLevelId, 0)).ToList();
         }
 
         /// <summary>com 56: the legal solutions of the caller's tree (their media, level and playlist names) in command2.</summary>
         private TVTAwesomiumParams returnLegalSolutionNames(myViewBag v, TVTAwesomiumParams p)
         {
-            List<System.Xml.Linq.XElement> l = legalSolutions(v);
+            List<legalParameters> l = legalSolutions(v);
             p.var1 = l.Count;
-            p.command2 = toBase64Json(l.Select(x => new { id = (int?)x.Element("id") ?? 0, scheduleLevelId = (int?)x.Element("scheduleLevelId") ?? 0, scheduleLevelName = (string)x.Element("scheduleLevelName") ?? "", playlistId = (int?)x.Element("playlistId") ?? 0, playlistName = (string)x.Element("playlistName") ?? "" }));
+            p.command2 = toBase64Json(l);
             return answer(p, "OK");
         }
 
         /// <summary>
         /// com 57: a new legal solution named command1 from the solution of media var1: its
         /// schedule level is copied under level var2, its legal media folder beside the template's,
-        /// and the new configuration ties them; the level is published. onlyCheck stops once the
-        /// checks are passed. The new level in var1, the new media folder in var2.
+        /// and the new configuration ties them; the level is published and its legal documents
+        /// brought up to date. onlyCheck stops once the checks are passed. The new level in var1,
+        /// the new media folder in var2.
         /// </summary>
         private TVTAwesomiumParams createLegalSolution(myViewBag v, TVTAwesomiumParams p, bool onlyCheck)
         {
             string name = (p.command1 ?? "").Trim();
             if (name == "" || name.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0) return answer(p, "Error: missing parameters");
-            System.Xml.Linq.XElement template = legalSolutions(v).FirstOrDefault(x => ((int?)x.Element("id") ?? 0) == p.var1);
+            legalParameters lp = legalSolutions(v).FirstOrDefault(x => x.id == p.var1);
             MediaItems media = getMediaItemAccessible(v, p.var1);
-            if (template == null || media == null || !verifieSiScheduleLevelEstAccessible(v, p.var2, 0)) return answer(p, "Error: not authorized");
+            if (lp == null || media == null || !verifieSiScheduleLevelEstAccessible(v, p.var2, 0)) return answer(p, "Error: not authorized");
             BraraLinLocalDatabase db = v.myTVTHelper.TVT.tvtEVW;
             if (db.getMediaItemFromNameSQL(media.level, name) != null) return answer(p, "Error: already exists");
             if (onlyCheck) return answer(p, "OK");
             List<ScheduleLevels> levels = db.getScheduleLevelsList(v.myTVTHelper.TVT.myCompanyID, v.tvtUser);
-            int level = levels == null ? 0 : pasteScheduleLevel1(v, levels, (int?)template.Element("scheduleLevelId") ?? 0, p.var2, name, true);
+            int level = levels == null ? 0 : pasteScheduleLevel1(v, levels, lp.scheduleLevelId, p.var2, name, true);
             if (level == 0) return answer(p, "Error: cannot copy the level");
             pasteDirectoryTELREVEX(media.level, media.compteur, media.type, name, true, false, false);
             MediaItems copy = db.getMediaItemFromNameSQL(media.level, name);
             if (copy == null) return answer(p, "Error: cannot copy the medias");
             ScheduleLevels sl = getScheduleLevel(v, level);
-            template.SetElementValue("id", copy.compteur);
-            template.SetElementValue("scheduleLevelId", level);
-            template.SetElementValue("scheduleLevelName", v.myTVTHelper.getFullScheduleLevelName(v.tvtUser, level));
-            template.Save(mediasDir + "\\misc\\LegalParameters\\config_" + copy.compteur + ".xml");
+            lp.id = copy.compteur;
+            lp.scheduleLevelId = level;
+            lp.scheduleLevelName = v.myTVTHelper.getFullScheduleLevelName(v.tvtUser, level);
+            lp.write(mediasDir + "\\misc\\LegalParameters\\config_" + copy.compteur + ".xml");
             publishSchedule(v, 0, level, 0, sl, 0, 1, "", "", "", "");
+            legalDocVerifeSiDoitMettreAJourFichier(v, copy.compteur);
             p.var1 = level;
             p.var2 = copy.compteur;
             return answer(p, "OK");
@@ -1099,6 +1089,32 @@ namespace DorvoMex.Controllers
             List<ScheduleLevels> l = spe == null ? new List<ScheduleLevels>() : v.myTVTHelper.TVT.tvtEVW.getScheduleLevelsListSQL(v.myTVTHelper.TVT.myCompanyID, v.tvtUser, spe.compteur, 1, "") ?? new List<ScheduleLevels>();
             p.command2 = toBase64Json(l.Select(sl => new { id = sl.compteur, sl.name }));
             return answer(p, "OK");
+        }
+
+        /// <summary>
+        /// com 71: specific project command1 for store head var1, made under its Projet_Specifique
+        /// level (made when missing): "Borne: name" a kiosk of that template (var5 1 portrait),
+        /// "Checkout" the checkout screens, "Tableau de presence" the staff presence board. With
+        /// onlyCheck nothing is made once the checks are passed. The answer is the project's.
+        /// </summary>
+        private TVTAwesomiumParams createNORVANIXSpecificProject(myViewBag v, TVTAwesomiumParams p, bool onlyCheck)
+        {
+            ScheduleLevels head = norvanixHeads(v).FirstOrDefault(sl => sl.compteur == p.var1);
+            if (head == null) return answer(p, "Error: not authorized");
+            string project = (p.command1 ?? "").Trim().ToLowerInvariant();
+            int kind = project.StartsWith("borne: ") ? 1 : project == "checkout" ? 2 : project.Replace('_', ' ').StartsWith("tableau de presence") ? 3 : 0;
+            if (kind == 0) return answer(p, "Error: unknown project");
+            if (onlyCheck) return answer(p, "OK");
+            ScheduleLevels spe = norvanixSpecific(v, head.compteur);
+            if (spe == null)
+            {
+                int id = v.myTVTHelper.TVT.tvtEVW.ScheduleLevelsAddSubLevel(v.myTVTHelper.TVT.myCompanyID, head.compteur, "Projet_Specifique", "", 0);
+                spe = id == 0 ? null : getScheduleLevel(v, id);
+                if (spe == null) return answer(p, "Error: cannot create level");
+            }
+            if (kind == 2) return createNORVANIXCheckout(v, p, head, spe);
+            if (kind == 3) return createNORVANIXTableauDePresence(v, p, head, spe);
+            return createNORVANIXBorne(v, JsonConvert.DeserializeObject<TELREVEXAwesomiumParams>(JsonConvert.SerializeObject(p)), head, spe);
         }
 
         /// <summary>com 75: a store head level norvanix_{command1} under level var1 with its Projet_Specifique level; their ids in var1 and var2.</summary>
