@@ -76,13 +76,13 @@ namespace DorvoMex.Controllers
         /// A legal-documents folder (id, its settings in misc\LegalParameters\config_{id}.xml) whose
         /// documents changed after its playlist file was written: its schedule level is
         /// published again so that the players take the documents. A folder with no settings is no
-        /// legal solution and is left alone.
+        /// legal solution and is left alone, and so is one whose level is out of the caller's reach.
         /// </summary>
         private void legalDocVerifeSiDoitMettreAJourFichier(myViewBag v, int id)
         {
             string config = mediasDir + "\\misc\\LegalParameters\\config_" + id + ".xml";
             legalParameters lp = File.Exists(config) ? new legalParameters().load(config) : null;
-            if (lp == null) return;
+            if (lp == null || !verifieSiScheduleLevelEstAccessible(v, lp.scheduleLevelId, 0)) return;
             BraraLinLocalDatabase db = v.myTELREVEXHelper.TELREVEX.telrevexEVW;
             List<MediaItems> docs = db.getMediaItemFromLevelSQL(v.myTELREVEXHelper.TELREVEX.myCompanyID, id, null, "", false, "");
             string playlist = mediasDir + "\\misc\\Databases\\" + lp.playlistName;
