@@ -451,7 +451,9 @@ namespace QuaviZo
 
         private void RibbonCommand_MediaAddCinema(object sender, ExecutedRoutedEventArgs e)
         {
-            myApp.openProperties(9, 2, null, 0);
+            // a new cinema listing in the cinema panel (page 9 of the properties is the local player's)
+            myApp.openCinemaWindow(true, true);
+            if (myApp.wCinemaWindow != null) myApp.wCinemaWindow.clearAll();
         }
 
         private void RibbonCommand_MediaAddTwitter(object sender, ExecutedRoutedEventArgs e)
