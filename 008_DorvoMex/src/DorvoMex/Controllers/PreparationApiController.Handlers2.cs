@@ -1114,7 +1114,7 @@ namespace DorvoMex.Controllers
             }
             if (kind == 2) return createNORVANIXCheckout(v, p, head, spe);
             if (kind == 3) return createNORVANIXTableauDePresence(v, p, head, spe);
-            return createNORVANIXBorne(v, JsonConvert.DeserializeObject<TELREVEXAwesomiumParams>(JsonConvert.SerializeObject(p)), head, spe);
+            return createNORVANIXBorne(v, p, head, spe);
         }
 
         /// <summary>com 75: a store head level norvanix_{command1} under level var1 with its Projet_Specifique level; their ids in var1 and var2.</summary>
