@@ -691,12 +691,6 @@ namespace DorvoMex.Controllers
             return id;
         }
 
-        /// <summary>The name of this cloud: the host of its medias' URL ("" when the settings give none).</summary>
-        private string getNomCloud(myViewBag v)
-        {
-            return Uri.TryCreate(mediasURL ?? "", UriKind.Absolute, out Uri u) ? u.Host.ToLowerInvariant() : "";
-        }
-
         /// <summary>
         /// Sends a mail to the addresses of to (joined by ';') and cc through the SMTP server of
         /// optionsDir\mail.xml (host, port, ssl, user, password, from); attachments are file names
