@@ -290,7 +290,7 @@ namespace DorvoMex.Controllers
 
         /// <summary>
         /// com 6: user var1 (under the caller) takes the rights of command1 ("index:value" joined
-        /// by commas, kept in its param4); the caller can only give a right it holds itself.
+        /// by commas; the others are 0); the caller can only give a right it holds itself.
         /// </summary>
         private TVTAwesomiumParams setUserRights2(myViewBag v, TVTAwesomiumParams p)
         {
@@ -307,7 +307,7 @@ namespace DorvoMex.Controllers
                 rights[i] = val;
             }
             u.R.rights = rights;
-            u.param4 = string.Join(",", rights.Select((val, i) => new { val, i }).Where(x => x.val != 0).Select(x => x.i + ":" + x.val));
+            u.rightString = u.R.saveRights();
             db.TVTUserUpdate(u);
             return answer(p, "OK");
         }
@@ -1134,7 +1134,7 @@ namespace DorvoMex.Controllers
             return answer(p, "OK");
         }
 
-        /// <summary>The kinds of store users (prive\norvanixUserTypes.xml: a name and its rights "index:value,...").</summary>
+        /// <summary>The kinds of store users (prive\norvanixUserTypes.xml: profiles as the rights window keeps them, a name and the indexes of its rights joined by commas).</summary>
         private List<TELREVEXUserProfile> norvanixUserTypes()
         {
             return xmlSerial.load<List<TELREVEXUserProfile>>(BraraLinDir + "\\prive\\norvanixUserTypes.xml") ?? new List<TELREVEXUserProfile>();
@@ -1162,8 +1162,9 @@ namespace DorvoMex.Controllers
             BraraLinLocalDatabase db = v.myTVTHelper.TVT.tvtEVW;
             if (db.getTVTUserSQL(p.command1, v.myTVTHelper.TVT.myCompanyID, 0) != null) return answer(p, "Error: user already exists");
             TVTUser u = new TVTUser { email = p.command1.Trim(), Name = string.IsNullOrEmpty(p.command2) ? p.command1.Trim() : p.command2, Admin = v.tvtUser.Compteur, startingLevel = p.var1, startingLevelVideos = v.tvtUser.startingLevelVideos, startingLevelDatabase = v.tvtUser.startingLevelDatabase };
-            u.param4 = string.Join(",", (types[p.var2]._srights ?? "").Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries)
-                .Where(r => int.TryParse(r.Split(':')[0], out int i) && i >= 0 && i < v.tvtUser.R.rights.Length && v.tvtUser.R.rights[i] != 0));
+            foreach (int i in idList(types[p.var2]._srights))
+                if (i < u.R.rights.Length && v.tvtUser.R.rights[i] != 0) u.R.rights[i] = -1;
+            u.rightString = u.R.saveRights();
             if (!addUserWithWelcome(v, u)) return answer(p, "Error: cannot create the user");
             p.var1 = u.Compteur;
             return answer(p, "OK");
