@@ -134,5 +134,117 @@ namespace DorvoMex.Controllers
             db.saveMyXML(file, false, false);
             return "";
         }
+
+        /// <summary>
+        /// The hours of headId's schedules copied onto scheduleLevelId's as they stand: the daily
+        /// one and those of the seven weekdays that both levels have, whatever the day mask
+        /// (pasteScheduleStartAndEndHoursOne copies only the days of the head's mask). Guess: the
+        /// name tells only that it is the plain copy.
+        /// </summary>
+        private void pasteScheduleStartAndEndHoursOneSEScheduleSimple(myViewBag v, int headId, int scheduleLevelId)
+        {
+            copyScheduleHours(v, 1, headId, scheduleLevelId);
+            for (int day = 1; day <= 7; day++)
+                copyScheduleHours(v, 9 + day, headId, scheduleLevelId);
+        }
+
+        /// <summary>
+        /// The start and end of the day that a level's timeSlot packs: the low byte counts
+        /// half-hours from midnight, the end hour stands from bit 16 up; 0 is a whole day from 03:00.
+        /// </summary>
+        private static void timeSlotHours(int timeSlot, out TimeSpan start, out TimeSpan end)
+        {
+            if (timeSlot == 0)
+            {
+                start = end = TimeSpan.FromHours(3);
+                return;
+            }
+            start = TimeSpan.FromMinutes((timeSlot & 255) * 30);
+            end = TimeSpan.FromHours((timeSlot / 65536) % 24);
+        }
+
+        /// <summary>
+        /// After level sl's time slot went from oldTimeSlot to sl.timeSlot, the elements of its
+        /// schedules (the daily one and the weekdays') that began at the old start of the day begin
+        /// at the new one, and those that ended at the old end end at the new one, so that the
+        /// schedule still fills the day. Guess: the elements inside the day are left where they are.
+        /// </summary>
+        private void verifieStartHourSchedule(myViewBag v, ScheduleLevels sl, int oldTimeSlot)
+        {
+            timeSlotHours(oldTimeSlot, out TimeSpan oldStart, out TimeSpan oldEnd);
+            timeSlotHours(sl.timeSlot, out TimeSpan newStart, out TimeSpan newEnd);
+            BraraLinLocalDatabase db = v.myTELREVEXHelper.TELREVEX.telrevexEVW;
+            DateTime now = DateTime.Now;
+            foreach (int type in new[] { 1, 10, 11, 12, 13, 14, 15, 16 })
+            {
+                int sid = db.trouveSiScheduleExiste(type, "", sl.compteur, false);
+                Schedule sc = sid == 0 ? null : db.getScheduleSQL(sid, 1);
+                if (sc?.sel == null) continue;
+                for (int i = 0; i < sc.sel.Count; i++)
+                {
+                    SElement se = sc.sel[i];
+                    bool changed = false;
+                    if (se._StartTime.TimeOfDay == oldStart && oldStart != newStart)
+                    {
+                        se._StartTime = se._StartTime.Date + newStart;
+                        changed = true;
+                    }
+                    if (se._EndTime.TimeOfDay == oldEnd && oldEnd != newEnd)
+                    {
+                        se._EndTime = se._EndTime.Date + newEnd;
+                        changed = true;
+                    }
+                    if (changed) db.updateSElementSQL(ref se, now);
+                }
+            }
+            AjouteDebug("verifieStartHourSchedule " + sl.compteur + " " + oldStart + "-" + oldEnd + " -> " + newStart + "-" + newEnd);
+        }
+
+        /// <summary>
+        /// The logo that a design shows for database databaseName (a path under the databases'
+        /// root): the first value of the database's field named "logo", "" when it has none; null
+        /// without a signed-in user, "error: ..." when the database is out of reach or unreadable.
+        /// Guess: no file tells where the logo is kept; a database field is where the designs take
+        /// their values from. designName is only logged, since nothing tells what it changes.
+        /// </summary>
+        private string getLogoForDesignTELREVEX(string databaseName, string designName)
+        {
+            myViewBag v = getViewBag(true);
+            if (v == null || v.userEmail == "") return null;
+            databaseName = transString(databaseName, false);
+            AjouteDebug("getLogoForDesignTELREVEX database=" + databaseName + " design=" + designName);
+            if (verifyIfUserCanAccessMedia(v, databaseName, 5, true, null) == null) return "error: not authorized";
+            myXML db = new myXML().loadMyXML(mediasDir + "\\misc\\Databases\\" + databaseName.TrimStart('\\'));
+            if (db == null || db.fields == null) return "error: cannot load " + databaseName;
+            myXMLField f = db.fields.FirstOrDefault(x => string.Equals(x.name, "logo", StringComparison.OrdinalIgnoreCase));
+            return f?.records.Select(r => r.val).FirstOrDefault(x => !string.IsNullOrEmpty(x)) ?? "";
+        }
+
+        /// <summary>
+        /// Creates the e-design eDesignName (an empty page template, media type 4) in media
+        /// directory name, renamed eDesignName1, eDesignName2 ... when the name is taken, as the
+        /// desktop program names a new design. Answers "OK: id" or "error: ...", null without a
+        /// signed-in user. Guess: its file starts empty, to be written by the page editor.
+        /// </summary>
+        private string createEDesign1(string name, string eDesignName)
+        {
+            myViewBag v = getViewBag(true);
+            if (v == null || v.userEmail == "") return null;
+            name = transString(name ?? "", false).Trim('\\');
+            MediaItems dir = verifyIfUserCanAccessMedia(v, name, 0, true, null);
+            if (dir == null || dir.dirType != 1 || string.IsNullOrWhiteSpace(eDesignName)) return "error: not authorized";
+            BraraLinLocalDatabase db = v.myTELREVEXHelper.TELREVEX.telrevexEVW;
+            string n = null;
+            for (int i = 0; i < 100 && n == null; i++)
+                if (db.getMediaItemFromNameSQL(dir.compteur, eDesignName + (i == 0 ? "" : i.ToString())) == null) n = eDesignName + (i == 0 ? "" : i.ToString());
+            if (n == null) return "error: name taken";
+            int id = db.MediaItemsAddFileSQL(dir.compteur, 4, n);
+            if (id == 0) return "error: " + db.error;
+            string file = mediasDir + "\\" + mediaTypeDir(4) + "\\" + (name == "" ? "" : name + "\\") + n;
+            creeTousDirectory(file);
+            if (!System.IO.File.Exists(file)) System.IO.File.WriteAllText(file, "");
+            AjouteDebug("createEDesign1 " + file + " id=" + id);
+            return "OK: " + id;
+        }
     }
 }
