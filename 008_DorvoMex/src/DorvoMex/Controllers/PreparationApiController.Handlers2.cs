@@ -266,6 +266,43 @@ namespace DorvoMex.Controllers
         }
 
         /// <summary>
+        /// com 118: the start and end hours of the schedules of level var1 are copied to the levels
+        /// under it (those whose hours are not locked). var2 0 requires the levels to have the same
+        /// configuration, 2 aligns their time slot on the head's, 1 does the same for simple schedules.
+        /// All levels are checked first; nothing is written when one of them refuses, and its
+        /// reason comes back in command1.
+        /// </summary>
+        private TVTAwesomiumParams pasteScheduleStartAndEndHours(myViewBag v, TVTAwesomiumParams p)
+        {
+            if (!verifieSiScheduleLevelEstAccessible(v, p.var1, 0)) return answer(p, "Error: not authorized");
+            ScheduleLevels head = getScheduleLevel(v, p.var1);
+            List<ScheduleLevels> all = v.myTVTHelper.TVT.tvtEVW.getScheduleLevelsList(v.myTVTHelper.TVT.myCompanyID, v.tvtUser);
+            if (head == null || all == null) return answer(p, "Error: level not found");
+            head.putArgument();
+            Func<bool, string> paste = write => p.var2 == 1 ? pasteScheduleStartAndEndHoursOne1(v, all, head, head.compteur, write)
+                : p.var2 == 2 ? pasteScheduleStartAndEndHoursOne2(v, all, head, head.compteur, write)
+                : pasteScheduleStartAndEndHoursOne(v, all, head, head.compteur, write);
+            string res = paste(false);
+            if (res == "") res = paste(true);
+            return answer(p, res == "" ? "OK" : "Error: " + res);
+        }
+
+        /// <summary>com 54: the players of level var1 and of the levels under it are switched on (var2 1) or off (var2 0) by the generalSwitchOff line of their flag.txt.</summary>
+        private TVTAwesomiumParams generalSwitchOn(myViewBag v, TVTAwesomiumParams p)
+        {
+            if (!verifieSiScheduleLevelEstAccessible(v, p.var1, 0)) return answer(p, "Error: not authorized");
+            List<ScheduleLevels> all = v.myTVTHelper.TVT.tvtEVW.getScheduleLevelsList(v.myTVTHelper.TVT.myCompanyID, v.tvtUser);
+            if (all == null) return answer(p, "Error: database");
+            List<int> levels = new List<int> { p.var1 };
+            for (int i = 0; i < levels.Count; i++)
+                levels.AddRange(all.Where(sl => sl.level == levels[i] && !levels.Contains(sl.compteur)).Select(sl => sl.compteur));
+            foreach (int level in levels)
+                modifieFlagTXT(v, tvtslideDir + "\\" + v.myTVTHelper.getFullScheduleLevelName(v.tvtUser, level) + "\\flag.txt", p.var2 == 1 ? 0 : 1);
+            p.var2 = levels.Count;
+            return answer(p, "OK");
+        }
+
+        /// <summary>
         /// com 83: the schedule levels the caller follows in its screens' views (visioscreen):
         /// var1 0 reads them (command2), var1 1 keeps those of command1 (ids joined by commas) that
         /// are in its tree.

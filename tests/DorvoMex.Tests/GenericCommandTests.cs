@@ -1,0 +1,59 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Security.Principal;
+using System.Text;
+using System.Web.Http;
+using System.Web.Http.Controllers;
+using Xunit;
+
+namespace DorvoMex.Tests
+{
+    /// <summary>
+    /// genericCommand through the program's own configuration in memory, for a caller the sign-in
+    /// has let in; SQL Server points at this machine, where none listens.
+    /// </summary>
+    public class GenericCommandTests
+    {
+        private static readonly string root = Directory.CreateTempSubdirectory("dorvomexgc").FullName;
+        private static readonly HttpServer server = createServer();
+
+        private static HttpServer createServer()
+        {
+            DorvoMexSettings settings = new DorvoMexSettings();
+            settings.mediasDir = Path.Combine(root, "medias") + "/";
+            settings.BraraLinDir = Path.Combine(root, "braralin");
+            settings.debugFile = Path.Combine(root, "DorvoMex.log");
+            settings.connectionString = "Data Source=127.0.0.1,1433;Initial Catalog=QuaviZo;User ID=t;Password=t;Connect Timeout=1";
+            return new HttpServer(Program.createConfiguration(settings));
+        }
+
+        /// <summary>The answer of action to body (JSON), sent by a caller signed in as email.</summary>
+        private static HttpResponseMessage post(string action, string body, string email)
+        {
+            HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, "http://127.0.0.1/api/PreparationApi/" + action);
+            if (body != null) request.Content = new StringContent(body, Encoding.UTF8, "application/json");
+            request.SetRequestContext(new HttpRequestContext { Principal = new GenericPrincipal(new GenericIdentity(email, "Basic"), new string[0]) });
+            return new HttpMessageInvoker(server, false).SendAsync(request, default).Result;
+        }
+
+        [Fact]
+        public void genericCommand_without_a_body_answers_null()
+        {
+            HttpResponseMessage r = post("genericCommand", null, "admin@cloud.example");
+            Assert.Equal(HttpStatusCode.OK, r.StatusCode);
+            Assert.Equal("null", r.Content.ReadAsStringAsync().Result);
+        }
+
+        [Fact]
+        public void a_caller_the_database_does_not_hold_gets_null_and_no_command_runs()
+        {
+            // com 114 would write the file under the medias; com 85 is genericCommand2's one command.
+            string body = "{\"com\":114,\"var2\":1,\"command1\":\"a.txt\",\"command2\":\"" + Convert.ToBase64String(Encoding.UTF8.GetBytes("x")) + "\"}";
+            Assert.Equal("null", post("genericCommand", body, "nobody@cloud.example").Content.ReadAsStringAsync().Result);
+            Assert.Equal("null", post("genericCommand2", body.Replace("114", "85"), "nobody@cloud.example").Content.ReadAsStringAsync().Result);
+            Assert.False(Directory.Exists(Path.Combine(root, "medias")));
+        }
+    }
+}
