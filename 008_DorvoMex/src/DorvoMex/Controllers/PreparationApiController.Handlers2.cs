@@ -116,7 +116,7 @@ namespace DorvoMex.Controllers
         /// <summary>The multicast parameters of record i (column CMD_WRONGMEDIA), null when it has none.</summary>
         private static TVTAwesomiumParams multicastParams(myXML x, int i)
         {
-            if (x == null || x.fields.Count <= CMD_WRONGMEDIA || i >= x.fields[CMD_WRONGMEDIA].records.Count || x.fields[CMD_WRONGMEDIA].records[i].val == "") return null;
+            if (x == null || i < 0 || x.fields.Count <= CMD_WRONGMEDIA || i >= x.fields[CMD_WRONGMEDIA].records.Count || x.fields[CMD_WRONGMEDIA].records[i].val == "") return null;
             try
             {
                 return new TVTAwesomiumParams().loadFromString(Encoding.UTF8.GetString(Convert.FromBase64String(x.fields[CMD_WRONGMEDIA].records[i].val)));
@@ -549,7 +549,7 @@ namespace DorvoMex.Controllers
             }
             if (png.Length == 0) return answer(p, "Error: bad parameters");
             string path = mediasDir + "\\misc\\Databases\\" + getFullMediaItemName1(v, mi.compteur).TrimEnd('\\');
-            string f = Path.GetDirectoryName(path.Replace('\\', Path.DirectorySeparatorChar)) + Path.DirectorySeparatorChar + "temp" + Path.DirectorySeparatorChar + Path.GetFileNameWithoutExtension(path) + "_reglette.png";
+            string f = path.Substring(0, path.LastIndexOf('\\')) + "\\temp\\" + Path.GetFileNameWithoutExtension(path.Substring(path.LastIndexOf('\\') + 1)) + "_reglette.png";
             creeTousDirectory(f);
             File.WriteAllBytes(f, png);
             p.command1 = "OK";
