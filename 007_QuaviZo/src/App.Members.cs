@@ -313,11 +313,14 @@ namespace QuaviZo
         /// <summary>
         /// Checks a sign-in: 2 for the master account (tvto.bufSX[0], its password hash in bufSX[1]), 1 for a user of
         /// TVTUserL whose password matches (a Windows sign-in, modeWindows, is the account the system already checked),
-        /// 0 otherwise. group stays empty: the users are looked up by their own name.
+        /// 0 otherwise. group stays empty: the users are looked up by their own name. A sign-in as another user (ConnectAs)
+        /// hands on the user's stored password (loagAsPassword: its hash, or its info on SQL Server): it passes once.
         /// </summary>
         public int valideCredentials(string userName, string password, bool modeWindows, ref string group)
         {
             group = "";
+            bool logAs = loagAsPassword != "" && password == loagAsPassword;
+            loagAsPassword = "";
             if (userName == null || userName == "") return 0;
             string master = TVT.tvt.tvto.bufSX[0];
             if (master != null && string.Compare(userName, master, StringComparison.OrdinalIgnoreCase) == 0)
@@ -325,7 +328,7 @@ namespace QuaviZo
             foreach (TVTUser u in TVT.tvt.TVTUserL)
             {
                 if (string.Compare(userName, u.Name, StringComparison.OrdinalIgnoreCase) == 0)
-                    return (modeWindows || verifieHash(password ?? "", u.password ?? "")) ? 1 : 0;
+                    return (modeWindows || (logAs && (password == u.password || password == u.info)) || verifieHash(password ?? "", u.password ?? "")) ? 1 : 0;
             }
             return 0;
         }

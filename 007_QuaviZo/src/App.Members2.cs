@@ -652,6 +652,25 @@ namespace QuaviZo
             if (selectedApplication == id) selectedApplication = 0;
         }
 
+        /// <summary>Saves a dashboard's name, parameters (Param2) and tiles (ldi, as XML in items).</summary>
+        public void ApplicationsSave(TELREVEXDashboard d)
+        {
+            execSQL("UPDATE TELREVEXDashboards SET name=@name, Param2=@Param2, items=@items WHERE compteur=@id;",
+                "@name", d.name, "@Param2", d.Param2, "@items", xmlSerial.saveToString(d.ldi), "@id", d.compteur);
+        }
+
+        /// <summary>Reads the messages (TVT.tvt.list_tvmpl) and the dashboards with their tiles (tvapl) from the database.</summary>
+        public void chargeApplicationsMessages()
+        {
+            TVT.tvt.list_tvmpl = new List<TELREVEXMessage>();
+            tvapl = new Dictionary<int, TELREVEXDashboard>();
+            readSQL("SELECT compteur, name, level, dirType FROM TELREVEXMessages;", r => TVT.tvt.list_tvmpl.Add(new TELREVEXMessage
+                { compteur = Convert.ToInt32(r[0]), name = Convert.ToString(r[1]), level = Convert.ToInt32(r[2]), dirType = Convert.ToInt32(r[3]) }));
+            readSQL("SELECT compteur, name, level, dirType, Param2, items FROM TELREVEXDashboards;", r => tvapl[Convert.ToInt32(r[0])] = new TELREVEXDashboard
+                { compteur = Convert.ToInt32(r[0]), name = Convert.ToString(r[1]), level = Convert.ToInt32(r[2]), dirType = Convert.ToInt32(r[3]), Param2 = Convert.ToString(r[4]),
+                  ldi = (Convert.ToString(r[5]) == "" ? null : xmlSerial.loadFromString<List<TELREVEXDashboardItem>>(Convert.ToString(r[5]))) ?? new List<TELREVEXDashboardItem>() });
+        }
+
         // ---------------------------------------------------------------- EveryWhere, options, notifications
 
         /// <summary>
@@ -745,6 +764,17 @@ namespace QuaviZo
                 using (SqlCommand cmd = commande(c, sql, p)) { c.Open(); cmd.ExecuteNonQuery(); }
             }
             catch (Exception e) { TVT.AjouteDebug("execSQL error: " + e.Message); }
+        }
+
+        private void readSQL(string sql, Action<SqlDataReader> row)
+        {
+            if (TVT.tvtEVW == null) return;
+            try
+            {
+                using (SqlConnection c = new SqlConnection(TVT.tvtEVW.myConnectionString))
+                using (SqlCommand cmd = new SqlCommand(sql, c)) { c.Open(); using (SqlDataReader r = cmd.ExecuteReader()) while (r.Read()) row(r); }
+            }
+            catch (Exception e) { TVT.AjouteDebug("readSQL error: " + e.Message); }
         }
 
         private int scalarSQL(string sql, params object[] p)

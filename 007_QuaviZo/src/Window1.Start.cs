@@ -177,10 +177,10 @@ namespace QuaviZo
         public void initListes()
         {
             myApp.mil = myApp.TVT.getMediaItems(myApp.TVT.tvt.list_mil, myApp.myTVTUser);
+            myApp.chargeApplicationsMessages();
             myApp.tvmpl = myApp.getMMessages(myApp.TVT.tvt.list_tvmpl);
             foreach (int type in new[] { 0, 1, 3, 4, 5 }) tree(type).initControl(type, 0);
             myScheduleGroupsControl.initControl();
-            if (myApp.tvapl == null) myApp.tvapl = new Dictionary<int, TELREVEXDashboard>();
             myApplicationsControl.initControl();
             initScheduleLevelsList(0, true, 0);
         }

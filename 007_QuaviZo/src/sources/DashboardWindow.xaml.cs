@@ -35,34 +35,38 @@ namespace QuaviZo.sources
             showTiles();
         }
 
-        /// <summary>A new dashboard (a copy of the one shown when copy is set), kept with the others.</summary>
+        /// <summary>A new dashboard in the database (a copy of the one shown when copy is set), kept with the others.</summary>
         public void DNew(bool copy)
         {
             App myApp = Application.Current as App;
-            TELREVEXDashboard d = new TELREVEXDashboard();
-            if (copy && myD != null)
+            bool fromShown = copy && myD != null;
+            int id = myApp.ApplicationsAddSubLevel(fromShown ? myD.level : 0, 0, fromShown ? myD.name : "", false);
+            if (id == 0) return;
+            TELREVEXDashboard d = myApp.tvapl[id];
+            if (fromShown)
             {
-                d.name = myD.name;
-                d.level = myD.level;
+                d.Param2 = myD.Param2;
                 d.ldi = new List<TELREVEXDashboardItem>(myD.ldi);
+                myApp.ApplicationsSave(d);
             }
-            d.compteur = myApp.tvapl.Count == 0 ? 1 : new List<int>(myApp.tvapl.Keys).Max() + 1;
-            myApp.tvapl[d.compteur] = d;
             myD = d;
             showTiles();
         }
 
         public void DSave()
         {
-            if (myD != null) myD.name = nameBox.Text;
+            App myApp = Application.Current as App;
+            if (myD == null) return;
+            myD.name = nameBox.Text;
+            myApp.ApplicationsSave(myD);
         }
 
         public void DDelete()
         {
             App myApp = Application.Current as App;
             if (myD == null) return;
-            myApp.tvapl.Remove(myD.compteur);
-            clearAll();
+            myApp.ApplicationsDelete(myD.compteur, false);
+            if (!myApp.tvapl.ContainsKey(myD.compteur)) clearAll();
         }
 
         /// <summary>The dashboard's IPTV settings.</summary>
@@ -83,7 +87,10 @@ namespace QuaviZo.sources
         private void clickAddTile(object sender, RoutedEventArgs e)
         {
             if (myD == null || tileName.Text.Trim() == "") return;
-            myD.ldi.Add(new TELREVEXDashboardItem { name = tileName.Text.Trim(), compteur = myD.ldi.Count + 1 });
+            int type, mid;
+            int.TryParse(tileType.Text, out type);
+            int.TryParse(tileMid.Text, out mid);
+            myD.ldi.Add(new TELREVEXDashboardItem { name = tileName.Text.Trim(), type = type, mid = mid, compteur = myD.ldi.Count + 1 });
             showTiles();
         }
 

@@ -115,12 +115,13 @@ namespace QuaviZo.sources
             UpdateListe();
         }
 
-        /// <summary>Takes the selected devices out of the list, and their levels out of the levels tree.</summary>
+        /// <summary>Deletes the selected devices from the database the list is read from, takes them out of the list, and their levels out of the levels tree.</summary>
         public void DeletePCPlayer()
         {
             List<everyWhereDatas> sel = selection();
             if (sel.Count == 0 || myApp.listeComputers == null) return;
-            foreach (everyWhereDatas d in sel) myApp.listeComputers.Remove(d.computer);
+            foreach (everyWhereDatas d in sel)
+                if (myApp.TVT.tvtEVW == null || myApp.TVT.tvtEVW.ComputersDeleteSQL(d.computer.counterID)) myApp.listeComputers.Remove(d.computer);
             myApp.deleteScheduleLevelsFromEVW(true);
             UpdateListe();
         }
