@@ -396,7 +396,8 @@ namespace QuaviZo
 
         private void RibbonCommand_MediaEncrypt(object sender, ExecutedRoutedEventArgs e)
         {
-            LoadOnDemandDemoControl.LoadOnDemandDemo_SecuriteElement.Execute(null, myLoadOnDemand1);
+            // the video selected is encoded again with encryption (the tree's update, which asks first), when the station encrypts videos
+            if (myApp.chercheSiDoitCrypterVideo(myLoadOnDemand1.selMediaItems)) LoadOnDemandDemoControl.LoadOnDemandDemo_UpdateElement.Execute(null, myLoadOnDemand1);
         }
 
         private void RibbonCommand_MediaImportPictures(object sender, ExecutedRoutedEventArgs e)
