@@ -1,51 +1,17 @@
-using System;
-using System.Collections.Generic;
 using System.Windows;
-using System.Windows.Controls;
 
 namespace QuaviZo.sources
 {
     /// <summary>
-    /// Asks for a media in the medias tree, starting in the folder level.
+    /// Asks for a media in the medias tree, starting in the folder level; res is the id of the media chosen.
     /// </summary>
-    public partial class AskOneMedia : Window
+    public partial class AskOneMedia : PickerWindow
     {
-        /// <summary>1 when confirmed; res is the id of the media chosen.</summary>
-        public int com = 0;
-        public int res = 0;
-        private PickerList picker;
-
         public AskOneMedia(string title, int type, int level, bool multi, int mode)
         {
             InitializeComponent();
             App myApp = Application.Current as App;
-            Title = title;
-            TitleBox.Text = title;
-            picker = new PickerList(PickerList.medias(myApp.mil), level, Liste);
-        }
-
-        private void clickOK(object sender, RoutedEventArgs e)
-        {
-            PickerEntry sel = picker.selected;
-            if (sel == null) return;
-            res = sel.id;
-            com = 1;
-            Close();
-        }
-
-        private void clickCancel(object sender, RoutedEventArgs e)
-        {
-            Close();
-        }
-
-        private void clickUp(object sender, RoutedEventArgs e)
-        {
-            picker.up();
-        }
-
-        private void listeDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
-        {
-            if (picker.open() != null) clickOK(sender, e);
+            startPicker(title, TitleBox, PickerList.medias(myApp.mil), level, Liste);
         }
     }
 }

@@ -1,55 +1,25 @@
-using System;
-using System.Collections.Generic;
 using System.Windows;
-using System.Windows.Controls;
 
 namespace QuaviZo.sources
 {
     /// <summary>
     /// Asks for a media for another program (the designer, the player); filename is the one it has now.
+    /// res is the id of the media chosen, resFilename its full name.
     /// </summary>
-    public partial class AskOneMedia1 : Window
+    public partial class AskOneMedia1 : PickerWindow
     {
-        /// <summary>1 when confirmed; res is the id of the media chosen, resFilename its full name.</summary>
-        public int com = 0;
-        public int res = 0;
         public string resFilename = "";
-        private App myApp;
-        private PickerList picker;
 
         public AskOneMedia1(string title, int type, string filename, bool multi, bool directoriesOnly, int param, bool withFilename)
         {
             InitializeComponent();
             App myApp = Application.Current as App;
-            this.myApp = myApp;
-            Title = title;
-            TitleBox.Text = title;
-            picker = new PickerList(PickerList.medias(myApp.mil), 0, Liste);
+            startPicker(title, TitleBox, PickerList.medias(myApp.mil), 0, Liste);
         }
 
-        private void clickOK(object sender, RoutedEventArgs e)
+        protected override void chosen(PickerEntry sel)
         {
-            PickerEntry sel = picker.selected;
-            if (sel == null) return;
-            res = sel.id;
-            resFilename = myApp.getFullName(sel.id);
-            com = 1;
-            Close();
-        }
-
-        private void clickCancel(object sender, RoutedEventArgs e)
-        {
-            Close();
-        }
-
-        private void clickUp(object sender, RoutedEventArgs e)
-        {
-            picker.up();
-        }
-
-        private void listeDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
-        {
-            if (picker.open() != null) clickOK(sender, e);
+            resFilename = ((App)Application.Current).getFullName(sel.id);
         }
     }
 }

@@ -1,52 +1,19 @@
-using System;
-using System.Collections.Generic;
 using System.Windows;
-using System.Windows.Controls;
 
 namespace QuaviZo.sources
 {
     /// <summary>
-    /// Asks for a media (or its folder) in the medias tree, starting in the folder level.
+    /// Asks for a media (or its folder) in the medias tree, starting in the folder level; res is the id of the media or folder chosen.
     /// </summary>
-    public partial class AskOneMedia2 : Window
+    public partial class AskOneMedia2 : PickerWindow
     {
         public enum AskOMType { DIRECTORY = 0, MEDIA = 1 }
-        /// <summary>1 when confirmed; res is the id of the media or folder chosen.</summary>
-        public int com = 0;
-        public int res = 0;
-        private PickerList picker;
 
         public AskOneMedia2(string title, int type, int level, bool multi, bool directoriesOnly)
         {
             InitializeComponent();
             App myApp = Application.Current as App;
-            Title = title;
-            TitleBox.Text = title;
-            picker = new PickerList(PickerList.medias(myApp.mil), level, Liste);
-        }
-
-        private void clickOK(object sender, RoutedEventArgs e)
-        {
-            PickerEntry sel = picker.selected;
-            if (sel == null) return;
-            res = sel.id;
-            com = 1;
-            Close();
-        }
-
-        private void clickCancel(object sender, RoutedEventArgs e)
-        {
-            Close();
-        }
-
-        private void clickUp(object sender, RoutedEventArgs e)
-        {
-            picker.up();
-        }
-
-        private void listeDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
-        {
-            if (picker.open() != null) clickOK(sender, e);
+            startPicker(title, TitleBox, PickerList.medias(myApp.mil), level, Liste);
         }
     }
 }

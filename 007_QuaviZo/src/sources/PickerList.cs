@@ -91,4 +91,50 @@ namespace QuaviZo.sources
             return e;
         }
     }
+    /// <summary>
+    /// The window the pickers share (their XAML: TitleBox, an Up button, the list, OK and Cancel): com is 1 and res
+    /// the id chosen when confirmed; chosen lets a picker keep more of the entry before the window closes.
+    /// </summary>
+    public class PickerWindow : System.Windows.Window
+    {
+        public int com = 0;
+        public int res = 0;
+        private PickerList picker;
+
+        protected void startPicker(string title, TextBlock titleBox, IEnumerable<PickerEntry> entries, int level, ListBox liste)
+        {
+            Title = title;
+            titleBox.Text = title;
+            picker = new PickerList(entries, level, liste);
+        }
+
+        protected virtual void chosen(PickerEntry sel)
+        {
+        }
+
+        protected void clickOK(object sender, System.Windows.RoutedEventArgs e)
+        {
+            PickerEntry sel = picker.selected;
+            if (sel == null) return;
+            res = sel.id;
+            com = 1;
+            chosen(sel);
+            Close();
+        }
+
+        protected void clickCancel(object sender, System.Windows.RoutedEventArgs e)
+        {
+            Close();
+        }
+
+        protected void clickUp(object sender, System.Windows.RoutedEventArgs e)
+        {
+            picker.up();
+        }
+
+        protected void listeDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+            if (picker.open() != null) clickOK(sender, e);
+        }
+    }
 }
