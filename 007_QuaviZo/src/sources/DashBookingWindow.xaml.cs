@@ -1,46 +1,11 @@
-using System;
-using System.Collections.Generic;
-using System.Windows;
-using System.Windows.Controls;
-using System.Linq;
-
 namespace QuaviZo.sources
 {
-    /// <summary>
-    /// Head dashboard page of the booking sources: one opens in the booking settings (specificOptions12V2).
-    /// </summary>
-    public partial class DashBookingWindow : UserControl
+    public partial class DashBookingWindow : BookingSourcesPage
     {
         public DashBookingWindow()
         {
             InitializeComponent();
-            Loaded += (s, e) => clickRefresh(null, null);
-        }
-
-        private void clickRefresh(object sender, RoutedEventArgs e)
-        {
-            App myApp = Application.Current as App;
-            dataGrid.ItemsSource = null;
-            sources = bookingSources(myApp);
-            dataGrid.ItemsSource = sources.ConvertAll(b => new { b.idBElt, b.Name, b.url });
-        }
-
-        private void clickOpen(object sender, RoutedEventArgs e)
-        {
-            TELREVEXBookingElt b = dataGrid.SelectedIndex >= 0 ? sources[dataGrid.SelectedIndex] : null;
-            specificOptions12V2 w = new specificOptions12V2(b == null ? 0 : b.idBElt, 0);
-            w.Owner = Application.Current.MainWindow;
-            w.ShowDialog();
-            clickRefresh(null, null);
-        }
-
-        private List<TELREVEXBookingElt> sources;
-
-        private static List<TELREVEXBookingElt> bookingSources(App myApp)
-        {
-            string filename = myApp.TELREVEX.BraraLinLocalDirectory + "\\prive\\dotnet\\TELREVEXBooking\\config.xml";
-            TELREVEXBookingParam p = System.IO.File.Exists(filename) ? new TELREVEXBookingParam().loadFromString(System.IO.File.ReadAllText(filename)) : null;
-            return p == null ? new List<TELREVEXBookingElt>() : p.TELREVEXBookingElts;
+            start(dataGrid);
         }
     }
 }
