@@ -1,48 +1,15 @@
-using System;
-using System.Collections.Generic;
-using System.Windows;
-using System.Windows.Controls;
-
 namespace QuaviZo.sources
 {
     /// <summary>
     /// Sends a command (reset ...) to a level's player PC, through QuaviZoCommand.exe.
     /// </summary>
-    public partial class sendCommandToPlayerPC : Window
+    public partial class sendCommandToPlayerPC : PlayerPCCommandWindow
     {
-        private readonly EcranCommandParams p;
-
         public sendCommandToPlayerPC(string title, ScheduleLevels SL, int typeCommande)
         {
             InitializeComponent();
-            Title = title;
             infoText.Text = SL.name;
-            p = new EcranCommandParams { typeCommande = typeCommande, nomDiffuseur = SL.name, scheduleLevel = SL.compteur.ToString() };
-        }
-
-        private void clickOK(object sender, RoutedEventArgs e)
-        {
-            send(p);
-            return;
-            Close();
-        }
-
-        private void clickCancel(object sender, RoutedEventArgs e)
-        {
-            Close();
-        }
-
-        /// <summary>Hands the command to QuaviZoCommand.exe (prive) in prive\temp\ecranCommand.xml, and shows when it is done.</summary>
-        private async void send(EcranCommandParams p)
-        {
-            App myApp = Application.Current as App;
-            string f = myApp.TVT.BraraLinLocalTempDirectory + "\\prive\\temp\\ecranCommand.xml";
-            p.write(f);
-            stateText.Text = "...";
-            System.Diagnostics.Process pr = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("QuaviZoCommand.exe") { WorkingDirectory = myApp.TVT.BraraLinLocalDirectory + "\\prive" });
-            if (pr != null) await System.Threading.Tasks.Task.Run(() => pr.WaitForExit());
-            EcranCommandParams r = new EcranCommandParams().load(f);
-            stateText.Text = r != null && r.command != "" ? r.command : "OK";
+            start(title, new EcranCommandParams { typeCommande = typeCommande, nomDiffuseur = SL.name, scheduleLevel = SL.compteur.ToString() }, stateText);
         }
     }
 }
