@@ -94,6 +94,9 @@ namespace BraraLinCommonFiles.Controllers
             _mapBoxService = mapBoxService;
         }
 
+        // The folder the devices' uploads land in (commands 6 and 16).
+        private string UploadTempDir => Path.Combine(_configuration!.BraraLinDir, "nv", "upload", "braralin", "prive", "temp");
+
         [HttpPost]
         [Route("/genericMethod")]
         public async Task<BraraLinResponse> GenericMethod(
@@ -156,7 +159,7 @@ namespace BraraLinCommonFiles.Controllers
                     case 6: // check_file_upload
 
                         // Chemin du fichier temporaire
-                        string tempPath = _configuration.BraraLinDir + "\\nv\\upload\\braralin\\prive\\temp\\" + s1;
+                        string tempPath = Path.Join(UploadTempDir, FileUtils.ToSystemPath(s1));
                         tempPath = FileUtils.SanitizeFilename(tempPath);
                         if (System.IO.File.Exists(tempPath))
                         {
@@ -278,7 +281,7 @@ namespace BraraLinCommonFiles.Controllers
                     case 16: // downloadLog
                         string logsuffix = string.Format("{0:D6}", val2);
                         string logName = $"log_{val1}_{logsuffix}.zip";
-                        string lpath = _configuration.BraraLinDir + "\\nv\\upload\\braralin\\prive\\temp\\" + logName;
+                        string lpath = Path.Combine(UploadTempDir, logName);
                         if (System.IO.File.Exists(lpath))
                         {
                             string logDir = Path.Combine(_configuration.MediasDir, "logfiles", "Player-PCs", val1.ToString());
@@ -659,11 +662,11 @@ namespace BraraLinCommonFiles.Controllers
                             string source = "";
                             if (s1.StartsWith("TVTCloud:Medias/", StringComparison.InvariantCultureIgnoreCase))
                             {
-                                source = Path.Combine(_configuration.MediasDir, s1.Substring(16).Replace("/", "\\").Replace("%20", " "));
+                                source = Path.Combine(_configuration.MediasDir, FileUtils.ToSystemPath(s1.Substring(16)).Replace("%20", " "));
                             }
                             else if (s1.StartsWith("TVTCloud:/Medias/", StringComparison.InvariantCultureIgnoreCase))
                             {
-                                source = Path.Combine(_configuration.MediasDir, s1.Substring(17).Replace("/", "\\").Replace("%20", " "));
+                                source = Path.Combine(_configuration.MediasDir, FileUtils.ToSystemPath(s1.Substring(17)).Replace("%20", " "));
                             }
                             source = FileUtils.SanitizeFilename(source);
                             if (!string.IsNullOrEmpty(source) && System.IO.File.Exists(source))

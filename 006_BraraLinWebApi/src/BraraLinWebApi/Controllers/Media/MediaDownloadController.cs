@@ -56,7 +56,7 @@ namespace BraraLinWebApi.Controllers.Media
                 relativePath = Uri.UnescapeDataString(relativePath);
 
                 // Normalisation des séparateurs de chemin et gestion des espaces
-                string filePath = relativePath.Replace("/", "\\").Replace("%20", " ");
+                string filePath = FileUtils.ToSystemPath(relativePath).Replace("%20", " ");
                 filePath = FileUtils.SanitizeFilename(filePath); // Sécurisation du chemin
 
                 // Résolution du chemin relatif normalisé à l'intérieur du répertoire des médias
@@ -89,14 +89,14 @@ namespace BraraLinWebApi.Controllers.Media
                 bool isAllowed = false;
                 foreach (var dir in allowedDirectories)
                 {
-                    if (filePath.StartsWith(dir + "\\", StringComparison.OrdinalIgnoreCase))
+                    if (filePath.StartsWith(dir + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
                     {
                         isAllowed = true;
                         break;
                     }
                 }
 
-                if (filePath.StartsWith("misc\\Databases\\", StringComparison.OrdinalIgnoreCase))
+                if (filePath.StartsWith(Path.Combine("misc", "Databases") + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
                 {
                     isAllowed = false;
                 }
@@ -183,7 +183,7 @@ namespace BraraLinWebApi.Controllers.Media
             }
 
             // Normalisation des séparateurs de chemin
-            string filePath = relativePath.Replace("/", "\\").Replace("%20", " ");
+            string filePath = FileUtils.ToSystemPath(relativePath).Replace("%20", " ");
             filePath = FileUtils.SanitizeFilename(filePath); // Sécurisation du chemin
 
             // Utiliser la méthode commune pour le téléchargement
@@ -232,13 +232,7 @@ namespace BraraLinWebApi.Controllers.Media
                                 //on cherche une vignette
                                 fullPath = fullPath.Replace(".xml", "");
                                 AjouteDebug("getFile2: ask thumbnail4 filePath =" + fullPath);
-                                string vignettePath = "";
-                                {
-                                    int pos = fullPath.LastIndexOf('\\');
-                                    string p = fullPath.Substring(0, pos);
-                                    p += "\\temp";
-                                    vignettePath = p + "\\" + fullPath.Substring(pos + 1);
-                                }
+                                string vignettePath = InTemp(fullPath);
                                 vignettePath += ".jpg";
                                 AjouteDebug("getFile2: ask thumbnail4 filePath =" + vignettePath);
                                 if (System.IO.File.Exists(vignettePath))
@@ -369,20 +363,20 @@ namespace BraraLinWebApi.Controllers.Media
             return a;
         }
 
+        // The same name in the temp folder beside it, where the thumbnails are kept.
+        private static string InTemp(string path) => Path.Combine(Path.GetDirectoryName(path) ?? "", "temp", Path.GetFileName(path));
+
         public static string getVignetteVideoTempName(string name)
         {
             string tempJpgName = "";
 
-            if (name.ToLower().Contains("temp\\masterdb\\idhigh"))
+            if (name.ToLower().Contains(Path.Combine("temp", "masterdb", "idhigh")))
             {
                 name = name.Replace("idhigh_", "id_");
                 return name;
             }
-            int pos = name.LastIndexOf('\\');
-            string p = name.Substring(0, pos);
-            p += "\\temp";
-            tempJpgName = p + "\\" + name.Substring(pos + 1);
-            pos = tempJpgName.LastIndexOf('.'); //on remplace le dernier point par un _ + le type jpg
+            tempJpgName = InTemp(name);
+            int pos = tempJpgName.LastIndexOf('.'); //on remplace le dernier point par un _ + le type jpg
             if (pos != -1)
             {
                 string ext = tempJpgName.Substring(pos + 1);
@@ -407,11 +401,7 @@ namespace BraraLinWebApi.Controllers.Media
         public static string getVignetteVideoDirTempName(string name)
         {
             string tempJpgName = "";
-            int pos = name.LastIndexOf('\\');
-            string p = name.Substring(0, pos);
-            p += "\\temp";
-            tempJpgName = p + "\\" + name.Substring(pos + 1);
-            tempJpgName += ".jpg";
+            tempJpgName = InTemp(name) + ".jpg";
             string jpgTemp = tempJpgName;
             if (System.IO.File.Exists(jpgTemp))
             {
@@ -502,7 +492,7 @@ namespace BraraLinWebApi.Controllers.Media
                             }
 
                             // Normalisation des séparateurs de chemin
-                            string filePath =  relativePath.Replace("/", "\\").Replace("%20", " ");
+                            string filePath = FileUtils.ToSystemPath(relativePath).Replace("%20", " ");
                             filePath = FileUtils.SanitizeFilename(filePath);
 
                             if (!TryGetMediaRelativePath(filePath, out _))
@@ -529,9 +519,7 @@ namespace BraraLinWebApi.Controllers.Media
                                         if (Path.GetExtension(fullPath) == ".xml")
                                         {
                                             fullPath = fullPath.Replace(".xml", "");
-                                            int pos = fullPath.LastIndexOf('\\');
-                                            string p = fullPath.Substring(0, pos) + "\\temp";
-                                            string vignettePath = p + "\\" + fullPath.Substring(pos + 1) + ".jpg";
+                                            string vignettePath = InTemp(fullPath) + ".jpg";
 
                                             if (System.IO.File.Exists(vignettePath))
                                             {

@@ -29,6 +29,14 @@ namespace BraraLinCommonFiles.Datas.Common.Utilities
             return new string(filename.Where(c => c >= 32 && "<>\"|?*".IndexOf(c) < 0).ToArray());
         }
 
+        /// <summary>
+        /// A relative path sent with \ or / (a Windows client, a URL) with this system's separator in their place.
+        /// </summary>
+        public static string ToSystemPath(string path)
+        {
+            return path?.Replace('\\', '/').Replace('/', Path.DirectorySeparatorChar);
+        }
+
         public static bool CheckFileExtensionValid(string path)
         {
             return AllowedExtensions.Contains(Path.GetExtension(path ?? ""));

@@ -1203,7 +1203,7 @@ END";
                     // masterVersion is the schema level this code brings the database to. Raising
                     // it is what makes every database whose stored number is lower run the whole
                     // block below again on its next update call.
-                    int masterVersion = 243;
+                    int masterVersion = 244;
                     int numVersion = 0;
                     int doit = 0;
                     using (var reader = await versionCommand.ExecuteReaderAsync())
@@ -1755,6 +1755,28 @@ END";
                         await CreateFieldSQLAsync(connection, "ComputersProblems", "mails", "NVARCHAR(512)");
                         await CreateFieldSQLAsync(connection, "ComputersProblems", "Param1", "NVARCHAR(4000)");
                         await CreateFieldSQLAsync(connection, "ComputersProblems", "Param2", "NVARCHAR(4000)");
+
+                        // mapBoxItem and mapBoxMTItem (MapBoxRepository), MediasInfo (MediaInfoRepository)
+                        await CreateTableSQLAsync(connection, "mapBoxItem", "counter");
+                        await CreateFieldSQLAsync(connection, "mapBoxItem", "type", "INT");
+                        await CreateFieldSQLAsync(connection, "mapBoxItem", "param1", "NVARCHAR(4000)");
+                        await CreateFieldSQLAsync(connection, "mapBoxItem", "param2", "NVARCHAR(4000)");
+                        await CreateFieldSQLAsync(connection, "mapBoxItem", "asked", "DATETIME");
+                        await CreateFieldSQLAsync(connection, "mapBoxItem", "last", "DATETIME");
+                        await CreateTableSQLAsync(connection, "mapBoxMTItem", "counter");
+                        await CreateFieldSQLAsync(connection, "mapBoxMTItem", "asked", "DATETIME");
+                        await CreateFieldSQLAsync(connection, "mapBoxMTItem", "last", "DATETIME");
+                        await CreateTableSQLAsync(connection, "MediasInfo", "compteur");
+                        await CreateFieldSQLAsync(connection, "MediasInfo", "idTVT", "INT");
+                        await CreateFieldSQLAsync(connection, "MediasInfo", "Title", "NVARCHAR(255)");
+                        await CreateFieldSQLAsync(connection, "MediasInfo", "filename", "NVARCHAR(4000)");
+                        await CreateFieldSQLAsync(connection, "MediasInfo", "startD", "DATETIME");
+                        await CreateFieldSQLAsync(connection, "MediasInfo", "endD", "DATETIME");
+                        await CreateFieldSQLAsync(connection, "MediasInfo", "maxCount", "INT");
+                        await CreateFieldSQLAsync(connection, "MediasInfo", "param1", "NVARCHAR(4000)");
+                        await CreateFieldSQLAsync(connection, "MediasInfo", "param2", "NVARCHAR(4000)");
+                        await CreateFieldSQLAsync(connection, "MediasInfo", "param3", "NVARCHAR(4000)");
+                        await CreateFieldSQLAsync(connection, "MediasInfo", "param4", "NVARCHAR(4000)");
 
                         // MediasDatabases
                         await CreateTableSQLAsync(connection, "MediasDatabases", "compteur");
