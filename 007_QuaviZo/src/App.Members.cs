@@ -288,9 +288,16 @@ namespace QuaviZo
 
         /// <summary>
         /// The first folder the user may see in the media tree of a media type (1 videos, 5 databases, 0, 2 and 4 the designs
-        /// and e-designs); 0, the whole tree, for the administrators and the types with no starting folder.
+        /// and e-designs): the user's starting folder, or the type's root folder where that is 0 (from the root).
         /// </summary>
         public int getStartingLevel(int type)
+        {
+            int level = ownStartingLevel(type);
+            return level != 0 ? level : chercheMediaItemID(1, type);
+        }
+
+        /// <summary>The user's starting folder of a media type; 0, the whole tree, for the administrators and the types with none.</summary>
+        private int ownStartingLevel(int type)
         {
             if (myTVTUser == null || masterAdmin) return 0;
             switch (type)
@@ -851,7 +858,7 @@ namespace QuaviZo
         {
             if (mi == null) return false;
             if (!autoriseListe(mi.slRightL, message)) return false;
-            int start = getStartingLevel(mi.type);
+            int start = ownStartingLevel(mi.type);
             if (start != 0 && mil != null && !dansArbre(mi.compteur, start, id => mil.ContainsKey(id) ? mil[id].level : 0))
             {
                 if (message) TVTMessageBox(TVT.getMessage(490));

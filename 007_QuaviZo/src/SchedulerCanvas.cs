@@ -288,7 +288,7 @@ namespace QuaviZo
             }
         }
 
-        /// <summary>Adds copies of the copied slots to the day column colonne, shifted by the days between the columns.</summary>
+        /// <summary>Adds copies of the copied slots to the day column colonne (its own Schedule), at the same times of the day (1900-01-01, App.creeDate).</summary>
         public void PasteClipBoard(int colonne)
         {
             List<Schedule> sl = schedules;
@@ -302,8 +302,6 @@ namespace QuaviZo
                 SElement copy = (SElement)xs.Deserialize(new StringReader(sw.ToString()));
                 copy.CompteurSE = 0;
                 copy.ScheduleID = s.CompteurS;
-                copy.StartTime = k.Value.StartTime.AddDays(colonne - k.Key);
-                copy.EndTime = k.Value.EndTime.AddDays(colonne - k.Key);
                 s.sel.Add(copy);
             }
             selSchedule = colonne;

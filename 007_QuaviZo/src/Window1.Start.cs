@@ -182,6 +182,7 @@ namespace QuaviZo
             foreach (int type in new[] { 0, 1, 3, 4, 5 }) tree(type).initControl(type, 0);
             myScheduleGroupsControl.initControl();
             myApplicationsControl.initControl();
+            myMMessagesControl.initControl(myApp.wDashMessagesWindow ?? (myApp.wDashMessagesWindow = new DashMessagesWindow()));
             initScheduleLevelsList(0, true, 0);
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Xml.Serialization;
 
 namespace QuaviZo.sources
@@ -106,8 +107,11 @@ namespace QuaviZo.sources
         public int myTypeCategory = 0;
     }
 
-    /// <summary>One right in the rights editor: _compteur indexes TVTUserRights.rights; type 0 is a comment line.</summary>
-    public class RensRights
+    /// <summary>
+    /// One right in the rights editor: _compteur indexes TVTUserRights.rights; type 0 is a comment line, any other a check
+    /// box on val (check), which follows the profile buttons.
+    /// </summary>
+    public class RensRights : INotifyPropertyChanged
     {
         public int _compteur = 0;
         public string _Nom = "";
@@ -115,8 +119,13 @@ namespace QuaviZo.sources
         public int _type = 0;
         public int _val = 0;
 
-        [XmlIgnore] public int val { get { return _val; } set { _val = value; } }
+        [XmlIgnore] public int val { get { return _val; } set { _val = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("check")); } }
         [XmlIgnore] public int type { get { return _type; } set { _type = value; } }
+        [XmlIgnore] public string Nom { get { return _Nom; } set { _Nom = value; } }
+        /// <summary>The check box: a granted right holds -1, as the profiles set it.</summary>
+        [XmlIgnore] public bool check { get { return _val != 0; } set { val = value ? -1 : 0; } }
+
+        public event PropertyChangedEventHandler PropertyChanged;
     }
 
     public class RensRightsListe
