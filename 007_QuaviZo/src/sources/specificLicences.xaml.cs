@@ -1,16 +1,18 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 
 namespace QuaviZo.sources
 {
     /// <summary>
-    /// A level's licences: how many screens it may hold, and the adding of a screen under it.
+    /// A level's licences: how many screens it may hold (read only: the sum of its registered keys, as
+    /// DashLicencesWindow.compteLicences counts them), and the adding of a screen under it.
     /// </summary>
     public partial class specificLicences : Window
     {
-        /// <summary>modif: the level's licences were changed; mustAddLevel: a screen is to be added under the level.</summary>
+        /// <summary>modif: the level's stored count no longer matched its keys and was set again; mustAddLevel: a screen is to be added under the level.</summary>
         public bool modif = false;
         public bool mustAddLevel = false;
         private ScheduleLevels SL;
@@ -22,7 +24,13 @@ namespace QuaviZo.sources
             SL = myApp.sll[level];
             Title = "Licences";
             nameText.Text = SL.name;
-            nbreLicences.Text = SL.nbreLicences.ToString();
+            int lic = myApp.getTVTLicencesItemList(level).Sum(l => l.nbreDiffs);
+            if (SL.nbreLicences != lic)
+            {
+                SL.nbreLicences = lic;
+                modif = true;
+            }
+            nbreLicences.Text = lic.ToString();
             int used = 0;
             foreach (ScheduleLevels l in myApp.sll.Values) if (l.level == level) used++;
             usedText.Text = used + " / " + SL.nbreLicences;
@@ -30,13 +38,6 @@ namespace QuaviZo.sources
 
         private void clickOK(object sender, RoutedEventArgs e)
         {
-            int n;
-            if (!int.TryParse(nbreLicences.Text, out n) || n < 0) return;
-            if (n != SL.nbreLicences)
-            {
-                SL.nbreLicences = n;
-                modif = true;
-            }
             Close();
         }
 
