@@ -94,6 +94,7 @@ namespace QuaviZo
                 info.FileName = "OffScreenViewer.exe";
                 info.WorkingDirectory = TVT.BraraLinLocalDirectory + "\\prive\\dotNET\\CefSharp";
                 info.Arguments = "\"" + media + "\" 1";
+                info.UseShellExecute = true;
                 System.Diagnostics.Process p = System.Diagnostics.Process.Start(info);
                 if (p == null) return;
                 p.WaitForExit();
@@ -439,11 +440,7 @@ namespace QuaviZo
             Mouse.OverrideCursor = Cursors.Wait;
             try
             {
-                byte[] b = mediaHttp.GetByteArrayAsync(cheminServeur(rel, 0)).GetAwaiter().GetResult();
-                TVT.creeTousDirectory(local);
-                File.WriteAllBytes(local, b);
-                TVTSInfoFile ti = getLastModifiedFromServer(rel, 1);
-                if (ti != null) File.SetLastWriteTime(local, ti.date);
+                telechargeDuServeur(rel, local);
                 return true;
             }
             catch (Exception e)
@@ -454,6 +451,109 @@ namespace QuaviZo
             finally
             {
                 Mouse.OverrideCursor = old;
+            }
+        }
+
+        /// <summary>Brings file rel of the server (client-server mode) into local, dated as on the server.</summary>
+        private void telechargeDuServeur(string rel, string local)
+        {
+            byte[] b = mediaHttp.GetByteArrayAsync(cheminServeur(rel, 0)).GetAwaiter().GetResult();
+            TVT.creeTousDirectory(local);
+            File.WriteAllBytes(local, b);
+            TVTSInfoFile ti = getLastModifiedFromServer(rel, 1);
+            if (ti != null) File.SetLastWriteTime(local, ti.date);
+        }
+
+        /// <summary>
+        /// Does the transfer t of the transfer window as its mode asks: 0 brings _sourceFilename from the server folder,
+        /// 1 sends it to _destFilename of the server folder (in client-server mode through command 63 as saveFile, else
+        /// a copy into BraraLinDir), 4 sends it by FTP when the transfer settings (prive\QuaviZoFTP.xml) name a server,
+        /// else it stays in place or is copied to _destFilename, 7 downloads the address _serverFileName; otherwise a
+        /// local copy. A file written here then takes its date and is unzipped where asked; a failure throws.
+        /// </summary>
+        public void transfereFichier(transferClass t)
+        {
+            string source = t._sourceFilename, dest = t._destFilename;
+            bool distant = TVT.modeServer == 1;
+            if (t._mode == 1 && !Path.IsPathRooted(dest))
+            {
+                if (distant)
+                {
+                    BraraLinService.BraraLinResponseByte r = new BraraLinService.BraraLinResponseByte();
+                    initBraraLinResponseByte(ref r);
+                    r.s1 = dest;
+                    r.v1 = 1;
+                    r.res = TVT.zipBytes(File.ReadAllBytes(source));
+                    r = generic(63, r);
+                    if (r.error != null) throw new IOException(r.error);
+                    return;
+                }
+                dest = racine(0) + "\\" + dest;
+            }
+            bool duServeur = t._mode == 0 && !Path.IsPathRooted(source);
+            if (duServeur && !distant) source = racine(0) + "\\" + source;
+            if (t._mode == 4)
+            {
+                everyWhereFTPParameters ftp = xmlSerial.load<everyWhereFTPParameters>(TVT.BraraLinLocalDirectory + "\\prive\\QuaviZoFTP.xml");
+                if (ftp != null && ftp.ActivateFTP && ftp.ServerName != "")
+                {
+                    envoieFTP(ftp, source, dest != "" ? dest : Path.GetRelativePath(TVT.BraraLinDir, source));
+                    return;
+                }
+                if (dest == "") return;
+            }
+            if (t._mode == 7)
+            {
+                byte[] b = mediaHttp.GetByteArrayAsync(t._serverFileName).GetAwaiter().GetResult();
+                TVT.creeTousDirectory(dest);
+                File.WriteAllBytes(dest, b);
+            }
+            else if (duServeur && distant) telechargeDuServeur(source, dest);
+            else
+            {
+                TVT.creeTousDirectory(dest);
+                if (!string.Equals(Path.GetFullPath(source), Path.GetFullPath(dest), StringComparison.OrdinalIgnoreCase)) File.Copy(source, dest, true);
+            }
+            if (t._mustSetLastModified) File.SetLastWriteTime(dest, t._lastModified);
+            if (t._mustUnzip) new ICSharpCode.SharpZipLib.Zip.FastZip().ExtractZip(dest, Path.GetDirectoryName(dest), null);
+        }
+
+        /// <summary>Sends file source by FTP to name (relative to FTPRoot) on the server of the transfer settings ftp.</summary>
+        private void envoieFTP(everyWhereFTPParameters ftp, string source, string name)
+        {
+            string url = "ftp://" + ftp.ServerName.TrimEnd('/') + "/" + (ftp.FTPRoot.Trim('/', '\\') + "/" + name.Replace('\\', '/')).TrimStart('/');
+            System.Net.FtpWebRequest request = (System.Net.FtpWebRequest)System.Net.WebRequest.Create(url);
+            request.Method = System.Net.WebRequestMethods.Ftp.UploadFile;
+            request.Credentials = new System.Net.NetworkCredential(ftp.userName, ftp.userPassword);
+            request.UsePassive = ftp.PASVMode;
+            using (Stream s = request.GetRequestStream())
+            using (FileStream f = File.OpenRead(source))
+                f.CopyTo(s);
+            using (request.GetResponse()) { }
+        }
+
+        /// <summary>
+        /// What the caller of a transfer asked for once its file is there: 3 (the last file of a media kit) the kit's
+        /// file naming its thumbnail, then the media updated; 6 the encoding job of the media (_mustVLC: kept for VLC,
+        /// as createNewJob's option 1); 11 the import of the schedule archive sent to the server.
+        /// </summary>
+        public void finTransfert(transferClass t)
+        {
+            switch (t._afaire)
+            {
+                case 3:
+                    if (t._mei == null) break;
+                    saveFile(getFullName(t._mei.compteur, true, false), 0, "TVTS:" + t._mei.compteur + "\\" + t._resVignette + "\r\n", 0);
+                    updateModifsMediaItems(t._mei, true, false);
+                    if (W1 != null) W1.changeNode(t._mei);
+                    break;
+                case 6:
+                    if (t._mei == null) break;
+                    createNewJob(t._mei.compteur, t._sourceFilename, t._resVignette, (t._mustVLC ? 1 : 0) + (chercheSiDoitCrypterVideo(t._mei.compteur) ? 2 : 0), t._serverFileName, t._dirPictures);
+                    break;
+                case CMD_MEDIAHANDLE:
+                    ImportScheduleZipOnServer(t._destFilename, t.var1, false, t.vars1, t.vars2, t.vars3);
+                    break;
             }
         }
 

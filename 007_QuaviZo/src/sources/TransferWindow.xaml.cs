@@ -6,7 +6,7 @@ using System.Windows.Controls;
 namespace QuaviZo.sources
 {
     /// <summary>
-    /// The file transfers in progress (App.openTransferWindow): each copied in turn, its state shown.
+    /// The file transfers in progress (App.openTransferWindow): each done in turn, its state shown.
     /// </summary>
     public partial class TransferWindow : Window
     {
@@ -31,8 +31,8 @@ namespace QuaviZo.sources
         }
 
         /// <summary>
-        /// Copies the next file (_sourceFilename to _destFilename), sets its date, unzips it where asked; _status becomes
-        /// 1 when done, 2 on error.
+        /// Does the next transfer as its mode asks (App.transfereFichier), then the step its caller asked for after it
+        /// (App.finTransfert); _status becomes 1 when done, 2 on error.
         /// </summary>
         private async void next()
         {
@@ -40,18 +40,14 @@ namespace QuaviZo.sources
             while (waiting.Count > 0)
             {
                 transferClass t = waiting.Dequeue();
-                string s = System.IO.Path.GetFileName(t._destFilename);
+                string s = System.IO.Path.GetFileName(t._destFilename != "" ? t._destFilename : t._sourceFilename);
                 lines.Add(s);
                 try
                 {
-                    await System.Threading.Tasks.Task.Run(() =>
-                    {
-                        System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(t._destFilename));
-                        System.IO.File.Copy(t._sourceFilename, t._destFilename, true);
-                        if (t._mustSetLastModified) System.IO.File.SetLastWriteTime(t._destFilename, t._lastModified);
-                        if (t._mustUnzip) new ICSharpCode.SharpZipLib.Zip.FastZip().ExtractZip(t._destFilename, System.IO.Path.GetDirectoryName(t._destFilename), null);
-                    });
+                    App myApp = Application.Current as App;
+                    await System.Threading.Tasks.Task.Run(() => myApp.transfereFichier(t));
                     t._status = 1;
+                    myApp.finTransfert(t);
                     lines[lines.Count - 1] = s + " : OK";
                 }
                 catch (Exception e)

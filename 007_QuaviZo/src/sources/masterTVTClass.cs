@@ -269,7 +269,12 @@ namespace QuaviZo.sources
         public byte[] zipString(string sBuffer)
         {
             if (string.IsNullOrEmpty(sBuffer)) return null;
-            byte[] bytesBuffer = Encoding.UTF8.GetBytes(sBuffer);
+            return zipBytes(Encoding.UTF8.GetBytes(sBuffer));
+        }
+
+        /// <summary>Compresses the bytes of a file the same way: their length, then the BZip2 bytes.</summary>
+        public byte[] zipBytes(byte[] bytesBuffer)
+        {
             using (MemoryStream m = new MemoryStream())
             {
                 using (BinaryWriter w = new BinaryWriter(m, Encoding.UTF8, true))
