@@ -19,14 +19,9 @@ namespace QuaviZo.sources
             App myApp = Application.Current as App;
             Title = title;
             TitleBox.Text = title;
-            // The rooms are those of the booking source idBElt in the booking configuration (prive\dotnet\TELREVEXBooking\config.xml).
+            // The rooms are those of the buildings of the booking source idBElt in the database (getBatimentSQL).
             List<Room> rooms = new List<Room>();
-            string filename = myApp.TELREVEX.BraraLinLocalDirectory + "\\prive\\dotnet\\TELREVEXBooking\\config.xml";
-            TELREVEXBookingParam p = System.IO.File.Exists(filename) ? new TELREVEXBookingParam().loadFromString(System.IO.File.ReadAllText(filename)) : null;
-            if (p != null)
-                foreach (TELREVEXBookingElt b in p.TELREVEXBookingElts)
-                    if (b.idBElt == idBElt)
-                        foreach (Batiment bat in b.Batiments) rooms.AddRange(bat.Rooms);
+            foreach (Batiment bat in myApp.getBatimentSQL(idBElt) ?? new List<Batiment>()) rooms.AddRange(bat.Rooms);
             Liste.ItemsSource = PickerList.named(rooms, r => r.name);
         }
 

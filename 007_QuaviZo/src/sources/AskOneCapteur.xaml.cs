@@ -6,7 +6,7 @@ using System.Windows.Controls;
 namespace QuaviZo.sources
 {
     /// <summary>
-    /// Asks for the kind of a new sensor of a building.
+    /// Asks for the kind of a new IPX800 sensor of a building (capteurAddIPXClick): 21 an input, 22 an output.
     /// </summary>
     public partial class AskOneCapteur : Window
     {
@@ -21,9 +21,8 @@ namespace QuaviZo.sources
             TitleBox.Text = title;
             typeCombo.ItemsSource = new List<KeyValuePair<int, string>>
             {
-                new KeyValuePair<int, string>(0, "Capteur de présence"),
-                new KeyValuePair<int, string>(1, "Capteur de luminosité"),
-                new KeyValuePair<int, string>(2, "LED"),
+                new KeyValuePair<int, string>(21, "Entrée IPX800"),
+                new KeyValuePair<int, string>(22, "Sortie IPX800"),
             };
             typeCombo.SelectedIndex = 0;
         }

@@ -39,11 +39,10 @@ namespace QuaviZo.sources
 
         private List<TELREVEXBookingElt> sources;
 
+        /// <summary>The booking sources of the company level in the database, as specificOptions12V2 reads them.</summary>
         private static List<TELREVEXBookingElt> bookingSources(App myApp)
         {
-            string filename = myApp.TELREVEX.BraraLinLocalDirectory + "\\prive\\dotnet\\TELREVEXBooking\\config.xml";
-            TELREVEXBookingParam p = System.IO.File.Exists(filename) ? new TELREVEXBookingParam().loadFromString(System.IO.File.ReadAllText(filename)) : null;
-            return p == null ? new List<TELREVEXBookingElt>() : p.TELREVEXBookingElts;
+            return myApp.getTELREVEXRoomBookingElts(myApp.TELREVEX.selectedCompaniesLevel, 0) ?? new List<TELREVEXBookingElt>();
         }
     }
 }
