@@ -499,7 +499,7 @@ namespace QuaviZo
             {
                 if (myApp.autoriseApplications(0, myApp.tvapl[myApp.selectedApplication]) == false)
                     return;
-                MessageBoxResult mbr = myApp.TELREVEXMessageBox(myApp.TELREVEX.getMessage(113) + myApp.tvapl[myApp.selectedApplication].name + " ?", myApp.TELREVEX.getMessage(17), MessageBoxButton.OK);
+                MessageBoxResult mbr = myApp.TELREVEXMessageBox(myApp.TELREVEX.getMessage(113) + myApp.tvapl[myApp.selectedApplication].name + " ?", myApp.TELREVEX.getMessage(17), MessageBoxButton.YesNo);
                 if (mbr == MessageBoxResult.Yes)
                 {
                     if (myApp.wDashboardWindow != null) myApp.wDashboardWindow.clearAll();
@@ -561,7 +561,7 @@ namespace QuaviZo
             {
                 if (myApp.autoriseApplications(0, myApp.tvapl[myApp.selectedApplication]) == false)
                     return;
-                MessageBoxResult mbr = myApp.TELREVEXMessageBox(myApp.TELREVEX.getMessage(113) + myApp.tvapl[myApp.selectedApplication].name + " ?", myApp.TELREVEX.getMessage(17), MessageBoxButton.OK);
+                MessageBoxResult mbr = myApp.TELREVEXMessageBox(myApp.TELREVEX.getMessage(113) + myApp.tvapl[myApp.selectedApplication].name + " ?", myApp.TELREVEX.getMessage(17), MessageBoxButton.YesNo);
                 if (mbr == MessageBoxResult.Yes)
                 {
                     object o = myApp.tvapl[myApp.selectedApplication]._tvivm;

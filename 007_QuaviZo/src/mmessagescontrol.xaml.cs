@@ -539,7 +539,7 @@ namespace QuaviZo
                     if (!myApp.autoriseMMessages(0, myApp.tvmpl[myApp.selectedMMessage]))
                         return;
 
-                    MessageBoxResult res = myApp.TELREVEXMessageBox(myApp.TELREVEX.getMessage(113) + myApp.tvmpl[myApp.selectedMMessage].name + " ?", myApp.TELREVEX.getMessage(17), MessageBoxButton.OK);
+                    MessageBoxResult res = myApp.TELREVEXMessageBox(myApp.TELREVEX.getMessage(113) + myApp.tvmpl[myApp.selectedMMessage].name + " ?", myApp.TELREVEX.getMessage(17), MessageBoxButton.YesNo);
                     if (res == MessageBoxResult.Yes)
                     {
                         // The dashboard view is cleared before the delete, so it no longer shows
@@ -622,7 +622,7 @@ namespace QuaviZo
                     if (!myApp.autoriseMMessages(0, myApp.tvmpl[myApp.selectedMMessage]))
                         return;
 
-                    MessageBoxResult res = myApp.TELREVEXMessageBox(myApp.TELREVEX.getMessage(113) + myApp.tvmpl[myApp.selectedMMessage].name + " ?", myApp.TELREVEX.getMessage(17), MessageBoxButton.OK);
+                    MessageBoxResult res = myApp.TELREVEXMessageBox(myApp.TELREVEX.getMessage(113) + myApp.tvmpl[myApp.selectedMMessage].name + " ?", myApp.TELREVEX.getMessage(17), MessageBoxButton.YesNo);
                     if (res == MessageBoxResult.Yes)
                     {
                         object deletedNode = myApp.tvmpl[myApp.selectedMMessage]._tvivm;

@@ -48,7 +48,7 @@ namespace QuaviZo
             }
             try
             {
-                MessageBoxResult res = myApp.TVTMessageBox(myApp.TVT.getMessage(424), "BraraLin", MessageBoxButton.OK);
+                MessageBoxResult res = myApp.TVTMessageBox(myApp.TVT.getMessage(424), "BraraLin", MessageBoxButton.YesNo);
 
                 if (res == MessageBoxResult.Yes)
                 {
@@ -123,17 +123,17 @@ namespace QuaviZo
                 MessageBoxResult res = MessageBoxResult.No;
                 if (V1 < V2)
                 {
-                    res = myApp.TVTMessageBox(string.Format(myApp.TVT.getMessage(429), sV1, sV2), myApp.TVT.getMessage(17), MessageBoxButton.OK);
+                    res = myApp.TVTMessageBox(string.Format(myApp.TVT.getMessage(429), sV1, sV2), myApp.TVT.getMessage(17), MessageBoxButton.YesNo);
                 }
                 else
                 {
                     if (V1 > V2)
                     {
-                        res = myApp.TVTMessageBox(string.Format(myApp.TVT.getMessage(430), sV1, sV2), myApp.TVT.getMessage(17), MessageBoxButton.OK);
+                        res = myApp.TVTMessageBox(string.Format(myApp.TVT.getMessage(430), sV1, sV2), myApp.TVT.getMessage(17), MessageBoxButton.YesNo);
                     }
                     else
                     {
-                        res = myApp.TVTMessageBox(string.Format(myApp.TVT.getMessage(431), sV1, sV2), myApp.TVT.getMessage(17), MessageBoxButton.OK);
+                        res = myApp.TVTMessageBox(string.Format(myApp.TVT.getMessage(431), sV1, sV2), myApp.TVT.getMessage(17), MessageBoxButton.YesNo);
                     }
                 }
 

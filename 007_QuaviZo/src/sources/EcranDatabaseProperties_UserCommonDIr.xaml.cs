@@ -385,9 +385,7 @@ namespace QuaviZo.sources
             // prompt shows only in that case.
             if (com == 1)
             {
-                MessageBoxResult res = myApp.TVTMessageBox(myApp.TVT.getMessage(489), myApp.TVT.getMessage(17), MessageBoxButton.OK);
-                // The box is opened with OK only, so a Yes result is not expected and clickOK() is
-                // not reached from here.
+                MessageBoxResult res = myApp.TVTMessageBox(myApp.TVT.getMessage(489), myApp.TVT.getMessage(17), MessageBoxButton.YesNo);
                 if (res == MessageBoxResult.Yes)
                 {   
                     clickOK();

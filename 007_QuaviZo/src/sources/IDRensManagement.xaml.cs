@@ -230,7 +230,7 @@ namespace QuaviZo.sources {
             Champs current = Liste.SelectedItem as Champs;
             if (current != null) {
                 System.Windows.MessageBoxResult resultm = myApp.TELREVEXMessageBox(myApp.TELREVEX.getMessage(726), myApp.TELREVEX.getMessage(17),
-                                            System.Windows.MessageBoxButton.OK);
+                                            System.Windows.MessageBoxButton.YesNo);
                 if (resultm == System.Windows.MessageBoxResult.Yes) {
                     // The index is taken before removal so the selection can stay at the same
                     // position, or move to the last item when the deleted one was at the end.

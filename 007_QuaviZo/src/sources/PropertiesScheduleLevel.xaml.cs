@@ -433,7 +433,7 @@ namespace QuaviZo.sources
 			// refresh by setting MaxDayNumber to 7 before the grid is reloaded.
 			if (v != SL.masterMode)
 			{
-				MessageBoxResult rep = myApp.TVTMessageBox(myApp.TVT.getMessage(688), myApp.TVT.getMessage(17), MessageBoxButton.OK);
+				MessageBoxResult rep = myApp.TVTMessageBox(myApp.TVT.getMessage(688), myApp.TVT.getMessage(17), MessageBoxButton.YesNo);
 
 				if (rep == MessageBoxResult.Yes)
 				{
@@ -732,7 +732,7 @@ namespace QuaviZo.sources
 					string fn = myApp.TVT.BraraLinLocalDirectory + "\\prive\\bonRetablissement.xml";
 					if (File.Exists(fn))
 					{
-						MessageBoxResult mmbr = myApp.TVTMessageBox("Do you really want to set licence rights for this schedule level?", "Dorrera admin", MessageBoxButton.OK);
+						MessageBoxResult mmbr = myApp.TVTMessageBox("Do you really want to set licence rights for this schedule level?", "Dorrera admin", MessageBoxButton.YesNo);
 
 						if (mmbr == MessageBoxResult.Yes)
 						{

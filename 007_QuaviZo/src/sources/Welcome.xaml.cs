@@ -51,7 +51,7 @@ namespace QuaviZo.sources
 				{
 					// With an OK-only box, the Yes branch below depends on what TVTMessageBox
 					// returns.
-					MessageBoxResult x = myApp.TVTMessageBox(myApp.TVT.getMessage(870), myApp.TVT.getMessage(17), MessageBoxButton.OK);
+					MessageBoxResult x = myApp.TVTMessageBox(myApp.TVT.getMessage(870), myApp.TVT.getMessage(17), MessageBoxButton.YesNo);
 					if (x == MessageBoxResult.Yes)
 					{
 						myApp.updateQuaviZoVersion();
@@ -84,7 +84,7 @@ namespace QuaviZo.sources
 					int version = myApp.getBraraLinVersion1(chaine);
 					if (version > myVersion)
 					{
-						MessageBoxResult x = myApp.TVTMessageBox("Voulez vous vraiment mettre à jour votre version de BraraLin? (votre version=" + myVersion.ToString() + " version serveur=" + chaine + ")", myApp.TVT.getMessage(17), MessageBoxButton.OK);
+						MessageBoxResult x = myApp.TVTMessageBox("Voulez vous vraiment mettre à jour votre version de BraraLin? (votre version=" + myVersion.ToString() + " version serveur=" + chaine + ")", myApp.TVT.getMessage(17), MessageBoxButton.YesNo);
 						if (x == MessageBoxResult.Yes)
 						{
 							MessageBox.Show("must update!");

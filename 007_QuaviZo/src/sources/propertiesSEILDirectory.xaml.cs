@@ -566,9 +566,7 @@ namespace QuaviZo.sources
 
         private void transformeClick1(object sender, RoutedEventArgs e)
         {
-            MessageBoxResult msgRes = myApp.TVTMessageBox("Voulez vous vraiment lancer la procédure? (vérifie si les images existent)", myApp.TVT.getMessage(17), MessageBoxButton.OK);
-            // The box is opened with the OK button only, so this test relies on how TVTMessageBox
-            // maps that button.
+            MessageBoxResult msgRes = myApp.TVTMessageBox("Voulez vous vraiment lancer la procédure? (vérifie si les images existent)", myApp.TVT.getMessage(17), MessageBoxButton.YesNo);
             if (msgRes == MessageBoxResult.Yes)
             {
                 string res = "";
