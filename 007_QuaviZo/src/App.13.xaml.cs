@@ -700,6 +700,7 @@ namespace QuaviZo
 
                 // au cas ou cela plantait dans le start
                 System.Diagnostics.Process p = null;
+                myInfo.UseShellExecute = true;
                 p = System.Diagnostics.Process.Start(myInfo);
 
                 // il faut attendre qu'il soit finit
@@ -961,6 +962,7 @@ namespace QuaviZo
 
                 // au cas ou cela plantait dans le start
                 System.Diagnostics.Process p = null;
+                myInfo.UseShellExecute = true;
                 p = System.Diagnostics.Process.Start(myInfo);
 
                 // il faut attendre qu'il soit finit
@@ -1071,6 +1073,7 @@ System.Diagnostics.ProcessStartInfo myInfo = new System.Diagnostics.ProcessStart
                 AjouteDebugPart("genereImageFromUrl path =" + myPath +"  myInfo.FileName=" + myInfo.FileName + " argument=" + myInfo.Arguments + " gp.engineType=" + gp.engineType);
 
                 System.Diagnostics.Process p = null;
+			     myInfo.UseShellExecute = true;
 			     p = System.Diagnostics.Process.Start(myInfo);
 
                 // il faut attendre qu'il soit finit

@@ -453,7 +453,7 @@ namespace QuaviZo
                 int p = buf.LastIndexOf('/');
                 buf = buf.Substring(0, p);
                 buf = buf + "/webaccess/logon?id=" + encrypted64;
-                System.Diagnostics.Process.Start(buf);
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(buf) { UseShellExecute = true });
             }
             catch
             {

@@ -797,6 +797,7 @@ namespace QuaviZo
                     Process process = null;
                     if (retour != null) retour = retour + "starting QuaviZoCommand" + Environment.NewLine;
 
+                    processInfo.UseShellExecute = true;
                     process = Process.Start(processInfo);
 
                     // Waits 200 ms, then polls every 100 ms up to 600 times, about 60 seconds in

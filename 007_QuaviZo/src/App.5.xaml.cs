@@ -1076,6 +1076,7 @@ namespace QuaviZo
                     string defaultE = TVT.BraraLinLocalDirectory + "\\prive";
                     info.WorkingDirectory = defaultE;
                     Process m_process = null;
+                    info.UseShellExecute = true;
                     m_process = Process.Start(info);  // starts and wait
                     if (m_process != null)
                     {

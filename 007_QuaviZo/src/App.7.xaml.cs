@@ -502,6 +502,7 @@ namespace QuaviZo
         myInfo.Arguments = "a -tzip \"" + exportFilename + "\" braralin";
         myInfo.WorkingDirectory = TVT.BraraLinLocalDirectory + "\\prive\\temp\\export";
         Process myProcess = null;
+        myInfo.UseShellExecute = true;
         myProcess = Process.Start(myInfo);
         Thread.Sleep(200);
         if (myProcess != null)
@@ -607,6 +608,7 @@ namespace QuaviZo
         AjouteDebugPart("MakeSynchroPullModeFile myInfo.Arguments="+ myInfo.Arguments);
         myInfo.WorkingDirectory = braralinPath;
         Process myProcess = null;
+        myInfo.UseShellExecute = true;
         myProcess = Process.Start(myInfo);
         Thread.Sleep(1000);
         if (myProcess != null)
@@ -777,6 +779,7 @@ namespace QuaviZo
         String txtAccess = TVT.BraraLinLocalDirectory + "\\prive"; // parce que nos fichiers sont trop longs
         myInfo.WorkingDirectory = txtAccess;
         Process myProcess = null;
+        myInfo.UseShellExecute = true;
         myProcess = Process.Start(myInfo);
 
         if (myProcess != null)

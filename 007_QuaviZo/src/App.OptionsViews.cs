@@ -288,6 +288,7 @@ namespace QuaviZo
             }
             ProcessStartInfo pi = new ProcessStartInfo(exe);
             pi.WorkingDirectory = TVT.BraraLinLocalDirectory + "\\prive";
+            pi.UseShellExecute = true;
             Process.Start(pi);
         }
 

@@ -35,7 +35,7 @@ namespace QuaviZo.sources
             string f = myApp.TVT.BraraLinLocalTempDirectory + "\\prive\\temp\\ecranCommand.xml";
             p.write(f);
             stateText.Text = "...";
-            System.Diagnostics.Process pr = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("QuaviZoCommand.exe") { WorkingDirectory = myApp.TVT.BraraLinLocalDirectory + "\\prive" });
+            System.Diagnostics.Process pr = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("QuaviZoCommand.exe") { WorkingDirectory = myApp.TVT.BraraLinLocalDirectory + "\\prive", UseShellExecute = true });
             if (pr != null) await System.Threading.Tasks.Task.Run(() => pr.WaitForExit());
             EcranCommandParams r = new EcranCommandParams().load(f);
             stateText.Text = r != null && r.command != "" ? r.command : "OK";

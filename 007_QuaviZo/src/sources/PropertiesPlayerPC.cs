@@ -676,6 +676,7 @@ namespace QuaviZo.sources
                 {
                     startInfo.WorkingDirectory = myApp.myTVTOptions.EVWVNCDir;
                     Process proc = null;
+                    startInfo.UseShellExecute = true;
                     proc = Process.Start(startInfo);
                     // Close and Dispose only release this process handle. The started viewer keeps
                     // running.
@@ -721,6 +722,7 @@ namespace QuaviZo.sources
 
                 startInfo.WorkingDirectory = myApp.myTVTOptions.EVWTeamViewerDir;
                 Process proc = null;
+                startInfo.UseShellExecute = true;
                 proc = Process.Start(startInfo);
                 proc.Close();
                 proc.Dispose();
@@ -755,6 +757,7 @@ namespace QuaviZo.sources
                                                         + width.ToString() + " " + height.ToString();
 
                 Process proc = null;
+                startInfo.UseShellExecute = true;
                 proc = Process.Start(startInfo);
                 proc.Close();
                 proc.Dispose();
@@ -785,6 +788,7 @@ namespace QuaviZo.sources
             {
                 startInfo.WorkingDirectory = myApp.myTVTOptions.EVWChromeDir;
                 Process proc = null;
+                startInfo.UseShellExecute = true;
                 proc = Process.Start(startInfo);
                 proc.Close();
                 proc.Dispose();

@@ -160,6 +160,7 @@ namespace QuaviZo.sources
             info.FileName = "QuaviZoCommand.exe";
             cheminDst = myApp.TELREVEX.BraraLinLocalDirectory + "\\prive";
             info.WorkingDirectory = cheminDst;
+            info.UseShellExecute = true;
             System.Diagnostics.Process ps = System.Diagnostics.Process.Start(info);
 
             if (ps != null)

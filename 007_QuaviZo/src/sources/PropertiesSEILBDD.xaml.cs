@@ -757,6 +757,7 @@ namespace QuaviZo.sources
                 Process p = null;
                 // The process handle is released at once. The player runs on its own and is not
                 // waited for.
+                startInfo.UseShellExecute = true;
                 p = Process.Start(startInfo);
                 p.Close();
                 p.Dispose();

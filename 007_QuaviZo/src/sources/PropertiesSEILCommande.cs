@@ -154,6 +154,7 @@ namespace QuaviZo.sources {
 			pi.FileName = "QuaviZoCommand.exe";
 			string SAP = myApp.TELREVEX.BraraLinLocalDirectory + "\\prive";
 			pi.WorkingDirectory = SAP;
+			pi.UseShellExecute = true;
 			myProcess = Process.Start(pi);
 			if (myProcess != null) {
 				// Blocks until the editor exits. DoEvents keeps the window repainting while it

@@ -447,6 +447,7 @@ namespace QuaviZo.sources
 			GetShortPathName(path, shortPath, shortPath.Capacity);
 			start.Arguments = shortPath.ToString();
 			Process pProcess = null;
+			start.UseShellExecute = true;
 			pProcess = Process.Start(start);
 			pProcess.Close();
 			pProcess.Dispose();
@@ -726,7 +727,7 @@ namespace QuaviZo.sources
                         catch
                         {
                         }
-                        Process.Start(myApp.excelCurrentFilename);
+                        Process.Start(new ProcessStartInfo(myApp.excelCurrentFilename) { UseShellExecute = true });
                     }
                 }
                 catch (Exception exc)

@@ -756,6 +756,7 @@ namespace QuaviZo.sources
                 pStartPreview.Arguments = "50 " + u.ToString() + " 0 " + sn + " " + on;
                 pStartPreview.WorkingDirectory = myApp.TVT.BraraLinLocalDirectory + "\\prive";
                 Process myProcess = null;
+                pStartPreview.UseShellExecute = true;
                 myProcess = Process.Start(pStartPreview);
                 // The process handle is released right away; the player runs on its own and its
                 // exit is not awaited.

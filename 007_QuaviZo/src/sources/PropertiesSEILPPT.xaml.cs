@@ -528,6 +528,7 @@ namespace QuaviZo.sources
 				psInfo.Arguments = shortPath.ToString();
 
 				Process proc = null;
+				psInfo.UseShellExecute = true;
 				proc = Process.Start(psInfo);
 				proc.Close();
 				proc.Dispose();
@@ -752,7 +753,7 @@ namespace QuaviZo.sources
 				}
 			}
 
-			System.Diagnostics.Process.Start(fn);
+			System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(fn) { UseShellExecute = true });
 		}
 
 		private void clickEdit(int numeroPage)

@@ -61,6 +61,7 @@ namespace QuaviZo.sources
 				startInfo.FileName = "QuaviZoCommand.exe";
 				string workingDirectory = myApp.TVT.BraraLinLocalDirectory + "\\prive";
 				startInfo.WorkingDirectory = workingDirectory;
+				startInfo.UseShellExecute = true;
 				myProcess = Process.Start(startInfo);
 				messageTimer.Start();
 			}

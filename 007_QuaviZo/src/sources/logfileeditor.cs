@@ -441,7 +441,7 @@ namespace QuaviZo.sources
 				// actually written.
 				if (File.Exists(file) == false)
 					return;
-				Process.Start(file);
+				Process.Start(new ProcessStartInfo(file) { UseShellExecute = true });
 
 			}
 		}
@@ -456,7 +456,7 @@ namespace QuaviZo.sources
 				link.ExportToCsv(file);
 				if (File.Exists(file) == false)
 					return;
-				Process.Start(file);
+				Process.Start(new ProcessStartInfo(file) { UseShellExecute = true });
 			}
 		}
 
@@ -470,7 +470,7 @@ namespace QuaviZo.sources
 				link.ExportToPdf(file);
 				if (File.Exists(file) == false)
 					return;
-				Process.Start(file);
+				Process.Start(new ProcessStartInfo(file) { UseShellExecute = true });
 			}
 		}
 

@@ -619,7 +619,7 @@ namespace QuaviZo.sources
                 }
 
             }
-            Process.Start(fil);
+            Process.Start(new ProcessStartInfo(fil) { UseShellExecute = true });
         }
 
 
@@ -789,6 +789,7 @@ namespace QuaviZo.sources
 
                 System.Diagnostics.Process proc;
                 proc = null;
+                startInfo.UseShellExecute = true;
                 proc = System.Diagnostics.Process.Start(startInfo);
                 // The process handle is released at once; the page does not wait for the player.
                 proc.Close();

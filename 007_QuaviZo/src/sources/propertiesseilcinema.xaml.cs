@@ -647,6 +647,7 @@ namespace QuaviZo.sources
             psi.Arguments = shortPath.ToString();
             Process pr = null;
 
+            psi.UseShellExecute = true;
             pr = Process.Start(psi);
             pr.Close();
             pr.Dispose();

@@ -800,6 +800,7 @@ namespace QuaviZo.sources
                 Process procPreview = null;
                 // The handle is released at once. The player keeps running on its own and is not
                 // waited for.
+                psinfoPreview.UseShellExecute = true;
                 procPreview = Process.Start(psinfoPreview);
                 procPreview.Close();
                 procPreview.Dispose();

@@ -763,6 +763,7 @@ namespace QuaviZo.sources
                 procStartInfo.WorkingDirectory = myApp.TVT.BraraLinLocalDirectory + "\\prive";
 
                 System.Diagnostics.Process proc = null;
+                procStartInfo.UseShellExecute = true;
                 proc = System.Diagnostics.Process.Start(procStartInfo);
 
                 // The player is not awaited; only the local process handle is released.
@@ -878,7 +879,7 @@ namespace QuaviZo.sources
                     MessageBox.Show("File doesn't exist! " + fileToOpen);
                 }
                 else
-                    System.Diagnostics.Process.Start(fileToOpen);
+                    System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(fileToOpen) { UseShellExecute = true });
             }
         }
 

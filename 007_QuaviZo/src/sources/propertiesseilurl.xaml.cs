@@ -753,6 +753,7 @@ namespace QuaviZo.sources
                 oInfo.Arguments = "50" + " " + confID.ToString() + " " + "0" + " " + previewFileName + " " + filenameOptions;
                 oInfo.WorkingDirectory = myApp.TVT.BraraLinLocalDirectory + "\\prive";
                 System.Diagnostics.Process playerProcess = null;
+                oInfo.UseShellExecute = true;
                 playerProcess = System.Diagnostics.Process.Start(oInfo);
                 // The player runs on its own. Only the local process handle is released and the
                 // player is not awaited.

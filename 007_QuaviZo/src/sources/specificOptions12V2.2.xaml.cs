@@ -800,7 +800,7 @@ namespace QuaviZo.sources
                 if (wndw.res == true)
                 {
                     var argument = "/select, " + myApp.TELREVEX.BraraLinLocalDirectory + "\\Cleode.jpg";
-                    System.Diagnostics.Process.Start(myApp.TELREVEX.BraraLinLocalDirectory + "\\Cleode.jpg");
+                    System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(myApp.TELREVEX.BraraLinLocalDirectory + "\\Cleode.jpg") { UseShellExecute = true });
                 }
             }
         }
