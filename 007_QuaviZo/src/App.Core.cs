@@ -277,6 +277,7 @@ namespace QuaviZo
             {
                 System.Diagnostics.ProcessStartInfo pi = new System.Diagnostics.ProcessStartInfo("QuaviZoCompo.exe", "\"" + dName + "\" " + mode);
                 pi.WorkingDirectory = TVT.BraraLinLocalDirectory + "\\prive";
+                pi.UseShellExecute = true;
                 System.Diagnostics.Process.Start(pi);
             }
             catch (Exception e)
@@ -308,6 +309,7 @@ namespace QuaviZo
                 if (File.Exists(zip)) File.Delete(zip);
                 System.Diagnostics.ProcessStartInfo pi = new System.Diagnostics.ProcessStartInfo("QuaviZoCommand.exe", fp);
                 pi.WorkingDirectory = TVT.BraraLinLocalDirectory + "\\prive";
+                pi.UseShellExecute = true;
                 using (System.Diagnostics.Process pr = System.Diagnostics.Process.Start(pi))
                 {
                     if (pr != null && !pr.WaitForExit(300000)) pr.Kill();
@@ -652,19 +654,20 @@ namespace QuaviZo
         // ---------------------------------------------------------------- Besat logs, databases
 
         /// <summary>
-        /// Writes the Besat plays (BesatLogs of the EveryWhere database) of the day of column colonne of level to a CSV
-        /// file (filename, else exports\besat_level_yyyyMMdd.csv), and opens it.
+        /// Writes the Besat plays (BesatLogs of the EveryWhere database) of the day of column colonne of level (0: no day
+        /// chosen, those of all days) to a CSV file (filename, else exports\besat_level_yyyyMMdd.csv or besat_level_all.csv),
+        /// and opens it.
         /// </summary>
         public void chercheBesatLogs(int level, int colonne, string filename)
         {
-            if (colonne < 1 || TVT.tvt.sl == null || colonne > TVT.tvt.sl.Count) return;
-            DateTime day = TVT.tvt.sl[colonne - 1].SDay.Date;
-            if (string.IsNullOrEmpty(filename)) filename = TVT.BraraLinDir + "\\exports\\besat_" + level + "_" + day.ToString("yyyyMMdd") + ".csv";
+            if (colonne < 0 || (colonne > 0 && (TVT.tvt.sl == null || colonne > TVT.tvt.sl.Count))) return;
+            DateTime day = colonne == 0 ? DateTime.Today : TVT.tvt.sl[colonne - 1].SDay.Date;
+            if (string.IsNullOrEmpty(filename)) filename = TVT.BraraLinDir + "\\exports\\besat_" + level + "_" + (colonne == 0 ? "all" : day.ToString("yyyyMMdd")) + ".csv";
             List<string> lines = new List<string> { "date;media;element;mode" };
             try
             {
                 using (System.Data.SqlClient.SqlConnection c = new System.Data.SqlClient.SqlConnection(evwConnectionString()))
-                using (System.Data.SqlClient.SqlCommand cmd = commande(c, "SELECT dateDiff, idMEI, idSEI, mode FROM BesatLogs WHERE dateDiff >= @d1 AND dateDiff < @d2 ORDER BY dateDiff;", new object[] { "@d1", day, "@d2", day.AddDays(1) }))
+                using (System.Data.SqlClient.SqlCommand cmd = commande(c, "SELECT dateDiff, idMEI, idSEI, mode FROM BesatLogs" + (colonne == 0 ? "" : " WHERE dateDiff >= @d1 AND dateDiff < @d2") + " ORDER BY dateDiff;", new object[] { "@d1", day, "@d2", day.AddDays(1) }))
                 {
                     c.Open();
                     using (System.Data.SqlClient.SqlDataReader r = cmd.ExecuteReader())
@@ -682,6 +685,12 @@ namespace QuaviZo
             {
                 TVTMessageBox("chercheBesatLogs: " + e.Message);
             }
+        }
+
+        /// <summary>The media information the players sent (MediasInfo), newest first; null when the database cannot be read.</summary>
+        public List<BraraLinResponseMediasInfoEVW> getMediasInfoSQL()
+        {
+            return readBookingSQL("SELECT * FROM MediasInfo ORDER BY startD DESC;", BraraLinLocalDatabase.readRowSQL<BraraLinResponseMediasInfoEVW>);
         }
 
         /// <summary>The connection string of the EveryWhere database (braralinEVW) beside the program's SQL Server database.</summary>

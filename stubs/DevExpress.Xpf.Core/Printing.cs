@@ -1,5 +1,5 @@
 // Stand-in for DevExpress WPF printing (Xpf.Printing): a grid view's rows, through its columns, exported to
-// xlsx (ClosedXML), csv and pdf (PdfPig); print preview, a renderer, is not rebuilt.
+// xlsx (ClosedXML), csv and pdf (PdfPig) and printed through WPF's print dialog; the print preview is not rebuilt.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -53,7 +53,27 @@ namespace DevExpress.Xpf.Printing
 
         public void CreateDocument(bool buildPagesInBackground) { }
 
-        public void ShowPrintPreviewDialog(Window owner) { }
+        /// <summary>Prints the rows through WPF's print dialog, one table row each (the preview itself is not rebuilt).</summary>
+        public void ShowPrintPreviewDialog(Window owner)
+        {
+            var dialog = new System.Windows.Controls.PrintDialog();
+            if (dialog.ShowDialog() != true) return;
+            var group = new System.Windows.Documents.TableRowGroup();
+            foreach (string[] row in Table())
+            {
+                var line = new System.Windows.Documents.TableRow();
+                foreach (string v in row) line.Cells.Add(new System.Windows.Documents.TableCell(new System.Windows.Documents.Paragraph(new System.Windows.Documents.Run(v ?? ""))));
+                group.Rows.Add(line);
+            }
+            var table = new System.Windows.Documents.Table();
+            table.RowGroups.Add(group);
+            var document = new System.Windows.Documents.FlowDocument(table)
+            {
+                PageWidth = dialog.PrintableAreaWidth, PageHeight = dialog.PrintableAreaHeight, ColumnWidth = dialog.PrintableAreaWidth,
+                PagePadding = new Thickness(40), FontSize = 10
+            };
+            dialog.PrintDocument(((System.Windows.Documents.IDocumentPaginatorSource)document).DocumentPaginator, owner?.Title ?? "");
+        }
 
         private List<GridColumn> Columns => view.DataControl.Columns.ToList();
 

@@ -11,13 +11,18 @@ namespace QuaviZo.sources
         public string dir = "";
     }
 
-    /// <summary>One line of a log file: its date, its date and time, its time of day, and the line.</summary>
+    /// <summary>One line of a log file: its date, its date and time, its time of day, and the line (the log editor's columns bind the properties).</summary>
     public class logFileLine
     {
         public DateTime _date;
         public DateTime _dateTime;
         public DateTime _time;
         public string _title = "";
+
+        public DateTime date { get { return _date; } set { _date = value; } }
+        public DateTime dateTime { get { return _dateTime; } set { _dateTime = value; } }
+        public DateTime time { get { return _time; } set { _time = value; } }
+        public string title { get { return _title; } set { _title = value; } }
     }
 
     /// <summary>The CRC-32 of a file, as zip entries hold it.</summary>

@@ -51,7 +51,7 @@ namespace QuaviZo.sources
                 if (f == null || reader.IsDBNull(i)) continue;
                 try
                 {
-                    f.SetValue(o, Convert.ChangeType(reader.GetValue(i), f.FieldType));
+                    f.SetValue(o, Convert.ChangeType(reader.GetValue(i), Nullable.GetUnderlyingType(f.FieldType) ?? f.FieldType));
                 }
                 catch (Exception e) when (e is InvalidCastException || e is FormatException || e is OverflowException)
                 {
