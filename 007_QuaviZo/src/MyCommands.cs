@@ -303,6 +303,23 @@ namespace QuaviZo
       
         #endregion
 
+        #region ScreensCommands
+        /// <summary>The ribbon entries of the screens nothing else opens (their handlers: Window1.Screens.cs).</summary>
+        public static RoutedCommand WindowWayFinding1 = new RoutedCommand();
+        public static RoutedCommand WindowRedmine = new RoutedCommand();
+        public static RoutedCommand SchedulePublished = new RoutedCommand();
+        public static RoutedCommand WindowCybenex = new RoutedCommand();
+        public static RoutedCommand WindowScheduleGroup6 = new RoutedCommand();
+        public static RoutedCommand TemplateC19 = new RoutedCommand();
+        public static RoutedCommand TemplateC20 = new RoutedCommand();
+        public static RoutedCommand TemplateC21 = new RoutedCommand();
+        public static RoutedCommand EVWTasks = new RoutedCommand();
+        public static RoutedCommand EVWMediasInfo = new RoutedCommand();
+        public static RoutedCommand EVWMediaOverlay = new RoutedCommand();
+        public static RoutedCommand BookingGoogle = new RoutedCommand();
+        public static RoutedCommand BookingCacheServer = new RoutedCommand();
+        #endregion
+
         #region ServerListCommand
         /// <summary>
         /// This field belongs to a separate region but is routed the same way. It needs a

@@ -252,6 +252,20 @@ namespace QuaviZo
             CommandBindings.Add(new CommandBinding(MyCommands.WindowWayFinding5,    RibbonCommand_WindowWayFinding5,                    RibbonCommand_CanExecute));
             CommandBindings.Add(new CommandBinding(MyCommands.WindowWayFinding8,    RibbonCommand_WindowWayFinding8,                    RibbonCommand_CanExecute));
             CommandBindings.Add(new CommandBinding(MyCommands.WindowWayFinding9,    RibbonCommand_WindowWayFinding9,                    RibbonCommand_CanExecute));
+            // The screens nothing else opens (Window1.Screens.cs)
+            CommandBindings.Add(new CommandBinding(MyCommands.WindowWayFinding1,    RibbonCommand_WindowWayFinding1,                    RibbonCommand_CanExecute));
+            CommandBindings.Add(new CommandBinding(MyCommands.WindowRedmine,        RibbonCommand_WindowRedmine,                        RibbonCommand_CanExecute));
+            CommandBindings.Add(new CommandBinding(MyCommands.SchedulePublished,    RibbonCommand_SchedulePublished,                    RibbonCommand_CanExecute));
+            CommandBindings.Add(new CommandBinding(MyCommands.WindowCybenex,        RibbonCommand_WindowCybenex,                        RibbonCommand_CanExecute));
+            CommandBindings.Add(new CommandBinding(MyCommands.WindowScheduleGroup6, RibbonCommand_WindowScheduleGroup6,                 RibbonCommand_CanExecute));
+            CommandBindings.Add(new CommandBinding(MyCommands.TemplateC19,          RibbonCommand_WebFonts,                             RibbonCommand_CanExecute));
+            CommandBindings.Add(new CommandBinding(MyCommands.TemplateC20,          RibbonCommand_MediaImportChoix,                     RibbonCommand_CanExecute));
+            CommandBindings.Add(new CommandBinding(MyCommands.TemplateC21,          RibbonCommand_StreamEdit,                           RibbonCommand_CanExecute));
+            CommandBindings.Add(new CommandBinding(MyCommands.EVWTasks,             RibbonCommand_EVWTasks,                             RibbonCommand_CanExecute));
+            CommandBindings.Add(new CommandBinding(MyCommands.EVWMediasInfo,        RibbonCommand_EVWMediasInfo,                        RibbonCommand_CanExecute));
+            CommandBindings.Add(new CommandBinding(MyCommands.EVWMediaOverlay,      RibbonCommand_EVWMediaOverlay,                      RibbonCommand_CanExecute));
+            CommandBindings.Add(new CommandBinding(MyCommands.BookingGoogle,        RibbonCommand_BookingGoogle,                        RibbonCommand_CanExecute));
+            CommandBindings.Add(new CommandBinding(MyCommands.BookingCacheServer,   RibbonCommand_BookingCacheServer,                   RibbonCommand_CanExecute));
             CommandBindings.Add(new CommandBinding(MyCommands.WindowQuestion2,      RibbonCommand_WindowQuestion2,                      RibbonCommand_CanExecute));
             CommandBindings.Add(new CommandBinding(MyCommands.WindowQuestion3,      RibbonCommand_WindowQuestion3,                      RibbonCommand_CanExecute));
             CommandBindings.Add(new CommandBinding(MyCommands.WindowQuestion3M2,    RibbonCommand_WindowQuestion3M2,                    RibbonCommand_CanExecute));

@@ -152,6 +152,16 @@ namespace QuaviZo.sources
             if (a.com == 1 && a.res != "") myApp.sendEVWMessage(sel.Select(d => d.id).ToList(), a.res);
         }
 
+        /// <summary>The media shown over the selected devices' screens (EcranEveryWhereMediaOverlay).</summary>
+        public void MediaOverlay()
+        {
+            List<everyWhereDatas> sel = selection();
+            if (sel.Count == 0) return;
+            EcranEveryWhereMediaOverlay w = new EcranEveryWhereMediaOverlay(sel.Select(d => d.id).ToList(), sel);
+            w.Owner = Application.Current.MainWindow;
+            w.ShowDialog();
+        }
+
         /// <summary>Sends a command to the selected devices' web service.</summary>
         public void envoieCommandWebService()
         {
@@ -218,6 +228,7 @@ namespace QuaviZo.sources
             ProcessStartInfo p = new ProcessStartInfo(System.IO.Path.Combine(myApp.myTVTOptions.EVWChunkVNCDir, "vncviewer.exe"),
                 "ID:" + myApp.myTVTOptions.EVWChunkNumber + computer.counterID);
             p.WorkingDirectory = myApp.myTVTOptions.EVWChunkVNCDir;
+            p.UseShellExecute = true;
             Process.Start(p);
         }
 
