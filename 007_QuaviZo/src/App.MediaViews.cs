@@ -28,9 +28,49 @@ namespace QuaviZo
         /// <summary>Creates a page (e-design, type 4) in folder level (0: the folder selected in its tree) and opens it in the page editor.</summary>
         public void creePage(int level)
         {
-            int id = createMediaItems(level, 4, null, null, 0, true);
+            int id = creeMediaNomme(level, 4, "");
             if (id == 0) return;
-            openPageEdit(4, mil[id].name, true, id, false);
+            openPageEdit(1, "", true, id, false);
+        }
+
+        /// <summary>
+        /// A media item of type (its file name.xml, the name asked, defaut offered) in folder level (0: the folder selected
+        /// in the tree of its type), shown in that tree; 0 when the name is refused or the item not made.
+        /// </summary>
+        private int creeMediaNomme(int level, int type, string defaut)
+        {
+            if (level == 0) level = getSelectedLevel(type);
+            if (level == 0) TVTMessageBox(TVT.getMessage(594));
+            if (level == 0 || autoriseMediaElement(level)) return 0;
+            AskOneString a = new AskOneString("BraraLin", TVT.getMessage(2404), defaut);
+            a.Owner = Application.Current.MainWindow;
+            a.ShowDialog();
+            if (a.com != 1 || !valideNomDirectory(a.res, true)) return 0;
+            if (chercheMediaItemIDFromName(a.res + ".xml", level) != 0)
+            {
+                TVTMessageBox(TVT.getMessage(835));
+                return 0;
+            }
+            return createMediaItems(level, type, a.res, a.res + ".xml", 0, true);
+        }
+
+        /// <summary>
+        /// Media Add URL / Facebook / Twitter / Cinema: a web page media (its TVTAwesomiumParams file among the videos, type
+        /// 0; var1 4 a cinema listing, 0 a page) named as asked (defaut offered) in the folder selected in the videos tree,
+        /// opened in its property page; 0 when none is made.
+        /// </summary>
+        public int creeMediaWeb(int var1, string defaut)
+        {
+            int id = creeMediaNomme(0, 1, defaut);
+            if (id == 0) return 0;
+            MediaItems mi = mil[id];
+            mi.subtype = var1 == 4 ? "cinema" : "url";
+            new TVTAwesomiumParams { var1 = var1 }.write(getFullName(id));
+            updateModifsMediaItems(mi, true, false);
+            finChangementPourMediaItem(0, 2, id, 4);
+            W1.myLoadOnDemand1.myselectItem(mi);
+            openProperties(4, 1, mi, 16);
+            return id;
         }
 
         /// <summary>

@@ -1023,11 +1023,12 @@ namespace QuaviZo
             return getBitFromValue(TVT.tvt.tvto.bufVX[9], 2) && mil != null && mil.ContainsKey(id) && mil[id].type == 1;
         }
 
-        /// <summary>Opens a media item: a design or e-design in the page editor, any other in its own program.</summary>
+        /// <summary>Opens a media item: an e-design in the page editor, a design in the designer, any other in its own program.</summary>
         public void handleDoubleClick(MediaItems mi, int mode = 0)
         {
             if (mi == null) return;
-            if (mi.type == 0 || mi.type == 4) openPageEdit(mi.type, mi.name, true, mi.compteur, false);
+            if (mi.type == 4) openPageEdit(1, "", true, mi.compteur, false);
+            else if (mi.type == 0) startCompo(getFullName(mi.compteur), 0);
             else openLogfile(getFullName(mi.compteur), false);
         }
 

@@ -925,7 +925,8 @@ namespace QuaviZo
             ajouteMasterDb();
         }
 
-        private void ajouteMasterDb()
+        /// <summary>A new database (a folder and its masterDb.xml) in the selected folder: a copy of database source, or of the default one.</summary>
+        public void ajouteMasterDb(int source = 0)
         {
             try
             {
@@ -934,7 +935,7 @@ namespace QuaviZo
                     if (myApp.autoriseMediaElement(selMediaItems)) return;
                     if (!myApp.autoriseMediaItems(myApp.mil[selMediaItems], true)) return;
 
-                    string filepath = "misc\\Databases\\_default\\masterdb.xml";
+                    string filepath = source != 0 ? myApp.getFullName(source, true) : "misc\\Databases\\_default\\masterdb.xml";
                     string content = myApp.loadFile(filepath, 0, true);
                     if (content == null || content == "")
                     {

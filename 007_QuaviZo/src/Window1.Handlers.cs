@@ -442,24 +442,26 @@ namespace QuaviZo
 
         private void RibbonCommand_MediaAddURL(object sender, ExecutedRoutedEventArgs e)
         {
-            myApp.openProperties(2, 2, null, 0);
+            myApp.creeMediaWeb(0, "");
         }
 
         private void RibbonCommand_MediaAddFacebook(object sender, ExecutedRoutedEventArgs e)
         {
-            myApp.openProperties(7, 2, null, 0);
+            myApp.creeMediaWeb(0, "Facebook");
         }
 
         private void RibbonCommand_MediaAddCinema(object sender, ExecutedRoutedEventArgs e)
         {
-            // a new cinema listing in the cinema panel (page 9 of the properties is the local player's)
+            // a new cinema listing, its cinemas in the cinema panel
+            int id = myApp.creeMediaWeb(4, "");
+            if (id == 0) return;
             myApp.openCinemaWindow(true, true);
-            if (myApp.wCinemaWindow != null) myApp.wCinemaWindow.clearAll();
+            if (myApp.wCinemaWindow != null) myApp.wCinemaWindow.loadXMLFormID(id);
         }
 
         private void RibbonCommand_MediaAddTwitter(object sender, ExecutedRoutedEventArgs e)
         {
-            myApp.openProperties(8, 2, null, 0);
+            myApp.creeMediaWeb(0, "Twitter");
         }
 
         private void RibbonCommand_Windows_Column(object sender, ExecutedRoutedEventArgs e)

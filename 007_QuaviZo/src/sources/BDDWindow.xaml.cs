@@ -32,19 +32,11 @@ namespace QuaviZo.sources
             frame.Navigate(page);
         }
 
-        /// <summary>A new database (a copy of the one shown when copy is set), named as asked, in misc\Databases.</summary>
+        /// <summary>A new database (a copy of the one shown when copy is set), named as asked, in the folder selected in the databases tree (as its command to add one does).</summary>
         public void nouvelleBase(bool copy)
         {
             App myApp = Application.Current as App;
-            AskOneString a = new AskOneString("Database", "Nom", "");
-            a.Owner = Application.Current.MainWindow;
-            a.ShowDialog();
-            if (a.com != 1 || a.res.Trim() == "") return;
-            string dir = myApp.TVT.BraraLinLocalDirectory + "\\misc\\Databases";
-            System.IO.Directory.CreateDirectory(dir);
-            string f = System.IO.Path.Combine(dir, a.res.Trim() + ".xml");
-            if (copy && ID != 0) System.IO.File.Copy(myApp.TVT.BraraLinLocalDirectory + "\\" + myApp.getFullName(ID), f, true);
-            else xmlSerial.save(new TVTTemplateDef(), f);
+            myApp.W1.myLoadOnDemand4.ajouteMasterDb(copy ? ID : 0);
         }
 
         /// <summary>Copies the database of the media id into the one shown.</summary>
@@ -52,7 +44,7 @@ namespace QuaviZo.sources
         {
             App myApp = Application.Current as App;
             if (ID == 0 || id == 0) return;
-            System.IO.File.Copy(myApp.TVT.BraraLinLocalDirectory + "\\" + myApp.getFullName(id), myApp.TVT.BraraLinLocalDirectory + "\\" + myApp.getFullName(ID), true);
+            System.IO.File.Copy(myApp.getFullName(id), myApp.getFullName(ID), true);
             loadXMLFormID(ID);
         }
 
@@ -68,14 +60,14 @@ namespace QuaviZo.sources
         public void Parametres() { if (page != null) page.parameters(); }
         public void updatePreview() { if (page != null) page.preview(); }
         public void updatePreview1(object editor) { if (page != null) page.updatePreview1(editor); }
-        public void selectLine(TVTTemplateDefField f) { if (page != null) page.selectLine(f); }
+        public void selectLine(TELREVEXTemplateDefField f) { if (page != null) page.selectLine(f); }
 
         /// <summary>Deletes the database file shown.</summary>
         public void deleteBase()
         {
             App myApp = Application.Current as App;
             if (ID == 0) return;
-            string f = myApp.TVT.BraraLinLocalDirectory + "\\" + myApp.getFullName(ID);
+            string f = myApp.getFullName(ID);
             if (myApp.TVTMessageBox(f, "Database", 0) != MessageBoxResult.Yes) return;
             System.IO.File.Delete(f);
             clearAll();

@@ -16,14 +16,24 @@ namespace QuaviZo.sources
         public DasheDesignWindow()
         {
             InitializeComponent();
+            Loaded += pageLoaded;
         }
 
+        /// <summary>Shows the e-design of the tile (App.dashBoardValue, the media id).</summary>
+        private void pageLoaded(object sender, RoutedEventArgs e)
+        {
+            App myApp = Application.Current as App;
+            myListe.load(myApp.getFullName(myApp.dashBoardValue), false);
+        }
+
+        /// <summary>The page changed: it is saved (the head dashboard has no Save), and refresh shows it again.</summary>
         public void update(bool refresh)
         {
-            myListe.update();
+            myListe.save();
+            if (refresh) myListe.update();
         }
 
-        public void selectLine(TVTTemplateDefField f)
+        public void selectLine(TELREVEXTemplateDefField f)
         {
             myListe.selectLine(f);
         }
@@ -31,6 +41,7 @@ namespace QuaviZo.sources
         public void gereInsertion(TVTTemplateDefField f, int w, int h)
         {
             myListe.gereInsertion(f, w, h);
+            update(true);
         }
 
         public bool gereDelete(TVTTemplateDefField f)
@@ -38,10 +49,10 @@ namespace QuaviZo.sources
             return myListe.gereDelete(f);
         }
 
-        /// <summary>A field's editor changed: the fields are shown again.</summary>
+        /// <summary>A field's editor changed: the page is saved.</summary>
         public void updatePreview1(object editor)
         {
-            myListe.update();
+            update(editor == null);
         }
     }
 }

@@ -14,25 +14,29 @@ namespace QuaviZo.sources
         public System.Diagnostics.Process myProcess = null;
         public IntPtr hwndPlayer = IntPtr.Zero;
         public System.Windows.Threading.DispatcherTimer progressTimer = null;
-        /// <summary>The template's file: a template of TVTSTemplate (id 0) or the media id.</summary>
-        private string filename;
-        private TVTTemplateDef template = new TVTTemplateDef();
+        private bool changed = false;
 
+        /// <summary>Opens the page of media id (a database, type 5, shows its records), or template name of TVTSTemplate when id is 0.</summary>
         public PageEdit(string name, bool modeEdit, int id)
         {
             InitializeComponent();
             App myApp = Application.Current as App;
-            filename = id == 0 ? myApp.TVT.BraraLinLocalDirectory + "\\TVTSTemplate\\" + name + ".xml" : myApp.TVT.BraraLinLocalDirectory + "\\" + myApp.getFullName(id);
-            template = new TVTTemplateDef().load(filename, myApp.TVT.BraraLinLocalDirectory) ?? new TVTTemplateDef();
+            myListe.load(id == 0 ? myApp.TVT.BraraLinDir + "\\TVTSTemplate\\" + name + ".xml" : myApp.getFullName(id), id != 0 && myApp.mil.ContainsKey(id) && myApp.mil[id].type == 5);
             myListe.IsEnabled = modeEdit;
+            progressTimer = new System.Windows.Threading.DispatcherTimer { Interval = TimeSpan.FromSeconds(1) };
+            progressTimer.Tick += (s, e) => { if (myProcess == null || myProcess.HasExited) { progressTimer.Stop(); closePlayer(); } };
+            // the page editor of PageEditWindow (not that of the database panel) is the one of the Pages commands and the player's messages
+            Loaded += (s, e) => { if (PageRTF.FindParent<BDDWindow>(this) == null) myApp.getWPageEdit(this, e); };
         }
 
+        /// <summary>The page changed; refresh shows its fields again.</summary>
         public void update(bool refresh)
         {
-            myListe.update();
+            changed = true;
+            if (refresh) myListe.update();
         }
 
-        public void selectLine(TVTTemplateDefField f)
+        public void selectLine(TELREVEXTemplateDefField f)
         {
             myListe.selectLine(f);
         }
@@ -47,22 +51,23 @@ namespace QuaviZo.sources
             return myListe.gereDelete(f);
         }
 
-        /// <summary>A field's editor changed: the fields are shown again.</summary>
+        /// <summary>A field's editor changed its value.</summary>
         public void updatePreview1(object editor)
         {
-            myListe.update();
+            changed = true;
         }
 
         public void save()
         {
-            xmlSerial.save(template, filename);
+            myListe.save();
+            changed = false;
         }
 
         public void saveAs()
         {
-            Microsoft.Win32.SaveFileDialog d = new Microsoft.Win32.SaveFileDialog { Filter = "XML|*.xml", FileName = System.IO.Path.GetFileName(filename) };
+            Microsoft.Win32.SaveFileDialog d = new Microsoft.Win32.SaveFileDialog { Filter = "XML|*.xml", FileName = System.IO.Path.GetFileName(myListe.filename) };
             if (d.ShowDialog() != true) return;
-            filename = d.FileName;
+            myListe.filename = d.FileName;
             save();
         }
 
@@ -75,6 +80,7 @@ namespace QuaviZo.sources
         /// <summary>The template's options (its design, var1, var4).</summary>
         public void parameters()
         {
+            TVTTemplateDef template = myListe.template;
             TELREVEXTemplateDef t = new TELREVEXTemplateDef { design = template.design, var1 = template.var1, var4 = template.var4 };
             PageEditProperties w = new PageEditProperties(t);
             w.Owner = Application.Current.MainWindow;
@@ -87,31 +93,33 @@ namespace QuaviZo.sources
         private readonly Stack<string> undoStack = new Stack<string>();
         private readonly Stack<string> redoStack = new Stack<string>();
 
-        /// <summary>Keeps the template as it is, for undo.</summary>
+        /// <summary>Keeps the page as it is, for undo.</summary>
         public void putSelection()
         {
-            undoStack.Push(xmlSerial.saveToString(template));
+            undoStack.Push(xmlSerial.saveToString(myListe.template));
             redoStack.Clear();
         }
 
         public void undo()
         {
             if (undoStack.Count == 0) return;
-            redoStack.Push(xmlSerial.saveToString(template));
-            template = xmlSerial.loadFromString<TVTTemplateDef>(undoStack.Pop());
+            redoStack.Push(xmlSerial.saveToString(myListe.template));
+            myListe.show(xmlSerial.loadFromString<TVTTemplateDef>(undoStack.Pop()));
+            changed = true;
         }
 
         public void redo()
         {
             if (redoStack.Count == 0) return;
-            undoStack.Push(xmlSerial.saveToString(template));
-            template = xmlSerial.loadFromString<TVTTemplateDef>(redoStack.Pop());
+            undoStack.Push(xmlSerial.saveToString(myListe.template));
+            myListe.show(xmlSerial.loadFromString<TVTTemplateDef>(redoStack.Pop()));
+            changed = true;
         }
 
         /// <summary>Saves when the template was changed since it was opened.</summary>
         public void verifieSiTemplateChange()
         {
-            if (undoStack.Count > 0) save();
+            if (changed || undoStack.Count > 0) save();
         }
 
         /// <summary>Shows the page: the player (player.exe in prive) plays the template's file.</summary>
@@ -120,7 +128,7 @@ namespace QuaviZo.sources
             App myApp = Application.Current as App;
             save();
             closePlayer();
-            myProcess = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("player.exe", "\"" + filename + "\"") { WorkingDirectory = myApp.TVT.BraraLinLocalDirectory + "\\prive" });
+            myProcess = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("player.exe", "\"" + myListe.filename + "\"") { WorkingDirectory = myApp.TVT.BraraLinLocalDirectory + "\\prive" });
         }
 
         public void clickPreview1()
@@ -144,10 +152,12 @@ namespace QuaviZo.sources
             update(true);
         }
 
-        /// <summary>Selects the first field.</summary>
+        /// <summary>Puts the focus on the selected field (the one the player chose), else on the first.</summary>
         public void selectionneChamp()
         {
-            if (myListe.Items.Count > 0) myListe.SelectedIndex = 0;
+            if (myListe.SelectedIndex < 0 && myListe.Items.Count > 0) myListe.SelectedIndex = 0;
+            UIElement row = myListe.ItemContainerGenerator.ContainerFromIndex(myListe.SelectedIndex) as UIElement;
+            if (row != null) row.Focus();
         }
     }
 }

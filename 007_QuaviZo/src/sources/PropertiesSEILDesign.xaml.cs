@@ -6,7 +6,7 @@ using System.Windows.Controls;
 namespace QuaviZo.sources
 {
     /// <summary>
-    /// The property page of a design item (typeSEI 0); its design opens in the page editor.
+    /// The property page of a design item (typeSEI 0); its design opens in the designer.
     /// </summary>
     public partial class PropertiesSEILDesign : PropertiesSEILBase
     {
@@ -17,7 +17,7 @@ namespace QuaviZo.sources
 
         private void clickEdit(object sender, RoutedEventArgs e)
         {
-            if (mei != null) myApp.openPageEdit(0, mei.name, true, mei.compteur, false);
+            if (mei != null) myApp.handleDoubleClick(mei);
         }
     }
 }

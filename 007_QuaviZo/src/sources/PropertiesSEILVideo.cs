@@ -45,7 +45,7 @@ namespace QuaviZo.sources
         {
             if (mei == null) return;
             closeVLC();
-            myProcess = Process.Start(new ProcessStartInfo("vlc.exe", "\"" + myApp.TVT.BraraLinLocalDirectory + "\\" + myApp.getFullName(mei.compteur) + "\""));
+            myProcess = Process.Start(new ProcessStartInfo("vlc.exe", "\"" + myApp.getFullName(mei.compteur) + "\""));
         }
 
         /// <summary>Writes the page back; closePreview also stops the VLC preview first.</summary>

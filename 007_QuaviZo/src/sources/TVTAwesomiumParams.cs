@@ -39,6 +39,8 @@ namespace QuaviZo.sources
         public string command10 = "";
         public List<ytDownloadedFile> ytFiles = new List<ytDownloadedFile>();
         public Survey survey = null;
+        /// <summary>The cinemas of a cinema listing page (type 0, var1 4).</summary>
+        public List<Cinema> cinemas = null;
 
         public TVTAwesomiumParams load(string filename) { return xmlSerial.load<TVTAwesomiumParams>(filename); }
         public TVTAwesomiumParams loadFromString(string xml) { return xmlSerial.loadFromString<TVTAwesomiumParams>(xml); }

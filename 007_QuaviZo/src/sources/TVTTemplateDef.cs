@@ -4,14 +4,15 @@ using System.IO;
 namespace QuaviZo.sources
 {
     /// <summary>
-    /// A page template (e-design form): the design it fills and its options (var1 bits 8 and 16,
-    /// var4 bit 1, set in PageEditProperties).
+    /// A page template (e-design form): the design it fills, its options (var1 bits 8 and 16,
+    /// var4 bit 1, set in PageEditProperties) and its fields, as the page editor shows them.
     /// </summary>
     public class TVTTemplateDef
     {
         public string design = "";
         public int var1 = 0;
         public int var4 = 0;
+        public List<TVTTemplateDefField> fields = new List<TVTTemplateDefField>();
 
         /// <summary>
         /// Reads a template file; a design path kept relative is made absolute under baseDir.
@@ -37,9 +38,10 @@ namespace QuaviZo.sources
     /// custom and plain-text forms), an image source (ISource, picture id IVar9, type IVar2, size
     /// IVar4 x IVar5), the choices of a list field (lr), the record it belongs to (curEnreg) and
     /// its options (var1 bits, vars2 the default RTF, vars4 the marker, var10 the background RGB,
-    /// modeBDD 1 plain text).
+    /// modeBDD 1 plain text). The editors read it under both names (PageRTF as TELREVEXTemplateDefField,
+    /// PageCombo and PageImage as TVTTemplateDefField), so each field is both.
     /// </summary>
-    public class TVTTemplateDefField
+    public class TELREVEXTemplateDefField
     {
         public string Content = "";
         public string ContentHTML = "";
@@ -60,8 +62,8 @@ namespace QuaviZo.sources
         public List<RensListe> lr = new List<RensListe>();
     }
 
-    /// <summary>The same field under its second name.</summary>
-    public class TELREVEXTemplateDefField : TVTTemplateDefField
+    /// <summary>The same field under its first name.</summary>
+    public class TVTTemplateDefField : TELREVEXTemplateDefField
     {
     }
 }

@@ -37,6 +37,45 @@ namespace QuaviZo.sources
             row.ContentTemplate = f.ISource != "" ? imageEditor : (f.lr.Count > 0 ? comboEditor : textEditor);
         }
 
+        /// <summary>The file shown: a page template, or a database (masterDb.xml) whose records are its fields.</summary>
+        public string filename = null;
+        public TVTTemplateDef template = new TVTTemplateDef();
+        public myXML database = null;
+
+        /// <summary>
+        /// Reads and shows the fields of file, a database (myXML.editFields) or a template. A file that cannot be read
+        /// (a database, or a template file that is there) is never saved over; a new template is written when saved.
+        /// </summary>
+        public void load(string file, bool isDatabase)
+        {
+            database = isDatabase ? new myXML().loadMyXML(file) : null;
+            TVTTemplateDef t = isDatabase ? (database == null ? null : new TVTTemplateDef { fields = database.editFields() }) : new TVTTemplateDef().load(file, null);
+            filename = t != null || !isDatabase && !System.IO.File.Exists(file) ? file : null;
+            show(t ?? new TVTTemplateDef());
+        }
+
+        public void show(TVTTemplateDef t)
+        {
+            template = t;
+            fields = t.fields;
+            update();
+        }
+
+        /// <summary>Writes the fields back to the file: the database's records (the values in the language shown), or the template.</summary>
+        public void save()
+        {
+            if (string.IsNullOrEmpty(filename)) return;
+            if (database == null)
+            {
+                xmlSerial.save(template, filename);
+                return;
+            }
+            App myApp = Application.Current as App;
+            foreach (TVTTemplateDefField f in fields) f.Content = myApp.setStringMultiLangue(f.Content);
+            database.putEditFields(fields);
+            database.saveMyXML(filename, false, false);
+        }
+
         /// <summary>Shows the fields again (after a change of their list or of a field).</summary>
         public void update()
         {
@@ -44,7 +83,7 @@ namespace QuaviZo.sources
             ItemsSource = fields;
         }
 
-        public void selectLine(TVTTemplateDefField f)
+        public void selectLine(TELREVEXTemplateDefField f)
         {
             SelectedItem = f;
             if (f != null) ScrollIntoView(f);
@@ -58,10 +97,10 @@ namespace QuaviZo.sources
             if (!fields.Contains(f)) fields.Add(f);
         }
 
-        /// <summary>Takes a field out; true when it was there (the list then needs update).</summary>
+        /// <summary>Takes a field out; true when it was there (the list then needs update). A database's fields (its records' values) stay.</summary>
         public bool gereDelete(TVTTemplateDefField f)
         {
-            return fields.Remove(f);
+            return database == null ? fields.Remove(f) : fields.Contains(f);
         }
     }
 }

@@ -11,6 +11,7 @@ namespace QuaviZo.sources
     public partial class cinemaWindow : DevExpress.Xpf.Docking.LayoutPanel
     {
         private List<Cinema> cinemas = new List<Cinema>();
+        private TVTAwesomiumParams gp = new TVTAwesomiumParams { var1 = 4 };
         private string filename = null;
 
         public cinemaWindow()
@@ -25,19 +26,21 @@ namespace QuaviZo.sources
             Liste.ItemsSource = cinemas.ConvertAll(c => c.title);
         }
 
-        /// <summary>Opens the listings of the media id (its XML file).</summary>
+        /// <summary>Opens the listings of the media id (the cinemas of its page file, a TVTAwesomiumParams).</summary>
         public void loadXMLFormID(int id)
         {
             App myApp = Application.Current as App;
-            filename = myApp.TVT.BraraLinLocalDirectory + "\\" + myApp.getFullName(id);
-            cinemas = (System.IO.File.Exists(filename) ? xmlSerial.load<List<Cinema>>(filename) : null) ?? new List<Cinema>();
+            filename = myApp.getFullName(id);
+            gp = (System.IO.File.Exists(filename) ? new TVTAwesomiumParams().load(filename) : null) ?? new TVTAwesomiumParams { var1 = 4 };
+            cinemas = gp.cinemas ?? new List<Cinema>();
             show();
         }
 
         public void saveXML()
         {
             if (filename == null) { saveAsXML(0); return; }
-            xmlSerial.save(cinemas, filename);
+            gp.cinemas = cinemas;
+            gp.write(filename);
         }
 
         public void saveAsXML(int format)
@@ -51,6 +54,7 @@ namespace QuaviZo.sources
         public void clearAll()
         {
             cinemas = new List<Cinema>();
+            gp = new TVTAwesomiumParams { var1 = 4 };
             filename = null;
             show();
         }

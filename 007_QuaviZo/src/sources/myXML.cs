@@ -64,6 +64,40 @@ namespace QuaviZo.sources
             }
         }
 
+        /// <summary>
+        /// The records as the page editor shows them: each record's values in the order of the fields, curEnreg the
+        /// record; a "media" value is a picture (ISource its path, IVar9 its item), the others plain text (modeBDD 1).
+        /// </summary>
+        public List<TVTTemplateDefField> editFields()
+        {
+            List<TVTTemplateDefField> l = new List<TVTTemplateDefField>();
+            for (int r = 0; fields.Count > 0 && r < fields[0].records.Count; r++)
+                foreach (myXMLField f in fields)
+                {
+                    myXMLRecord v = r < f.records.Count ? f.records[r] : new myXMLRecord();
+                    l.Add(f.type == "media" ? new TVTTemplateDefField { curEnreg = r, modeBDD = 1, ISource = v.val, IVar9 = v.id }
+                                            : new TVTTemplateDefField { curEnreg = r, modeBDD = 1, Content = v.val });
+                }
+            return l;
+        }
+
+        /// <summary>Puts the values of the editor's fields (as editFields gave them) back into the records.</summary>
+        public void putEditFields(List<TVTTemplateDefField> l)
+        {
+            for (int i = 0; fields.Count > 0 && i < l.Count; i++)
+            {
+                myXMLField f = fields[i % fields.Count];
+                int r = l[i].curEnreg;
+                while (f.records.Count <= r) f.records.Add(new myXMLRecord());
+                if (f.type == "media")
+                {
+                    f.records[r].val = l[i].ISource ?? "";
+                    f.records[r].id = l[i].IVar9;
+                }
+                else f.records[r].val = l[i].Content ?? "";
+            }
+        }
+
         /// <summary>Writes the database; backup keeps the previous file as filename.bak, onlyIfChanged leaves a file that already holds the same text untouched.</summary>
         public void saveMyXML(string filename, bool backup, bool onlyIfChanged)
         {

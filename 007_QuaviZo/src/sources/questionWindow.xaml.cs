@@ -33,7 +33,7 @@ namespace QuaviZo.sources
         {
             App myApp = Application.Current as App;
             idSurvey = id;
-            filename = myApp.TVT.BraraLinLocalDirectory + "\\" + myApp.getFullName(id);
+            filename = myApp.getFullName(id);
             gp = (System.IO.File.Exists(filename) ? new TVTAwesomiumParams().load(filename) : null) ?? new TVTAwesomiumParams();
             survey = gp.survey ?? new Survey();
             show();
@@ -65,11 +65,13 @@ namespace QuaviZo.sources
             if (mode != 0 || p.ShowDialog() == true) p.PrintVisual(this, survey.title);
         }
 
-        /// <summary>Writes to the survey's users (survey.users) about the survey, in the mail program.</summary>
+        /// <summary>Writes to the survey's users (survey.users, their ids) about the survey, at their e-mail addresses, in the mail program.</summary>
         public void sendmail(bool withResults, int mode)
         {
-            if (survey.users == "") return;
-            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("mailto:" + survey.users + "?subject=" + Uri.EscapeDataString(survey.title)) { UseShellExecute = true });
+            App myApp = Application.Current as App;
+            string mails = string.Join(",", myApp.TVT.tvt.TVTUserL.FindAll(u => u.email != "" && ("," + survey.users + ",").Contains("," + u.Compteur + ",")).ConvertAll(u => u.email));
+            if (mails == "") return;
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("mailto:" + mails + "?subject=" + Uri.EscapeDataString(survey.title)) { UseShellExecute = true });
         }
 
         /// <summary>0 lets the survey be edited, 1 only shows it.</summary>
