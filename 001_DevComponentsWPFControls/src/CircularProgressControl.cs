@@ -127,15 +127,13 @@ namespace DevComponents.WPF.Controls
         /// </summary>
         public static readonly DependencyProperty PalleteColorProperty =
             DependencyProperty.Register("PalleteColor", typeof(Color), typeof(CircularProgressControl),
-                                        new UIPropertyMetadata(null));
+                                        new UIPropertyMetadata(default(Color)));
         /// <summary>
         /// Gets or sets the Color that is used to by the Type used to render progress control to auto generate ProgressBrush.
         /// </summary>
         [Browsable(true), Category("Progress Control"), Description("An optional Color that is used by certain circular progress control Types for generating default background or progress brush.")]
         public Color PalleteColor
         {
-            // The property is registered with a null default on a Color value type, so this cast
-            // relies on a value having been supplied by a style, a binding or a direct set.
             get { return (Color)GetValue(PalleteColorProperty); }
             set { SetValue(PalleteColorProperty, value); }
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Data;
+using System.Windows.Media;
 
 namespace DevComponents.WPF.Controls
 {
@@ -74,5 +75,30 @@ namespace DevComponents.WPF.Controls
         }
 
         #endregion
+    }
+
+    /// <summary>
+    /// Converts a CircularProgressControl's NormalizedValue (0 to 1) into the arc its template draws in Percent mode:
+    /// clockwise from the top of a circle of radius 45 around (50,50), in the template's 100 by 100 box.
+    /// </summary>
+    public class ProgressArcConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            double fraction = value is double ? (double)value : 0;
+            if (!(fraction > 0))
+                return Geometry.Empty;
+            if (fraction >= 1)
+                return new EllipseGeometry(new Point(50, 50), 45, 45);
+            double angle = fraction * 2 * Math.PI;
+            Point end = new Point(50 + 45 * Math.Sin(angle), 50 - 45 * Math.Cos(angle));
+            PathFigure figure = new PathFigure(new Point(50, 5), new PathSegment[] { new ArcSegment(end, new Size(45, 45), 0, fraction > 0.5, SweepDirection.Clockwise, true) }, false);
+            return new PathGeometry(new[] { figure });
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
     }
 }

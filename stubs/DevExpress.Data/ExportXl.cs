@@ -2,5 +2,5 @@
 namespace DevExpress.Export.Xl {
 	public enum XlHorizontalAlignment { General, Left, Center, Right, Fill, Justify, CenterContinuous, Distributed }
 	public enum XlVerticalAlignment { Top, Center, Bottom, Justify, Distributed }
-	public enum XlBorderLineStyle { None }
+	public enum XlBorderLineStyle { None, Thin }
 }

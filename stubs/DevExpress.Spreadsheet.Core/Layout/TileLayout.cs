@@ -1,6 +1,6 @@
 // Stand-in for DevExpress.Spreadsheet.Core (the tile layout engine: grids, tiles, layout cells and their formats),
 // written from the callers in 004. A plain stand-in: it holds the layout it is given and does the index sums its
-// callers need; it does not lay out a sheet. A tile is 32 columns by 128 rows.
+// callers need; the grid is laid out by GridCalculator (LayoutParts.cs). A tile is 32 columns by 128 rows.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -175,7 +175,8 @@ namespace DevExpress.XtraSpreadsheet.TileLayout {
 		}
 	}
 
-	public class LayoutCellAlignment {
+	/// <summary>A cell's alignment; a new one is the default alignment (General, no wrap, no shrink, no rotation).</summary>
+	public class LayoutCellAlignment : IActualCellAlignmentInfo {
 		public XlHorizontalAlignment Horizontal { get; set; }
 		public XlVerticalAlignment Vertical { get; set; }
 		public XlHorizontalAlignment InitialHorizontal { get; set; }
@@ -201,6 +202,16 @@ namespace DevExpress.XtraSpreadsheet.TileLayout {
 		}
 	}
 
+	/// <summary>One side of a cell's border.</summary>
+	public class LayoutCellBorder {
+		public LayoutCellBorder(XlBorderLineStyle lineStyle, Color color) {
+			LineStyle = lineStyle;
+			Color = color;
+		}
+		public XlBorderLineStyle LineStyle { get; private set; }
+		public Color Color { get; private set; }
+	}
+
 	public class PrecalculatedFormatting {
 		public PrecalculatedFormatting() {
 			Alignment = new LayoutCellAlignment();
@@ -208,6 +219,11 @@ namespace DevExpress.XtraSpreadsheet.TileLayout {
 		}
 		public FontInfo FontInfo { get; set; }
 		public LayoutCellAlignment Alignment { get; set; }
+		/// <summary>The sides of the cell's border; null where a side has none.</summary>
+		public LayoutCellBorder LeftBorder { get; set; }
+		public LayoutCellBorder TopBorder { get; set; }
+		public LayoutCellBorder RightBorder { get; set; }
+		public LayoutCellBorder BottomBorder { get; set; }
 		public RunFontInfo Font { get; set; }
 		public int NumberFormatIndex { get; set; }
 		public PrecalculatedFormatting Clone() {
@@ -345,7 +361,7 @@ namespace DevExpress.XtraSpreadsheet.TileLayout {
 		public dynamic TextBoundsCalculator {
 			get {
 				if (textBoundsCalculator == null)
-					textBoundsCalculator = Activator.CreateInstance(Type.GetType("DevExpress.XtraSpreadsheet.TileLayout.TextBoundsCalculator, DevExpress.XtraSpreadsheet", true), Worksheet.Workbook);
+					textBoundsCalculator = UpperLayer.Create("DevExpress.XtraSpreadsheet.TileLayout.TextBoundsCalculator", Worksheet.Workbook);
 				return textBoundsCalculator;
 			}
 		}
@@ -392,6 +408,16 @@ namespace DevExpress.XtraSpreadsheet.TileLayout {
 			int x = pane.Bounds.X + GridColumns.GetOffset(pane.TopLeft.PositionX, columnStart);
 			int y = pane.Bounds.Y + GridRows.GetOffset(pane.TopLeft.PositionY, rowStart);
 			return new Rectangle(x, y, GridColumns.GetExtent(columnStart, columnEnd), GridRows.GetExtent(rowStart, rowEnd));
+		}
+	}
+}
+
+namespace DevExpress.XtraSpreadsheet {
+	/// <summary>Makes a type that the layer built on this stand-in (004) declares, found by name: a stand-in cannot
+	/// reference the assembly built on it.</summary>
+	static class UpperLayer {
+		public static object Create(string typeName, params object[] args) {
+			return Activator.CreateInstance(Type.GetType(typeName + ", DevExpress.XtraSpreadsheet", true), args);
 		}
 	}
 }

@@ -254,11 +254,12 @@ namespace DevExpress.XtraSpreadsheet.Model.Parsing {
 }
 
 namespace DevExpress.XtraSpreadsheet.Model {
-	/// <summary>A cell of a row: its value and format, no formula.</summary>
+	/// <summary>A cell of a row: its value and format, no formula; its alignment is the default one until set.</summary>
 	public class Cell : ICell {
 		public Cell(int columnIndex, VariantValue value) {
 			ColumnIndex = columnIndex;
 			Value = value;
+			ActualAlignment = new TileLayout.LayoutCellAlignment();
 		}
 		public int ColumnIndex { get; private set; }
 		public VariantValue Value { get; set; }

@@ -81,8 +81,11 @@ namespace DevExpress.XtraSpreadsheet.Model {
 	public class DocumentCache {
 		public DocumentCache() {
 			NumberFormatCache = new List<NumberFormat> { NumberFormat.Generic };
+			CellFormats = new Dictionary<int, TileLayout.PrecalculatedFormatting>();
 		}
 		public List<NumberFormat> NumberFormatCache { get; private set; }
+		/// <summary>The display format (alignment, font, borders) of each format index; an index not here has the default format.</summary>
+		public Dictionary<int, TileLayout.PrecalculatedFormatting> CellFormats { get; private set; }
 	}
 
 	public class InternalAPI {
@@ -124,8 +127,16 @@ namespace DevExpress.XtraSpreadsheet.Model {
 			PaperKind = PaperKind.Letter;
 		}
 		public PaperKind PaperKind { get; set; }
-		/// <summary>A ModelPageOrientation (declared by the layer above this one).</summary>
-		public dynamic Orientation { get; set; }
+		dynamic orientation;
+		/// <summary>A ModelPageOrientation: declared by the layer above this one, so its default is found by name, on first use.</summary>
+		public dynamic Orientation {
+			get {
+				if (orientation == null)
+					orientation = UpperLayer.Create("DevExpress.XtraSpreadsheet.Model.ModelPageOrientation");
+				return orientation;
+			}
+			set { orientation = value; }
+		}
 		public bool CenterHorizontally { get; set; }
 		public bool CenterVertically { get; set; }
 		public bool UseFirstPageNumber { get; set; }
@@ -199,6 +210,10 @@ namespace DevExpress.XtraSpreadsheet.Model {
 		public TableCollection<PivotTable> PivotTables { get; private set; }
 		public List<SparklineGroup> SparklineGroups { get; private set; }
 		public bool IsProtected { get; set; }
+		/// <summary>In model units (twips): 64 pixels of a 96 DPI screen.</summary>
+		public int DefaultColumnWidth { get { return 960; } }
+		/// <summary>In model units (twips): 15 points.</summary>
+		public int DefaultRowHeight { get { return 300; } }
 		public object DataContext { get { return Workbook.DataContext; } }
 		public ICell TryGetCell(int columnIndex, int rowIndex) {
 			Row row = Rows.TryGetRow(rowIndex);
@@ -230,6 +245,8 @@ namespace DevExpress.XtraSpreadsheet.Model {
 			Cells = new CellCollection();
 		}
 		public int Index { get; private set; }
+		/// <summary>In model units (twips); 0 is the sheet's default height.</summary>
+		public int Height { get; set; }
 		public bool ApplyStyle { get; set; }
 		public int FormatIndex { get; set; }
 		public CellCollection Cells { get; private set; }
@@ -243,6 +260,8 @@ namespace DevExpress.XtraSpreadsheet.Model {
 		}
 		public int StartIndex { get; private set; }
 		public int EndIndex { get; private set; }
+		/// <summary>In model units (twips); 0 is the sheet's default width.</summary>
+		public int Width { get; set; }
 		public bool ApplyStyle { get; set; }
 		public int FormatIndex { get; set; }
 	}

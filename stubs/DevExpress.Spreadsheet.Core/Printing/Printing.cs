@@ -1,6 +1,7 @@
 // Stand-in for DevExpress.Spreadsheet.Core (the print layout of a sheet and the exporters that turn it into bricks),
-// written from the callers in 004. A plain stand-in: it keeps the layout it is given; border, fill and drawing
-// exporters add no bricks.
+// written from the callers in 004. A plain stand-in: it keeps the layout it is given; cell borders and grid lines are
+// handed to 004's exporters, which add a brick for each line; fills, drawings, conditional formats, diagonal borders,
+// the page border and merged ranges add no bricks.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -168,8 +169,21 @@ namespace DevExpress.XtraSpreadsheet.Services {
 }
 
 namespace DevExpress.XtraSpreadsheet.Drawing {
-	public class BorderLineBrickBoundsHelper { }
+	/// <summary>The bounds of a line's brick: a helper is for vertical lines or for horizontal ones. The line lies at
+	/// linePosition across, from start to end along, as thick as given, centred on its position.</summary>
+	public class BorderLineBrickBoundsHelper {
+		public BorderLineBrickBoundsHelper(bool vertical) {
+			Vertical = vertical;
+		}
+		public bool Vertical { get; private set; }
+		public Rectangle GetBounds(int lineThickness, int linePosition, int start, int end) {
+			int across = linePosition - lineThickness / 2;
+			return Vertical ? new Rectangle(across, start, lineThickness, end - start) : new Rectangle(start, across, end - start, lineThickness);
+		}
+	}
 
+	/// <summary>Paints the borders of the cells under a pane, each line once (two cells that share a bordered edge give
+	/// one line).</summary>
 	public abstract class CachedBorderPainterBase {
 		protected CachedBorderPainterBase(DocumentModel documentModel, DevExpress.XtraSpreadsheet.TileLayout.TileLayout layout) {
 			DocumentModel = documentModel;
@@ -179,10 +193,40 @@ namespace DevExpress.XtraSpreadsheet.Drawing {
 		protected DevExpress.XtraSpreadsheet.TileLayout.TileLayout Layout { get; private set; }
 		protected abstract DevExpress.XtraSpreadsheet.Printing.IDocumentModelSkinColorProvider SkinColorProvider { get; }
 		protected abstract void DrawCore(XlBorderLineStyle lineStyle, Color color, int lineThickness, int linePosition, int start, int end);
+		/// <summary>The left and right borders (vertical) or the top and bottom ones, in page coordinates.</summary>
+		public void Draw(ViewPane pane, bool vertical) {
+			HashSet<Tuple<int, int, int>> drawn = new HashSet<Tuple<int, int, int>>();
+			Action<LayoutCellBorder, int, int, int> draw = (border, linePosition, start, end) => {
+				if (border != null && border.LineStyle != XlBorderLineStyle.None && drawn.Add(Tuple.Create(linePosition, start, end)))
+					DrawCore(border.LineStyle, border.Color, Layout.LineThicknessTable[border.LineStyle], linePosition, start, end);
+			};
+			new DevExpress.XtraSpreadsheet.Printing.LayoutTileCellPainterEnumerator(pane.Bounds, Layout, pane.TopLeft, pane.BottomRight).ForEachTileCell((cell, position, bounds, tile, layoutPosition) => {
+				PrecalculatedFormatting format = cell.DisplayFormat;
+				if (format == null)
+					return;
+				bounds.Offset(pane.Bounds.Location);
+				if (vertical) {
+					draw(format.LeftBorder, bounds.Left, bounds.Top, bounds.Bottom);
+					draw(format.RightBorder, bounds.Right, bounds.Top, bounds.Bottom);
+				} else {
+					draw(format.TopBorder, bounds.Top, bounds.Left, bounds.Right);
+					draw(format.BottomBorder, bounds.Bottom, bounds.Left, bounds.Right);
+				}
+			}, false);
+		}
 	}
 
+	/// <summary>Paints a grid line at each edge of the items from first to last, the outer edges included.</summary>
 	public abstract class CachedGridLinePainterBase {
 		protected abstract void DrawCore(int linePosition, int start, int end);
+		public void Draw(GridItems items, LayoutCoordinate first, LayoutCoordinate last, int origin, int start, int end) {
+			int linePosition = origin;
+			DrawCore(linePosition, start, end);
+			foreach (GridItem item in items.Items(first, last)) {
+				linePosition += item.Extent;
+				DrawCore(linePosition, start, end);
+			}
+		}
 	}
 }
 
@@ -214,21 +258,47 @@ namespace DevExpress.XtraSpreadsheet.Printing {
 		public float Angle { get; set; }
 	}
 
+	/// <summary>Hands the cell borders and grid lines of a pane to 004's CachedBorderExporter and CachedGridLineExporter
+	/// (found by name), one for the vertical lines and one for the horizontal ones, and adds the brick of each line they
+	/// give back: a brick of the line's colour, moved as the page exporter moves the page's content.</summary>
 	public class BorderExporter : IDocumentModelSkinColorProvider {
 		readonly IDocumentModelSkinColorProvider skinColorProvider;
+		/// <summary>004's PageExporter of the page.</summary>
+		readonly dynamic pageExporter;
 		public BorderExporter(TransformationBrick container, object pageExporter, IDocumentModelSkinColorProvider skinColorProvider) {
 			Container = container;
+			this.pageExporter = pageExporter;
 			this.skinColorProvider = skinColorProvider;
 		}
 		public TransformationBrick Container { get; private set; }
 		public Color SkinGridlineColor { get { return skinColorProvider.SkinGridlineColor; } }
 		public Color SkinForeColor { get { return skinColorProvider.SkinForeColor; } }
 		public Color SkinBackColor { get { return skinColorProvider.SkinBackColor; } }
-		public void ExportBorderBrick(XlBorderLineStyle lineStyle, Color color, int lineThickness, int linePosition, int start, int end, BorderLineBrickBoundsHelper helper) { }
+		PrintSheetLayout Layout { get { return pageExporter.Layout; } }
+		public void ExportBorderBrick(XlBorderLineStyle lineStyle, Color color, int lineThickness, int linePosition, int start, int end, BorderLineBrickBoundsHelper helper) {
+			Rectangle bounds = pageExporter.ApplyPageOffset(helper.GetBounds(lineThickness, linePosition, start, end));
+			Container.Bricks.Add(new VisualBrick { Rect = bounds, BackColor = color });
+		}
 		public void DrawDiagonalBorders(PanelBrick clipBrick, LayoutTileCell cell, Rectangle bounds) { }
-		public void ExportGridLines(ViewPane pane) { }
+		public void ExportGridLines(ViewPane pane) {
+			foreach (bool vertical in new[] { true, false }) {
+				CachedGridLinePainterBase painter = (CachedGridLinePainterBase)UpperLayer.Create("DevExpress.XtraSpreadsheet.Printing.CachedGridLineExporter",
+					this, new BorderLineBrickBoundsHelper(vertical), XlBorderLineStyle.Thin, SkinGridlineColor, Layout.LineThicknessTable[XlBorderLineStyle.Thin]);
+				Rectangle bounds = pane.Bounds;
+				if (vertical)
+					painter.Draw(Layout.GridColumns, pane.TopLeft.PositionX, pane.BottomRight.PositionX, bounds.Left, bounds.Top, bounds.Bottom);
+				else
+					painter.Draw(Layout.GridRows, pane.TopLeft.PositionY, pane.BottomRight.PositionY, bounds.Top, bounds.Left, bounds.Right);
+			}
+		}
 		public void ExportLayoutPageBorder(ViewPane pane) { }
-		public void ExportBorders(ViewPane pane) { }
+		public void ExportBorders(ViewPane pane) {
+			foreach (bool vertical in new[] { true, false }) {
+				CachedBorderPainterBase painter = (CachedBorderPainterBase)UpperLayer.Create("DevExpress.XtraSpreadsheet.Printing.CachedBorderExporter",
+					Layout.Worksheet.Workbook, Layout, this, new BorderLineBrickBoundsHelper(vertical));
+				painter.Draw(pane, vertical);
+			}
+		}
 	}
 
 	public class FillExporter {
