@@ -693,10 +693,42 @@ namespace QuaviZo
             catch (Exception e) { TVT.AjouteDebug("notifyBDDChange error: " + e.Message); }
         }
 
-        /// <summary>Saves the options (QuaviZoOptions.xml).</summary>
+        /// <summary>
+        /// Saves the options: this station's (QuaviZoOptions.xml) and the company's (TVT.tvt.tvto) in its mainOptions row,
+        /// through the server in client-server mode.
+        /// </summary>
         public void sauveOptions()
         {
             saveConfig();
+            if (TVT.modeServer == 1) sessionCommand(1, TVT.zipString(xmlSerial.saveToString(TVT.tvt.tvto)));
+            else if (TVT.tvtEVW != null && !TVT.tvtEVW.saveOptionsSQL(TVT.myCompanyID, TVT.tvt.tvto)) TVT.AjouteDebug("sauveOptions error: " + TVT.tvtEVW.error);
+        }
+
+        /// <summary>
+        /// The session of the options' company from the server (client-server mode): its users, options row and lists; null
+        /// when the server does not give it.
+        /// </summary>
+        public TVTSession loadSessionFromServer()
+        {
+            BraraLinService.BraraLinResponseByte tr = sessionCommand(2, null);
+            return tr.error == null && tr.res != null ? TVTSession.fromZip(TVT, tr.res) : null;
+        }
+
+        /// <summary>
+        /// Command session of the server for the company of the options (s1, its password s2), as command 63 for files:
+        /// v1 2 reads the session (res, its zipped XML), v1 1 writes the options row res holds (TVTBufOptions, zipped XML).
+        /// </summary>
+        private BraraLinService.BraraLinResponseByte sessionCommand(int v1, byte[] res)
+        {
+            BraraLinService.BraraLinResponseByte t = new BraraLinService.BraraLinResponseByte();
+            initBraraLinResponseByte(ref t);
+            t.v1 = v1;
+            t.s1 = myTVTOptions.serverCompany;
+            t.s2 = myTVTOptions.serverPassword;
+            t.res = res;
+            BraraLinService.BraraLinResponseByte tr = generic(BraraLinService.BraraLinMsgType.session, t);
+            if (tr.error != null) TVT.AjouteDebug("session " + v1 + ": " + tr.error);
+            return tr;
         }
 
         // ---------------------------------------------------------------- multi-language texts

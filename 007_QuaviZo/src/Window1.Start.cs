@@ -50,22 +50,26 @@ namespace QuaviZo
             if (sce == 0)
             {
                 sce = 1;
-                databaseConnect(0);
-                sce = 0;
+                try { databaseConnect(0); }
+                finally { sce = 0; }
             }
             if (myApp.commandLineMode != 0 && myApp.SEMode.Connect) myApp.executeCommand();
         }
 
         /// <summary>
         /// Signs in (mode 0), or signs in as the user App.loagAsUser (mode 1, ConnectAs), through the login window
-        /// of the connection mode; on success the session's lists are loaded and the window shows them.
+        /// of the connection mode. The session (TVTSession: the users and the options row the login window checks, the
+        /// media items, schedule levels and playlists) is read first, from the database or, in client-server mode, from
+        /// the server; on success its lists are loaded and the window shows them.
         /// </summary>
         public void databaseConnect(int mode)
         {
             masterTVTClass TVT = myApp.TVT;
-            if (TVT.modeServer != 1)
+            TVTSession session = null;
+            if (TVT.modeServer == 1) session = myApp.loadSessionFromServer();
+            else
             {
-                // the local database of the options (executeConfig: typeDB), and its users for the login window
+                // the local database of the options (executeConfig: typeDB) and the session of the options' company
                 string source = TVT.BraraLinLocalDirectory + @"\prive\QuaviZo." + TVT.extDB;
                 if (TVT.typeDB == 2)
                 {
@@ -76,14 +80,14 @@ namespace QuaviZo
                 try
                 {
                     TVT.tvtEVW = new BraraLinLocalDatabase(TVT, source, "TVTS");
-                    List<TVTUser> users = TVT.tvtEVW.getTVTUserListSQL(TVT.myCompanyID, true, 0, 0);
-                    if (users != null) TVT.tvt.TVTUserL = users;
+                    session = TVT.tvtEVW.getSessionSQL(myApp.decryptString(myApp.myTVTOptions.serverCompany));
                 }
                 catch (Exception e)
                 {
                     TVT.AjouteDebug("databaseConnect " + source + " error: " + e.Message);
                 }
             }
+            (session ?? new TVTSession()).apply(TVT);
             int com;
             if (myApp.nouveauModeConnexion != 0 || myApp.modeFenlezo == 1 || myApp.commandLineMode != 0 || mode == 1)
             {
@@ -103,6 +107,8 @@ namespace QuaviZo
             myApp.SEMode.Connect = true;
             UserName = myApp.myTVTUser != null ? myApp.myTVTUser.Name : "";
             myApp.fabriquePaletteCouleur();
+            myApp.sll = (session?.levels ?? new List<ScheduleLevels>()).ToDictionary(l => l.compteur);
+            myApp.sgl = (session?.groups ?? new List<ScheduleGroups>()).ToDictionary(g => g.compteur);
             initListes();
             updateGrille(0, true, 0);
             myApp.showMenu(0);

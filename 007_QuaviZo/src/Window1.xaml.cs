@@ -178,12 +178,12 @@ namespace QuaviZo
             if (!myApp.SEMode.Connect)
             {
                 // sce guards against a second connect starting while one is in progress; it is
-                // reset only if databaseConnect returns without throwing.
+                // reset however databaseConnect ends.
                 if (sce == 0)
                 {
                     sce = 1;
-                    databaseConnect(0);
-                    sce = 0;
+                    try { databaseConnect(0); }
+                    finally { sce = 0; }
                 }
             }
             else
@@ -210,8 +210,8 @@ namespace QuaviZo
             if (sce == 0)
             {
                 sce = 1;
-                databaseConnect(1);
-                sce = 0;
+                try { databaseConnect(1); }
+                finally { sce = 0; }
             }
         }
 

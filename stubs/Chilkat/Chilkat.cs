@@ -104,7 +104,12 @@ namespace Chilkat
 
         public string BCryptHash(string password) { return BCrypt.Net.BCrypt.HashPassword(password, BCryptWorkFactor); }
 
-        public bool BCryptVerify(string password, string hash) { return BCrypt.Net.BCrypt.Verify(password, hash); }
+        /// <summary>False, as the library answers, when the stored hash is empty or not a bcrypt hash.</summary>
+        public bool BCryptVerify(string password, string hash)
+        {
+            try { return BCrypt.Net.BCrypt.Verify(password, hash); }
+            catch (Exception e) when (e is BCrypt.Net.SaltParseException || e is ArgumentException) { return false; }
+        }
     }
 
     /// <summary>HTML to PDF conversion; the QuaviZo files name the type and call none of its members.</summary>

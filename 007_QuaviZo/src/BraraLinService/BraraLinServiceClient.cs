@@ -62,5 +62,11 @@ namespace QuaviZo.BraraLinService
     {
         /// <summary>Command 112, whose v1 picks the file action (1 queue downloads, 2 delete, 15 refresh the fonts ...).</summary>
         public const int updateFile = 112;
+
+        /// <summary>
+        /// Command 121, the sign-in's session of a company (App.loadSessionFromServer, sauveOptions). No other file names
+        /// this command's number; the server that answers generic is not in this repository.
+        /// </summary>
+        public const int session = 121;
     }
 }

@@ -11,10 +11,13 @@ namespace QuaviZo.sources
         public string myConnectionString;
         public string myConnectionStringRead;
         public string error;
+        /// <summary>The SQL Server catalog the set-up (App.startNormal) creates and fills.</summary>
+        public const string catalogName = "BraraLin";
 
         /// <summary>
         /// dataSource is the database file (typeDB 0: Access, 1: SQL CE) or the SQL Server name
-        /// (typeDB 2, whose catalog is databaseName, after TVT.sqlPrefix and "_" when there is one).
+        /// (typeDB 2, whose catalog is the one the set-up creates, catalogName, after TVT.sqlPrefix and "_" when
+        /// there is one; databaseName, "TVTS" at every caller, does not name it).
         /// </summary>
         public BraraLinLocalDatabase(masterTVTClass tvt, string dataSource, string databaseName)
         {
@@ -25,7 +28,7 @@ namespace QuaviZo.sources
                     myConnectionString = "Data Source=" + dataSource + ";Persist Security Info=false;";
                     break;
                 case 2:
-                    string catalog = string.IsNullOrEmpty(TVT.sqlPrefix) ? databaseName : TVT.sqlPrefix + "_" + databaseName;
+                    string catalog = string.IsNullOrEmpty(TVT.sqlPrefix) ? catalogName : TVT.sqlPrefix + "_" + catalogName;
                     myConnectionString = "Data Source = " + dataSource + ";" + (string.IsNullOrEmpty(TVT.sqlOptions) ? " Trusted_Connection = true" : TVT.sqlOptions) + "; Initial Catalog = " + catalog;
                     break;
                 default:

@@ -1377,28 +1377,7 @@ namespace QuaviZo.sources {
                     myConnection.Open();
                     using (SqlDataReader myReader = myCommand.ExecuteReader())
                     {
-                        if (myReader.Read())
-                        {
-                            sg = new ScheduleGroups();
-                            for (int i = 0; i < myReader.FieldCount; i++)
-                            {
-                                if (myReader.IsDBNull(i)) continue;
-                                object v = myReader.GetValue(i);
-                                switch (myReader.GetName(i).ToLowerInvariant())
-                                {
-                                    case "compteur": sg.compteur = Convert.ToInt32(v); break;
-                                    case "name": sg._name = Convert.ToString(v); break;
-                                    case "title": sg.title = Convert.ToString(v); break;
-                                    case "level": sg.level = Convert.ToInt32(v); break;
-                                    case "dirtype": sg.dirType = Convert.ToInt32(v); break;
-                                    case "duration": sg.duration = Convert.ToInt32(v); break;
-                                    case "condsei": sg.condSEI = Convert.ToString(v); break;
-                                    case "statsconfig": sg.statsConfig = Convert.ToString(v); break;
-                                    case "paramsei": sg.paramSEI = Convert.ToString(v); break;
-                                    case "lastmodified": sg.lastModified = Convert.ToDateTime(v); break;
-                                }
-                            }
-                        }
+                        if (myReader.Read()) sg = readScheduleGroupsSQL(myReader);
                     }
                 }
             }
@@ -1406,6 +1385,31 @@ namespace QuaviZo.sources {
             {
                 error = e.Message;
                 AjouteDebugSQL("getScheduleGroupsSQL error:" + error);
+            }
+            return sg;
+        }
+
+        /// Un groupe depuis une ligne de la table ScheduleGroups
+        public static ScheduleGroups readScheduleGroupsSQL(IDataRecord myReader)
+        {
+            ScheduleGroups sg = new ScheduleGroups();
+            for (int i = 0; i < myReader.FieldCount; i++)
+            {
+                if (myReader.IsDBNull(i)) continue;
+                object v = myReader.GetValue(i);
+                switch (myReader.GetName(i).ToLowerInvariant())
+                {
+                    case "compteur": sg.compteur = Convert.ToInt32(v); break;
+                    case "name": sg._name = Convert.ToString(v); break;
+                    case "title": sg.title = Convert.ToString(v); break;
+                    case "level": sg.level = Convert.ToInt32(v); break;
+                    case "dirtype": sg.dirType = Convert.ToInt32(v); break;
+                    case "duration": sg.duration = Convert.ToInt32(v); break;
+                    case "condsei": sg.condSEI = Convert.ToString(v); break;
+                    case "statsconfig": sg.statsConfig = Convert.ToString(v); break;
+                    case "paramsei": sg.paramSEI = Convert.ToString(v); break;
+                    case "lastmodified": sg.lastModified = Convert.ToDateTime(v); break;
+                }
             }
             return sg;
         }

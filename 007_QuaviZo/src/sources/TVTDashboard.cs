@@ -84,6 +84,6 @@ namespace QuaviZo.sources
     public class DashboardElement
     {
         public int compteur = 0;
-        public string name = "";
+        public string name { get; set; } = "";
     }
 }

@@ -19,6 +19,12 @@ namespace QuaviZo.sources
         /// <summary>Reads every row of the query into a new T each, or null when the query fails (error holds why).</summary>
         private List<T> readListSQL<T>(string sql, params SqlParameter[] parameters) where T : new()
         {
+            return readListSQL(sql, readRowSQL<T>, parameters);
+        }
+
+        /// <summary>Reads every row of the query through row, or null when the query fails (error holds why).</summary>
+        private List<T> readListSQL<T>(string sql, Func<IDataRecord, T> row, params SqlParameter[] parameters)
+        {
             try
             {
                 using (SqlConnection connection = new SqlConnection(myConnectionStringRead))
@@ -29,7 +35,7 @@ namespace QuaviZo.sources
                     List<T> list = new List<T>();
                     using (SqlDataReader reader = command.ExecuteReader())
                         while (reader.Read())
-                            list.Add(readRowSQL<T>(reader));
+                            list.Add(row(reader));
                     return list;
                 }
             }
