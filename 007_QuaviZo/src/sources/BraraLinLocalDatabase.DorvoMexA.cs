@@ -4,7 +4,7 @@ using System.Linq;
 
 namespace QuaviZo.sources
 {
-    /// <summary>The SQL Server methods DorvoMex's device, media and schedule pieces call: the players (table Computers).</summary>
+    /// <summary>The SQL Server methods DorvoMex's device, media and schedule pieces call: the players (tables Computers and DeviceStates of the EveryWhere database).</summary>
     public partial class BraraLinLocalDatabase
     {
         private static readonly string[] computerColumns =
@@ -17,7 +17,7 @@ namespace QuaviZo.sources
         /// <summary>The players, all or the one of this id (id 0: all), by name; null when the query fails.</summary>
         public List<BraraLinResponseComputersEVW> getComputersSQL(int id)
         {
-            return readListSQL<BraraLinResponseComputersEVW>("SELECT * FROM Computers" + (id != 0 ? " WHERE counterID=@id" : "") + " ORDER BY PCName;", new SqlParameter("@id", id));
+            return readListSQL<BraraLinResponseComputersEVW>(myConnectionStringEVW, "SELECT * FROM Computers" + (id != 0 ? " WHERE counterID=@id" : "") + " ORDER BY PCName;", new SqlParameter("@id", id));
         }
 
         /// <summary>Writes every stored field of the player back to its row; false when the update fails.</summary>
@@ -25,13 +25,13 @@ namespace QuaviZo.sources
         {
             List<SqlParameter> p = computerColumns.Select(n => new SqlParameter("@" + n, typeof(BraraLinResponseComputersEVW).GetField(n).GetValue(c) ?? "")).ToList();
             p.Add(new SqlParameter("@id", c.counterID));
-            return executeSQL("UPDATE Computers SET " + string.Join(",", computerColumns.Select(n => "[" + n + "]=@" + n)) + " WHERE counterID=@id;", p.ToArray()) > 0;
+            return executeSQL(myConnectionStringEVW, "UPDATE Computers SET " + string.Join(",", computerColumns.Select(n => "[" + n + "]=@" + n)) + " WHERE counterID=@id;", p.ToArray()) > 0;
         }
 
         /// <summary>The players' states (DeviceStates: id and current state), null when the query fails.</summary>
         public List<PlayerPCState> getPlayerPCStatesSQL()
         {
-            return readListSQL<PlayerPCState>("SELECT DeviceId AS id, CurrentState AS state FROM DeviceStates ORDER BY DeviceId;");
+            return readListSQL<PlayerPCState>(myConnectionStringEVW, "SELECT DeviceId AS id, CurrentState AS state FROM DeviceStates ORDER BY DeviceId;");
         }
 
         /// <summary>
@@ -43,13 +43,13 @@ namespace QuaviZo.sources
             int n = 0;
             foreach (int id in ids)
             {
-                List<StateDataRow> l = readListSQL<StateDataRow>("SELECT StateData FROM DeviceStates WHERE DeviceId=@id;", new SqlParameter("@id", id));
+                List<StateDataRow> l = readListSQL<StateDataRow>(myConnectionStringEVW, "SELECT StateData FROM DeviceStates WHERE DeviceId=@id;", new SqlParameter("@id", id));
                 if (l == null || l.Count == 0) continue;
                 DeviceState st = new DeviceState { StateData = l[0].StateData };
                 st.Extra.PendingCommand = command;
                 st.Extra.CommandTime = System.DateTime.UtcNow;
                 st.UpdateExtraState();
-                if (executeSQL("UPDATE DeviceStates SET StateData=@data WHERE DeviceId=@id;", new SqlParameter("@data", st.StateData), new SqlParameter("@id", id)) > 0) n++;
+                if (executeSQL(myConnectionStringEVW, "UPDATE DeviceStates SET StateData=@data WHERE DeviceId=@id;", new SqlParameter("@data", st.StateData), new SqlParameter("@id", id)) > 0) n++;
             }
             return n;
         }

@@ -108,7 +108,7 @@ namespace QuaviZo.sources
         /// <summary>The players (Computers rows) placed at this schedule level; null when the query fails.</summary>
         public List<BraraLinResponseComputersEVW> getComputersFromLevelSQL(int level)
         {
-            return readListSQL<BraraLinResponseComputersEVW>("SELECT * FROM Computers WHERE level=@level ORDER BY counterID;", new SqlParameter("@level", level));
+            return readListSQL<BraraLinResponseComputersEVW>(myConnectionStringEVW, "SELECT * FROM Computers WHERE level=@level ORDER BY counterID;", new SqlParameter("@level", level));
         }
 
         /// <summary>The schedule levels whose schedules hold an item playing this media item (or playlist); null when the query fails.</summary>
@@ -140,7 +140,7 @@ namespace QuaviZo.sources
         /// <summary>Deletes the player (its Computers row); false when it fails (error holds why).</summary>
         public bool ComputersDeleteSQL(int counterID)
         {
-            return executeSQL("DELETE FROM Computers WHERE counterID=@counterID;", new SqlParameter("@counterID", counterID)) >= 0;
+            return executeSQL(myConnectionStringEVW, "DELETE FROM Computers WHERE counterID=@counterID;", new SqlParameter("@counterID", counterID)) >= 0;
         }
 
         /// <summary>Creates a playlist (dirType 0) or a folder of playlists (dirType 1) under level; its id, 0 when the insert fails.</summary>

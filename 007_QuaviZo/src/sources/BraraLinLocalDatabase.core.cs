@@ -10,6 +10,8 @@ namespace QuaviZo.sources
         public masterTVTClass TVT;
         public string myConnectionString;
         public string myConnectionStringRead;
+        /// <summary>The EveryWhere database beside it (catalog braralinEVW, after the prefix): the players' tables Computers and DeviceStates.</summary>
+        public string myConnectionStringEVW;
         public string error;
 
         /// <summary>
@@ -25,8 +27,10 @@ namespace QuaviZo.sources
                     myConnectionString = "Data Source=" + dataSource + ";Persist Security Info=false;";
                     break;
                 case 2:
-                    string catalog = string.IsNullOrEmpty(TVT.sqlPrefix) ? databaseName : TVT.sqlPrefix + "_" + databaseName;
-                    myConnectionString = "Data Source = " + dataSource + ";" + (string.IsNullOrEmpty(TVT.sqlOptions) ? " Trusted_Connection = true" : TVT.sqlOptions) + "; Initial Catalog = " + catalog;
+                    string prefix = string.IsNullOrEmpty(TVT.sqlPrefix) ? "" : TVT.sqlPrefix + "_";
+                    string server = "Data Source = " + dataSource + ";" + (string.IsNullOrEmpty(TVT.sqlOptions) ? " Trusted_Connection = true" : TVT.sqlOptions) + "; Initial Catalog = ";
+                    myConnectionString = server + prefix + databaseName;
+                    myConnectionStringEVW = server + prefix + "braralinEVW";
                     break;
                 default:
                     myConnectionString = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + dataSource + ";Mode=3;user id=admin;password=;";

@@ -19,6 +19,10 @@ namespace DorvoMex
     {
         public string url = "http://127.0.0.1:8088/";
         public string connectionString = "Data Source=127.0.0.1;Initial Catalog=QuaviZo;Integrated Security=True";
+        /// <summary>The EveryWhere database (players: Computers, DeviceStates), catalog braralinEVW or {prefix}_braralinEVW.</summary>
+        public string everyWhereConnectionString = "Data Source=127.0.0.1;Initial Catalog=braralinEVW;Integrated Security=True";
+        /// <summary>The server's address as its clients know it (the options' bufSX[10]); com 109 takes the cloud's name from it.</summary>
+        public string serverURL = "http://127.0.0.1:8088/";
         public string mediasDir = "";
         public string mediasURL = "";
         public string BraraLinDir = "";
@@ -59,7 +63,8 @@ namespace DorvoMex
 
         /// <summary>
         /// The engine and database object of one user's requests: SQL Server (typeDB 2) through the
-        /// connection string of the settings.
+        /// connection strings of the settings (the players' queries on the EveryWhere database), the
+        /// server's address in the options.
         /// </summary>
         public static helper createHelper(DorvoMexSettings settings)
         {
@@ -70,6 +75,8 @@ namespace DorvoMex
             engine.debugFile = settings.debugFile;
             engine.tvtEVW = new BraraLinLocalDatabase(engine, "", "");
             engine.tvtEVW.myConnectionString = engine.tvtEVW.myConnectionStringRead = settings.connectionString;
+            engine.tvtEVW.myConnectionStringEVW = settings.everyWhereConnectionString;
+            engine.tvt.tvto.bufSX[10] = settings.serverURL;
             TVTOptions options = new TVTOptions();
             options.typeBase = 2;
             return new helper(engine, options, Path.Combine(settings.BraraLinDir, "prive"));
@@ -94,8 +101,12 @@ namespace DorvoMex
             }
         }
 
-        /// <summary>Hands one request of the listener to the Web API server and writes its answer back.</summary>
-        private static void serve(HttpMessageInvoker invoker, HttpListenerContext context)
+        /// <summary>
+        /// Hands one request of the listener to the Web API server and writes its answer back, with
+        /// its length when it is known. A request the listener has already answered (411 to a POST
+        /// without a length) or whose answer breaks off is dropped; it never ends the server.
+        /// </summary>
+        public static void serve(HttpMessageInvoker invoker, HttpListenerContext context)
         {
             try
             {
@@ -121,18 +132,25 @@ namespace DorvoMex
                             if (h.Key != "Content-Length")
                                 foreach (string value in h.Value)
                                     context.Response.Headers.Add(h.Key, value);
+                        if (response.Content.Headers.ContentLength.HasValue)
+                            context.Response.ContentLength64 = response.Content.Headers.ContentLength.Value;
                         response.Content.CopyToAsync(context.Response.OutputStream).Wait();
                     }
                 }
+                context.Response.Close();
             }
             catch (Exception e)
             {
                 Console.WriteLine("DorvoMex: " + e.Message);
-                context.Response.StatusCode = 500;
-            }
-            finally
-            {
-                context.Response.Close();
+                try
+                {
+                    context.Response.StatusCode = 500;
+                    context.Response.Close();
+                }
+                catch (Exception)
+                {
+                    context.Response.Abort();
+                }
             }
         }
     }

@@ -832,7 +832,7 @@ namespace DorvoMex.Controllers
 
 								List<QuaviZo.sources.PlayerPCState> deviceStateCached = null;
 								string merr = null;
-								everyWhereDatabase.BraraLinEveryWhereDatabase dataBaseDevices = new everyWhereDatabase.BraraLinEveryWhereDatabase(v.myTVTHelper.decryptString(v.myTVTHelper.mySingletonForTVT.myTVTOptions.sqlName), v.myTVTHelper.mySingletonForTVT.myTVTOptions.typeBase, v.myTVTHelper.decryptString(v.myTVTHelper.mySingletonForTVT.myTVTOptions.sqlOptions), v.myTVTHelper.mySingletonForTVT.myTVTOptions.sqlPrefix, ref merr);
+								everyWhereDatabase.BraraLinEveryWhereDatabase dataBaseDevices = v.myTVTHelper.openEveryWhereDatabase(ref merr);
 								if (dataBaseDevices != null)
 								{
 									dataBaseDevices.ok = 1;

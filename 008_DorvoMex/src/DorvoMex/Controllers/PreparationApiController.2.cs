@@ -500,8 +500,8 @@ namespace DorvoMex.Controllers
         {
             try
             {
-                
-                return "OK";
+                // a model of the database of folder dirName: its columns with one empty record (com 36 makes records of it)
+                return saveModel(mediasDir + "\\misc\\Databases\\" + dirName + "\\", name, null);
 
             }
             catch (Exception e)

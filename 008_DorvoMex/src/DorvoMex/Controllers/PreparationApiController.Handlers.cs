@@ -749,19 +749,11 @@ namespace DorvoMex.Controllers
             return answer(p, deleted == ids.Count ? "OK" : "Error: not all deleted");
         }
 
-        /// <summary>The media item of this id when the caller may reach it, else null.</summary>
-        private MediaItems getMediaItemAccessible(myViewBag v, int id)
-        {
-            MediaItems mi = v.myTVTHelper.TVT.tvtEVW.getMediaItemFromIdSQL(v.myTVTHelper.TVT.myCompanyID, id);
-            if (mi == null) return null;
-            return verifyIfUserCanAccessMedia(v, getFullMediaItemName1(v, id).TrimEnd('\\'), mi.type, true, (System.Web.Http.Controllers.HttpActionContext)null) == null ? null : mi;
-        }
-
         /// <summary>com 51: media item (or playlist folder) var1 moves, with its folder, into directory var2 of the same tree.</summary>
         private TVTAwesomiumParams movePlaylist(myViewBag v, TVTAwesomiumParams p)
         {
-            MediaItems mi = getMediaItemAccessible(v, p.var1);
-            MediaItems dest = getMediaItemAccessible(v, p.var2);
+            MediaItems mi = getAccessibleMediaItem(v, p.var1);
+            MediaItems dest = getAccessibleMediaItem(v, p.var2);
             if (mi == null || dest == null || dest.dirType != TVTConst.mediaItemDirType.directory || dest.type != mi.type) return answer(p, "Error: not authorized");
             BraraLinLocalDatabase db = v.myTVTHelper.TVT.tvtEVW;
             for (MediaItems up = dest; up != null; up = up.level == 0 ? null : db.getMediaItemFromIdSQL(v.myTVTHelper.TVT.myCompanyID, up.level))
@@ -790,7 +782,7 @@ namespace DorvoMex.Controllers
         /// </summary>
         private TVTAwesomiumParams importZipFile(myViewBag v, TVTAwesomiumParams p)
         {
-            MediaItems dir = getMediaItemAccessible(v, p.var1);
+            MediaItems dir = getAccessibleMediaItem(v, p.var1);
             if (dir == null || dir.dirType != TVTConst.mediaItemDirType.directory) return answer(p, "Error: not authorized");
             string zip = uploadedFile(p.command1);
             if (zip == null) return answer(p, "Error: file not found");
@@ -899,7 +891,7 @@ namespace DorvoMex.Controllers
             if (sg == null || sg.dirType != 0 || !verifieSiPlaylistEstAccessible(v, sg.compteur)) return answer(p, "Error: not authorized");
             int added = 0;
             foreach (int id in idList(p.command1))
-                if (getMediaItemAccessible(v, id) != null && v.myTVTHelper.TVT.tvtEVW.ScheduleGroupItemsAddSQL(sg.compteur, id)) added++;
+                if (getAccessibleMediaItem(v, id) != null && v.myTVTHelper.TVT.tvtEVW.ScheduleGroupItemsAddSQL(sg.compteur, id)) added++;
             p.var2 = added;
             return answer(p, "OK");
         }
@@ -970,7 +962,7 @@ namespace DorvoMex.Controllers
         /// </summary>
         private TVTAwesomiumParams saveDateConditionsForMediaInLegalDir(myViewBag v, TVTAwesomiumParams p)
         {
-            MediaItems mi = getMediaItemAccessible(v, p.var1);
+            MediaItems mi = getAccessibleMediaItem(v, p.var1);
             if (mi == null) return answer(p, "Error: not authorized");
             if ((p.command1 ?? "").Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Any(c => c.Length < 4 || c[2] != ':')) return answer(p, "Error: bad conditions");
             mi.condSEI = p.command1 ?? "";
@@ -1001,7 +993,7 @@ namespace DorvoMex.Controllers
         /// <summary>com 90: the file of media item var1 is replaced by the upload mediasDir\Uploads\command1 (the item keeps its name), and the item is dated now.</summary>
         private TVTAwesomiumParams replaceMedia(myViewBag v, TVTAwesomiumParams p)
         {
-            MediaItems mi = getMediaItemAccessible(v, p.var1);
+            MediaItems mi = getAccessibleMediaItem(v, p.var1);
             if (mi == null || mi.dirType != TVTConst.mediaItemDirType.file) return answer(p, "Error: not authorized");
             string upload = uploadedFile(p.command1);
             if (upload == null) return answer(p, "Error: file not found");

@@ -60,7 +60,7 @@ namespace DorvoMex.Controllers
         /// <summary>The folder of database directory id (below misc\Databases, ending with a backslash), null when the caller may not reach it.</summary>
         private string databaseDir(myViewBag v, int id)
         {
-            MediaItems mi = getMediaItemAccessible(v, id);
+            MediaItems mi = getAccessibleMediaItem(v, id);
             if (mi == null || mi.type != 5 || mi.dirType != TVTConst.mediaItemDirType.directory) return null;
             return mediasDir + "\\misc\\Databases\\" + getFullMediaItemName1(v, id);
         }
@@ -80,17 +80,28 @@ namespace DorvoMex.Controllers
         {
             string dir = databaseDir(v, p.var1);
             if (dir == null) return answer(p, "Error: not authorized");
-            string name = Path.GetFileName(p.command1 ?? "");
-            if (name == "") return answer(p, "Error: missing parameters");
+            return answer(p, saveModel(dir, p.command1, p.var2));
+        }
+
+        /// <summary>
+        /// Model name of the database in folder dir: models\{name}.xml beside its masterDb.xml, the
+        /// columns with one record, the values of record (by id) or empty ones when it is null. "OK"
+        /// or an error text.
+        /// </summary>
+        private string saveModel(string dir, string name, int? record)
+        {
+            name = Path.GetFileName(name ?? "");
+            if (name == "") return "Error: missing parameters";
             myXML db = new myXML().loadMyXML(dir + "masterDb.xml");
-            int i = recordIndex(db, p.var2);
-            if (i < 0) return answer(p, "Error: record not found");
+            if (db == null) return "Error: database not found";
+            int i = record.HasValue ? recordIndex(db, record.Value) : -1;
+            if (record.HasValue && i < 0) return "Error: record not found";
             myXML model = new myXML();
             foreach (myXMLField f in db.fields)
-                model.fields.Add(new myXMLField { name = f.name, type = f.type, records = new List<myXMLRecord> { new myXMLRecord { val = i < f.records.Count ? f.records[i].val : "" } } });
+                model.fields.Add(new myXMLField { name = f.name, type = f.type, records = new List<myXMLRecord> { new myXMLRecord { val = i >= 0 && i < f.records.Count ? f.records[i].val : "" } } });
             creeTousDirectory(dir + "models\\" + name + ".xml");
             model.saveMyXML(dir + "models\\" + name + ".xml", false, false);
-            return answer(p, "OK");
+            return "OK";
         }
 
         /// <summary>com 36: a new record in database var1 with the values of model command1; its id (the next one) in var2.</summary>
@@ -536,7 +547,7 @@ namespace DorvoMex.Controllers
         /// <summary>com 99: the picture command1 (Base64 PNG) becomes the strip (reglette) thumbnail of database var1: temp\{name}_reglette.png beside it.</summary>
         private TVTAwesomiumParams sendThumbnailForReglette(myViewBag v, TVTAwesomiumParams p)
         {
-            MediaItems mi = getMediaItemAccessible(v, p.var1);
+            MediaItems mi = getAccessibleMediaItem(v, p.var1);
             if (mi == null || mi.type != 5) return answer(p, "Error: not authorized");
             byte[] png;
             try
@@ -565,7 +576,7 @@ namespace DorvoMex.Controllers
         /// </summary>
         private TVTAwesomiumParams saveMediaPropertiesFromIdPartial(myViewBag v, TVTAwesomiumParams p)
         {
-            MediaItems dir = getMediaItemAccessible(v, p.var2);
+            MediaItems dir = getAccessibleMediaItem(v, p.var2);
             if (dir == null || dir.dirType != TVTConst.mediaItemDirType.directory) return answer(p, "Error: not authorized");
             if (p.var1 <= 0 || string.IsNullOrEmpty(p.command1)) return answer(p, "Error: missing parameters");
             List<TelrevexMediaProperties> props = fromBase64Json<List<TelrevexMediaProperties>>(p.command2);
@@ -599,8 +610,8 @@ namespace DorvoMex.Controllers
         /// </summary>
         private TVTAwesomiumParams copyAttachedDirectories(myViewBag v, TVTAwesomiumParams p)
         {
-            MediaItems source = getMediaItemAccessible(v, p.var1);
-            MediaItems dest = getMediaItemAccessible(v, p.var2);
+            MediaItems source = getAccessibleMediaItem(v, p.var1);
+            MediaItems dest = getAccessibleMediaItem(v, p.var2);
             if (source == null || dest == null || source.dirType != TVTConst.mediaItemDirType.file || dest.dirType != TVTConst.mediaItemDirType.file) return answer(p, "Error: not authorized");
             string from = mediasDir + "\\" + mediaTypeDir(source.type) + "\\" + getFullMediaItemName1(v, source.compteur);
             string to = mediasDir + "\\" + mediaTypeDir(dest.type) + "\\" + getFullMediaItemName1(v, dest.compteur);
@@ -988,7 +999,7 @@ namespace DorvoMex.Controllers
             string name = (p.command1 ?? "").Trim();
             if (name == "" || name.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0) return answer(p, "Error: missing parameters");
             legalParameters lp = legalSolutions(v).FirstOrDefault(x => x.id == p.var1);
-            MediaItems media = getMediaItemAccessible(v, p.var1);
+            MediaItems media = getAccessibleMediaItem(v, p.var1);
             if (lp == null || media == null || !verifieSiScheduleLevelEstAccessible(v, p.var2, 0)) return answer(p, "Error: not authorized");
             BraraLinLocalDatabase db = v.myTVTHelper.TVT.tvtEVW;
             if (db.getMediaItemFromNameSQL(media.level, name) != null) return answer(p, "Error: already exists");
@@ -1131,15 +1142,16 @@ namespace DorvoMex.Controllers
         /// <summary>
         /// com 71: specific project command1 for store head var1, made under its Projet_Specifique
         /// level (made when missing): "Borne: name" a kiosk of that template (var5 1 portrait),
-        /// "Checkout" the checkout screens, "Tableau de presence" the staff presence board. With
-        /// onlyCheck nothing is made once the checks are passed. The answer is the project's.
+        /// "Checkout" the checkout screens, "Tableau de presence" the staff presence board, "Tablettes
+        /// Matelas" the HFB05 tablets of an IKEA store (var2 its database folder). With onlyCheck
+        /// nothing is made once the checks are passed. The answer is the project's.
         /// </summary>
         private TVTAwesomiumParams createNORVANIXSpecificProject(myViewBag v, TVTAwesomiumParams p, bool onlyCheck)
         {
             ScheduleLevels head = norvanixHeads(v).FirstOrDefault(sl => sl.compteur == p.var1);
             if (head == null) return answer(p, "Error: not authorized");
             string project = (p.command1 ?? "").Trim().ToLowerInvariant();
-            int kind = project.StartsWith("borne: ") ? 1 : project == "checkout" ? 2 : project.Replace('_', ' ').StartsWith("tableau de presence") ? 3 : 0;
+            int kind = project.StartsWith("borne: ") ? 1 : project == "checkout" ? 2 : project.Replace('_', ' ').StartsWith("tableau de presence") ? 3 : project == "tablettes matelas" ? 4 : 0;
             if (kind == 0) return answer(p, "Error: unknown project");
             if (onlyCheck) return answer(p, "OK");
             ScheduleLevels spe = norvanixSpecific(v, head.compteur);
@@ -1151,6 +1163,7 @@ namespace DorvoMex.Controllers
             }
             if (kind == 2) return createNORVANIXCheckout(v, p, head, spe);
             if (kind == 3) return createNORVANIXTableauDePresence(v, p, head, spe);
+            if (kind == 4) return createIKEAHFB5Tablette(v, p, head, spe);
             return createNORVANIXBorne(v, p, head, spe);
         }
 

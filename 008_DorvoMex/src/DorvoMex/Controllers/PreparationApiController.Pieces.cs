@@ -177,13 +177,11 @@ namespace DorvoMex.Controllers
             return res;
         }
 
-        /// <summary>The media item id when the user may reach it (the databases' tree for type 5, the medias' otherwise), else null.</summary>
+        /// <summary>The media item id when the user may reach it in the library of its own type (isInReach), else null.</summary>
         private MediaItems getAccessibleMediaItem(myViewBag v, int id)
         {
             MediaItems mi = v.myTELREVEXHelper.TELREVEX.telrevexEVW.getMediaItemFromIdSQL(v.myTELREVEXHelper.TELREVEX.myCompanyID, id);
-            if (mi == null) return null;
-            string name = mediaPath(v, mi).TrimEnd('\\');
-            return verifyIfUserCanAccessMedia(v, name, mi.type == 5 ? 5 : 0, false, null) == null ? null : mi;
+            return mi != null && isInReach(v, mi, mi.type) ? mi : null;
         }
 
         /// <summary>The path of the media item below its root, "" for a root.</summary>

@@ -105,8 +105,7 @@ namespace DorvoMex.Controllers
 
         /// <summary>
         /// The media item at this path below the root of its kind (5: the databases, otherwise the
-        /// medias) when the user may reach it: the user's starting level of that kind (0: all) is the
-        /// item or one of the directories above it. Null when the item is missing or out of reach.
+        /// medias) when the user may reach it (isInReach). Null when the item is missing or out of reach.
         /// </summary>
         private MediaItems verifyIfUserCanAccessMedia(myViewBag v, string name, int type, bool mustExist, HttpActionContext context, bool isFile = false)
         {
@@ -120,12 +119,23 @@ namespace DorvoMex.Controllers
                 mi = db.getMediaItemFromNameSQL(mi.compteur, part);
                 if (mi == null) return null;
             }
-            int start = type == 5 ? v.telrevexUser.startingLevelDatabase : v.telrevexUser.startingLevelVideos;
-            if (start == 0) return mi;
-            for (MediaItems up = mi; up != null; up = up.level == 0 ? null : db.getMediaItemFromIdSQL(companyID, up.level))
-                if (up.compteur == start) return mi;
-            AjouteDebug("verifyIfUserCanAccessMedia: " + name + " is out of reach of " + v.userEmail);
-            return null;
+            return isInReach(v, mi, type == 5 ? 5 : 1) ? mi : null;
+        }
+
+        /// <summary>
+        /// Whether the user may reach media item mi of library type (1 the medias, 5 the databases, 0, 2
+        /// and 4 the designs; the others, the commands among them, have no starting level): its starting
+        /// level of that library (0: all) is the item or one of the directories above it.
+        /// </summary>
+        private bool isInReach(myViewBag v, MediaItems mi, int type)
+        {
+            BraraLinLocalDatabase db = v.myTELREVEXHelper.TELREVEX.telrevexEVW;
+            int start = type == 5 ? v.telrevexUser.startingLevelDatabase : type == 1 ? v.telrevexUser.startingLevelVideos : type == 0 || type == 2 || type == 4 ? v.telrevexUser.startingLevelDesigns : 0;
+            if (start == 0) return true;
+            for (MediaItems up = mi; up != null; up = up.level == 0 ? null : db.getMediaItemFromIdSQL(v.myTELREVEXHelper.TELREVEX.myCompanyID, up.level))
+                if (up.compteur == start) return true;
+            AjouteDebug("isInReach: " + mi.compteur + " is out of reach of " + v.userEmail);
+            return false;
         }
 
         private MediaItems verifyIfUserCanAccessMedia(myViewBag v, string name, int type, bool mustExist, out HttpActionContext context, bool isFile = false)

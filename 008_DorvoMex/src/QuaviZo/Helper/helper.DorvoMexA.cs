@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Data.SqlClient;
 using QuaviZo.sources;
 
 namespace QuaviZo.Helper
@@ -30,6 +31,19 @@ namespace QuaviZo.Helper
         public List<BraraLinResponseComputersEVW> connectToEveryWhere()
         {
             return TVT.tvtEVW.getComputersSQL(0);
+        }
+
+        /// <summary>
+        /// The everyWhere database of tvtEVW (myConnectionStringEVW) as BraraLinEveryWhereDatabase opens it: from
+        /// its server, its other options and the prefix of its catalog ({prefix}_braralinEVW or braralinEVW).
+        /// </summary>
+        public everyWhereDatabase.BraraLinEveryWhereDatabase openEveryWhereDatabase(ref string errorT)
+        {
+            SqlConnectionStringBuilder b = new SqlConnectionStringBuilder(TVT.tvtEVW.myConnectionStringEVW);
+            string server = b.DataSource, catalog = b.InitialCatalog;
+            b.Remove("Data Source");
+            b.Remove("Initial Catalog");
+            return new everyWhereDatabase.BraraLinEveryWhereDatabase(server, 2, b.ConnectionString, catalog.EndsWith("_braralinEVW") ? catalog.Substring(0, catalog.Length - "_braralinEVW".Length) : "", ref errorT);
         }
     }
 }

@@ -19,9 +19,15 @@ namespace QuaviZo.sources
         /// <summary>Reads every row of the query into a new T each, or null when the query fails (error holds why).</summary>
         private List<T> readListSQL<T>(string sql, params SqlParameter[] parameters) where T : new()
         {
+            return readListSQL<T>(myConnectionStringRead, sql, parameters);
+        }
+
+        /// <summary>The same on the database of connectionString.</summary>
+        private List<T> readListSQL<T>(string connectionString, string sql, params SqlParameter[] parameters) where T : new()
+        {
             try
             {
-                using (SqlConnection connection = new SqlConnection(myConnectionStringRead))
+                using (SqlConnection connection = new SqlConnection(connectionString))
                 using (SqlCommand command = new SqlCommand(sql, connection))
                 {
                     command.Parameters.AddRange(parameters);
@@ -63,9 +69,15 @@ namespace QuaviZo.sources
         /// <summary>Runs one statement; returns the rows it touched, or -1 when it fails (error holds why).</summary>
         private int executeSQL(string sql, params SqlParameter[] parameters)
         {
+            return executeSQL(myConnectionString, sql, parameters);
+        }
+
+        /// <summary>The same on the database of connectionString.</summary>
+        private int executeSQL(string connectionString, string sql, params SqlParameter[] parameters)
+        {
             try
             {
-                using (SqlConnection connection = new SqlConnection(myConnectionString))
+                using (SqlConnection connection = new SqlConnection(connectionString))
                 using (SqlCommand command = new SqlCommand(sql, connection))
                 {
                     command.Parameters.AddRange(parameters);
