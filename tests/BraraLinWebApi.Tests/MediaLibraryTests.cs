@@ -2,8 +2,14 @@ using System.Net;
 using System.Security.Claims;
 using System.Text;
 using System.Text.Json;
+using BraraLinCommonFiles.Datas.Common.Middleware.Medias.Interfaces;
+using BraraLinCommonFiles.Models.Medias.DTOs;
+using BraraLinCommonFiles.Models.Users;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.IdentityModel.JsonWebTokens;
 using Microsoft.IdentityModel.Tokens;
+using QuaviZo.sources;
 
 namespace BraraLinWebApi.Tests;
 
@@ -11,6 +17,20 @@ public class MediaLibraryTests
 {
     private static readonly Api Api = Api.Shared;
     private static readonly HttpClient Client = Api.CreateClient();
+
+    // The program whose MediaItems rows are 40 a designs folder, 41 a videos folder and 43 a designs file.
+    private static readonly HttpClient Rows = Api.WithWebHostBuilder(b => b.ConfigureTestServices(s => s.AddSingleton<IMediaService>(new Items(
+        new MediaItems { compteur = 40, dirType = 1, type = 0 }, new MediaItems { compteur = 41, dirType = 1, type = 1 },
+        new MediaItems { compteur = 43, dirType = 0, type = 0 })))).CreateClient();
+
+    private sealed class Items(params MediaItems[] rows) : IMediaService
+    {
+        public Task<MediaItems> GetMediaItemFromId(TvtUser user, int id) => Task.FromResult(rows.FirstOrDefault(r => r.compteur == id));
+        public Task<List<MediaTreeItemDto>> getMediasFromUserId(TvtUser user, int directoryId, int type, int notBase64, int specialParameter) => throw new NotSupportedException();
+        public Task<List<MediaTreeItemDto>> searchMediasByNameAsync(TvtUser user, string term, int type) => throw new NotSupportedException();
+        public Task<List<MediaTreeItemDto>> searchMedias(TvtUser user, int type, int level, string term, bool includeSubdir, int notBase64, int createDateMode) => throw new NotSupportedException();
+        public Task<string> GetFullPath(TvtUser user, int id) => throw new NotSupportedException();
+    }
 
     private static HttpRequestMessage Signed(string path) => new HttpRequestMessage(HttpMethod.Get, path)
     {
@@ -46,6 +66,10 @@ public class MediaLibraryTests
         Assert.Equal(HttpStatusCode.InternalServerError, (await Client.SendAsync(Signed($"/{route}/summary"))).StatusCode);
         Assert.Equal(files ? HttpStatusCode.InternalServerError : HttpStatusCode.MethodNotAllowed,
             (await Client.SendAsync(Signed($"/{route}/file/1/metadata"))).StatusCode);
+        // By id, a folder or file of another library is not found, as an unknown id is.
+        Assert.Equal(files ? HttpStatusCode.OK : HttpStatusCode.MethodNotAllowed, (await Rows.SendAsync(Signed($"/{route}/folder/41"))).StatusCode);
+        Assert.Equal(files ? HttpStatusCode.NotFound : HttpStatusCode.MethodNotAllowed, (await Rows.SendAsync(Signed($"/{route}/folder/40"))).StatusCode);
+        Assert.Equal(files ? HttpStatusCode.NotFound : HttpStatusCode.MethodNotAllowed, (await Rows.SendAsync(Signed($"/{route}/file/43/metadata"))).StatusCode);
     }
 
     [Fact]

@@ -37,8 +37,8 @@ namespace BraraLinWebApi.Controllers.MediaControllers
             HashSet<string> supportedEndpoints = null)
             : base(viewBagService, logger, mediaService)
         {
-            // The type id is passed to every media service call, so one controller only ever sees
-            // items of its own media type.
+            // The type id is passed to every media service call, or checked against the item it
+            // answers, so one controller only ever sees items of its own media type.
             _typeId = typeId;
             _mediaTypeName = mediaTypeName;
             
@@ -140,6 +140,7 @@ namespace BraraLinWebApi.Controllers.MediaControllers
             // Utilisation de la méthode d'extension ProcessMediaItemRequest
             return await this.ProcessMediaItemRequest<MediaBasicDto>(
                 directoryId, 
+                _typeId,
                 true, // isFolder = true
                 $"Get{_mediaTypeName}Folder",
                 mediaProperties => MapToMediaBasicDto(mediaProperties));
@@ -164,6 +165,7 @@ namespace BraraLinWebApi.Controllers.MediaControllers
             // Utilisation de la méthode d'extension ProcessMediaItemRequest
             return await this.ProcessMediaItemRequest<MediaBasicDto>(
                 fileId, 
+                _typeId,
                 false, // isFolder = false
                 $"Get{_mediaTypeName}File",
                 mediaProperties => MapToMediaBasicDto(mediaProperties));
@@ -188,6 +190,7 @@ namespace BraraLinWebApi.Controllers.MediaControllers
             // Utilisation de la méthode d'extension ProcessMediaItemRequest
             return await this.ProcessMediaItemRequest<MediaMetadataDto>(
                 fileId, 
+                _typeId,
                 false, // isFolder = false
                 $"Get{_mediaTypeName}FileMetadata",
                 mediaProperties => MapToMediaMetadataDto(mediaProperties));
