@@ -91,6 +91,34 @@ namespace DevExpress.XtraSpreadsheet.Tests {
 		}
 
 		[Fact]
+		public void PrintingAMergedRangeLeavesNoBorderOrGridLineInsideIt() {
+			DocumentModel model = new DocumentModel();
+			LayoutCellBorder red = new LayoutCellBorder(XlBorderLineStyle.Thin, Color.Red);
+			model.Cache.CellFormats[1] = new PrecalculatedFormatting { LeftBorder = red, TopBorder = red, RightBorder = red, BottomBorder = red };
+			Worksheet sheet = new Worksheet(model);
+			model.SheetOrderCollection.Add(sheet);
+			sheet.PrintSetup.PrintGridLines = sheet.PrintSetup.PrintGridLinesSet = true;
+			// A1, B1, A2 and B2 boxed in red (no values), A1:B1 merged, laid out by 004's calculator.
+			for (int row = 0; row < 2; row++)
+				for (int column = 0; column < 2; column++)
+					sheet.Rows.GetRow(row).Cells.Add(new Cell(column, new VariantValue()) { FormatIndex = 1 });
+			sheet.MergedCells.Add(new CellRange(sheet, 0, 0, 1, 0));
+			PrintSheetLayout layout = new PrintSheetLayout(sheet);
+			try {
+				new Calculator(layout).Run(new CellRange(sheet, 0, 0, 1, 1));
+			} catch (TypeInitializationException) when (!OperatingSystem.IsWindows()) {
+				// The empty cell's string format, after the tiles are laid out: GDI+ is Windows only.
+			}
+			List<VisualBrick> lines = Print(sheet, layout, out _);
+			// The line at x 200 is left out where it would cross A1:B1 (y 0 to 62), grid line and border alike.
+			Assert.Equal(new[] { new Rectangle(0, 0, 1, 124), new Rectangle(200, 62, 1, 62), new Rectangle(400, 0, 1, 124), new Rectangle(0, 0, 400, 1), new Rectangle(0, 62, 400, 1), new Rectangle(0, 124, 400, 1) },
+				lines.Where(b => b.BackColor.IsEmpty).Select(b => Rectangle.Round(b.Rect)));
+			Assert.Equal(new[] { new Rectangle(0, 0, 1, 62), new Rectangle(400, 0, 1, 62), new Rectangle(0, 62, 1, 62), new Rectangle(200, 62, 1, 62), new Rectangle(400, 62, 1, 62),
+				new Rectangle(0, 0, 200, 1), new Rectangle(0, 62, 200, 1), new Rectangle(200, 0, 200, 1), new Rectangle(200, 62, 200, 1), new Rectangle(0, 124, 200, 1), new Rectangle(200, 124, 200, 1) },
+				lines.Where(b => b.BackColor == Color.Red).Select(b => Rectangle.Round(b.Rect)));
+		}
+
+		[Fact]
 		public void GridLinesNeedTheirOptionSetAndLandscapeTurnsThePage() {
 			Worksheet sheet = new Worksheet(new DocumentModel());
 			sheet.PrintSetup.PrintGridLines = true;

@@ -204,6 +204,9 @@ namespace DevExpress.XtraSpreadsheet.TileLayout {
 
 	/// <summary>One side of a cell's border.</summary>
 	public class LayoutCellBorder {
+		/// <summary>A side taken off because the cell joins its neighbour there (merged range, text across cells): the
+		/// edge prints neither a border nor a grid line.</summary>
+		public static readonly LayoutCellBorder Removed = new LayoutCellBorder(XlBorderLineStyle.None, Color.Empty);
 		public LayoutCellBorder(XlBorderLineStyle lineStyle, Color color) {
 			LineStyle = lineStyle;
 			Color = color;

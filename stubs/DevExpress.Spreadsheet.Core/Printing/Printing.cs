@@ -1,11 +1,13 @@
 // Stand-in for DevExpress.Spreadsheet.Core (the print layout of a sheet and the exporters that turn it into bricks),
 // written from the callers in 004. A plain stand-in: it keeps the layout it is given; cell borders and grid lines are
-// handed to 004's exporters, which add a brick for each line; fills, drawings, conditional formats, diagonal borders,
-// the page border and merged ranges add no bricks.
+// handed to 004's exporters, which add a brick for each line, but for no edge a cell's side was taken off from (inside
+// a merged range, under text across cells); fills, drawings, conditional formats, diagonal borders, the page border
+// and merged ranges add no bricks of their own.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Printing;
+using System.Linq;
 using DevExpress.Export.Xl;
 using DevExpress.Office.Layout;
 using DevExpress.Office.Printing;
@@ -183,7 +185,7 @@ namespace DevExpress.XtraSpreadsheet.Drawing {
 	}
 
 	/// <summary>Paints the borders of the cells under a pane, each line once (two cells that share a bordered edge give
-	/// one line).</summary>
+	/// one line); an edge where either cell's side was taken off (LayoutCellBorder.Removed) gives none.</summary>
 	public abstract class CachedBorderPainterBase {
 		protected CachedBorderPainterBase(DocumentModel documentModel, DevExpress.XtraSpreadsheet.TileLayout.TileLayout layout) {
 			DocumentModel = documentModel;
@@ -195,37 +197,59 @@ namespace DevExpress.XtraSpreadsheet.Drawing {
 		protected abstract void DrawCore(XlBorderLineStyle lineStyle, Color color, int lineThickness, int linePosition, int start, int end);
 		/// <summary>The left and right borders (vertical) or the top and bottom ones, in page coordinates.</summary>
 		public void Draw(ViewPane pane, bool vertical) {
-			HashSet<Tuple<int, int, int>> drawn = new HashSet<Tuple<int, int, int>>();
-			Action<LayoutCellBorder, int, int, int> draw = (border, linePosition, start, end) => {
+			HashSet<Tuple<int, int, int>> drawn = GetRemovedEdges(Layout, pane, vertical);
+			ForEachEdge(Layout, pane, vertical, (border, linePosition, start, end) => {
 				if (border != null && border.LineStyle != XlBorderLineStyle.None && drawn.Add(Tuple.Create(linePosition, start, end)))
 					DrawCore(border.LineStyle, border.Color, Layout.LineThicknessTable[border.LineStyle], linePosition, start, end);
-			};
-			new DevExpress.XtraSpreadsheet.Printing.LayoutTileCellPainterEnumerator(pane.Bounds, Layout, pane.TopLeft, pane.BottomRight).ForEachTileCell((cell, position, bounds, tile, layoutPosition) => {
+			});
+		}
+		/// <summary>The edges (line position, start, end) where a cell's side was taken off.</summary>
+		internal static HashSet<Tuple<int, int, int>> GetRemovedEdges(DevExpress.XtraSpreadsheet.TileLayout.TileLayout layout, ViewPane pane, bool vertical) {
+			HashSet<Tuple<int, int, int>> result = new HashSet<Tuple<int, int, int>>();
+			ForEachEdge(layout, pane, vertical, (border, linePosition, start, end) => {
+				if (border == LayoutCellBorder.Removed)
+					result.Add(Tuple.Create(linePosition, start, end));
+			});
+			return result;
+		}
+		/// <summary>Each cell's left and right sides (vertical) or top and bottom ones, with their edges in page coordinates.</summary>
+		static void ForEachEdge(DevExpress.XtraSpreadsheet.TileLayout.TileLayout layout, ViewPane pane, bool vertical, Action<LayoutCellBorder, int, int, int> action) {
+			new DevExpress.XtraSpreadsheet.Printing.LayoutTileCellPainterEnumerator(pane.Bounds, layout, pane.TopLeft, pane.BottomRight).ForEachTileCell((cell, position, bounds, tile, layoutPosition) => {
 				PrecalculatedFormatting format = cell.DisplayFormat;
 				if (format == null)
 					return;
 				bounds.Offset(pane.Bounds.Location);
 				if (vertical) {
-					draw(format.LeftBorder, bounds.Left, bounds.Top, bounds.Bottom);
-					draw(format.RightBorder, bounds.Right, bounds.Top, bounds.Bottom);
+					action(format.LeftBorder, bounds.Left, bounds.Top, bounds.Bottom);
+					action(format.RightBorder, bounds.Right, bounds.Top, bounds.Bottom);
 				} else {
-					draw(format.TopBorder, bounds.Top, bounds.Left, bounds.Right);
-					draw(format.BottomBorder, bounds.Bottom, bounds.Left, bounds.Right);
+					action(format.TopBorder, bounds.Top, bounds.Left, bounds.Right);
+					action(format.BottomBorder, bounds.Bottom, bounds.Left, bounds.Right);
 				}
 			}, false);
 		}
 	}
 
-	/// <summary>Paints a grid line at each edge of the items from first to last, the outer edges included.</summary>
+	/// <summary>Paints a grid line at each edge of the items from first to last, the outer edges included, but for the
+	/// removed edges (line position, start, end) along it.</summary>
 	public abstract class CachedGridLinePainterBase {
 		protected abstract void DrawCore(int linePosition, int start, int end);
-		public void Draw(GridItems items, LayoutCoordinate first, LayoutCoordinate last, int origin, int start, int end) {
+		public void Draw(GridItems items, LayoutCoordinate first, LayoutCoordinate last, int origin, int start, int end, ICollection<Tuple<int, int, int>> removedEdges) {
 			int linePosition = origin;
-			DrawCore(linePosition, start, end);
+			DrawLine(linePosition, start, end, removedEdges);
 			foreach (GridItem item in items.Items(first, last)) {
 				linePosition += item.Extent;
-				DrawCore(linePosition, start, end);
+				DrawLine(linePosition, start, end, removedEdges);
 			}
+		}
+		void DrawLine(int linePosition, int start, int end, ICollection<Tuple<int, int, int>> removedEdges) {
+			foreach (Tuple<int, int, int> edge in removedEdges.Where(e => e.Item1 == linePosition).OrderBy(e => e.Item2)) {
+				if (edge.Item2 > start)
+					DrawCore(linePosition, start, edge.Item2);
+				start = Math.Max(start, edge.Item3);
+			}
+			if (start < end)
+				DrawCore(linePosition, start, end);
 		}
 	}
 }
@@ -285,10 +309,11 @@ namespace DevExpress.XtraSpreadsheet.Printing {
 				CachedGridLinePainterBase painter = (CachedGridLinePainterBase)UpperLayer.Create("DevExpress.XtraSpreadsheet.Printing.CachedGridLineExporter",
 					this, new BorderLineBrickBoundsHelper(vertical), XlBorderLineStyle.Thin, SkinGridlineColor, Layout.LineThicknessTable[XlBorderLineStyle.Thin]);
 				Rectangle bounds = pane.Bounds;
+				HashSet<Tuple<int, int, int>> removedEdges = CachedBorderPainterBase.GetRemovedEdges(Layout, pane, vertical);
 				if (vertical)
-					painter.Draw(Layout.GridColumns, pane.TopLeft.PositionX, pane.BottomRight.PositionX, bounds.Left, bounds.Top, bounds.Bottom);
+					painter.Draw(Layout.GridColumns, pane.TopLeft.PositionX, pane.BottomRight.PositionX, bounds.Left, bounds.Top, bounds.Bottom, removedEdges);
 				else
-					painter.Draw(Layout.GridRows, pane.TopLeft.PositionY, pane.BottomRight.PositionY, bounds.Top, bounds.Left, bounds.Right);
+					painter.Draw(Layout.GridRows, pane.TopLeft.PositionY, pane.BottomRight.PositionY, bounds.Top, bounds.Left, bounds.Right, removedEdges);
 			}
 		}
 		public void ExportLayoutPageBorder(ViewPane pane) { }
