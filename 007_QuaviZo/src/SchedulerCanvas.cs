@@ -1,13 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
-using System.Xml.Serialization;
 using QuaviZo.Controls;
 using QuaviZo.sources;
 
@@ -34,9 +32,6 @@ namespace QuaviZo
 
         /// <summary>The day column selected, 1 to DayNumber; 0 when none is.</summary>
         public int selSchedule = 0;
-
-        // Copied slots with the column they were copied from.
-        private List<KeyValuePair<int, SElement>> clipBoard = new List<KeyValuePair<int, SElement>>();
 
         private static ControlTemplate contentTemplate;
         private static ControlTemplate elementTemplate;
@@ -261,49 +256,66 @@ namespace QuaviZo
 
         /// <summary>
         /// Takes the slot times changed on the selected day (or the day of the selection) into its
-        /// blocks and writes that schedule.
+        /// blocks and writes that schedule with its slots and their entries (effectueModifs); the
+        /// slots of ids virer, taken off the day, are deleted.
         /// </summary>
-        public void valideSE()
+        public void valideSE(List<int> virer = null)
         {
             List<Schedule> sl = schedules;
             if (sl == null) return;
             HashSet<int> columns = new HashSet<int>(selectionService.CurrentSelection.Select(c => (c.Content as SchedulerElement).schedule));
             if (columns.Count == 0 && selSchedule > 0) columns.Add(selSchedule);
+            valiseAModif vm = new valiseAModif();
+            if (virer != null) vm.SElementAVirer.AddRange(virer);
             foreach (int col in columns)
             {
                 if (col < 1 || col > sl.Count) continue;
                 Schedule s = sl[col - 1];
                 calculeHB(s);
-                if (myApp.TVT.tvtEVW != null) myApp.TVT.tvtEVW.updateScheduleOuCreeSQL(ref s, myApp.user);
+                vm.sl.Add(s);
             }
+            if (myApp.TVT.tvtEVW != null) myApp.TVT.tvtEVW.effectueModifs(vm, myApp.user);
         }
 
+        /// <summary>Puts the slots selected on the clipboard (myCopyClass type 2, as the playlist windows paste them).</summary>
         public void CopyCurrentSelection1()
         {
-            clipBoard.Clear();
+            myCopyClass copyObject = new myCopyClass { type = 2 };
             foreach (SchedulerContentElement c in selectionService.CurrentSelection)
             {
                 SchedulerElement e = c.Content as SchedulerElement;
-                if (e != null && e.PartH == 0 && !clipBoard.Any(k => k.Value == e.hbSE._se)) clipBoard.Add(new KeyValuePair<int, SElement>(e.schedule, e.hbSE._se));
+                if (e != null && e.PartH == 0 && !copyObject.lse.Contains(e.hbSE._se)) copyObject.lse.Add(e.hbSE._se);
             }
+            if (copyObject.lse.Count == 0) return;
+            Clipboard.Clear();
+            Clipboard.SetData(DataFormats.Serializable, myApp.TELREVEX.SerializeObject(copyObject));
         }
 
-        /// <summary>Adds copies of the copied slots to the day column colonne (its own Schedule), at the same times of the day (1900-01-01, App.creeDate).</summary>
+        /// <summary>
+        /// Adds the slots of the clipboard to the day column colonne (its own Schedule), at the same times of the day
+        /// (1900-01-01, App.creeDate), as new slots with new entries (ids 0).
+        /// </summary>
         public void PasteClipBoard(int colonne)
         {
             List<Schedule> sl = schedules;
-            if (sl == null || colonne < 1 || colonne > sl.Count || clipBoard.Count == 0) return;
+            string data = Clipboard.ContainsData(DataFormats.Serializable) ? Clipboard.GetData(DataFormats.Serializable) as string : null;
+            if (sl == null || colonne < 1 || colonne > sl.Count || data == null || data.Length <= 1) return;
+            myCopyClass copied = myApp.TELREVEX.DeserializeObjectString(data, new myCopyClass());
+            if (copied.type != 2) return;
             Schedule s = sl[colonne - 1];
-            XmlSerializer xs = new XmlSerializer(typeof(SElement));
-            foreach (KeyValuePair<int, SElement> k in clipBoard)
+            foreach (SElement copy in copied.lse)
             {
-                StringWriter sw = new StringWriter();
-                xs.Serialize(sw, k.Value);
-                SElement copy = (SElement)xs.Deserialize(new StringReader(sw.ToString()));
                 copy.CompteurSE = 0;
                 copy.ScheduleID = s.CompteurS;
+                foreach (SEItem sei in copy._seil)
+                {
+                    sei.CompteurSEI = 0;
+                    sei.SEID = 0;
+                    sei.metArgument();
+                }
                 s.sel.Add(copy);
             }
+            selectionService.ClearSelection();
             selSchedule = colonne;
             valideSE();
             updateSchedulerElements(true);
@@ -314,11 +326,12 @@ namespace QuaviZo
             List<Schedule> sl = schedules;
             if (sl == null) return;
             List<SchedulerElement> sel = selectionService.CurrentSelection.Select(c => c.Content as SchedulerElement).Where(e => e != null).ToList();
+            List<int> virer = new List<int>();
             foreach (SchedulerElement e in sel)
             {
-                if (e.schedule >= 1 && e.schedule <= sl.Count) sl[e.schedule - 1].sel.Remove(e.hbSE._se);
+                if (e.schedule >= 1 && e.schedule <= sl.Count && sl[e.schedule - 1].sel.Remove(e.hbSE._se) && e.hbSE._se.CompteurSE != 0) virer.Add(e.hbSE._se.CompteurSE);
             }
-            valideSE();
+            valideSE(virer);
             updateSchedulerElements(true);
         }
 

@@ -325,17 +325,6 @@ namespace QuaviZo.sources
         public BraraLinLocalDatabase telrevexEVW { get { return tvtEVW; } set { tvtEVW = value; } }
     }
 
-    /// <summary>The option buffers of the database (tvt.tvto) and of the user (userOptions).</summary>
-    public class TVTBufOptions
-    {
-        public int[] bufVX = new int[30];
-        public int[] bufVX1 = new int[30];
-        public int[] bufVX2 = new int[30];
-        public string[] bufSX = new string[30];
-        public string[] bufSX1 = new string[30];
-        public string braralinLocalDir = "";
-    }
-
     /// <summary>
     /// The data the engine keeps loaded (App.TVT.tvt): the database options, the users, the medias,
     /// the schedules shown (sl) and those of the master levels (slMaster), the jobs, the messages,

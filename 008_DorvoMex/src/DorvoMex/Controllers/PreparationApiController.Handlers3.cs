@@ -9,7 +9,7 @@ using QuaviZo.sources;
 
 namespace DorvoMex.Controllers
 {
-    /// <summary>Indexes in TVTUserRights.rights the web actions test (0: refused). canEditSchedule is "Playlists: edit" of QuaviZo's rights list.</summary>
+    /// <summary>Indexes in TVTUserRights.rights the web actions test (0: refused). canEditSchedule is right 49 of QuaviZo's rights list.</summary>
     public enum UserRight { canEditSchedule = 49 }
 
     /// <summary>The mode of verifieSiScheduleLevelEstAccessible: 1, the levels under the user's own level only.</summary>

@@ -1203,7 +1203,7 @@ END";
                     // masterVersion is the schema level this code brings the database to. Raising
                     // it is what makes every database whose stored number is lower run the whole
                     // block below again on its next update call.
-                    int masterVersion = 244;
+                    int masterVersion = 245;
                     int numVersion = 0;
                     int doit = 0;
                     using (var reader = await versionCommand.ExecuteReaderAsync())
@@ -1273,6 +1273,10 @@ END";
                             command.Parameters.Add("@bufMemo1", SqlDbType.NVarChar, 255).Value = "";
                             await command.ExecuteNonQueryAsync();
                         }
+
+                        // mainOptions: the company's options row of QuaviZo, one column a field of TVTBufOptions
+                        foreach (System.Reflection.FieldInfo f in typeof(QuaviZo.sources.TVTBufOptions).GetFields())
+                            await CreateFieldSQLAsync(connection, "mainOptions", f.Name, "NVARCHAR(4000)");
 
                         // userProfiles
                         await CreateTableSQLAsync(connection, "userProfiles", "compteur");
