@@ -573,19 +573,36 @@ namespace QuaviZo
         }
 
         /// <summary>
-        /// What the caller of a transfer asked for once its file is there: 3 (the last file of a media kit) the kit's
-        /// file naming its thumbnail, then the media updated; 6 the encoding job of the media (_mustVLC: kept for VLC,
-        /// as createNewJob's option 1); 11 the import of the schedule archive sent to the server.
+        /// What the caller of a transfer asked for once its file is there (the transfer window calls it only when the
+        /// transfer worked): 1 the file shown in Explorer; 2 (a media uploaded, its duration unknown) its encoding job, as
+        /// an imported media gets one; 3 (the last file of a media kit) the kit's file naming its thumbnail, then the
+        /// media updated; 4 the file opened; 6 the encoding job of the media (_mustVLC: kept for VLC, as createNewJob's
+        /// option 1); 11 the import of the schedule archive sent to the server; 16 the picture (vars1, media var1) shown
+        /// by the page field obj; 23 the stream quality downloaded to _destFilename marked downloaded in the media's
+        /// settings (and its edit window's list).
         /// </summary>
         public void finTransfert(transferClass t)
         {
             switch (t._afaire)
             {
+                case 1:
+                    System.Diagnostics.Process.Start("explorer.exe", "/select, \"" + t._destFilename + "\"");
+                    break;
+                case 2:
+                    if (t._mei == null) break;
+                    bool dirType2 = false;
+                    string nom = getFullMediaItemName(t._mei.compteur, t._mei.name, ref dirType2, 0, 0, null);
+                    bool mov = getBitFromValue(TVT.tvt.tvto.bufVX[9], 5) && Path.GetExtension(nom).TrimStart('.').ToLower() == "mov";
+                    createNewJob(t._mei.compteur, nom, "", (mov ? 1 : 0) + (chercheSiDoitCrypterVideo(t._mei.compteur) ? 2 : 0), t._sourceFilename, 0);
+                    break;
                 case 3:
                     if (t._mei == null) break;
                     saveFile(getFullName(t._mei.compteur, true, false), 0, "TVTS:" + t._mei.compteur + "\\" + t._resVignette + "\r\n", 0);
                     updateModifsMediaItems(t._mei, true, false);
                     if (W1 != null) W1.changeNode(t._mei);
+                    break;
+                case 4:
+                    System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(t._destFilename) { UseShellExecute = true });
                     break;
                 case 6:
                     if (t._mei == null) break;
@@ -593,6 +610,19 @@ namespace QuaviZo
                     break;
                 case CMD_MEDIAHANDLE:
                     ImportScheduleZipOnServer(t._destFilename, t.var1, false, t.vars1, t.vars2, t.vars3);
+                    break;
+                case 16:
+                    if (t.obj is PageImage p) p.metImage(t.vars1, -1, true, t.var1, null);
+                    break;
+                case 23:
+                    if (t._mei == null) break;
+                    bool ouvert = wStreamEdit != null && wStreamEdit.mei.compteur == t._mei.compteur;
+                    TVTAwesomiumParams gp = ouvert ? wStreamEdit.gp : getTVTAwesomiumParams(t._mei.compteur);
+                    ytDownloadedFile yf = gp?.ytFiles?.Find(y => TVT.VideosDir + "\\" + y._filename == t._destFilename);
+                    if (yf == null) break;
+                    yf._status = 2;
+                    saveTVTAwesomiumParams(gp, t._mei.compteur);
+                    if (ouvert) wStreamEdit.updateList();
                     break;
             }
         }

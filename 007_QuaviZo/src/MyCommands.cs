@@ -316,7 +316,6 @@ namespace QuaviZo
         public static RoutedCommand EVWTasks = new RoutedCommand();
         public static RoutedCommand EVWMediasInfo = new RoutedCommand();
         public static RoutedCommand EVWMediaOverlay = new RoutedCommand();
-        public static RoutedCommand BookingGoogle = new RoutedCommand();
         public static RoutedCommand BookingCacheServer = new RoutedCommand();
         #endregion
 

@@ -264,7 +264,6 @@ namespace QuaviZo
             CommandBindings.Add(new CommandBinding(MyCommands.EVWTasks,             RibbonCommand_EVWTasks,                             RibbonCommand_CanExecute));
             CommandBindings.Add(new CommandBinding(MyCommands.EVWMediasInfo,        RibbonCommand_EVWMediasInfo,                        RibbonCommand_CanExecute));
             CommandBindings.Add(new CommandBinding(MyCommands.EVWMediaOverlay,      RibbonCommand_EVWMediaOverlay,                      RibbonCommand_CanExecute));
-            CommandBindings.Add(new CommandBinding(MyCommands.BookingGoogle,        RibbonCommand_BookingGoogle,                        RibbonCommand_CanExecute));
             CommandBindings.Add(new CommandBinding(MyCommands.BookingCacheServer,   RibbonCommand_BookingCacheServer,                   RibbonCommand_CanExecute));
             CommandBindings.Add(new CommandBinding(MyCommands.WindowQuestion2,      RibbonCommand_WindowQuestion2,                      RibbonCommand_CanExecute));
             CommandBindings.Add(new CommandBinding(MyCommands.WindowQuestion3,      RibbonCommand_WindowQuestion3,                      RibbonCommand_CanExecute));

@@ -96,13 +96,6 @@ namespace QuaviZo
             if (myApp.weveryWhereWindow != null) myApp.weveryWhereWindow.MediaOverlay();
         }
 
-        private void RibbonCommand_BookingGoogle(object sender, ExecutedRoutedEventArgs e)
-        {
-            specificOptions12Google w = new specificOptions12Google("", new List<CommonDirInfo>(), 0, "");
-            w.Owner = this;
-            w.ShowDialog();
-        }
-
         /// <summary>The devices of the booking cache server, kept in prive\exchangeCacheServer.xml of the server folder.</summary>
         private void RibbonCommand_BookingCacheServer(object sender, ExecutedRoutedEventArgs e)
         {

@@ -30,6 +30,14 @@ namespace QuaviZo.Tests
             Assert.Equal(2, e.sdiffs[7].listDt.Count);
             Assert.Equal(2, e.sdiffs[7].total[2]);
             Assert.Equal(1, e.sdiffs[8].total[0]);
+
+            // "Mois / Précédent" (type1 1, as StatsProperties offers it): the month before today's; "Mois / Date" (2): maDate's
+            back.type1 = 1;
+            back.putConditions(new DateTime(2024, 1, 31));
+            Assert.Equal((new DateTime(2023, 12, 1), new DateTime(2024, 1, 1)), (back.startDate, back.endDate));
+            back.type1 = 2;
+            back.putConditions(new DateTime(2024, 1, 31));
+            Assert.Equal((new DateTime(2024, 3, 1), new DateTime(2024, 4, 1)), (back.startDate, back.endDate));
         }
 
         [Fact]

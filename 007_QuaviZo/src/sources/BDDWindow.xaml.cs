@@ -62,15 +62,18 @@ namespace QuaviZo.sources
         public void updatePreview1(object editor) { if (page != null) page.updatePreview1(editor); }
         public void selectLine(TELREVEXTemplateDefField f) { if (page != null) page.selectLine(f); }
 
-        /// <summary>Deletes the database file shown.</summary>
+        /// <summary>
+        /// Deletes the database shown as the databases tree does: its folder is selected there and the tree's Delete
+        /// folder takes it away with its masterDb.xml (rights, use and the question are the tree's); then the panel is emptied.
+        /// </summary>
         public void deleteBase()
         {
             App myApp = Application.Current as App;
-            if (ID == 0) return;
-            string f = myApp.getFullName(ID);
-            if (myApp.TVTMessageBox(f, "Database", 0) != MessageBoxResult.Yes) return;
-            System.IO.File.Delete(f);
-            clearAll();
+            if (ID == 0 || !myApp.mil.ContainsKey(ID) || !myApp.mil.ContainsKey(myApp.mil[ID].level)) return;
+            LoadOnDemandDemoControl tree = myApp.W1.myLoadOnDemand4;
+            tree.myselectItem(myApp.mil[myApp.mil[ID].level]);
+            LoadOnDemandDemoControl.LoadOnDemandDemo_DeleteLevel.Execute(null, tree);
+            if (!myApp.mil.ContainsKey(ID)) clearAll();
         }
 
         public void clearAll()

@@ -49,8 +49,7 @@ namespace QuaviZo.sources
 				int version = myApp.getBraraLinVersion1(myApp.TVT.tvt.tvto.bufSX[16]);
 				if (version > myVersion)
 				{
-					// With an OK-only box, the Yes branch below depends on what TVTMessageBox
-					// returns.
+					// The box asks Yes/No; Yes installs the newer version of the server.
 					MessageBoxResult x = myApp.TVTMessageBox(myApp.TVT.getMessage(870), myApp.TVT.getMessage(17), MessageBoxButton.YesNo);
 					if (x == MessageBoxResult.Yes)
 					{

@@ -677,8 +677,9 @@ namespace QuaviZo.sources
             securitySID.Text = curGroup.securitySID;
 
             Visibility ews = (curGroup.mode == 1 || curGroup.mode == 5) ? Visibility.Visible : Visibility.Hidden;
-            foreach (UIElement u in new UIElement[] { exchange2007, exchangeBookinPolicy, tls10, doNotUseNotification, useImpersonation, useWebSocket, tokenButton, tokenButton_Copy, tenantID, tenantIDL, roomUserL, roomUser, roomPasswordL, roomPassword, testButton, configureButton1 })
+            foreach (UIElement u in new UIElement[] { exchange2007, exchangeBookinPolicy, tls10, doNotUseNotification, useImpersonation, useWebSocket, tokenButton, tokenButton_Copy, tenantID, tenantIDL, roomUserL, roomUser, roomPasswordL, roomPassword, testButton })
                 u.Visibility = ews;
+            configureButton1.Visibility = (curGroup.mode == 0 || curGroup.mode == 3) ? Visibility.Visible : ews;
             MicrosoftGraph.Visibility = curGroup.mode == 5 ? Visibility.Visible : Visibility.Hidden;
             sboButton.Visibility = curGroup.mode == 5 ? Visibility.Visible : Visibility.Hidden;
             nomURL.Visibility = Visibility.Visible;
@@ -744,22 +745,41 @@ namespace QuaviZo.sources
 
         /// <summary>
         /// Adds to the building the rooms ticked in a room list of the calendar server (AskRoomsFromExchangeList), its
-        /// calendar being the room's address; a room already there (same calendar) is not added twice.
+        /// calendar being the room's address; a room already there (same calendar) is not added twice. A Google source
+        /// (mode 0 and 3) picks its Google calendars instead (specificOptions12Google, with the source's token Param6 and
+        /// account tokenIssuer, its rooms' calendars ticked): on OK the token and account are kept on the source and
+        /// each calendar ticked that no room has yet becomes a room (its summary the name, its id the calendar id).
         /// </summary>
         private void roomsFromExchangeClick(object sender, RoutedEventArgs e)
         {
             if (curGroup == null || curSite == null) return;
             putModifs(false);
             putModifs1();
+            bool google = curGroup.mode == 0 || curGroup.mode == 3;
             List<CommonDirInfo> l = new List<CommonDirInfo>();
-            foreach (Room r in curSite.Rooms) l.Add(new CommonDirInfo { _dirName = r.name, _idt = r.calendarName, _checked = true });
-            AskRoomsFromExchangeList a = new AskRoomsFromExchangeList(curGroup.Name, curGroup, l, "");
-            a.Owner = this;
-            a.ShowDialog();
-            if (!a.res) return;
-            foreach (CommonDirInfo c in a.cList)
-                if (c._checked && !curSite.Rooms.Exists(r => r.calendarName == c._idt))
-                    curSite.Rooms.Add(new Room { name = c._dirName, calendarName = c._idt, modifs = true });
+            foreach (Room r in curSite.Rooms) l.Add(new CommonDirInfo { _dirName = r.name, _idt = google ? r.calendarId : r.calendarName, _checked = true });
+            if (google)
+            {
+                specificOptions12Google g = new specificOptions12Google(curGroup.Param6, l, 0, curGroup.tokenIssuer);
+                g.Owner = this;
+                g.ShowDialog();
+                if (!g.res1) return;
+                curGroup.Param6 = g.token;
+                curGroup.tokenIssuer = g.myEmail;
+                foreach (CommonDirInfo c in g.cList)
+                    if (!curSite.Rooms.Exists(r => r.calendarId == c._idt))
+                        curSite.Rooms.Add(new Room { name = c._dirName, calendarId = c._idt, modifs = true });
+            }
+            else
+            {
+                AskRoomsFromExchangeList a = new AskRoomsFromExchangeList(curGroup.Name, curGroup, l, "");
+                a.Owner = this;
+                a.ShowDialog();
+                if (!a.res) return;
+                foreach (CommonDirInfo c in a.cList)
+                    if (c._checked && !curSite.Rooms.Exists(r => r.calendarName == c._idt))
+                        curSite.Rooms.Add(new Room { name = c._dirName, calendarName = c._idt, modifs = true });
+            }
             curGroup1 = null;
             Liste2.ItemsSource = null;
             Liste2.ItemsSource = curSite.Rooms;
