@@ -908,7 +908,7 @@ namespace QuaviZo
                         case 0:
                             res += TVT.getMessage(2207) + sr;
                             break;
-                        case 2:
+                        case 1:
                             if (stat.maDate != n1)
                             {
                                 res += TVT.getMessage(1884) + " " + getDateDebutMois(stat.maDate).ToString("yyyy-MM-dd", frFR) + " " + TVT.getMessage(1880) + " " + getDateFinMois(stat.maDate).ToString("yyyy-MM-dd", frFR) + sr;

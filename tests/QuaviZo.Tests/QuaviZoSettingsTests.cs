@@ -31,12 +31,9 @@ namespace QuaviZo.Tests
             Assert.Equal(2, e.sdiffs[7].total[2]);
             Assert.Equal(1, e.sdiffs[8].total[0]);
 
-            // "Mois / Précédent" (type1 1, as StatsProperties offers it): the month before today's; "Mois / Date" (2): maDate's
+            // a month's other choice (type1 1) is maDate's month, as App.getStatsText reports it
             back.type1 = 1;
-            back.putConditions(new DateTime(2024, 1, 31));
-            Assert.Equal((new DateTime(2023, 12, 1), new DateTime(2024, 1, 1)), (back.startDate, back.endDate));
-            back.type1 = 2;
-            back.putConditions(new DateTime(2024, 1, 31));
+            back.putConditions(new DateTime(2024, 2, 20));
             Assert.Equal((new DateTime(2024, 3, 1), new DateTime(2024, 4, 1)), (back.startDate, back.endDate));
         }
 

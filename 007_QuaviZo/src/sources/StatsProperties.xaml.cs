@@ -24,9 +24,9 @@ namespace QuaviZo.sources
             conditionStats c = new conditionStats { Param = mei.statsConfig };
             c.metArgument();
             typeCombo.ItemsSource = new[] { "Derniers jours", "Jour", "Semaine", "Mois", "Période" };
+            typeCombo.SelectionChanged += typeChanged;
             typeCombo.SelectedIndex = Math.Clamp(c.type, 0, 4);
-            type1Combo.ItemsSource = new[] { "En cours", "Précédent", "Date" };
-            type1Combo.SelectedIndex = Math.Clamp(c.type1, 0, 2);
+            type1Combo.SelectedIndex = Math.Clamp(c.type1, 0, type1Combo.Items.Count - 1);
             type2Combo.ItemsSource = new[] { "Lundi", "Mardi", "Mercredi", "Jeudi", "Vendredi", "Samedi", "Dimanche" };
             type2Combo.SelectedIndex = Math.Clamp(c.type2, 0, 6);
             nbreJour.Text = c.nbreJour.ToString();
@@ -45,6 +45,14 @@ namespace QuaviZo.sources
             c.faitArgument();
             // every value at its default packs to "": the type is then written, so that the statistics stay on
             return c.Param != "" ? c.Param : "1,0";
+        }
+
+        /// <summary>The choices of the period's type: a month is the current one or maDate's (App.getStatsText), a day
+        /// or a week also the previous one.</summary>
+        private void typeChanged(object sender, SelectionChangedEventArgs e)
+        {
+            type1Combo.ItemsSource = typeCombo.SelectedIndex == 3 ? new[] { "En cours", "Date" } : new[] { "En cours", "Précédent", "Date" };
+            type1Combo.SelectedIndex = 0;
         }
 
         private void clickShow(object sender, RoutedEventArgs e)

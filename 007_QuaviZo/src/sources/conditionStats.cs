@@ -7,7 +7,7 @@ namespace QuaviZo.sources
     /// The period of a playout statistics report, kept packed in a media's or group's statsConfig
     /// (Param): type 1 a day (type1 0 today, 1 yesterday, 2 maDate), 2 a week starting on day type2
     /// (0 Monday .. 6 Sunday; type1 0 this week, 1 last week, 2 the week of maDate), 3 a month (type1
-    /// 0 this month, 1 last month, 2 the month of maDate), 4 from maDate to maDate1, otherwise the last nbreJour days.
+    /// 0 this month, 1 the month of maDate), 4 from maDate to maDate1, otherwise the last nbreJour days.
     /// includeSubvel 1 adds the sub-levels' players. 1900-01-01 is a date never set.
     /// </summary>
     public class conditionStats
@@ -71,7 +71,7 @@ namespace QuaviZo.sources
                     endDate = startDate.AddDays(7);
                     break;
                 case 3:
-                    DateTime m = type1 == 0 ? today : type1 == 1 ? today.AddMonths(-1) : maDate.Date;
+                    DateTime m = type1 == 0 ? today : maDate.Date;
                     startDate = new DateTime(m.Year, m.Month, 1);
                     endDate = startDate.AddMonths(1);
                     break;
