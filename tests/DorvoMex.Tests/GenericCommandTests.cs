@@ -2,10 +2,14 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Http;
+using System.Reflection;
 using System.Security.Principal;
 using System.Text;
 using System.Web.Http;
 using System.Web.Http.Controllers;
+using DorvoMex.Controllers;
+using DorvoMex.Models;
+using QuaviZo.sources;
 using Xunit;
 
 namespace DorvoMex.Tests
@@ -54,6 +58,39 @@ namespace DorvoMex.Tests
             Assert.Equal("null", post("genericCommand", body, "nobody@cloud.example").Content.ReadAsStringAsync().Result);
             Assert.Equal("null", post("genericCommand2", body.Replace("114", "85"), "nobody@cloud.example").Content.ReadAsStringAsync().Result);
             Assert.False(Directory.Exists(Path.Combine(root, "medias")));
+        }
+        /// <summary>
+        /// A genericCommand handler run for a caller holding these rights (set as QuaviZo's
+        /// rights window sets them); the caller's row comes from SQL Server, which is not here.
+        /// </summary>
+        private static TVTAwesomiumParams runAs(string handler, int[] rights, TVTAwesomiumParams p)
+        {
+            TELREVEXUser u = new TELREVEXUser { Compteur = 3, email = "shop@cloud.example" };
+            foreach (int r in rights) u.R.rights[r] = -1;
+            myViewBag v = new myViewBag { userEmail = u.email, logasEmail = u.email, telrevexUser = u, myTELREVEXHelper = Program.createHelper(DorvoMexSettings.current) };
+            MethodInfo m = typeof(PreparationApiController).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance);
+            return (TVTAwesomiumParams)m.Invoke(new PreparationApiController(), new object[] { v, p });
+        }
+
+        [Fact]
+        public void the_web_rights_are_rows_of_QuaviZos_rights_window_and_canEditSchedule_opens_the_paste_of_a_level()
+        {
+            foreach (string file in new[] { "english.xml", "french.xml", "german.xml" })
+            {
+                masterTVTClass tvt = new masterTELREVEXClass { debugFile = Path.Combine(root, "languages.log") };
+                tvt.chargeMessage(Path.Combine(AppContext.BaseDirectory, "languages", file));
+                int[] listed = new int[int.Parse(tvt.getMessage(999))];
+                for (int i = 0; i < listed.Length; i++) listed[i] = int.Parse(tvt.getMessage(1000 + i).Split(',')[2]);
+                Assert.Contains((int)UserRight.canEditSchedule, listed);
+                Assert.Contains((int)UsersEVW.RIGHTS.SpecialAdminCV, listed);
+            }
+            // com 58: past the rights check, the levels are read from the database, which is not here
+            TVTAwesomiumParams granted = runAs("pasteScheduleLevel", new[] { (int)UserRight.canEditSchedule }, new TVTAwesomiumParams { var1 = 5, var2 = 6, command1 = "copy" });
+            Assert.Equal("error", granted.command1);
+            // none of QuaviZo's restrictions opens it: 49 and the others are refused as no right at all
+            Assert.Null(runAs("pasteScheduleLevel", new int[0], new TVTAwesomiumParams { var1 = 5, var2 = 6, command1 = "copy" }));
+            Assert.Null(runAs("pasteScheduleLevel", new[] { 49 }, new TVTAwesomiumParams { var1 = 5, var2 = 6, command1 = "copy" }));
+            Assert.Null(runAs("deleteZenbetecStore", new[] { 40, 42, 49, 50, 52, 53 }, new TVTAwesomiumParams { var1 = 5 }));
         }
     }
 }

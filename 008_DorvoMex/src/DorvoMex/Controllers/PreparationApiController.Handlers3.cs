@@ -9,8 +9,12 @@ using QuaviZo.sources;
 
 namespace DorvoMex.Controllers
 {
-    /// <summary>Indexes in TVTUserRights.rights the web actions test (0: refused). canEditSchedule is right 49 of QuaviZo's rights list.</summary>
-    public enum UserRight { canEditSchedule = 49 }
+    /// <summary>
+    /// Indexes in TVTUserRights.rights the web actions test (0: refused). canEditSchedule, to paste
+    /// a schedule level and to delete a Zenbetec store or read its customer data (com 58, 60, 61),
+    /// is at 55, an index no other right uses; QuaviZo's rights window grants it.
+    /// </summary>
+    public enum UserRight { canEditSchedule = 55 }
 
     /// <summary>The mode of verifieSiScheduleLevelEstAccessible: 1, the levels under the user's own level only.</summary>
     public enum canEditScheduleLevel { cannot_edit_own_group_and_lower_levels_only = 1 }
