@@ -59,6 +59,7 @@ namespace DorvoMex.Tests
             Assert.Equal("null", post("genericCommand2", body.Replace("114", "85"), "nobody@cloud.example").Content.ReadAsStringAsync().Result);
             Assert.False(Directory.Exists(Path.Combine(root, "medias")));
         }
+
         /// <summary>
         /// A genericCommand handler run for a caller holding these rights (set as QuaviZo's
         /// rights window sets them); the caller's row comes from SQL Server, which is not here.
