@@ -563,7 +563,7 @@ namespace DevComponents.WPF.Controls
                 e.Handled = Keyboard.Modifiers == ModifierKeys.Shift ?
                     ParentRow.NavigateLeft(false) :
                     ParentRow.NavigateRight(false);
-            else if (e.Key == Key.F1 || e.Key == Key.Space)
+            else if (e.Key == Key.F2 || e.Key == Key.Space)
             {
                 e.Handled = IsEditable && ContentEditor.CanBeginEdit(e, BeginEditTriggerMode, IsSelected || ParentRow.IsSelected);
                 if (e.Handled)
