@@ -76,7 +76,7 @@ namespace DevComponents.WPF.Controls
             _IsTemplateApplied = true;
             // Columns are only generated when none were supplied, so explicitly set
             // ColumnDefinitions are never overwritten.
-            if (this.ColumnDefinitions == null && HasItems && AutoGenerateColumns)
+            if (this.ColumnDefinitions == null && this.ItemsSource != null && AutoGenerateColumns)
             {
                 GenerateColumnsFromData();
             }
