@@ -189,7 +189,7 @@ namespace DevComponents.WPF.Controls
         {
             base.OnPropertyChanged(e);
 
-            if (e.Property == HasOverflowItemsProperty)
+            if (e.Property == HasOverflowItemsProperty || e.Property == CustomObjectProperty || e.Property == AlwaysShowOverflowButtonProperty)
             {
                 // This is posted at Background priority so it runs after the layout pass that
                 // changed HasOverflowItems, and reads the settled value.
