@@ -406,7 +406,7 @@ namespace DevComponents.WPF.Controls
                 // direction the click lies. The anchor cell was added first and the clicked cell
                 // is added after the loop, so neither end is visited here. Example: anchor at row
                 // 5 and click at row 2 visits rows 4 and 3.
-                for(int j = (selectedIndex < lastClickIndex ? selectedIndex + 1 : selectedIndex - 1); j != lastClickIndex; j = (selectedIndex < lastClickIndex ? j + 1 : j - 1))
+                for(int j = (selectedIndex < lastClickIndex ? selectedIndex + 1 : selectedIndex - 1); selectedIndex != lastClickIndex && j != lastClickIndex; j = (selectedIndex < lastClickIndex ? j + 1 : j - 1))
                 {
                     AdvTreeNode node = GetNodeAt(j, true);
                     // A row that cannot be realized ends the range early. The selection keeps
@@ -529,7 +529,7 @@ namespace DevComponents.WPF.Controls
             // The existing first selected item stays first, so it remains the anchor for the next
             // extended selection.
             selections.Add(this.SelectedItems[0]);
-            for (int j = (selectedIndex < lastClickIndex ? selectedIndex + 1 : selectedIndex - 1); j != lastClickIndex; j = (selectedIndex < lastClickIndex ? j + 1 : j - 1))
+            for (int j = (selectedIndex < lastClickIndex ? selectedIndex + 1 : selectedIndex - 1); selectedIndex != lastClickIndex && j != lastClickIndex; j = (selectedIndex < lastClickIndex ? j + 1 : j - 1))
             {
                 AdvTreeNode node = GetNodeAt(j, true);
                 if(node == null)
