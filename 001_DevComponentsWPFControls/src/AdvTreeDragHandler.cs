@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -37,9 +38,9 @@ namespace DevComponents.WPF.Controls
 
       // A multi-item drag removes each item through the tree, since the items can come from
       // different parents. A single item is removed from its owner's list.
-      if (Data is IEnumerable dataCollection)
+      if (Data is IEnumerable dataCollection && !(Data is string))
       {
-        foreach (var d in dataCollection)
+        foreach (var d in dataCollection.Cast<object>().ToList())
         {
           AdvTreeNode n = originalDragSourceNode.ParentTree.ContainerFromItem(d);
           if (n != null)
