@@ -102,7 +102,7 @@ namespace DevComponents.WPF.Controls
           destinationIndex++;
       }
       else
-        destinationIndex = destinationItems.Items.Count - 1;
+        destinationIndex = destinationItems.Items.Count;
 
       // The bound ItemsSource is modified when it is an IList. Otherwise the Items collection is
       // modified directly.
@@ -317,6 +317,9 @@ namespace DevComponents.WPF.Controls
             dropData.ReferenceNode = treeView.GetNodeAt((int)System.Math.Floor(panel.ViewportHeight+panel.VerticalOffset), false);
         }
       }
+
+      if (dropData.ReferenceNode == null)
+        return dropData;
 
       Point referenceNodePoint = dropData.ReferenceNode.TranslatePoint(new Point(), treeView);
       // Past the end, the marker is aligned to the first node's X so it starts at root indentation
