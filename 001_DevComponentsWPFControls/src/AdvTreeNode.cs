@@ -1091,7 +1091,7 @@ namespace DevComponents.WPF.Controls
                 // Whitespace-only text never starts an edit. The typed text becomes the editor's
                 // initial value, and marking the event handled keeps it from also reaching other
                 // handlers.
-                e.Handled = IsEditable && !string.IsNullOrWhiteSpace(e.Text) && ContentEditor.CanBeginEdit(e, this.BeginEditTriggerMode, IsSelected);
+                e.Handled = IsEditableInternal && !string.IsNullOrWhiteSpace(e.Text) && ContentEditor.CanBeginEdit(e, this.BeginEditTriggerMode, IsSelected);
                 if (e.Handled)
                     BeginEdit(e.Text);
             }
@@ -1447,8 +1447,9 @@ namespace DevComponents.WPF.Controls
             if (deep)
             {
                 // Need to collapse the nodes first
-                foreach (AdvTreeNode node in this.ItemsHost.Children)
-                    node.Collapse(true);
+                if (this.ItemsHost != null)
+                    foreach (AdvTreeNode node in this.ItemsHost.Children)
+                        node.Collapse(true);
 
                 VirtualizingTreePanel panel = ParentTree.TreePanel;
                 if (panel != null)
