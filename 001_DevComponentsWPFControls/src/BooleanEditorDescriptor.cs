@@ -170,8 +170,9 @@ namespace DevComponents.WPF.Controls
         /// <param name="baseDescriptor"> to merge values with.</param>
         internal override void MergeWithBaseDescriptor(EditorDescriptor baseDescriptor)
         {
-            // Only a boolean descriptor can supply these values. With any other base type, nothing
-            // is merged.
+            base.MergeWithBaseDescriptor(baseDescriptor);
+            // Only a boolean descriptor can supply these values. With any other base type, only
+            // the converter is merged.
             BooleanEditorDescriptor desc = baseDescriptor as BooleanEditorDescriptor;
             if (desc == null) return;
 
@@ -182,7 +183,7 @@ namespace DevComponents.WPF.Controls
                 this._Type = desc.Type;
 
             if (this._AutoComplete == (AutoCompleteOptions) (-1))
-                this._AutoComplete = desc.AutoComplete;
+                this.AutoComplete = desc.AutoComplete;
 
             if (this._DisplayNameTrue == null)
                 this._DisplayNameTrue = desc.DisplayNameTrue;
