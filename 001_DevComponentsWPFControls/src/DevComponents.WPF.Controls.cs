@@ -614,14 +614,14 @@ namespace DevComponents.WPF.Controls
 
         protected internal virtual AdvRowControl GetNextRowForKeyboardNavigation(AdvRowControl currentRow, NavigationDirection navigationDirection, bool tabbing = false)
         {
-            // Up asks for a higher index and Down for a lower one, using a post-increment or
-            // post-decrement. The container returned is the one at the current index. The method
+            // Down asks for the next higher index and Up for the next lower one. The container
+            // returned is the one at that adjacent index. The method
             // returns null at the ends of the list.
             int index = ItemContainerGenerator.IndexFromContainer(currentRow);
-            if (navigationDirection == NavigationDirection.Up && index < Items.Count - 1)
-                return (AdvRowControl)ItemContainerGenerator.ContainerFromIndex(index++);
-            if (navigationDirection == NavigationDirection.Down && index > 0)
-                return (AdvRowControl)ItemContainerGenerator.ContainerFromIndex(index--);
+            if (navigationDirection == NavigationDirection.Down && index < Items.Count - 1)
+                return (AdvRowControl)ItemContainerGenerator.ContainerFromIndex(index + 1);
+            if (navigationDirection == NavigationDirection.Up && index > 0)
+                return (AdvRowControl)ItemContainerGenerator.ContainerFromIndex(index - 1);
             return null;
         }
         #endregion
@@ -765,10 +765,10 @@ namespace DevComponents.WPF.Controls
         private void UpdateSelectedCells(IList<AdvCellSelectionData> newSelection)
         {
             // ToList gives a snapshot for the same reason. A cell is deselected only when no entry
-            // in the new selection is in its row.
+            // in the new selection is for the same row and column.
             foreach (var old in SelectedCells.ToList())
             {
-                int existingRows = newSelection != null ? newSelection.Count(c => c.RowItem == old.RowItem) : 0;
+                int existingRows = newSelection != null ? newSelection.Count(c => c.RowItem == old.RowItem && c.Definition == old.Definition) : 0;
                 if (newSelection == null || existingRows == 0)
                 {
                     AdvCellControl cell = FindExistingCell(old);
