@@ -553,15 +553,17 @@ namespace DevComponents.WPF.Controls
         /// <param name="newIsDropDownOpen">New property value.</param>
         protected void HandleIsDropDownOpenChanged(bool? oldIsDropDownOpen, bool? newIsDropDownOpen)
         {
-            // DropDownClosed is raised only on a true-to-false change. IsDropDownOpenedChanged is
-            // raised on every change, after the visual state is updated.
+            // Without a popup part, DropDownOpened and DropDownClosed are raised here, DropDownClosed
+            // only on a true-to-false change; with a popup, its Opened and Closed handlers raise them.
+            // IsDropDownOpenedChanged is raised on every change, after the visual state is updated.
             if (newIsDropDownOpen == true)
             {
-                OnDropDownOpened();
+                if (_Popup == null)
+                    OnDropDownOpened();
             }
             else if (newIsDropDownOpen == false)
             {
-                if (oldIsDropDownOpen == true)
+                if (oldIsDropDownOpen == true && _Popup == null)
                 {
                     OnDropDownClosed();
                 }
