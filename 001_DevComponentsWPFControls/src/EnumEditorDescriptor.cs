@@ -16,7 +16,7 @@ namespace DevComponents.WPF.Controls
         /// Initializes a new instance of the <see cref="EnumEditorDescriptor" /> class.
         /// </summary>
         public EnumEditorDescriptor()
-            : this(false, EditorType.DropDown, null)
+            : this(false, (EditorType)(-1), null)
         {
         }
 
