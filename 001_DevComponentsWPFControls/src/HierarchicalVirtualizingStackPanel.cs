@@ -165,6 +165,7 @@ namespace DevComponents.WPF.Controls
             // Every container is removed before the helper is discarded, so a new helper starts
             // with an empty panel and generator.
             GeneratorHelper.ClearAllContainers();
+            GeneratorHelper.Detach();
             _GeneratorHelper = null;
         }
 
@@ -637,6 +638,11 @@ namespace DevComponents.WPF.Controls
                 Panel.RemoveInternalChildRange(0, Panel.InternalChildren.Count);
             }
 
+            public void Detach()
+            {
+                ((ItemContainerGenerator)this.Generator).ItemsChanged -= HandleItemsCollectionChanged;
+            }
+
             public void EnsureAllContainersGenerated()
             {
                 if (Panel.Children.Count < Panel.ItemsControl.Items.Count)
@@ -742,10 +748,17 @@ namespace DevComponents.WPF.Controls
                     {
                         int insertIndex = args.Position.Index + ii;
                         UIElement child = Generator.GenerateNext(out newlyRealized) as UIElement;
+                        if (insertIndex < children.Count)
+                            this.Panel.RemoveInternalChildRange(insertIndex, 1);
                         this.Panel.InsertInternalChild(insertIndex, child);
                         Generator.PrepareItemContainer(child);
+                        OnContainerReplaced(insertIndex, child);
                     }
                 }
+            }
+
+            protected virtual void OnContainerReplaced(int index, UIElement container)
+            {
             }
 
             private void HandleItemsCollectionChanged(object sender, ItemsChangedEventArgs e)
@@ -1124,6 +1137,12 @@ namespace DevComponents.WPF.Controls
                     Panel.RemoveInternalChildRange(childIndex, itemCount);
                     _RealizedContainers.RemoveRange(childIndex, itemCount);
                 }
+            }
+
+            protected override void OnContainerReplaced(int index, UIElement container)
+            {
+                if (index < _RealizedContainers.Count)
+                    _RealizedContainers[index] = container;
             }
 
             //Insert newly generated / recycled item
