@@ -54,7 +54,7 @@ namespace DevComponents.WPF.Controls
                 }
             }
             Panel panel;
-            if (itemsPresenter != null)
+            if (itemsPresenter != null && VisualTreeHelper.GetChildrenCount(itemsPresenter) > 0)
             {
                 // The items panel is taken to be the first visual child of the ItemsPresenter.
                 panel = (Panel)VisualTreeHelper.GetChild(itemsPresenter, 0);
