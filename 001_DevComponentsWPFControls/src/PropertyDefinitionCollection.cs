@@ -217,8 +217,8 @@ namespace DevComponents.WPF.Controls
 
     private static void Merge(PropertyDefinition effectiveDefinition, PropertyDefinition definedDefinition)
     {
-      // The grid property type is only replaced when both definitions already have one.
-      if (effectiveDefinition.PropertyGridPropertyType != null && definedDefinition.PropertyGridPropertyType != null)
+      // The grid property type is only copied when the effective definition has none yet.
+      if (effectiveDefinition.PropertyGridPropertyType == null && definedDefinition.PropertyGridPropertyType != null)
         effectiveDefinition.PropertyGridPropertyType = definedDefinition.PropertyGridPropertyType;
 
       Merge(effectiveDefinition, definedDefinition, PropertyDefinition.CategorySortStringOverrideProperty);
