@@ -202,6 +202,8 @@ namespace DevComponents.WPF.Controls
             _IsTemplateApplied = true;
 
             base.OnApplyTemplate();
+            GoToHasItemsState();
+            GoToSelectedState();
             _ItemsHost = GetTemplateChild(ItemsHostPartName) as ItemsPresenter;
 
             _Editor = GetTemplateChild(EditorPartName) as PropertyGridEditor;
