@@ -614,7 +614,12 @@ namespace DevComponents.WPF.Controls
                 if (dpd != null)
                 {
                     dpd.ResetValue(Target);
-                    Value = Property.GetValue(Target);
+                    SetValueNoVerify(Property.GetValue(Target));
+                    if (this.SubProperties != null)
+                        this.SubProperties.Load();
+                    OnValueChanged();
+                    if (ParentCollection != null)
+                        ParentCollection.FirePropertyValueChanged(this.Name);
                     return;
                 }
                 if (Property.CanResetValue(Target))
@@ -774,9 +779,10 @@ namespace DevComponents.WPF.Controls
                 var depDescriptor = DependencyPropertyDescriptor.FromProperty(this.Property);
                 if (depDescriptor != null)
                 {
-                    var target = (DependencyObject)Target;
+                    IList targets = Target != null ? new object[] { Target } : Targets;
                     // While the dependency property is unset, a fresh default instance gets the
                     // sub-value and is set locally, so the shared default value is not changed.
+                    foreach (DependencyObject target in targets)
                     if (DependencyExtensions.IsUnsetValue(depDescriptor.DependencyProperty, target, true))
                     {
                         var newValue = Activator.CreateInstance(this.PropertyType);
@@ -797,8 +803,8 @@ namespace DevComponents.WPF.Controls
                 {
                     object currentValue = this.Value;
                     subProperty.Property.SetValue(currentValue, subProperty.Value);
-                    this.Property.SetValue(Target, currentValue);
                     this._Value = currentValue;
+                    UpdatePropertySourceFromValue();
                 }
             }
             else
