@@ -101,15 +101,15 @@ namespace DevComponents.WPF.Controls
                     {
                         try
                         {
-                            convertedValue = c.ConvertFrom(context, null, value);
+                            return c.ConvertFrom(context, null, value);
                         }
                         catch
                         {
                         }
                     }
 
-                    // This runs even after the context call succeeded, so the context-free result
-                    // is the one returned, and an error thrown here reaches the caller.
+                    // Reached when the context-aware conversion is refused or throws, and an error
+                    // thrown here reaches the caller.
                     convertedValue = c.ConvertFrom(value);
                 }
                 else if (value.GetType().GetInterface("IConvertible") != null)
