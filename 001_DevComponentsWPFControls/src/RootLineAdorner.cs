@@ -61,11 +61,13 @@ namespace DevComponents.WPF.Controls
         }
 
         /// <summary>
-        /// Does nothing if already attached or if no adorner layer is found yet; the visibility
-        /// handler calls it again later.
+        /// Listens to the node's visibility, then joins the adorner layer unless already attached
+        /// or no layer is found yet; the visibility handler calls it again later.
         /// </summary>
         public virtual void Attach()
         {
+            _Node.IsVisibleChanged -= HandleNodeIsVisibleChanged;
+            _Node.IsVisibleChanged += HandleNodeIsVisibleChanged;
             if (_AdornerLayer == null)
             {
                 _AdornerLayer = AdornerLayer.GetAdornerLayer(_Node);
@@ -74,7 +76,6 @@ namespace DevComponents.WPF.Controls
                     _AdornerLayer.Add(this);
                     // Scrolling moves children relative to the node, so the lines must be redrawn.
                     _Node.ParentTable.ScrollViewer.ScrollChanged += HandleParentScrollViewerScrollChanged;
-                    _Node.IsVisibleChanged += HandleNodeIsVisibleChanged;
                     // handledEventsToo is true so the redraw still happens after another handler
                     // marks the event handled.
                     _Node.AddHandler(HierarchicalVirtualizingStackPanel.VisibleWindowChangedEvent, new RoutedEventHandler(HandlePanelVisibleWindowChanged), true);
@@ -83,16 +84,21 @@ namespace DevComponents.WPF.Controls
         }
 
         /// <summary>
-        /// Undoes exactly what Attach subscribed; skipped when not attached, so repeated calls do
-        /// no harm.
+        /// Undoes what Attach subscribed, the visibility handler included; repeated calls do no
+        /// harm.
         /// </summary>
         public virtual void Detatch()
+        {
+            _Node.IsVisibleChanged -= HandleNodeIsVisibleChanged;
+            RemoveFromLayer();
+        }
+
+        private void RemoveFromLayer()
         {
             if (_AdornerLayer != null)
             {
                 _AdornerLayer.Remove(this);
                 _Node.ParentTable.ScrollViewer.ScrollChanged -= HandleParentScrollViewerScrollChanged;
-                _Node.IsVisibleChanged -= HandleNodeIsVisibleChanged;
                 _Node.RemoveHandler(HierarchicalVirtualizingStackPanel.VisibleWindowChangedEvent, new RoutedEventHandler(HandlePanelVisibleWindowChanged));
                 // Clearing the layer lets a later Attach add the adorner again.
                 _AdornerLayer = null;
@@ -174,12 +180,12 @@ namespace DevComponents.WPF.Controls
 
         private void HandleNodeIsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            // Detaching while hidden drops the event subscriptions; reattaching on show restores
-            // them.
+            // While hidden the adorner leaves the layer but keeps this handler, so showing the
+            // node attaches it again.
             if ((bool) e.NewValue)
                 Attach();
             else
-                Detatch();
+                RemoveFromLayer();
         }
     }
 }
