@@ -62,9 +62,8 @@ namespace DevComponents.WPF.Controls
         /// </summary>
         public override System.Windows.Style GetEditorStyle(PropertyGridItem property)
         {
-            // PossibleValues is never null, so the selector style is always chosen and the
-            // PossibleValuesSource branch is not reached.
-            if (PossibleValues != null)
+            // The backing field is checked because the PossibleValues getter never returns null.
+            if (_PossibleValues != null)
                 return property.TryFindResource(DevComponents.WPF.Controls.PropertyGridEditor.DefaultSelectorEditorStyleKey) as System.Windows.Style;
             else if (PossibleValuesSource != null)
                 return property.TryFindResource(DevComponents.WPF.Controls.PropertyGridEditor.DefaultStaticMemberEditorStyleKey) as System.Windows.Style;
