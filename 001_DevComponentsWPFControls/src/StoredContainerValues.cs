@@ -110,13 +110,15 @@ namespace DevComponents.WPF.Controls
             {
                 var col = _StoredValues[i];
                 // Going backwards, removals do not move indices that are still to be visited, and
-                // the index found stays valid for the return.
+                // the index found is moved down when an entry below it is removed.
                 if (col.Item == item)
                     index = i;
                 if (col.Item == null)
                 {
                     // Dead container
                     _StoredValues.RemoveAt(i);
+                    if (index > i)
+                        index--;
                 }
             }
             return index >= 0 ? _StoredValues[index] : null;
