@@ -85,15 +85,15 @@ namespace DevComponents.WPF.Controls
             if (Double.IsPositiveInfinity(pieWidth))
             {
                 var itemsControl = ItemsControl.GetItemsOwner(this);
-                if (itemsControl.MinWidth > 0)
+                if (itemsControl != null && itemsControl.MinWidth > 0)
                 {
-                    pieWidth = (itemsControl.MinWidth - usedWidth) / (totalChildCount - measuredChildCount);
+                    pieWidth = Math.Max(0.0, (itemsControl.MinWidth - usedWidth) / (totalChildCount - measuredChildCount));
                 }
                 else
                 {
                     if (Double.IsInfinity(availableSize.Height))
                     {
-                        if (itemsControl.MinHeight > 0)
+                        if (itemsControl != null && itemsControl.MinHeight > 0)
                         {
                             pieWidth = Double.MaxValue;
                             stackHeight = itemsControl.MinHeight;
@@ -175,15 +175,15 @@ namespace DevComponents.WPF.Controls
             if (Double.IsPositiveInfinity(pieHeight))
             {
                 var itemsControl = ItemsControl.GetItemsOwner(this);
-                if (itemsControl.MinHeight > 0)
+                if (itemsControl != null && itemsControl.MinHeight > 0)
                 {
-                    pieHeight = (itemsControl.MinHeight - usedHeight) / (totalChildCount - measuredChildCount);
+                    pieHeight = Math.Max(0.0, (itemsControl.MinHeight - usedHeight) / (totalChildCount - measuredChildCount));
                 }
                 else
                 {
                     if (Double.IsInfinity(availableSize.Width))
                     {
-                        if (itemsControl.MinWidth > 0)
+                        if (itemsControl != null && itemsControl.MinWidth > 0)
                         {
                             stackWidth = itemsControl.MinWidth;
                             pieHeight = Double.MaxValue;
