@@ -286,6 +286,11 @@ namespace DevComponents.WPF.Controls
                     _TextBox.Select(_SelectionStart, text.Length - _SelectionStart);
                 _Updating = false;
             }
+
+            public void Detach()
+            {
+                _TextBox.TextChanged -= HandleTextChanged;
+            }
         }
 
         /// <summary>
@@ -356,6 +361,10 @@ namespace DevComponents.WPF.Controls
                     };
                     return;
                 }
+                // A helper that the Loaded path stored on the TextBox itself is detached as well.
+                var oldHelper = e.OldValue as AutoCompleteHelper ?? textBox.GetValue(AutoCompleteListProperty) as AutoCompleteHelper;
+                if (oldHelper != null)
+                    oldHelper.Detach();
                 // The list value is replaced by the helper, so the property holds the helper from
                 // now on.
                 s.SetValue(
