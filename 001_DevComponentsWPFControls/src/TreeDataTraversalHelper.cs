@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 
 namespace DevComponents.WPF.Controls
 {
@@ -12,6 +13,11 @@ namespace DevComponents.WPF.Controls
       /// first and then each ancestor, so the root-level item ends on top.
       /// </summary>
       public T FindItemInTree<T>(IEnumerable root, Predicate<T> itemMatch, ref Stack path)
+      {
+         return FindItemInTree(root, itemMatch, ref path, new HashSet<object>(new ReferenceComparer()));
+      }
+
+      private T FindItemInTree<T>(IEnumerable root, Predicate<T> itemMatch, ref Stack path, HashSet<object> visited)
       {
          foreach (var item in root)
          {
@@ -28,8 +34,11 @@ namespace DevComponents.WPF.Controls
 
 
             // Every public enumerable property is searched, including ones that are not child
-            // collections, and there is no cycle check, so self-referencing data can recurse
-            // without end.
+            // collections; an item already visited is not searched again, so self-referencing
+            // data does not recurse without end.
+            if (!visited.Add(item))
+               continue;
+
             PropertyInfo[] props = item.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance);
 
             foreach (var prop in props)
@@ -39,7 +48,7 @@ namespace DevComponents.WPF.Controls
                   var children = prop.GetValue(item, null) as IEnumerable;
                   if (children != null)
                   {
-                     T result = FindItemInTree(children, itemMatch, ref path);
+                     T result = FindItemInTree(children, itemMatch, ref path, visited);
 
                      // A null result means not found, so a match that is default(T), such as 0 for
                      // a value type, is treated as missing.
@@ -64,6 +73,12 @@ namespace DevComponents.WPF.Controls
                   (typeof(IEnumerable).IsAssignableFrom(type)
               || typeof(System.Collections.Generic.IEnumerable<>).IsAssignableFrom(type)));
 
+      }
+
+      private sealed class ReferenceComparer : IEqualityComparer<object>
+      {
+         public new bool Equals(object x, object y) { return ReferenceEquals(x, y); }
+         public int GetHashCode(object obj) { return RuntimeHelpers.GetHashCode(obj); }
       }
    }
 }
