@@ -735,7 +735,12 @@ namespace DevComponents.WPF.Controls
                     // Each moved item takes the next slot, so several dragged items keep their
                     // order around the drop point.
                     foreach (object item in this.Data as IEnumerable)
-                        MoveItemWithin(targetList, insertIndex++, item);
+                    {
+                        if (targetList.IndexOf(item) < insertIndex)
+                            MoveItemWithin(targetList, insertIndex, item);
+                        else
+                            MoveItemWithin(targetList, insertIndex++, item);
+                    }
                 }
                 else
                 {
@@ -872,7 +877,7 @@ namespace DevComponents.WPF.Controls
             if (canDrop)
             {
                 UIElement bElement = GetBoundsTestableElement();
-                Point bPoint = bElement.TranslatePoint(mousePosition, itemsControl);
+                Point bPoint = itemsControl.TranslatePoint(mousePosition, bElement);
                 if (Orientation == Orientation.Vertical)
                 {
                     canDrop = bPoint.Y >= 0 && bPoint.Y <= bElement.RenderSize.Height;
