@@ -77,7 +77,7 @@ namespace DevComponents.WPF.Controls
             if (this._ParentGrid != null)
             {
                 // The extent is counted in items, one row each, taken when the panel is
-                // initialised.
+                // initialised and kept current as items change.
                 this.ExtentHeight = this._ParentGrid.Items.Count;
                 this._ParentGrid.ItemsChanged += new ItemsChangedRoutedEventHandler(this.HandleParentGridItemsChanged);
             }
@@ -102,8 +102,8 @@ namespace DevComponents.WPF.Controls
         private void HandleParentGridItemsChanged(object sender, ItemsChangedRoutedEventArgs e)
         {
             NotifyCollectionChangedAction action = e.OriginalArgs.Action;
-            // Reset, Add and Remove change nothing here, so the extent set at initialisation is
-            // not updated on item changes.
+            // The extent follows the current item count on every item change.
+            this.UpdateExtentHeight(this._ParentGrid.Items.Count);
             if (action == NotifyCollectionChangedAction.Reset) return;
             DependencyObject originalSource = e.OriginalSource as DependencyObject;
             if (action == NotifyCollectionChangedAction.Add)
