@@ -115,9 +115,8 @@ namespace DevComponents.WPF.Controls
         public double BringIntoView(AdvTreeNode node)
         {
             int index = GetIndexOf(node);
-            // Index 0 is the first root row and -1 is never returned by GetIndexOf, so the first
-            // row returns 0 without scrolling.
-            if (index > 0)
+            // Index 0 is the first root row and is brought into view like any other row.
+            if (index >= 0)
                 return BringIntoView(index);
             return 0d;
         }
