@@ -169,7 +169,7 @@ namespace DevExpress.XtraSpreadsheet.API.Native.Implementation {
                             // Records a paragraph whose end mark lies at or after Start even when
                             // it has no runs inside the range. This gives the new text a place to
                             // go when the range begins at a paragraph mark.
-                            if (curPosition <= Start) {
+                            if (Start <= curPosition) {
                                 if (paragraphsRuns.Count == 0 || paragraphsRuns[paragraphsRuns.Count - 1].Item1 != i)
                                     paragraphsRuns.Add(new Tuple<int, List<int>>(i, new List<int>()));
                             }
@@ -201,10 +201,18 @@ namespace DevExpress.XtraSpreadsheet.API.Native.Implementation {
                     string[] strings = value.Split(new string[] { "\r\n", "\r", "\n" }, StringSplitOptions.None);
 
                     int paragraphIndex = paragraphsRuns[0].Item1;
-                    int runIndex = paragraphsRuns[0].Item2.Count == 0 ? 0 : paragraphsRuns[0].Item2[0];
+                    int runIndex = paragraphsRuns[0].Item2.Count == 0 ? modelParagraphes[paragraphIndex].Runs.Count : paragraphsRuns[0].Item2[0];
                     // New runs copy this run's formatting. It stays null when the first paragraph
                     // gave no run.
                     DrawingTextRun firstRun = paragraphsRuns[0].Item2.Count == 0 ? null : modelParagraphes[paragraphsRuns[0].Item1].Runs[paragraphsRuns[0].Item2[0]] as DrawingTextRun;
+                    // Runs after the range in its paragraph are taken out here and put back after
+                    // the last line of the new text.
+                    List<IDrawingTextRun> runsAfter = new List<IDrawingTextRun>();
+                    while (firstRun != null && modelParagraphes[paragraphIndex].Runs.Count > runIndex + 1)
+                    {
+                        runsAfter.Add(modelParagraphes[paragraphIndex].Runs[runIndex + 1]);
+                        modelParagraphes[paragraphIndex].Runs.RemoveAt(runIndex + 1);
+                    }
 
                     for (int i = 0; i < strings.Length; i++)
                     {
@@ -214,7 +222,9 @@ namespace DevExpress.XtraSpreadsheet.API.Native.Implementation {
                         // insertion point, they move into the new paragraph.
                         if (s == string.Empty)
                         {
-                            if (runIndex < modelParagraphes[paragraphIndex].Runs.Count)
+                            if (i == 0 && firstRun != null)
+                                firstRun.Text = s;
+                            if (runIndex < modelParagraphes[paragraphIndex].Runs.Count && i != strings.Length - 1)
                             {
                                 DrawingTextParagraph newParagraph = new DrawingTextParagraph(DocumentModel);
                                 // A new paragraph copies the paragraph settings of the paragraph
@@ -230,7 +240,7 @@ namespace DevExpress.XtraSpreadsheet.API.Native.Implementation {
                                 {
                                     modelParagraphes[paragraphIndex].Runs.RemoveAt(j);
                                 }
-                                modelParagraphes.Add(newParagraph);
+                                modelParagraphes.Insert(paragraphIndex + 1, newParagraph);
 
                                 paragraphIndex++;
                                 runIndex = 0;
@@ -246,7 +256,7 @@ namespace DevExpress.XtraSpreadsheet.API.Native.Implementation {
                                     DrawingTextParagraph newParagraph = new DrawingTextParagraph(DocumentModel);
                                     newParagraph.ParagraphProperties.CopyFrom(modelParagraphes[paragraphIndex].ParagraphProperties);
                                     newParagraph.ApplyParagraphProperties = modelParagraphes[paragraphIndex].ApplyParagraphProperties;
-                                    modelParagraphes.Add(newParagraph);
+                                    modelParagraphes.Insert(paragraphIndex + 1, newParagraph);
 
                                     paragraphIndex++;
                                     runIndex = 0;
@@ -282,7 +292,7 @@ namespace DevExpress.XtraSpreadsheet.API.Native.Implementation {
                                 DrawingTextParagraph newParagraph = new DrawingTextParagraph(DocumentModel);
                                 newParagraph.ParagraphProperties.CopyFrom(modelParagraphes[paragraphIndex].ParagraphProperties);
                                 newParagraph.ApplyParagraphProperties = modelParagraphes[paragraphIndex].ApplyParagraphProperties;
-                                modelParagraphes.Add(newParagraph);
+                                modelParagraphes.Insert(paragraphIndex + 1, newParagraph);
 
                                 paragraphIndex++;
                                 runIndex = 0;
@@ -290,6 +300,8 @@ namespace DevExpress.XtraSpreadsheet.API.Native.Implementation {
 
                         }
                     }
+                    foreach (IDrawingTextRun run in runsAfter)
+                        modelParagraphes[paragraphIndex].Runs.Add(run);
                 }
                 finally
                 {
