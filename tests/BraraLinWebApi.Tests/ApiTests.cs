@@ -48,7 +48,7 @@ public class ApiTests
         await Legacy(12, s1: "<jj>1</jj>");
         Assert.Equal("<jj>1</jj>", (await Legacy(11)).res);
 
-        string file = Path.Combine(Api.Root, "free", "a.txt");
+        string file = Path.Combine(Api.BraraLinDir, "free", "a.txt");
         await Legacy(19, s1: file, s2: "hello");
         Assert.Equal("hello", (await Legacy(18, s1: file)).res);
         Assert.Equal(new FileInfo(file).Length.ToString(), (await Legacy(23, s1: file)).res);
@@ -59,6 +59,17 @@ public class ApiTests
         Assert.Contains("is not present", (await Legacy(38, val1: 5)).error);
         Assert.Contains("TVTDevicesParameters", (await Legacy(25, val2: 9)).res);
         Assert.Equal("Cas non supporté: 13", (await Legacy(13)).error);
+    }
+
+    [Fact]
+    public async Task GenericMethod_file_commands_keep_to_the_server_folders()
+    {
+        string file = Path.Combine(Api.Root, "outside", "a.txt");
+        await Legacy(19, s1: file, s2: "hello");
+        Assert.False(File.Exists(file));
+        Directory.CreateDirectory(Path.GetDirectoryName(file)!);
+        File.WriteAllText(file, "hello");
+        Assert.Equal("", (await Legacy(18, s1: file)).res);
     }
 
     [Fact]

@@ -43,7 +43,7 @@ namespace QuaviZo.Tests
         public void GenericMethod_writes_a_file_on_the_server_and_reads_it_back()
         {
             everyWhereServiceClient client = new everyWhereServiceClient(server.Url);
-            string file = Path.Combine(server.Root, "client", "a b&c.txt");
+            string file = Path.Combine(server.Root, "BraraLin", "client", "a b&c.txt");
             Assert.Null(client.genericMethod(19, 0, 0, file, "été & co").error);
             Assert.Equal("été & co", client.genericMethod(18, 0, 0, file, "").res);
             Assert.Contains("doesn't exist", client.genericMethod(23, 0, 0, file + "x", "").error);

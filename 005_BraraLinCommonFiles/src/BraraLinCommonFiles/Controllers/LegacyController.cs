@@ -107,7 +107,7 @@ namespace BraraLinCommonFiles.Controllers
             [FromQuery] string s2)
         {
             _logger.LogInformation("GenericMethod appelé avec com={Com}, val1={Val1}, val2={Val2}, s1={S1}, s2={S2}",
-                com, val1, val2, s1, s2);
+                com, val1, val2, s1, com == 3 ? "***" : s2);
                 
             BraraLinResponse response = new BraraLinResponse();
             
@@ -348,7 +348,7 @@ namespace BraraLinCommonFiles.Controllers
                         break;
                         
                     case 18: // copy_file
-                        if (System.IO.File.Exists(s1))
+                        if (!string.IsNullOrEmpty(s1) && IsAllowedFilePath(s1) && System.IO.File.Exists(s1))
                         {
                             string filecontent = await System.IO.File.ReadAllTextAsync(s1);
                             response.res = filecontent;
@@ -360,7 +360,7 @@ namespace BraraLinCommonFiles.Controllers
                         break;
 
                     case 19: // create_file
-                        if (!string.IsNullOrEmpty(s1) && !string.IsNullOrEmpty(s2))
+                        if (!string.IsNullOrEmpty(s1) && !string.IsNullOrEmpty(s2) && IsAllowedFilePath(s1))
                         {
                             Directory.CreateDirectory(Path.GetDirectoryName(s1));
                             await System.IO.File.WriteAllTextAsync(s1, s2, Encoding.UTF8);
@@ -466,6 +466,11 @@ namespace BraraLinCommonFiles.Controllers
                         xmlDir storedXmlDir = new xmlDir();
                         storedXmlDir.mainHttpURL = externalURL;
                         storedXmlDir.physicalDir = Path.Combine(basePath, s1);
+                        if (!IsUnderRoot(storedXmlDir.physicalDir, basePath))
+                        {
+                            response.error = "Invalid path";
+                            break;
+                        }
 
                         try
                         {
@@ -734,6 +739,11 @@ namespace BraraLinCommonFiles.Controllers
                     case 50: // uploadCosXml_B64
                         string xmlPath = Path.Combine(_configuration.MediasDir, "videos", s1);
                         xmlPath = FileUtils.SanitizeFilename(xmlPath);
+                        if (!IsUnderRoot(xmlPath, Path.Combine(_configuration.MediasDir, "videos")))
+                        {
+                            response.error = "Invalid path";
+                            break;
+                        }
                         string fileExtension = Path.GetExtension(xmlPath);
 
                         if (fileExtension.ToLower() == ".xml")
@@ -902,6 +912,11 @@ namespace BraraLinCommonFiles.Controllers
                     case 30: // GetDirectoryStructureS1
                         var sb2 = new StringBuilder();
                         string rootPath = Path.Combine(_configuration.MediasDir, "videos", tvts.s1);
+                        if (!IsUnderRoot(rootPath, Path.Combine(_configuration.MediasDir, "videos")))
+                        {
+                            response.error = "Invalid path";
+                            break;
+                        }
                         try
                         {
                             // Générer la liste des fichiers et dossiers
@@ -1027,6 +1042,21 @@ namespace BraraLinCommonFiles.Controllers
             }
             
             return response;
+        }
+        private bool IsUnderRoot(string path, string root)
+        {
+            if (string.IsNullOrEmpty(path) || string.IsNullOrEmpty(root))
+                return false;
+            char[] seps = { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar };
+            string fullRoot = Path.GetFullPath(root).TrimEnd(seps) + Path.DirectorySeparatorChar;
+            string fullPath = Path.GetFullPath(path).TrimEnd(seps) + Path.DirectorySeparatorChar;
+            return fullPath.StartsWith(fullRoot, StringComparison.OrdinalIgnoreCase);
+        }
+        private bool IsAllowedFilePath(string path)
+        {
+            return IsUnderRoot(path, _configuration.BraraLinDir) ||
+                   IsUnderRoot(path, _configuration.MediasDir) ||
+                   IsUnderRoot(path, _configuration.MediasDir + "bis");
         }
         private void InitBraraLinResponseByte1(ref BraraLinResponseByte1 tvtr)
         {
