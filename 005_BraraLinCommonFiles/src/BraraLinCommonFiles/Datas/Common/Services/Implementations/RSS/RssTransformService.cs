@@ -272,9 +272,9 @@ namespace BraraLinCommonFiles.Datas.Common.Services.Implementations.RSS
                         }
                     }
 
-                    // Extraire aussi depuis les éléments dont le nom commence par Media
+                    // Extraire aussi depuis les éléments Enclosure et ceux dont le nom commence par Media
                     var enclosureUrls = doc.Descendants()
-                        .Where(e => e.Name.LocalName.StartsWith("Media") && !string.IsNullOrWhiteSpace(e.Value))
+                        .Where(e => (e.Name.LocalName.StartsWith("Media") || e.Name.LocalName == "Enclosure") && !string.IsNullOrWhiteSpace(e.Value))
                         .Select(e => e.Value.Trim())
                         .Where(url => Uri.IsWellFormedUriString(url, UriKind.Absolute));
 
@@ -437,9 +437,13 @@ namespace BraraLinCommonFiles.Datas.Common.Services.Implementations.RSS
                 else if (mapping.StartsWith("media:"))
                 {
                     var mediaField = mapping.Substring(6);
-                    // Only element text is read here. A "media:content/@url" mapping contains "@"
-                    // but is caught by this branch first, so it yields the element's text, not the
-                    // attribute.
+                    // A "media:content/@url" mapping is caught by this branch first; the part after
+                    // "/@" names the attribute to read. Otherwise the element's text is read.
+                    var attrIndex = mediaField.IndexOf("/@");
+                    if (attrIndex >= 0)
+                    {
+                        return item.Element(MediaRss + mediaField.Substring(0, attrIndex))?.Attribute(mediaField.Substring(attrIndex + 2))?.Value;
+                    }
                     return item.Element(MediaRss + mediaField)?.Value;
                 }
 
@@ -490,9 +494,8 @@ namespace BraraLinCommonFiles.Datas.Common.Services.Implementations.RSS
             // Implémentation simple pour les attributs @href, @url, etc.
             if (xpath == "link[@rel='alternate']/@href")
             {
-                // These lookups use unqualified names, so they match only elements without a
-                // namespace. Atom-namespaced <link> elements are not found.
-                var link = item.Elements("link").FirstOrDefault(e =>
+                // The <link> lookups match elements without a namespace or in the Atom namespace.
+                var link = item.Elements("link").Concat(item.Elements(Atom + "link")).FirstOrDefault(e =>
                     e.Attribute("rel")?.Value == "alternate");
                 return link?.Attribute("href")?.Value;
             }
@@ -502,13 +505,13 @@ namespace BraraLinCommonFiles.Datas.Common.Services.Implementations.RSS
             }
             else if (xpath == "link[@rel='enclosure']/@href")
             {
-                var enclosure = item.Elements("link").FirstOrDefault(e =>
+                var enclosure = item.Elements("link").Concat(item.Elements(Atom + "link")).FirstOrDefault(e =>
                     e.Attribute("rel")?.Value == "enclosure");
                 return enclosure?.Attribute("href")?.Value;
             }
             else if (xpath == "category/@term")
             {
-                return item.Element("category")?.Attribute("term")?.Value;
+                return (item.Element("category") ?? item.Element(Atom + "category"))?.Attribute("term")?.Value;
             }
 
             return null;
