@@ -354,8 +354,8 @@ namespace BraraLinCommonFiles.Datas.Databases.Recordset.Implementations
         }
 
         /// <summary>
-        /// Returns every row, newest access first. The SQL has no IsActive or RefCount filter, so
-        /// inactive and temporary rows are included.
+        /// Returns active rows, newest access first. Inactive rows and temporary rows (RefCount
+        /// -1) are left out.
         /// </summary>
         public async Task<List<RecordSetCacheModel>> GetActiveRecordSetsAsync()
         {
@@ -371,6 +371,8 @@ namespace BraraLinCommonFiles.Datas.Databases.Recordset.Implementations
                                 LastDeviceAccess, DeactivatedDate, DeactivationReason, ScheduledDeletionDate,
                                 IsFeatured, FeaturedOrder, FeaturedDate, FeaturedByUserId 
                                 FROM RecordSetCache 
+                                WHERE IsActive = 1 
+                                AND RefCount <> -1
                                 ORDER BY LastAccess DESC";
 
                 using var command = new SqlCommand(sql, connection);
