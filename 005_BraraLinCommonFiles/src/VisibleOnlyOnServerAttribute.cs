@@ -8,8 +8,8 @@ using Microsoft.OpenApi.Models;
 using Swashbuckle.AspNetCore.SwaggerGen;
 
 /// <summary>
-/// Restricts an action to hosts containing the given text. On other hosts it answers 404, as if the
-/// route did not exist.
+/// Restricts an action to servers whose configured media URL contains the given text. On other servers
+/// it answers 404, as if the route did not exist.
 /// </summary>
 [AttributeUsage(AttributeTargets.Method, AllowMultiple = false)]
 public class VisibleOnlyOnServerAttribute : ActionFilterAttribute
@@ -23,9 +23,10 @@ public class VisibleOnlyOnServerAttribute : ActionFilterAttribute
 
     public override void OnActionExecuting(ActionExecutingContext context)
     {
-        var serverHost = context.HttpContext.Request.Host.Value;
+        // Decided from the configured media URL, not the client-supplied Host header.
+        var serverHost = AppConfig.Configuration.mediasURL;
 
-        // This is a case-insensitive substring match, and the host value includes any port.
+        // This is a case-insensitive substring match against the configured media URL.
         if (!serverHost.Contains(_serverUrl, StringComparison.OrdinalIgnoreCase))
         {
             // Bloque l’accès si l’URL ne correspond pas
