@@ -978,7 +978,7 @@ namespace QuaviZo {
 					CreeListDesFichiersUtilises(lTVTSI, sourceV, TVSlideDir);
 					
 					string CRC = getFileCRC(sourceV);
-					string sname0 = IOPath.GetDirectoryName(name);
+					string sname0 = IOPath.GetDirectoryName(valD);
 					string sname1 = IOPath.GetFileName(name);
 					string ext = "";
 					int pos2 = 0;
