@@ -231,10 +231,9 @@ namespace QuaviZo
                 }
                 if (File.Exists(name))
                 {
-                    // The fixed prefix length is cut from the rebased path. This yields the
-                    // relative name only when VideosDir has the same length as
-                    // "c:\braralin\videos", so changing that directory shifts name2_2.
-                    String name2_2 = name.Substring(racine.Length);
+                    // The VideosDir length is cut from the rebased path, which yields the
+                    // relative name whatever the configured directory.
+                    String name2_2 = name.Substring(TVT.VideosDir.Length);
                     int ttyp = trouveType(name, null);
                     // trouveType codes used here are 5 for PDF and 7 for PPT. Every other type is
                     // published as a video.
@@ -544,8 +543,8 @@ namespace QuaviZo
             return true;
         }
         /// <summary>
-        /// Same as comparePlayLists but for one group block. duration, cycle, inPoint and outPoint
-        /// are not compared here, so changing only those values does not trigger a save.
+        /// Same as comparePlayLists but for one group block. cycle is not compared here, so
+        /// changing only that value does not trigger a save.
         /// </summary>
         public bool compareGroups(BraraLinGroupA newSP, BraraLinGroupA oldSP)
         {
@@ -587,6 +586,21 @@ namespace QuaviZo
                     }
 
                     if (newSP.tB.items[i].cond != oldSP.tB.items[i].cond)
+                    {
+                        return false;
+                    }
+
+                    if (newSP.tB.items[i].duration != oldSP.tB.items[i].duration)
+                    {
+                        return false;
+                    }
+
+                    if (newSP.tB.items[i].inPoint != oldSP.tB.items[i].inPoint)
+                    {
+                        return false;
+                    }
+
+                    if (newSP.tB.items[i].outPoint != oldSP.tB.items[i].outPoint)
                     {
                         return false;
                     }
