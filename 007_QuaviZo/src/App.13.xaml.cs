@@ -1149,9 +1149,10 @@ System.Diagnostics.ProcessStartInfo myInfo = new System.Diagnostics.ProcessStart
                         imFine.Add(false);
                         i = i + 1;
                     }
+                    System.IO.FileStream fsIn = null;
                     try
                     {
-                        System.IO.FileStream fsIn = new System.IO.FileStream(zipName, System.IO.FileMode.Open, System.IO.FileAccess.Read);
+                        fsIn = new System.IO.FileStream(zipName, System.IO.FileMode.Open, System.IO.FileAccess.Read);
                         ICSharpCode.SharpZipLib.Zip.ZipInputStream s = new ICSharpCode.SharpZipLib.Zip.ZipInputStream(fsIn);
 
                         ICSharpCode.SharpZipLib.Zip.ZipEntry theEntry;
@@ -1243,6 +1244,7 @@ System.Diagnostics.ProcessStartInfo myInfo = new System.Diagnostics.ProcessStart
 
                         // gerer l erreur ici
                         AjouteDebugPart("Exception3 " + ex2.Message.ToString());
+                        if (fsIn != null) fsIn.Close();
                         
 
                     }
