@@ -162,7 +162,7 @@ namespace QuaviZo
                     tvwr.v2 = 1;
                     if (type == 1)
                         tvwr.v3 = 0;
-                    if (type == 5)
+                    else if (type == 5)
                         tvwr.v3 = 0;
                     else
                         tvwr.v3 = 1;
