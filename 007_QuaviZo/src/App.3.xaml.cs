@@ -307,11 +307,14 @@ namespace QuaviZo
                                 {
                                     bool ok2 = false;
                                     newMediaItemName = getFullMediaItemName(tmpmi.compteur, tmpmi.name, ref ok2, 0, 0, null);
-                                    // If the name has no dot, i2 is -1. Substring(0, -1) then
-                                    // throws, and nothing in this method catches it.
+                                    // If the name has no dot, i2 is -1. The name is then kept
+                                    // whole and ext stays empty.
                                     int i2 = newMediaItemName.LastIndexOf(".");
-                                    ext = newMediaItemName.Substring(i2 + 1);
-                                    newMediaItemName = newMediaItemName.Substring(0, i2);
+                                    if (i2 != -1)
+                                    {
+                                        ext = newMediaItemName.Substring(i2 + 1);
+                                        newMediaItemName = newMediaItemName.Substring(0, i2);
+                                    }
                                 }
                                 // The checks run in this order because "Overlay\MultiZone Start"
                                 // and "MZ Background Start" both come before the shorter
@@ -682,8 +685,11 @@ namespace QuaviZo
                                 bool ok2 = false;
                                 newMediaItemName = getFullMediaItemName(tmpmi.compteur, tmpmi.name, ref ok2, 0, 0, null);
                                 int i2 = newMediaItemName.LastIndexOf(".");
-                                ext = newMediaItemName.Substring(i2 + 1);
-                                newMediaItemName = newMediaItemName.Substring(0, i2);
+                                if (i2 != -1)
+                                {
+                                    ext = newMediaItemName.Substring(i2 + 1);
+                                    newMediaItemName = newMediaItemName.Substring(0, i2);
+                                }
                             }
 
                             if (stringContains(newMediaItemName, "Overlay\\MultiZone Start"))
