@@ -36,10 +36,10 @@ namespace QuaviZo
                 case 0:
                     if (stringContains(it.name, "c:\\braralin\\designs"))
                     {
-                        // 19 is the length of "c:\braralin\designs\", so the trailing backslash is
+                        // 20 is the length of "c:\braralin\designs\", so the trailing backslash is
                         // dropped too. The cut assumes the name begins with that folder, not just
                         // contains it.
-                        string nn = it.name.Substring(19);
+                        string nn = it.name.Substring(20);
                         n = creeIDFromName(nn, 0, false, true, false);
                     }
 
@@ -47,8 +47,8 @@ namespace QuaviZo
                 case 1:
                     if (stringContains(it.name, "c:\\braralin\\videos"))
                     {
-                        // 18 is the length of "c:\braralin\videos\", trailing backslash included.
-                        string nn = it.name.Substring(18);
+                        // 19 is the length of "c:\braralin\videos\", trailing backslash included.
+                        string nn = it.name.Substring(19);
                         n = creeIDFromName(nn, 1, false, true, false);
                     }
                     else if (TVT.modeServer != 3)
@@ -329,7 +329,7 @@ namespace QuaviZo
                 case 0:
                     if (stringContains(it.name, "c:\\braralin\\designs"))
                     {
-                        string nn = it.name.Substring(19);
+                        string nn = it.name.Substring(20);
                         n = creeIDFromName(nn, 0, false, true, false);
                     }
 
@@ -337,7 +337,7 @@ namespace QuaviZo
                 case 1:
                     if (stringContains(it.name, "c:\\braralin\\videos"))
                     {
-                        string nn = it.name.Substring(18);
+                        string nn = it.name.Substring(19);
                         n = creeIDFromName(nn, 1, false, true, false);
                     }
                     else if (TVT.modeServer != 3)
@@ -356,9 +356,9 @@ namespace QuaviZo
                 case 2:
                     if (stringContains(it.name, "c:\\braralin\\groups"))
                     {
-                        // 18 is the length of "c:\braralin\groups\". The text from the first ".xml"
+                        // 19 is the length of "c:\braralin\groups\". The text from the first ".xml"
                         // on is cut off to get the group name.
-                        string nn = it.name.Substring(18);
+                        string nn = it.name.Substring(19);
                         int j = nn.IndexOf(".xml");
                         if (j != -1)
                         {
