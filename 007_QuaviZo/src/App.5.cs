@@ -1020,7 +1020,7 @@ namespace QuaviZo
                             n = n.Substring(0, cpt);
                         }
                         if (dest != "")
-                            dest = "\\temp\\" + n + "_" + ext + "\\myPPt.zip";
+                            dest = dest + "\\temp\\" + n + "_" + ext + "\\myPPt.zip";
                         else
                             dest = "temp\\" + n + "_" + ext + "\\myPPt.zip";
 
