@@ -793,13 +793,12 @@ namespace QuaviZo
                 W1.initScheduleLevelsList(1, true,0);
                 selectedScheduleLevel = scheduleLevel;
 
+                string old = TVT.BraraLinDir;
+                string old2 = TVT.VideosDir;
                 try
                 {
-                    string old = TVT.BraraLinDir;
-                    string old2 = TVT.VideosDir;
                     // In HTTP-only mode the library roots point at the local user copy during the
-                    // import. If ImportScheduleZip2 throws, they are not restored, because the
-                    // catch skips the lines that reset them.
+                    // import. If ImportScheduleZip2 throws, the catch puts them back.
                     if (modeHTTPOnly)
                     {
                         TVT.BraraLinDir = TVT.BraraLinLocalUserDirectory;
@@ -815,6 +814,11 @@ namespace QuaviZo
                 }
                 catch (Exception e)
                 {
+                    if (modeHTTPOnly)
+                    {
+                        TVT.BraraLinDir = old;
+                        TVT.VideosDir = old2;
+                    }
                     TVTMessageBox("ImportScheduleZip error1 " + e.Message.ToString());
                 }
 
