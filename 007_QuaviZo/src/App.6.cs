@@ -405,6 +405,7 @@ namespace QuaviZo
             string cmd5 = "";
             if (source == null || source.Length == 0) return res;
             string s = source;
+            if (s[s.Length - 1] != (char)0xa4) s += (char)0xa4;
             i = s.IndexOf((char)0xa4); // ¤ 
             if (i != -1)
             {
