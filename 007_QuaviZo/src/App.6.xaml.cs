@@ -884,7 +884,7 @@ namespace QuaviZo
                     case 4:
                         if (curGroup.J1 != 0 || curGroup.J2 != 0 || curGroup.J3 != 0)
                         {
-                            DateTime dt = DateTime.Now;
+                            DateTime dt = DateTime.Today;
                             if (curGroup.J1 != 0)
                             {
                                 // Up to three days of the month. A value such as 31 never fires in
@@ -893,10 +893,8 @@ namespace QuaviZo
                                 // lastExecuted has been saved.
                                 if (dt.Day == curGroup.J1)
                                 {
-                                    // Here dt is the current time, not midnight, so the same-day
-                                    // check in chercheSiJobAFaireCase3 never matches. The guard
-                                    // against a repeat run then comes only from the per-window
-                                    // check.
+                                    // Here dt is today's midnight, as the same-day check in
+                                    // chercheSiJobAFaireCase3 expects.
                                     chercheSiJobAFaireCase3(curGroup, dt);
                                 }
                             }
