@@ -25,10 +25,12 @@ namespace QuaviZo
                     newFile.Add(false);
                 }
 
+                FileStream fs = null;
+                ICSharpCode.SharpZipLib.Zip.ZipInputStream s = null;
                 try
                 {
-                    FileStream fs = new FileStream(zipName, FileMode.Open, FileAccess.Read);
-                    ICSharpCode.SharpZipLib.Zip.ZipInputStream s = new ICSharpCode.SharpZipLib.Zip.ZipInputStream(fs);
+                    fs = new FileStream(zipName, FileMode.Open, FileAccess.Read);
+                    s = new ICSharpCode.SharpZipLib.Zip.ZipInputStream(fs);
 
                     ICSharpCode.SharpZipLib.Zip.ZipEntry theEntry;
                     while ((theEntry = s.GetNextEntry()) != null)
@@ -121,6 +123,11 @@ namespace QuaviZo
                 catch (Exception er)
                 {
                     AjouteDebugPart("Exception5 " + er.Message.ToString());
+                }
+                finally
+                {
+                    if (s != null) s.Close();
+                    if (fs != null) fs.Close();
                 }
 
                 try
@@ -1144,9 +1151,9 @@ namespace QuaviZo
 
                 TVT.AjouteDebug("getAppSettings res length=" + source.Length);
 
-                // This second read also opens filenameS, not filenameD, so the section is spliced
-                // back into the source text and the result is written over filenameD.
-                sr = new StreamReader(filenameS, System.Text.Encoding.UTF8);
+                // This second read opens filenameD, so the section is spliced into the
+                // destination text and the result is written over filenameD.
+                sr = new StreamReader(filenameD, System.Text.Encoding.UTF8);
                 string source2 = sr.ReadToEnd();
                 sr.Close();
                 sr.Dispose();
