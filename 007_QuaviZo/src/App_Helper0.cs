@@ -204,7 +204,7 @@ namespace QuaviZo
                                         {
                                             tvtsi = new Item();
                                             tvtsi.cycle = 0;
-                                            tvtsi.start = prendHeureTVT(hB.hbl[a]._start, startPointB, true);
+                                            tvtsi.start = prendHeureTVT(hB.hbl[a]._start, startPointB, false);
                                             int dur = 1500; // 25 minutes
                                             tvtsi.end = tvtsi.start + dur;
                                             tvtsi.duration = dur;
@@ -343,7 +343,7 @@ namespace QuaviZo
                                         {
                                             tvtsi = new Item();
                                             tvtsi.cycle = 0;
-                                            tvtsi.start = prendHeureTVT(hB.hbl[a]._start, startPointB, true);
+                                            tvtsi.start = prendHeureTVT(hB.hbl[a]._start, startPointB, false);
                                             // 25 * 60 is also 1500, the same wait length used
                                             // elsewhere.
                                             int dur = 25 * 60; // 25 minutes
