@@ -36,10 +36,10 @@ namespace QuaviZo
                         List<string> items = line.Split(',').ToList();
                         if (items != null && items.Count > 1)
                         {
-                            // A line whose date does not match the format throws and ends the read
-                            // of the rest of the file through the outer catch; the reader is then
-                            // not closed.
-                            DateTime d1 = DateTime.ParseExact(items[0], "yyyy-MM-dd HH:mm:ss", cultureinfo);
+                            // A line whose date does not match the format is skipped and the read
+                            // goes on with the next line.
+                            DateTime d1;
+                            if (!DateTime.TryParseExact(items[0], "yyyy-MM-dd HH:mm:ss", cultureinfo, System.Globalization.DateTimeStyles.None, out d1)) continue;
                             // The end date is exclusive: a line at exactly endDate is skipped.
                             if (d1 >= stat.startDate && d1 < stat.endDate)
                             {
@@ -555,9 +555,15 @@ namespace QuaviZo
                     {
                         textOut += "<table>\n";
                         textOut += "<tr>\n";
-                        // The text header is always Mon..Sun, unlike the HTML header, which is
-                        // rotated by type2; the counts are in range order in both.
-                        textOut += "Device Name;total;Mon;Tue;Wed;Thu;Fri;Sat;Sun" + sr;
+                        // The text header is rotated by type2, like the HTML header; the counts
+                        // are in range order in both.
+                        string[] jours = { "Mon", "Tue", "Wed", "Thu", "Fri", "Sat", "Sun" };
+                        textOut += "Device Name;total";
+                        for (j = 0; j < 7; j++)
+                        {
+                            textOut += ";" + jours[((stat.type2 + j) % 7 + 7) % 7];
+                        }
+                        textOut += sr;
                         foreach (var loi in enreg.sdiffs)
                         {
                             statsEnregDiff sd = loi.Value;
