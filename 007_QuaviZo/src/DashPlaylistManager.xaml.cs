@@ -337,7 +337,7 @@ namespace QuaviZo
                         {
                             for (i = _nombre - 1; i >= 0; i--)
                             {
-                                SG.seil.RemoveAt(dragObject2.mil[i]);
+                                _seifrom.RemoveAt(dragObject2.mil[i]);
                             }
                             if (myApp.W1.MyScheduler != null) myApp.W1.MyScheduler.updateSchedulerElements(dragObject2.SE, null);
                         }
