@@ -21,7 +21,7 @@ namespace QuaviZo
     {
         public App myApp;
 
-        private static readonly DependencyPropertyKey modePropertyKey = DependencyProperty.RegisterReadOnly("mode", typeof(int), typeof(LoadOnDemandDemoControl), new UIPropertyMetadata(null));
+        private static readonly DependencyPropertyKey modePropertyKey = DependencyProperty.RegisterReadOnly("mode", typeof(int), typeof(LoadOnDemandDemoControl), new UIPropertyMetadata(0));
         public static readonly DependencyProperty modeProperty = modePropertyKey.DependencyProperty;
 
         public int mode
@@ -1220,7 +1220,8 @@ namespace QuaviZo
 
         /// <summary>
         /// Expands and scrolls to the item whose Name matches and collapses every other item it
-        /// visits. Items that are not TreeViewItem containers are passed on as null.
+        /// visits. Items that are not TreeViewItem containers are looked up through the item
+        /// container generator; items with no generated container are skipped.
         /// </summary>
         public void JumpToNode(TreeViewItem tvi, string NodeName)
         {
@@ -1237,8 +1238,8 @@ namespace QuaviZo
                 {
                     foreach (object child in tvi.Items)
                     {
-                        TreeViewItem childNode = child as TreeViewItem;
-                        JumpToNode(childNode, NodeName);
+                        TreeViewItem childNode = child as TreeViewItem ?? tvi.ItemContainerGenerator.ContainerFromItem(child) as TreeViewItem;
+                        if (childNode != null) JumpToNode(childNode, NodeName);
 
                     }
                 }
