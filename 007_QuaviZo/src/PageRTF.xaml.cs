@@ -264,11 +264,12 @@ namespace QuaviZo
                         myContent = myApp.setStringMultiLangue(myt.Content);
                         if (myContent != null && myContent != "")
                         {
-                            if(myContent.StartsWith("_"))
+                            if(myt.modeBDD != 1 && myContent.StartsWith("_"))
                             {
 
-                                // A leading "_" marks a three-character prefix that is cut off
-                                // before loading. The content must be at least three characters
+                                // Outside plain-text mode, a leading "_" marks a three-character
+                                // prefix that is cut off before loading. The content must be at
+                                // least three characters
                                 // long, or Substring throws.
                                 myContent = myContent.Substring(3);
                             }
