@@ -45,7 +45,7 @@ namespace QuaviZo
         private void mtlbSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
 
-            MultiTemplateListBox mtlb = sender as MultiTemplateListBox;
+            SearchListBox mtlb = sender as SearchListBox;
             if (mtlb != null)
             {
                 SEItem sei = mtlb.SelectedItem as SEItem;
