@@ -679,20 +679,17 @@ namespace QuaviZo
                             if (ds < 0) ds = -ds;
                             if (ds < 10) tooOld = false;
                         }
+                    }
 
-                        // The result file is written only after a successful download. When the
-                        // local copy is current, or the server returns no information, the request
-                        // file is left deleted.
-                        if (tooOld)
-                        {
-                            if (myApp.loadDesignFromServer(myApp.mil[num], 7))
-                            {
-                                StreamWriter swa = new StreamWriter(mediaFilename, false, Encoding.UTF8);
-                                swa.Write(fullname);
-                                swa.Close();
-                                swa.Dispose();
-                            }
-                        }
+                    // The result file is written when the local copy is current, or after a
+                    // successful download. When the server returns no information, the design is
+                    // downloaded.
+                    if (!tooOld || myApp.loadDesignFromServer(myApp.mil[num], 7))
+                    {
+                        StreamWriter swa = new StreamWriter(mediaFilename, false, Encoding.UTF8);
+                        swa.Write(fullname);
+                        swa.Close();
+                        swa.Dispose();
                     }
                 }
             }
