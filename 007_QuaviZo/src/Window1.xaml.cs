@@ -312,7 +312,7 @@ namespace QuaviZo
                     if (eo.logAs != null)
                     {
                         myApp.loagAsUser = eo.logAs.Name;
-                        myApp.loagAsPassword = eo.logAs.Password;
+                        myApp.loagAsPassword = (myApp.TELREVEX.typeDB == 2) ? eo.logAs.info : eo.logAs.Password;
                         ConnectAsExecuted();
                     }
                 }
