@@ -546,8 +546,8 @@ namespace QuaviZo
                                 ret += br;
                                 ret += br;
                                 ret += br;
-                                sources.MediaItems mei = mil[medias[i].id];
-                                ret += "<h5>Media: " + medias[i].name + makeDuree(mei.duration)+"</h5>";
+                                sources.MediaItems mei = mil.ContainsKey(medias[i].id) ? mil[medias[i].id] : null;
+                                ret += "<h5>Media: " + medias[i].name + (mei != null ? makeDuree(mei.duration) : "")+"</h5>";
 
                                 ret += br;
                                 ret += afficheStatsEnreg1(medias[i].id, custs, statsconf, stel, br, modeHTML, ref medialocal);
