@@ -263,6 +263,7 @@ namespace everyWhereDatabase
                 {
                     string txt = myReader["version"].ToString();
                     if (!myReader.IsDBNull(1)) databaseVersion = myReader.GetInt32(1);
+                    myReader.Close();
                     if (databaseVersion < thisVersion)
                     {
                         mySelectQuery = "UPDATE databaseVersion SET databaseVersion.[version]=" + thisVersion.ToString() + ";";
@@ -275,6 +276,7 @@ namespace everyWhereDatabase
                 }
                 else
                 {
+                    myReader.Close();
                     mySelectQuery = "INSERT INTO databaseVersion([version]) VALUES (";
                     mySelectQuery = mySelectQuery + "'" + thisVersion.ToString() + "');";
                     myCommand = new OleDbCommand(mySelectQuery);
