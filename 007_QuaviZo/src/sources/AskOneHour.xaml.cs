@@ -64,10 +64,13 @@ namespace QuaviZo.sources
 
 		private void click(int h, int mode)
 		{
-			// The result keeps the day, minutes and seconds of dt and replaces only the hour, so
-			// 09:25:40.500 with h 14 gives 14:25:40 on the same day. Milliseconds are dropped and
-			// Kind becomes Unspecified. h must be 0 to 23, or the DateTime constructor throws.
-			res = new DateTime(dt.Year, dt.Month, dt.Day, h, dt.Minute, dt.Second);
+			// With mode 1 the result keeps the day, minutes and seconds of dt and replaces only the hour, so
+			// 09:25:40.500 with h 14 gives 14:25:40 on the same day. With mode 0 h replaces only the minutes.
+			// Milliseconds are dropped and Kind becomes Unspecified. h must be 0 to 23 (mode 1) or 0 to 59
+			// (mode 0), or the DateTime constructor throws.
+			res = mode == 0
+				? new DateTime(dt.Year, dt.Month, dt.Day, dt.Hour, h, dt.Second)
+				: new DateTime(dt.Year, dt.Month, dt.Day, h, dt.Minute, dt.Second);
 			// Set only here, so com is 1 only after a grid button. Escape and the close button
 			// leave it at 0 and leave res at its default value, so callers must check com before
 			// reading res.
