@@ -212,8 +212,13 @@ namespace QuaviZo.sources
                     // on supprime tous les elements
 
                     TVTCommandText = "DELETE FROM EmergencyTimes;";
-                    TVTCommandText = "DELETE FROM MediaItems;";
                     SqlCommand myCommand = new SqlCommand(TVTCommandText);
+                    myCommand.Connection = myConnection;
+                    myCommand.ExecuteNonQuery();
+                    myCommand.Dispose();
+
+                    TVTCommandText = "DELETE FROM MediaItems;";
+                    myCommand = new SqlCommand(TVTCommandText);
                     myCommand.Connection = myConnection;
                     myCommand.ExecuteNonQuery();
                     myCommand.Dispose();
@@ -711,15 +716,15 @@ namespace QuaviZo.sources
                     TVTCommandText += " WHERE (compteur=" + technicien.compteur.ToString() + ");";
 
                     SqlCommand myCommand = new SqlCommand(TVTCommandText);
-                    myCommand.Parameters.Add("@TechnicienFullName", SqlDbType.NVarChar, 512).Value = technicien.TechnicienFullName;
-                    myCommand.Parameters.Add("@userLevelName", SqlDbType.NVarChar, 512).Value = technicien.userLevelName;
+                    myCommand.Parameters.Add("@TechnicienFullName", SqlDbType.NVarChar, 512).Value = (object)technicien.TechnicienFullName ?? DBNull.Value;
+                    myCommand.Parameters.Add("@userLevelName", SqlDbType.NVarChar, 512).Value = (object)technicien.userLevelName ?? DBNull.Value;
                     myCommand.Parameters.Add("@LastUpdated", SqlDbType.DateTime).Value = technicien.LastUpdated;
-                    myCommand.Parameters.Add("@LastUpdatedName", SqlDbType.NVarChar, 512).Value = technicien.LastUpdatedName;
+                    myCommand.Parameters.Add("@LastUpdatedName", SqlDbType.NVarChar, 512).Value = (object)technicien.LastUpdatedName ?? DBNull.Value;
                     myCommand.Parameters.Add("@StartDate", SqlDbType.DateTime).Value = technicien.StartDate;
                     myCommand.Parameters.Add("@EndDate", SqlDbType.DateTime).Value = technicien.EndDate;
                     // Extra is bound as legacy Text, so it carries no length limit here, unlike
                     // the NVarChar 512 fields.
-                    myCommand.Parameters.Add("@Extra", SqlDbType.Text).Value = technicien.Extra;
+                    myCommand.Parameters.Add("@Extra", SqlDbType.Text).Value = (object)technicien.Extra ?? DBNull.Value;
 
                     myCommand.Connection = myConnection;
                     myCommand.ExecuteNonQuery();
@@ -811,15 +816,15 @@ namespace QuaviZo.sources
                     TVTCommandText += "@Extra);";
                     
                     SqlCommand myCommand = new SqlCommand(TVTCommandText);
-                    myCommand.Parameters.Add("@TechnicienFullName", SqlDbType.NVarChar, 512).Value = technicien.TechnicienFullName;
-                    myCommand.Parameters.Add("@userLevelName", SqlDbType.NVarChar, 512).Value = technicien.userLevelName;
+                    myCommand.Parameters.Add("@TechnicienFullName", SqlDbType.NVarChar, 512).Value = (object)technicien.TechnicienFullName ?? DBNull.Value;
+                    myCommand.Parameters.Add("@userLevelName", SqlDbType.NVarChar, 512).Value = (object)technicien.userLevelName ?? DBNull.Value;
                     myCommand.Parameters.Add("@Created", SqlDbType.DateTime).Value = technicien.Created;
-                    myCommand.Parameters.Add("@CreatedName", SqlDbType.NVarChar, 512).Value = technicien.CreatedName;
+                    myCommand.Parameters.Add("@CreatedName", SqlDbType.NVarChar, 512).Value = (object)technicien.CreatedName ?? DBNull.Value;
                     myCommand.Parameters.Add("@LastUpdated", SqlDbType.DateTime).Value = technicien.LastUpdated;
-                    myCommand.Parameters.Add("@LastUpdatedName", SqlDbType.NVarChar, 512).Value = technicien.LastUpdatedName;
+                    myCommand.Parameters.Add("@LastUpdatedName", SqlDbType.NVarChar, 512).Value = (object)technicien.LastUpdatedName ?? DBNull.Value;
                     myCommand.Parameters.Add("@StartDate", SqlDbType.DateTime).Value = technicien.StartDate;
                     myCommand.Parameters.Add("@EndDate", SqlDbType.DateTime).Value = technicien.EndDate;
-                    myCommand.Parameters.Add("@Extra", SqlDbType.Text).Value = technicien.Extra;
+                    myCommand.Parameters.Add("@Extra", SqlDbType.Text).Value = (object)technicien.Extra ?? DBNull.Value;
 
                     myCommand.Connection = myConnection;
                     myCommand.ExecuteNonQuery();
