@@ -261,18 +261,20 @@ namespace QuaviZo.sources {
             myCommand.Connection = myConnection;
             SqlDataReader myReader = myCommand.ExecuteReader();
             List<int> tabSE = new List<int>();
+            bool keepSchedule = false;
             while (myReader.Read())
             {
                 SElement se = readSElementSQL(myReader);
                 if (except != 0)
                 {
                     // When except is not 0, the slot with that key is neither deleted nor has its
-                    // items deleted, yet the schedule row itself is still deleted.
+                    // items deleted, and the schedule row that holds it is kept.
                     if (se.CompteurSE != except)
                     {
                         // on ne peux pas détruire le schedule contenant le schedule element qui renvoie sur la publicite
                         tabSE.Add(se.CompteurSE);
                     }
+                    else keepSchedule = true;
                 }
                 else
                 {
@@ -306,6 +308,7 @@ namespace QuaviZo.sources {
                 }
             }
 
+            if (keepSchedule) return;
             sql = "DELETE FROM Schedules WHERE ((CompteurS)=@CompteurS);";
             myCommand = new SqlCommand(sql);
             myCommand.Parameters.Add("@CompteurS", SqlDbType.Int).Value = compteurS;
