@@ -346,7 +346,8 @@ namespace QuaviZo.sources
                 com = 1;
                 remember(true);
                 myApp.sayIAmConnected();
-                sauvePourDorrera();
+                if (!doNotSave)
+                    sauvePourDorrera();
                 this.Close();
 
             }
@@ -356,16 +357,17 @@ namespace QuaviZo.sources
                 {
                     if (myApp.TVT.tvt != null && myApp.TVT.tvt.TVTUserL != null)
                     {
+                        string lookupName = NameTVT.Text;
                         if (group != "")
                         {
                             // When a group was returned, the lookup below matches the group name
                             // in place of the typed name, ignoring letter case.
-                            NameTVT.Text = group;
+                            lookupName = group;
                         }
                         for (int i = 0; i < myApp.TVT.tvt.TVTUserL.Count; i++)
                         {
 
-                            if (String.Compare(NameTVT.Text, myApp.TVT.tvt.TVTUserL[i].Name, StringComparison.OrdinalIgnoreCase) == 0)
+                            if (String.Compare(lookupName, myApp.TVT.tvt.TVTUserL[i].Name, StringComparison.OrdinalIgnoreCase) == 0)
                             {
                                 myApp.myTVTUser = myApp.TVT.tvt.TVTUserL[i];
                                 // Bit 2 of the user flag grants master admin in addition to the
