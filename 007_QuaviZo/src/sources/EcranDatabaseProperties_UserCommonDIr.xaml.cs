@@ -162,8 +162,8 @@ namespace QuaviZo.sources
                         for (int i = 0; i < maxIndex; i += 2)
                         {
                             // Adds folders the logged-in user has rights on even outside the tree;
-                            // an id already found above is added a second time.
-                            if (myApp.myTVTUser.R.rights[startRight + i] != 0)
+                            // an id already found above is not added again.
+                            if (myApp.myTVTUser.R.rights[startRight + i] != 0 && !l.Contains(myApp.myTVTUser.R.rights[startRight + i]))
                             {
                                 l.Add(myApp.myTVTUser.R.rights[startRight + i]);
 
@@ -409,9 +409,9 @@ namespace QuaviZo.sources
                 CommonDirInfo cdi = (CommonDirInfo)res[i];
                 if (cdi._checked)
                 {
-                    // For types 5 and 8 maxIndex is 5, so pairs start at 0, 2, 4; the third pair
-                    // writes into startRight + 5, which is not cleared below.
-                    if (index >= maxIndex) break;
+                    // For types 5 and 8 maxIndex is 5, so only pairs whose flags slot stays below
+                    // startRight + 5 are written.
+                    if (index + 1 >= maxIndex) break;
 
                     User.R.rights[startRight + index] = cdi._id;
 
