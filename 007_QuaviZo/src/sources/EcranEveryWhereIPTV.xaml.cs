@@ -170,8 +170,8 @@ namespace QuaviZo.sources
         {
             try
             {
-                // res is replaced at the start, so a cancelled sign-in or a failure leaves it
-                // empty. As a result, ClickOK returns an empty cList in that case.
+                // res is replaced at the start, so a failure leaves it empty. As a result, ClickOK
+                // returns an empty cList in that case.
                 this.res = new List<CommonDirInfo>();
 
                 Google.Apis.Auth.OAuth2.UserCredential uc = null;
@@ -203,6 +203,7 @@ namespace QuaviZo.sources
                     // keeps whatever it showed before.
                     if (dr != MessageBoxResult.Yes)
                     {
+                        this.res = this.myListBox.ItemsSource as List<CommonDirInfo> ?? this.res;
                         return;
                     }
 
@@ -395,8 +396,8 @@ namespace QuaviZo.sources
             {
                 Google.Apis.Auth.OAuth2.UserCredential uc = null;
                 
-                // The credential is built from the token field, not from the text box.
-                StoredResponse dr = new StoredResponse(token);
+                // The credential is built from the text box, which holds the latest refresh token.
+                StoredResponse dr = new StoredResponse(this.userToken.Text);
 
                 uc = GoogleWebAuthorizationBroker.AuthorizeAsync(new ClientSecrets
                 {
@@ -505,7 +506,10 @@ namespace QuaviZo.sources
                 Stream imageStream = cr.GetPhoto(contact);
                 if (imageStream != null)
                 {
-                    img = System.Drawing.Image.FromStream(imageStream);
+                    using (System.Drawing.Image tmp = System.Drawing.Image.FromStream(imageStream))
+                    {
+                        img = new System.Drawing.Bitmap(tmp);
+                    }
                     imageStream.Close();
                 }
                 
@@ -537,7 +541,14 @@ namespace QuaviZo.sources
             // The file is written only when a photo was actually obtained.
             if (img != null)
             {
-                img.Save(filename, System.Drawing.Imaging.ImageFormat.Jpeg);
+                try
+                {
+                    img.Save(filename, System.Drawing.Imaging.ImageFormat.Jpeg);
+                }
+                catch (Exception ex)
+                {
+                    this.myApp.TELREVEX.AjouteDebug("DownloadPhoto error: " + ex.Message);
+                }
             }
 
         }
