@@ -222,6 +222,16 @@ namespace QuaviZo.sources
                 // certificate; infoCertif and the export both read this path.
                 string fileName = myApp.directoryQuaviZo + "\\certifEveryWhere.cer";
 
+                try
+                {
+                    X509Certificate.CreateFromCertFile(dlg.FileName);
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(ex.Message);
+                    return;
+                }
+
                 System.IO.File.Copy(dlg.FileName, fileName, true);
 
                 infoCertif();
@@ -240,9 +250,17 @@ namespace QuaviZo.sources
 
             if (myApp.TVT.isFileExist(fileName))
             {
-                // CreateFromCertFile throws on an unreadable file rather than returning null, and
-                // that exception is not caught here.
-                X509Certificate cert = X509Certificate.CreateFromCertFile(fileName);
+                // CreateFromCertFile throws on an unreadable file rather than returning null; that
+                // case is shown like a missing certificate.
+                X509Certificate cert = null;
+                try
+                {
+                    cert = X509Certificate.CreateFromCertFile(fileName);
+                }
+                catch (Exception)
+                {
+                    cert = null;
+                }
                 if (cert != null)
                 {
                     serverCertificate.Text = myApp.TVT.getMessage(25) + "\n" +  myApp.TVT.getMessage(24) + cert.GetExpirationDateString() + "\n" + myApp.TVT.getMessage(27) + cert.Issuer;
