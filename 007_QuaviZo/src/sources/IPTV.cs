@@ -232,6 +232,7 @@ namespace QuaviZo.sources
             ip.name = this.name;
             ip.logo = this.logo;
             ip.category = this.category;
+            ip.drm = this.drm;
             ip.title = this.title;
             ip.description = this.description;
             ip.audioChannel = this.audioChannel;
@@ -717,6 +718,8 @@ namespace QuaviZo.sources
             ip.compteur = this.compteur;
             ip.number = this.number;
             ip.name = this.name;
+            ip.description = this.description;
+            ip.amount = this.amount;
             if (channelGroupIDs.Count > 0)
             {
                 for (int i = 0; i < channelGroupIDs.Count; i++)
