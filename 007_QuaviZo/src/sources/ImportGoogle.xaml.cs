@@ -334,8 +334,16 @@ namespace QuaviZo.sources
 
             if (this.succeeded)
             {
-                this.userEMail = this.initialiseService();
-                user.Text = userEMail;
+                try
+                {
+                    this.userEMail = this.initialiseService();
+                    user.Text = userEMail;
+                }
+                catch (Exception exception)
+                {
+                    myApp.TVT.AjouteDebug("initialiseService error:" + exception.Message);
+                    MessageBox.Show(exception.Message);
+                }
             }
         }
         /// <summary>
