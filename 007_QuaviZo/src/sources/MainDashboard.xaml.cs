@@ -73,7 +73,7 @@ namespace QuaviZo.sources
                             {
                                 autoStart = true;
                                 string fnleu = myApp.TELREVEX.BraraLinLocalDirectory + @"\prive\wallConfig.txt"; // fichier local 
-                                if (System.IO.File.Exists(fnleu))
+                                if (System.IO.File.Exists(fnleu) && myD.ldi != null && myD.ldi.Count > 1)
                                 {
                                     // Automatic start uses the second item, so it needs myD.ldi to
                                     // hold at least two items. Any failure is caught below.
