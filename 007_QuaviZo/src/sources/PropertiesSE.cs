@@ -385,7 +385,8 @@ namespace QuaviZo.sources
 			if (P5.IsChecked == true) SE.modeLiaison = 4;
 			if (P6.IsChecked == true) SE.modeLiaison = 5;
 			if (P7.IsChecked == true) SE.modeLiaison = 6;
-			SE.numModeLiaison = Int32.Parse(Num.Text);
+			int numLiaison;
+			if (Int32.TryParse(Num.Text, out numLiaison)) SE.numModeLiaison = numLiaison;
 
 			// gestion du toutes les
 			int val = 0;
@@ -454,7 +455,7 @@ namespace QuaviZo.sources
 				{
 					// An empty "until" defaults to the end of the schedule day.
 					SE.jusqua = (int)(ScheduleSettings.startHour + ScheduleSettings.nbHours) * 60;
-					Dates.MDate2 = new DateTime(1900, 1, 1, (int)(ScheduleSettings.startHour + ScheduleSettings.nbHours), 0, 0);
+					Dates.MDate2 = new DateTime(1900, 1, 1, (int)(ScheduleSettings.startHour + ScheduleSettings.nbHours) % 24, 0, 0);
 				}
 			}
 			else
