@@ -139,7 +139,7 @@ namespace QuaviZo.sources
                 endTime.TC = startTime.TC + duration.TC;
                 duration.myBool = sei._uneFois;
             }
-            else
+            else if (mei != null)
             {
                 duration.TC = mei.duration;
             }
@@ -450,6 +450,8 @@ namespace QuaviZo.sources
                             {
                                 string s = nextDate.ToString("dd/MM/yyyy", myCI);
                                 paramsCommande = paramsCommande + ",-" + s;
+                                s = lastDate.ToString("dd/MM/yyyy", myCI);
+                                paramsCommande = paramsCommande + "," + s;
                             }
                             else
                             {
@@ -495,6 +497,14 @@ namespace QuaviZo.sources
                     if (!myApp.autoriseMediaItems(mei, false))
                     {
                         myApp.TVTMessageBox(myApp.TVT.getMessage(1191));
+                        if (oldMei != null)
+                        {
+                            mei.paramSEI = oldMei.paramSEI;
+                            mei.title = oldMei.title;
+                            mei.description = oldMei.description;
+                            mei.var4 = oldMei.var4;
+                            mei.condSEI = oldMei.condSEI;
+                        }
                         return;
                     }
                     mei.change = true;
