@@ -446,13 +446,13 @@ namespace QuaviZo.sources
                         {
                             fd = d[n];
                             // inc above 1 means the previous run held several days, so its
-                            // exclusive end d5 is written before the new start. Here only the end
-                            // is written, not the new start fd; the plain-date branch runs only
-                            // when the previous date stood alone.
+                            // exclusive end d5 is written before the new start fd; the plain-date
+                            // branch writes only the new start when the previous date stood alone.
                             if (inc != 1)
                             {
                                 string d6 = d5.ToString("dd/MM/yyyy", c);
                                 condSEI += ",-" + d6;
+                                condSEI += "," + fd.ToString("dd/MM/yyyy", c);
                             }
                             else
                             {
