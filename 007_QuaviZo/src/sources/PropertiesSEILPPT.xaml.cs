@@ -178,9 +178,9 @@ namespace QuaviZo.sources
 				endTime.TC = startTime.TC + duration.TC;
 				duration.myBool = sei._uneFois;
 			}
-			else
+			else if (mei != null)
 			{
-				// When neither sei nor a media item is found, mei is null here.
+				// Skipped when neither sei nor a media item is found.
 				duration.TC = mei.duration;
 			}
 
@@ -190,6 +190,13 @@ namespace QuaviZo.sources
 			dateTimeInputStart.Value = null;
 			dateTimeInputEnd.Value = null;
 			myCalendar.SelectedDates.Clear();
+			cs1.IsChecked = false;
+			cs2.IsChecked = false;
+			cs3.IsChecked = false;
+			cs4.IsChecked = false;
+			cs5.IsChecked = false;
+			cs6.IsChecked = false;
+			cs7.IsChecked = false;
 
 
 			// A malformed planning string throws from Parse or ParseExact; the catch keeps the
@@ -642,7 +649,7 @@ namespace QuaviZo.sources
 							{
 								String st1 = stop.ToString("dd/MM/yyyy", ci);
 								paramMEISEL = paramMEISEL + ",-" + st1;
-
+								paramMEISEL = paramMEISEL + "," + start.ToString("dd/MM/yyyy", ci);
 							}
 							else
 							{
