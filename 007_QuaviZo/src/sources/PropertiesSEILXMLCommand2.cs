@@ -117,7 +117,7 @@ namespace QuaviZo.sources
                 // name.
                 aFile = "commands\\" + myApp.getFullMediaItemName(mei.compteur, mei.name, ref bmode, 0, 0, null);
 
-                xmlc = xmlc.loadFromString(myApp.loadFile(aFile, 0, true, 0));
+                xmlc = new XMLCommand().loadFromString(myApp.loadFile(aFile, 0, true, 0));
                 if (xmlc != null)
                 {
                     // A command with no VALUES block is treated as having zero parameters, so the
