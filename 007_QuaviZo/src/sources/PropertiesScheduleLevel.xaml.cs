@@ -489,9 +489,11 @@ namespace QuaviZo.sources
 			int npl = 0;
 			SL.publishMode = np + npl;
 
-			// This throws FormatException if the level number box is not an integer. The fields
-			// assigned before this point are already changed on SL by then.
-			SL.numLevel = int.Parse(numLevel.Text);
+			// If the level number box is not an integer, the stored level number is kept and the
+			// box is reset to show it.
+			int nl;
+			if (int.TryParse(numLevel.Text, out nl)) SL.numLevel = nl;
+			else numLevel.Text = SL.numLevel.ToString();
 
 			if (checkBoxWarn.IsChecked == true)
 			{
