@@ -221,9 +221,10 @@ namespace QuaviZo.sources
             ID = id;
             filename = "";
 
-            myTVTWayF = new TVTWayF();
-            myTVTWayF = myTVTWayF.loadFromString(xml);
-            if (myTVTWayF == null) return;
+            TVTWayF loaded = new TVTWayF();
+            loaded = loaded.loadFromString(xml);
+            if (loaded == null) return;
+            myTVTWayF = loaded;
             filename = name;
             initInterface();
             redrawPictos();
@@ -690,6 +691,7 @@ namespace QuaviZo.sources
             else
             {
                 myApp.TVT.AjouteDebug("effectueRecherche nothing found!");
+                myPoints = null;
             }
             // Returns the number of points on the route, or 0 when no route was found.
             return dt;
