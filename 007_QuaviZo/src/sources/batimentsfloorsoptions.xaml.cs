@@ -278,10 +278,10 @@ namespace QuaviZo.sources
 						break;
 					}
 				}
-				if (b.deletedFloors != null && b.deletedFloors.Count > 0)
-				{
-					b.modifs = true;
-				}
+			}
+			if (b.deletedFloors != null && b.deletedFloors.Count > 0)
+			{
+				b.modifs = true;
 			}
 		}
 
@@ -352,8 +352,9 @@ namespace QuaviZo.sources
 		}
 
 		/// <summary>
-		/// Renumbers the room list of the current floor from 1. Only a room whose floorOrder
-		/// differs is changed on the Room itself, and the inner search stops after that first
+		/// Renumbers the room list of the current floor from 1. Only a room whose floorOrder, or
+		/// whose order in its floorIDrf link to this floor, differs is changed on the Room itself,
+		/// and the inner search stops after that first
 		/// match.
 		/// </summary>
 		public void refaitOrder2()
@@ -371,6 +372,22 @@ namespace QuaviZo.sources
 						{
 							if (b.Rooms[z].id == fs[y].id)
 							{
+								if (b.Rooms[z].floorID != curGroup.id)
+								{
+									if (b.Rooms[z].floorIDrf != null)
+									{
+										for (int w = 0; w < b.Rooms[z].floorIDrf.Count; w++)
+										{
+											if (b.Rooms[z].floorIDrf[w].id == curGroup.id && b.Rooms[z].floorIDrf[w].order != x)
+											{
+												b.Rooms[z].floorIDrf[w].order = x;
+												b.Rooms[z].modifs = true;
+												b.Rooms[z].faitArgument();
+											}
+										}
+									}
+									break;
+								}
 								if (b.Rooms[z].floorOrder != x)
 								{
 									b.Rooms[z].floorOrder = x;
