@@ -37,7 +37,7 @@ namespace QuaviZo.sources
 
 
         [System.Xml.Serialization.XmlIgnore]
-        public DateTime Dt { get { return dt; } set { dt = value; OnPropertyChanged("DT"); } }
+        public DateTime Dt { get { return dt; } set { dt = value; OnPropertyChanged("Dt"); } }
 
 
         public event PropertyChangedEventHandler PropertyChanged;
