@@ -173,7 +173,7 @@ namespace QuaviZo.sources
 					{
 						s = dStr1.Substring(0, n);
 						// int.Parse throws on non-numeric parts; the exception is caught in
-						// traiteFichierLog, so the rest of that file is not read.
+						// traiteFichierLog, so only that line is skipped.
 						day = int.Parse(s);
 						dStr1 = dStr1.Substring(n + 1);
 						n = dStr1.IndexOf('-');
@@ -298,7 +298,14 @@ namespace QuaviZo.sources
 						string ligne = reader1.ReadLine();
 						if (ligne != null)
 						{
-							traiteFichierLogLine(ligne);
+							try
+							{
+								traiteFichierLogLine(ligne);
+							}
+							catch (Exception ex)
+							{
+								myApp.TVT.AjouteDebug("traiteFichierLog:" + ex.Message.ToString());
+							}
 						}
 						else
 							break;
