@@ -156,6 +156,36 @@ namespace QuaviZo.sources
             myo.name34 = this.name34;
             myo.nameI34 = this.nameI34;
             myo.date34 = this.date34;
+            myo.nameb5 = this.nameb5;
+            myo.nameb6 = this.nameb6;
+            myo.nameb7 = this.nameb7;
+            myo.nameb8 = this.nameb8;
+            myo.nameb9 = this.nameb9;
+            myo.nameb10 = this.nameb10;
+            myo.nameb11 = this.nameb11;
+            myo.nameb12 = this.nameb12;
+            myo.nameb13 = this.nameb13;
+            myo.nameb14 = this.nameb14;
+            myo.nameb15 = this.nameb15;
+            myo.nameb16 = this.nameb16;
+            myo.nameb17 = this.nameb17;
+            myo.nameb18 = this.nameb18;
+            myo.nameb19 = this.nameb19;
+            myo.nameb20 = this.nameb20;
+            myo.nameb21 = this.nameb21;
+            myo.nameb22 = this.nameb22;
+            myo.nameb23 = this.nameb23;
+            myo.nameb24 = this.nameb24;
+            myo.nameb25 = this.nameb25;
+            myo.nameb26 = this.nameb26;
+            myo.nameb27 = this.nameb27;
+            myo.nameb28 = this.nameb28;
+            myo.nameb29 = this.nameb29;
+            myo.nameb30 = this.nameb30;
+            myo.nameb31 = this.nameb31;
+            myo.nameb32 = this.nameb32;
+            myo.nameb33 = this.nameb33;
+            myo.nameb34 = this.nameb34;
             return myo;
         }
 
