@@ -66,5 +66,18 @@ namespace QuaviZo.Tests
             Assert.Throws<InvalidOperationException>(() => everyWhereDatabase.CryptorEngine.Encrypt("name,1,2,3,a,b,c,0", true));
             Assert.Throws<InvalidOperationException>(() => everyWhereDatabase.CryptorEngine.Decrypt("AAAA", true));
         }
+
+        [Fact]
+        public void InvoiceGroupsThatCannotBeSavedTellTheCaller()
+        {
+            string dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "qz-cyb-" + System.IO.Path.GetRandomFileName());
+            cybenexClass c = new cybenexClass();
+            c.addGroup(new cybenexGroup { code = "A1", prix = 10, subg = { new cybenexSubGroup { facture = "F1", quantite = 2 } } });
+            System.IO.Directory.CreateDirectory(dir);
+            c.save(System.IO.Path.Combine(dir, "cybenex.xml"));
+            Assert.Equal("A1", new cybenexClass().load(System.IO.Path.Combine(dir, "cybenex.xml")).groups[0].code);
+            // a folder that does not exist: the groups are not written, and the OK button must not close as if they were
+            Assert.ThrowsAny<System.IO.IOException>(() => c.save(System.IO.Path.Combine(dir, "missing", "cybenex.xml")));
+        }
     }
 }

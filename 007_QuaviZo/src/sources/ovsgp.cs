@@ -107,8 +107,8 @@ namespace QuaviZo.sources
             return byteArray;
         }
         /// <summary>
-        /// Serializes into memory first, then writes the text to the file. Any exception is caught
-        /// here and never reaches the caller.
+        /// Serializes into memory first, then writes the text to the file. Any exception is passed
+        /// on to the caller.
         /// </summary>
         public void save(string filename)
         {
@@ -130,6 +130,7 @@ namespace QuaviZo.sources
             catch (Exception e)
             {
                 string er = "fail to save error:" + e.Message;
+                throw;
             }
         }
     }
