@@ -158,9 +158,9 @@ namespace QuaviZo.sources
                 endTime.TC = (startTime.TC + duration.TC);
                 duration.myBool = sei._uneFois;
             }
-            else
+            else if (mei != null)
             {
-                // With no SEItem, mei is dereferenced here even if it is null.
+                // With no SEItem, only the media item's own duration is shown.
                 duration.TC = mei.duration;
             }
 
@@ -750,7 +750,7 @@ namespace QuaviZo.sources
                 // The preview schedule holds one element lasting one hour from the configured
                 // start hour, with this item as its only entry.
                 se._StartTime = new DateTime(1900, 1, 1, ScheduleSettings.startHour, 0, 0);
-                se._EndTime = new DateTime(1900, 1, 1, ScheduleSettings.startHour + 1, 0, 0);
+                se._EndTime = se._StartTime.AddHours(1);
                 SEItem si1 = new SEItem();
                 si1.MediaItemID = mei.compteur;
                 si1.typeSEI = 4;
