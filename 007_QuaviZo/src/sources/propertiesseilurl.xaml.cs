@@ -126,7 +126,7 @@ namespace QuaviZo.sources
                 endTime.TC = startTime.TC + duration.TC;
                 duration.myBool=sei._uneFois;
             }
-            else
+            else if (mei != null)
             {
                 duration.TC = (int)mei.duration;
             }
@@ -421,6 +421,7 @@ namespace QuaviZo.sources
                             {
                                 string myStr2 = newDate3.ToString("dd/MM/yyyy", culture);
                                 myStr += ",-" + myStr2;
+                                myStr += "," + newDate.ToString("dd/MM/yyyy", culture);
                             }
                             else
                             {
