@@ -668,6 +668,7 @@ namespace QuaviZo.sources
 
                         // toAdd was filled from the last index to the first, so reading it
                         // backwards puts the items back in their original order at the drop point.
+                        if (place == 0) place = SG.seil.Count;
                         a = count - 1;
                         for (; a >= 0; a--)
                         {
@@ -728,7 +729,7 @@ namespace QuaviZo.sources
                             i = count - 1;
                             for (; i >= 0; i--)
                             {
-                                SG.seil.RemoveAt(dragObject2.mil[i]);
+                                seilo.RemoveAt(dragObject2.mil[i]);
                             }
                             if (myApp.W1.MyScheduler != null) myApp.W1.MyScheduler.updateSchedulerElements(dragObject2.SE, null);
                         }
