@@ -214,10 +214,10 @@ namespace QuaviZo.sources
         private void capteurOpenAssociationClick(object sender, RoutedEventArgs e)
         {
 
-            // Reads curSite.domoticServerID before the null check inside sendCommande, so this
-            // handler throws when no site is loaded. The same holds for the other handlers that
+            // Reads curSite.domoticServerID only when a site is loaded, so sendCommande can show
+            // its 'no site' message. The same holds for the other handlers that
             // pass curSite.domoticServerID.
-            string str = sendCommande(curSite.domoticServerID, 3, "", "", "opening assocation", true);
+            string str = sendCommande((curSite != null ? curSite.domoticServerID : 0), 3, "", "", "opening assocation", true);
             if (str != "")
                 MessageBox.Show(str);
         }
@@ -233,12 +233,12 @@ namespace QuaviZo.sources
                 switch (curGroupCapteur.ctype)
                 {
                     case 1:
-                        str = sendCommande(curSite.domoticServerID, 10, batteryT.Text, capteurIEEE.Text, "sending lum command "+batteryT.Text, false);
+                        str = sendCommande((curSite != null ? curSite.domoticServerID : 0), 10, batteryT.Text, capteurIEEE.Text, "sending lum command "+batteryT.Text, false);
                         if (str != "")
                             MessageBox.Show(str);
                         break;
                     case 0:
-                        str = sendCommande(curSite.domoticServerID, 4, "", capteurIEEE.Text, "sending blink command", false);
+                        str = sendCommande((curSite != null ? curSite.domoticServerID : 0), 4, "", capteurIEEE.Text, "sending blink command", false);
                         if (str != "")
                             MessageBox.Show(str);
                         break;
@@ -250,7 +250,7 @@ namespace QuaviZo.sources
             myApp.TELREVEX.AjouteDebug("capteurGetStateClick");
             // The reply is not shown. The refresh timer is started so that the answered state
             // appears in the list, unless it is already running.
-            string str = sendCommande(curSite.domoticServerID, 5, "", capteurIEEE.Text, "asking state", false);
+            string str = sendCommande((curSite != null ? curSite.domoticServerID : 0), 5, "", capteurIEEE.Text, "asking state", false);
             if (messageTimer == null)
             {
                 refreshList();
@@ -265,7 +265,7 @@ namespace QuaviZo.sources
         {
             int delay1 = 300;
             int delay2 = 120;
-            if (curSite.heartBeatDelay != "")
+            if (curSite != null && curSite.heartBeatDelay != "")
             {
                 try
                 {
@@ -274,7 +274,7 @@ namespace QuaviZo.sources
                 catch
                 { }
             }
-            if (curSite.occupancyDelay != "")
+            if (curSite != null && curSite.occupancyDelay != "")
             {
                 try
                 {
@@ -283,14 +283,14 @@ namespace QuaviZo.sources
                 catch
                 { }
             }
-            string str = sendCommande(curSite.domoticServerID, 1, delay2.ToString(), capteurIEEE.Text, "sending bind command", false);
+            string str = sendCommande((curSite != null ? curSite.domoticServerID : 0), 1, delay2.ToString(), capteurIEEE.Text, "sending bind command", false);
             if (str != "")
                 MessageBox.Show(str);
         }
 
         private void restartUBEEClick(object sender, RoutedEventArgs e)
         {
-            string str = sendCommande(curSite.domoticServerID, 2, "", "", "sending restart ubee command", true);
+            string str = sendCommande((curSite != null ? curSite.domoticServerID : 0), 2, "", "", "sending restart ubee command", true);
             if (str != "")
                 MessageBox.Show(str);
         }
@@ -968,7 +968,7 @@ namespace QuaviZo.sources
         private void ledSwitchONClick(object sender, RoutedEventArgs e)
         {
             string str = "";
-            str = sendCommande(curSite.domoticServerID, 10, "14", capteurIEEE.Text, "sending ON command", false);
+            str = sendCommande((curSite != null ? curSite.domoticServerID : 0), 10, "14", capteurIEEE.Text, "sending ON command", false);
             if (str != "0,OK")
                 MessageBox.Show(str);
         }
@@ -976,7 +976,7 @@ namespace QuaviZo.sources
         private void ledSwitchOffClick(object sender, RoutedEventArgs e)
         {
             string str = "";
-            str = sendCommande(curSite.domoticServerID, 10, "15", capteurIEEE.Text, "sending OFF command", false);
+            str = sendCommande((curSite != null ? curSite.domoticServerID : 0), 10, "15", capteurIEEE.Text, "sending OFF command", false);
             if (str != "0,OK")
                 MessageBox.Show(str);
         }
@@ -984,14 +984,14 @@ namespace QuaviZo.sources
         private void ledCycleClick(object sender, RoutedEventArgs e)
         {
             string str = "";
-            str = sendCommande(curSite.domoticServerID, 10, "10", capteurIEEE.Text, "sending Cycle command", false);
+            str = sendCommande((curSite != null ? curSite.domoticServerID : 0), 10, "10", capteurIEEE.Text, "sending Cycle command", false);
             if (str != "0,OK")
                 MessageBox.Show(str);
         }
         private void ledRedClick(object sender, RoutedEventArgs e)
         {
             string str = "";
-            str = sendCommande(curSite.domoticServerID, 10, "11", capteurIEEE.Text, "sending Red command", false);
+            str = sendCommande((curSite != null ? curSite.domoticServerID : 0), 10, "11", capteurIEEE.Text, "sending Red command", false);
             if (str != "0,OK")
                 MessageBox.Show(str);
         }
@@ -999,7 +999,7 @@ namespace QuaviZo.sources
         private void ledGreenClickClick(object sender, RoutedEventArgs e)
         {
             string str = "";
-            str = sendCommande(curSite.domoticServerID, 10, "12", capteurIEEE.Text, "sending Green command", false);
+            str = sendCommande((curSite != null ? curSite.domoticServerID : 0), 10, "12", capteurIEEE.Text, "sending Green command", false);
             if (str != "0,OK")
                 MessageBox.Show(str);
         }
@@ -1007,7 +1007,7 @@ namespace QuaviZo.sources
         private void ledGetStateClick(object sender, RoutedEventArgs e)
         {
             string str = "";
-            str = sendCommande(curSite.domoticServerID, 10, "0", capteurIEEE.Text, "sending State command", false);
+            str = sendCommande((curSite != null ? curSite.domoticServerID : 0), 10, "0", capteurIEEE.Text, "sending State command", false);
             if (str != "0,OK")
                 MessageBox.Show(str);
         }
