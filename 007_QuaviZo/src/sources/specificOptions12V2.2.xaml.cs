@@ -89,7 +89,14 @@ namespace QuaviZo.sources
                     {
                         // A MsalUiRequiredException happened on AcquireTokenSilent.
                         // This indicates you need to call AcquireTokenInteractive to acquire a token
-                        result = await app.AcquireTokenInteractive(scopes).ExecuteAsync();
+                        try
+                        {
+                            result = await app.AcquireTokenInteractive(scopes).ExecuteAsync();
+                        }
+                        catch (MsalException)
+                        {
+                            result = null;
+                        }
                     }
                     if (result != null)
                     {
@@ -145,10 +152,9 @@ namespace QuaviZo.sources
                         {
                             System.Windows.MessageBox.Show(myApp.TELREVEX.getMessage(2486));
                         }
-                        // Any outcome other than a silent renewal leaves the group with no token
-                        // and hides the labels. This includes a successful interactive retry,
-                        // which resets procedure to 0.
-                        if (procedure != 1)
+                        // A failed interactive retry leaves the group with no token and hides
+                        // the labels. A silent renewal or a successful retry keeps the token.
+                        if (procedure != 1 && !doit)
                         {
                             curGroup.tokenIssuer = "";
                             curGroup.tokenOriginalDate = "";
