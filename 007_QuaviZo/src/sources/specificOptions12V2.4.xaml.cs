@@ -43,10 +43,9 @@ namespace QuaviZo.sources
                 DateTime endDateTime = startDateTime.AddDays(nbreJours);
 
                 // Format start and end datetime to ISO 8601 format
-                string formattedStartDateTime = startDateTime.ToString("yyyy-MM-ddTHH:mm:ss");
-                // No offset or zone is appended, so these are local clock times without a time
-                // zone in the query string.
-                string formattedEndDateTime = endDateTime.ToString("yyyy-MM-ddTHH:mm:ss");
+                string formattedStartDateTime = startDateTime.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ss'Z'");
+                // The local bounds are converted to UTC and marked with 'Z' in the query string.
+                string formattedEndDateTime = endDateTime.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ss'Z'");
 
                 result_get_evennements_Microsoft_Graph += "Get appointments from " + startDateTime.ToLongDateString() + " to " + endDateTime.ToLongDateString();
                 result_get_evennements_Microsoft_Graph += "\r\n";
@@ -83,6 +82,16 @@ namespace QuaviZo.sources
                             dynamic eventsData = JsonConvert.DeserializeObject(jsonResponse);
                             // Access the appointment data from the deserialized object
                             var events = eventsData.value;
+                            // Follow the paging links so every page of events is gathered
+                            string nextLink = (string)eventsData["@odata.nextLink"];
+                            while (events != null && nextLink != null)
+                            {
+                                var nextResponse = await httpClient.GetAsync(nextLink);
+                                nextResponse.EnsureSuccessStatusCode();
+                                dynamic nextData = JsonConvert.DeserializeObject(await nextResponse.Content.ReadAsStringAsync());
+                                foreach (var e in nextData.value) events.Add(e);
+                                nextLink = (string)nextData["@odata.nextLink"];
+                            }
                             
 
                             // A body without a "value" array is reported the same way as an empty
@@ -94,8 +103,7 @@ namespace QuaviZo.sources
                             }
                             else
                             {
-                                // This count is the size of the returned page, so it never exceeds
-                                // 50 even when more events exist.
+                                // This count is the total number of events across all returned pages.
                                 result_get_evennements_Microsoft_Graph += "Count: "+events.Count;
                                 result_get_evennements_Microsoft_Graph += "\r\n";
 
