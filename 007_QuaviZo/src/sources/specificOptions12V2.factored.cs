@@ -182,6 +182,7 @@ namespace QuaviZo.sources
                 {
                     // https://msdn.microsoft.com/EN-US/library/office/dn903761%28v=exchg.150%29.aspx
                     myService = new ExchangeService(ExchangeVersion.Exchange2010_SP2);
+                    myService.Url = new Uri(url);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                     // 1: we check if we can take an other token
                     String token = myApp.loadEWSToken2(BElt.user, BElt.office365TenantId);
