@@ -221,8 +221,14 @@ namespace QuaviZo.sources
             {
                 CultureInfo provider = new CultureInfo("fr-FR");
                 // The format accepts both "01/06/2014" and "1/6/2014", so the dd/MM/yyyy text
-                // written by chooseDateClick parses back. Any other text throws FormatException.
-                req1.d1 = DateTime.ParseExact(meetingDate.Text, "d/M/yyyy", provider); // 01/06/2014
+                // written by chooseDateClick parses back. Any other text is refused with a message.
+                DateTime dm;
+                if (!DateTime.TryParseExact(meetingDate.Text, "d/M/yyyy", provider, DateTimeStyles.None, out dm))
+                {
+                    MessageBox.Show("the date must be in the format dd/MM/yyyy!");
+                    return;
+                }
+                req1.d1 = dm; // 01/06/2014
             }
             else
             {
