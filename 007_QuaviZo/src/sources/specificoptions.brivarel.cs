@@ -326,7 +326,7 @@ namespace QuaviZo.sources
         private void pdfClick2(object sender, RoutedEventArgs e)
         {
             int i = this.view.DataControl.SelectedItems.Count;
-            if (i == 1)
+            if (i == 1 && this.view2.DataControl.SelectedItems.Count > 0)
             {
                 cybenexSubGroup subgroup = this.view2.DataControl.SelectedItems[0] as cybenexSubGroup;
                 // il faut copier dans le presse papier quelque chose
@@ -383,7 +383,7 @@ namespace QuaviZo.sources
         private void pdfClick(object sender, RoutedEventArgs e)
         {
             int i = this.view.DataControl.SelectedItems.Count;
-            if (i == 1)
+            if (i == 1 && this.view2.DataControl.SelectedItems.Count > 0)
             {
                 cybenexSubGroup subgroup = this.view2.DataControl.SelectedItems[0] as cybenexSubGroup;
                 string filename = System.IO.Path.GetFileName(this.acroDir.Text);
@@ -395,13 +395,13 @@ namespace QuaviZo.sources
                 startInfo.UseShellExecute = true;
 
                 startInfo.FileName = filename;
-                startInfo.WorkingDirectory = "\"" + directory + "\"";
+                startInfo.WorkingDirectory = directory;
                 // Quotes are removed so the invoice number cannot end the quoted open-parameters
                 // argument early.
                 string facture = (subgroup.facture ?? "").Replace("\"", "");
                 // "/A" passes reader open parameters: 100% zoom, navigation pane, and a search for
-                // the invoice. The PDF path is appended unquoted.
-                startInfo.Arguments = "/A \"zoom=100&navpanes=1=OpenActions&search=" + facture + "\" " + this.pdfsDir.Text;
+                // the invoice. The PDF path is appended in quotes.
+                startInfo.Arguments = "/A \"zoom=100&navpanes=1=OpenActions&search=" + facture + "\" \"" + this.pdfsDir.Text + "\"";
                 startInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
 
                 // The reader process is not waited on. Only the handle is released.
@@ -554,8 +554,8 @@ namespace QuaviZo.sources
                                         while (true)
                                         {
                                             // Pages are appended until the copied pages contain
-                                            // "Net à payer", which ends an invoice, or until the
-                                            // page index passes 4.
+                                            // "Net à payer", which ends an invoice, or until five
+                                            // pages are copied or the document ends.
                                             document2.Document.Pages.Add(processor.Document.Pages[iii]);
                                             string word="Net à payer";
                                             PdfTextSearchParameters pars2 = new PdfTextSearchParameters();
@@ -570,7 +570,7 @@ namespace QuaviZo.sources
                                                 break;
                                             }
                                             iii++;
-                                            if (iii > 4)
+                                            if (iii - (resultOfSearch.PageNumber - 1) > 4 || iii >= processor.Document.Pages.Count)
                                             {
                                                 break;
                                             }
