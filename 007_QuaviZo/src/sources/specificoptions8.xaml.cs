@@ -83,9 +83,8 @@ namespace QuaviZo.sources
                     curGroup.modified = true;
 
                     // list_jobs is a plain List, so the list box does not see the new name.
-                    // Rebinding forces it to redraw.
-                    Liste1.ItemsSource = null;
-                    Liste1.ItemsSource = myApp.TELREVEX.telrevex.list_jobs;
+                    // Refreshing the items forces it to redraw.
+                    Liste1.Items.Refresh();
                 }
             }
         }
@@ -332,6 +331,7 @@ namespace QuaviZo.sources
                         // appear more than once.
                         curGroup.sessionIDs.Add(fenetre.res[o].computer.counterID);
                     }
+                    curGroup.modified = true;
                     this.metDevices();
                 }
             }
@@ -350,6 +350,7 @@ namespace QuaviZo.sources
                 // List.Remove drops only the first matching id. A duplicated id stays listed for
                 // the job.
                 curGroup.sessionIDs.Remove(data.computer.counterID);
+                curGroup.modified = true;
                 Devices.Remove(data);
                 myListe.SelectedItem = null;
                 myListe.ItemsSource = null;
