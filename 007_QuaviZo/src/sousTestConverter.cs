@@ -290,10 +290,10 @@ namespace QuaviZo
                                     }
                                     // Each remaining entry is either a single date that must equal
                                     // the tested day, or "-date", which closes a range opened by
-                                    // the previous date entry. Starting both values at Now gives a
+                                    // the previous date entry. Starting both values at today gives a
                                     // leading range a starting point.
-                                    DateOfTest = DateTime.Now;
-                                    startD = DateTime.Now;
+                                    DateOfTest = DateTime.Today;
+                                    startD = DateTime.Today;
                                     if (i < nbArgs)
                                     {
                                         for (int j = i; j < nbArgs; j++)
