@@ -262,8 +262,8 @@ namespace QuaviZo
                                         }
                                     }
                                     // Entries are single dates or "-date" range ends. Starting at
-                                    // Now gives a range with no preceding date a starting point.
-                                    DateOfTest = DateTime.Now;
+                                    // today gives a range with no preceding date a starting point.
+                                    DateOfTest = DateTime.Today;
                                     startD = DateTime.Now;
                                     if (i < nbArgs)
                                     {
