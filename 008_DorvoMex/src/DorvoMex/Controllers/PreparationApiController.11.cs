@@ -516,6 +516,18 @@ namespace DorvoMex.Controllers
                         v.myTVTHelper.TVT.tvtEVW.ScheduleLevelsUpdate(schl1, v.tvtUser.Compteur);
 
                         TVTAwesomiumParams tap = new TVTAwesomiumParams();
+                        if (playlistMdlyId == 0)
+                        {
+                            List<MediaItems> milP = v.myTVTHelper.TVT.tvtEVW.getMediaItemFromLevelSQL(v.myTVTHelper.TVT.myCompanyID, pasteId, null, "", false);
+                            if (milP != null)
+                            {
+                                for (int i1 = 0; i1 < milP.Count; i1++)
+                                {
+                                    if (milP[i1].name.ToLower() == "playlist")
+                                        playlistMdlyId = getmasterDbId(v, milP[i1].compteur);
+                                }
+                            }
+                        }
                         tap.var1 = playlistMdlyId;
                         AjouteDebug("fentavanCreeSalon creeSchedule2 avec " + playlistMdlyId);
                         creeSchedule2(v, schl1, false, 6, 0, tap);
