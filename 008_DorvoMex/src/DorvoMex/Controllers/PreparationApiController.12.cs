@@ -229,7 +229,14 @@ namespace DorvoMex.Controllers
 				if (tvtParams.command2 == null || tvtParams.command2 == "")
 					tvtParams.command2 = "A renseigner";
 
-				Redmine.NewUser myNewuser = new Redmine.NewUser(tvtParams.command1, tvtParams.command3, tvtParams.command2, "CHANGE_ME_TEMP_PASSWORD",tvtParams.command1);
+				byte[] pwBytes = new byte[12];
+				using (var rng = new System.Security.Cryptography.RNGCryptoServiceProvider())
+				{
+					rng.GetBytes(pwBytes);
+				}
+				string tempPassword = Convert.ToBase64String(pwBytes);
+
+				Redmine.NewUser myNewuser = new Redmine.NewUser(tvtParams.command1, tvtParams.command3, tvtParams.command2, tempPassword,tvtParams.command1);
 				myuser = rd.r.createUser(myNewuser);
 				if (myuser != null)
                 {
@@ -247,7 +254,7 @@ namespace DorvoMex.Controllers
 					
 					body = "Bonjour,<br/><br/>Merci de trouver ci-dessous les informations de connexion:<br/>";
 					body = body + "Compte: " + myNewuser.login + "<br/>";
-					body += "Mot de passe temporaire:CHANGE_ME_TEMP_PASSWORD<br/>";
+					body += "Mot de passe temporaire:" + HttpUtility.HtmlEncode(tempPassword) + "<br/>";
 					body += "<br/>";
 
 					body += "adresse de connexion: https://support.example/login <br/>";
@@ -476,6 +483,11 @@ namespace DorvoMex.Controllers
 				if (issue != null)
 				{
 					AjouteDebug("redmineReport issue is not null " + issue.created_on.ToString());
+				}
+				else
+				{
+					AjouteDebug("redmineReport cannot create issue");
+					return "Error: cannot create issue";
 				}
 
 				// Attachments are "displayName,storedFile" pairs separated by ';'; a pair that
@@ -933,7 +945,10 @@ namespace DorvoMex.Controllers
 									// left out of both the master string and the send list.
 									if (!foundre)
 									{
-										mycomputers.Add(null);
+										if (mycomputers.Count > i)
+											mycomputers[i] = null;
+										else
+											mycomputers.Add(null);
 										AjouteDebug("handleCommandSpecialType16 device with id=" + curdevice  + " name="+ objr.devices[i].deviceName+ "cannot be found for level "+ fullNameToSearch);
 									}
 								}
