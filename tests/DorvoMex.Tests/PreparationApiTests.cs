@@ -33,6 +33,18 @@ namespace DorvoMex.Tests
         }
 
         [Fact]
+        public void The_download_helpers_are_not_actions()
+        {
+            string root = Directory.CreateTempSubdirectory("dorvomex").FullName;
+            string source = Path.Combine(root, "source.txt");
+            File.WriteAllText(source, "0123456789 hello");
+            string url = Uri.EscapeDataString(new Uri(source).AbsoluteUri);
+            string copy = Path.Combine(root, "copy.txt");
+            Assert.Equal(HttpStatusCode.NotFound, client.PostAsync("api/PreparationApi/downloadFile?sharePointFileUrl=" + url + "&destFile=" + Uri.EscapeDataString(copy) + "&compare=false", null).Result.StatusCode);
+            Assert.False(File.Exists(copy));
+        }
+
+        [Fact]
         public void sanitizeFilename_drops_parent_steps_and_turns_url_separators_into_backslashes()
         {
             string answer = client.PostAsync("api/PreparationApi/sanitizeFilename?source=" + Uri.EscapeDataString("c:/braralin/../videos/my%20clip.mp4"), null).Result.Content.ReadAsStringAsync().Result;

@@ -69,7 +69,7 @@ namespace DorvoMex.Controllers
                             // For example, a change at 10:00:30 compared with a last of 10:00:00
                             // gives time = 30, while a negative value means the client's copy is
                             // newer.
-                            int totalSeconds = (int)sg.lastModified.Subtract(dlast).TotalSeconds;
+                            int totalSeconds = (int)Math.Max(int.MinValue, Math.Min(int.MaxValue, sg.lastModified.Subtract(dlast).TotalSeconds));
                             return new { time = totalSeconds, date = sg.lastModified.ToString("dd/MM/yyyy HH:mm:ss") };
                         }
                         catch
@@ -104,7 +104,7 @@ namespace DorvoMex.Controllers
                                 AjouteDebug("getScheduleSQL cannot found schedule id=" + scheduleID);
                                 return 0;
                             }
-                            int totalSeconds = (int)sc.lastModified.Subtract(dlast).TotalSeconds;
+                            int totalSeconds = (int)Math.Max(int.MinValue, Math.Min(int.MaxValue, sc.lastModified.Subtract(dlast).TotalSeconds));
                             return new { time = totalSeconds, date = sc.lastModified.ToString("dd/MM/yyyy HH:mm:ss") };
                         }
                         catch(Exception e)
@@ -123,7 +123,7 @@ namespace DorvoMex.Controllers
                     {
                         FileInfo fi = new FileInfo(f);
                         TimeSpan ts = fi.LastWriteTime.Subtract(dlast);
-                        return new { time = (int)ts.TotalSeconds, date = fi.LastWriteTime.ToString("dd/MM/yyyy HH:mm:ss") };
+                        return new { time = (int)Math.Max(int.MinValue, Math.Min(int.MaxValue, ts.TotalSeconds)), date = fi.LastWriteTime.ToString("dd/MM/yyyy HH:mm:ss") };
                     }
                     else
                     {
@@ -764,6 +764,7 @@ namespace DorvoMex.Controllers
 
 
 
+        [NonAction]
         public string downloadFile(myViewBag v, string sharePointFileUrl, string destFile, bool compare)
         {
             string r = "";
