@@ -409,7 +409,7 @@ namespace DorvoMex.Controllers
                                     bytesRead = readStream.Read(buffer, 0, Convert.ToInt32(objResponse.ContentLength));
                                     fileToWrite.Write(buffer, 0, bytesRead);
                                     totalRead += bytesRead;
-                                    if (totalRead == objResponse.ContentLength)
+                                    if (totalRead == objResponse.ContentLength || bytesRead == 0)
                                     {
                                         done = true;
                                     }
