@@ -179,7 +179,7 @@ namespace DorvoMex.Controllers
                 // depuis le nom du scheduleLevel du head id=51758 name="NORVANIX_ST-BRUNO"
                 if (mySlHead.name.ToLower().StartsWith("norvanix_"))
                 {
-                    origLevelStoreName = mySlHead.name.Substring(5);
+                    origLevelStoreName = mySlHead.name.Substring("norvanix_".Length);
                 }
 
                 // depuis le nom du scheduleLevel du head id=51758 name="norvanix_hvl02 - ST-BRUNO"
