@@ -129,7 +129,7 @@ namespace QuaviZo.booking
                             if (Be.btimezoneStd != "")
                             {
                                 zone = TimeZoneInfo.FindSystemTimeZoneById(Be.btimezoneStd);
-                                localZone = TimeZoneInfo.Local;
+                                localZone = TimeZoneInfo.Utc;
                             }
 
                             // A missing start falls back to a fixed placeholder, so ParseExact
@@ -148,9 +148,9 @@ namespace QuaviZo.booking
                             // id; otherwise times are kept exactly as read.
                             if (zone != null && localZone != null)
                             {
-                                // The parsed time is first read as local machine time, then moved
-                                // to the building zone; for example, 09:00 local on a UTC+1
-                                // machine becomes 08:00 UTC, then 09:00 in a UTC+1 building.
+                                // The parsed time is read as UTC, as the service returns it, then
+                                // moved to the building zone; for example, 08:00 UTC becomes 09:00
+                                // in a UTC+1 building.
                                 DateTime dt = TimeZoneInfo.ConvertTimeToUtc(parsedDateTime, localZone);
                                 parsedDateTime = TimeZoneInfo.ConvertTimeFromUtc(dt, zone);
                             }
