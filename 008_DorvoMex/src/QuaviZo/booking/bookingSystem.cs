@@ -780,7 +780,7 @@ X509Chain chain, SslPolicyErrors sslPolicyErrors)
                 String grant_type = "refresh_token"; //We want to refresh the OATH token
                 HttpWebRequest toServer = (HttpWebRequest)WebRequest.Create(Url_AzureAD);
                 string postData = "client_id=" + Uri.EscapeDataString(clientId);
-                postData += "&refresh_token=" + Uri.EscapeDataString(token1);
+                postData += "&refresh_token=" + Uri.EscapeDataString(refresh_token);
                 postData += "&grant_type=" + Uri.EscapeDataString(grant_type);
                 postData += "&client_secret=" + Uri.EscapeDataString(client_secret);
 
