@@ -1638,9 +1638,9 @@ namespace DevComponents.WPF.Controls
         /// </summary>
         private void OnKeyDownNotEditing(KeyEventArgs e)
         {
-            // F1 starts an edit only when the node is editable internally, meaning it has no cells
+            // F2 starts an edit only when the node is editable internally, meaning it has no cells
             // and has a header.
-            if (IsEditableInternal && e.Key == Key.F1)
+            if (IsEditableInternal && e.Key == Key.F2)
             {
                 e.Handled = ContentEditor.CanBeginEdit(e, this.BeginEditTriggerMode, this.IsSelected);
                 if (e.Handled)
