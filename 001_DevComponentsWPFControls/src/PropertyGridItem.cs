@@ -585,7 +585,7 @@ namespace DevComponents.WPF.Controls
                         }
                         break;
                     }
-                case Key.F1:
+                case Key.F2:
                     {
                         FocusEditor(TextBoxFocusAction.SelectAll);
                         e.Handled = true;
