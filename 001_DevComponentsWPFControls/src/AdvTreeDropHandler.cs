@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -53,7 +54,7 @@ namespace DevComponents.WPF.Controls
       if (innerDragHandler != null && innerDragHandler.SourceNode.ParentTree == TreeView)
         sourceNode = innerDragHandler.SourceNode;
 
-      if (Data is IEnumerable dataCollection)
+      if (Data is IEnumerable dataCollection && !(Data is string))
       {
         foreach (var data in dataCollection)
         {
@@ -110,11 +111,11 @@ namespace DevComponents.WPF.Controls
 
       if (withinTree)
       {
-        if (Data is IEnumerable dataCollection)
+        if (Data is IEnumerable dataCollection && !(Data is string))
         {
           // Each item in a multi-item drop takes the next index, which keeps the dragged items in
           // their collection order.
-          foreach (var item in dataCollection)
+          foreach (var item in dataCollection.Cast<object>().ToList())
             MoveDataWithinTree(destinationItems, destinationIndex++, destinationList, item);
         }
         else
@@ -124,7 +125,7 @@ namespace DevComponents.WPF.Controls
       }
       else
       {
-        if (Data is IEnumerable dataCollection)
+        if (Data is IEnumerable dataCollection && !(Data is string))
         {
           foreach (var data in dataCollection)
             destinationList.Insert(destinationIndex++, data);
