@@ -116,7 +116,13 @@ namespace DevComponents.WPF.Controls
           // Each item in a multi-item drop takes the next index, which keeps the dragged items in
           // their collection order.
           foreach (var item in dataCollection.Cast<object>().ToList())
-            MoveDataWithinTree(destinationItems, destinationIndex++, destinationList, item);
+          {
+            int fromIndex = destinationList.IndexOf(item);
+            if (fromIndex >= 0 && fromIndex < destinationIndex)
+              MoveDataWithinTree(destinationItems, destinationIndex, destinationList, item);
+            else
+              MoveDataWithinTree(destinationItems, destinationIndex++, destinationList, item);
+          }
         }
         else
         {
