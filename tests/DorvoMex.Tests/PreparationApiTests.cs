@@ -41,6 +41,7 @@ namespace DorvoMex.Tests
             string url = Uri.EscapeDataString(new Uri(source).AbsoluteUri);
             string copy = Path.Combine(root, "copy.txt");
             Assert.Equal(HttpStatusCode.NotFound, client.PostAsync("api/PreparationApi/downloadFile?sharePointFileUrl=" + url + "&destFile=" + Uri.EscapeDataString(copy) + "&compare=false", null).Result.StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, client.PostAsync("api/PreparationApi/downloadFileMethod?Method=GET&URL=" + url + "&FilePath=" + Uri.EscapeDataString(copy) + "&token=", null).Result.StatusCode);
             Assert.False(File.Exists(copy));
         }
 

@@ -348,6 +348,7 @@ namespace DorvoMex.Controllers
             return null;
         }
 
+        [NonAction]
         public Int64 downloadFileMethod(String Method, String URL, String FilePath, String token)
         {
             Int64 bytesWritten = 0;
