@@ -213,7 +213,7 @@ namespace DorvoMex.Controllers
                 var storeName = "";
                 if (mySlHead.name.ToLower().StartsWith("norvanix_"))
                 {
-                    storeName = mySlHead.name.Substring(5);
+                    storeName = mySlHead.name.Substring("norvanix_".Length);
                 }
 
                 // When the head level name contains " - ", the text after it replaces any earlier
