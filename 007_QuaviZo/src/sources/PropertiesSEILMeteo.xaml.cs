@@ -154,7 +154,7 @@ namespace QuaviZo.sources
                 endTime.TC = startTime.TC + duration.TC;
                 duration.myBool = sei._uneFois;
             }
-            else
+            else if (mei != null)
             {
                 duration.TC = mei.duration;
             }
