@@ -126,10 +126,10 @@ namespace QuaviZo.sources
                 endTime.TC = startTime.TC + duration.TC;
                 duration.myBool = sei._uneFois;
             }
-            else
+            else if (mei != null)
             {
-                // Assumes mei is not null when no schedule entry is given; this line is outside
-                // the try block.
+                // Skipped when neither a schedule entry nor a media item is given; this line is
+                // outside the try block.
                 duration.TC = mei.duration;
             }
             this.TimeStart.Value = null;
