@@ -216,7 +216,7 @@ namespace QuaviZo.sources
 
                 duration.myBool = sei._uneFois;
             }
-            else
+            else if (mei != null)
                 duration.TC = mei.duration;
 
             TimeStart.Value = null;
