@@ -171,10 +171,10 @@ namespace QuaviZo.sources
                 this.endTime.TC = this.startTime.TC + this.duration.TC;
                 this.duration.myBool = sei._uneFois;
             }
-            else
+            else if (this.mei != null)
             {
-                // Reached with no scheduled item; mei is then whatever was passed in and is read
-                // without a null check.
+                // Reached with no scheduled item; mei is then whatever media item was passed in,
+                // and this is skipped when there is none.
                 this.duration.TC = this.mei.duration;
             }
 
