@@ -88,7 +88,7 @@ namespace QuaviZo.sources {
 				endTime.TC = startTime.TC + duration.TC;
 				parameters.Text = sei._condSEI;
 				duration.myBool = sei._uneFois;
-			} else {
+			} else if (mei != null) {
 				duration.TC = mei.duration;
 				parameters.Text = "";
 			}
