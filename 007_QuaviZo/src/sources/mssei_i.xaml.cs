@@ -184,6 +184,13 @@ namespace QuaviZo.sources
             dateTimeInputStart.Value = null;
             dateTimeInputEnd.Value = null;
             this.myCalendar.SelectedDates.Clear();
+            this.cs1.IsChecked = false;
+            this.cs2.IsChecked = false;
+            this.cs3.IsChecked = false;
+            this.cs4.IsChecked = false;
+            this.cs5.IsChecked = false;
+            this.cs6.IsChecked = false;
+            this.cs7.IsChecked = false;
 
             try
             {
