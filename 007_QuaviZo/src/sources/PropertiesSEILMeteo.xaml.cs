@@ -505,8 +505,13 @@ namespace QuaviZo.sources
                     if (!myApp.autoriseMediaItems(mei, false))
                     {
                         myApp.TVTMessageBox(myApp.TVT.getMessage(1191));
-                        // Returning here leaves mei modified in memory but not saved, and the
-                        // snapshot unchanged, so the next apply tries again.
+                        // The edits are taken back from the snapshot, so mei stays as last saved;
+                        // the page still shows them, so the next apply tries again.
+                        mei.title = oldMei.title;
+                        mei.description = oldMei.description;
+                        mei.var4 = oldMei.var4;
+                        mei.condSEI = oldMei.condSEI;
+                        mei.paramSEI = oldMei.paramSEI;
                         return; // Pas de droits d'accès en écriture...
                     }
                     mei.change = true;
