@@ -498,10 +498,15 @@ namespace QuaviZo.sources
                 string str = myApp.TVT.SerializeObject(mei);
                 if (str != oldMeiS)
                 {
-                    // If the user is not allowed to modify the item, the edits stay in mei but are
-                    // not propagated, and the snapshot is not refreshed.
+                    // If the user is not allowed to modify the item, the edits are taken back from
+                    // the snapshot and not propagated, and the snapshot is not refreshed.
                     if (!myApp.autoriseMediaItems(mei, false))
                     {
+                        mei.title = oldMei.title;
+                        mei.description = oldMei.description;
+                        mei.var4 = oldMei.var4;
+                        mei.condSEI = oldMei.condSEI;
+                        mei.paramSEI = oldMei.paramSEI;
                         myApp.TVTMessageBox(myApp.TVT.getMessage(1191));
                         return;
                     }
