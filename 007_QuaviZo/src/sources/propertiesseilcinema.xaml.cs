@@ -816,9 +816,14 @@ namespace QuaviZo.sources
                 if (mei.compare(oldMei) == false)
                 {
                     // If authorisation is refused, nothing is saved and the scheduler is not
-                    // refreshed. mei still keeps the edited values.
+                    // refreshed. mei gets its saved values back from the snapshot.
                     if (myApp.autoriseMediaItems(mei, false) == false)
                     {
+                        mei.title = oldMei.title;
+                        mei.description = oldMei.description;
+                        mei.var4 = oldMei.var4;
+                        mei.condSEI = oldMei.condSEI;
+                        mei.paramSEI = oldMei.paramSEI;
                         myApp.TVTMessageBox(myApp.TVT.getMessage(1191));
                         return;
                     }
