@@ -544,10 +544,15 @@ namespace QuaviZo.sources
                 string meis = myApp.TVT.SerializeObject(this.mei);
                 if (meis != this.oldMeiS)
                 {
-                    // Edits that are refused here are left in mei but not saved, and the snapshot
-                    // is not updated.
+                    // Edits that are refused here are taken back from the snapshot and not saved,
+                    // and the snapshot is not updated.
                     if (myApp.autoriseMediaItems(this.mei, false) == false)
                     {
+                        this.mei.title = this.oldMei.title;
+                        this.mei.description = this.oldMei.description;
+                        this.mei.var4 = this.oldMei.var4;
+                        this.mei.condSEI = this.oldMei.condSEI;
+                        this.mei.paramSEI = this.oldMei.paramSEI;
                         myApp.TVTMessageBox(myApp.TVT.getMessage(1191));
                         return;
                     }
