@@ -138,7 +138,7 @@ namespace QuaviZo.sources
         Boolean bb = false;
         fileName = "commands\\" + myApp.getFullMediaItemName(mei.compteur, mei.name, ref bb, 0, 0, null);
 
-        xmlc = xmlc.loadFromString(myApp.loadFile(fileName));
+        xmlc = new XMLCommand().loadFromString(myApp.loadFile(fileName));
         if (xmlc != null)
         {
           // A default part replaces missing VALUES so that num and Items can be read below.
