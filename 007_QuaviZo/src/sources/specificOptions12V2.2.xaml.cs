@@ -786,7 +786,7 @@ namespace QuaviZo.sources
         }
         private void getLogsClick(object sender, RoutedEventArgs e)
         {
-            string res = sendCommande(curSite.domoticServerID, 6, "", "", "asking logs", true);
+            string res = sendCommande((curSite != null ? curSite.domoticServerID : 0), 6, "", "", "asking logs", true);
             if (res != "")
             {
                 filename = myApp.TELREVEX.BraraLinLocalTempDirectory + "\\prive\\temp\\cleodeLog.txt";
