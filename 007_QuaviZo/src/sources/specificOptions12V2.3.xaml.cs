@@ -19,14 +19,14 @@ namespace QuaviZo.sources
             String message = "";
             // A reply of exactly "0,OK" counts as success; anything else, including an empty
             // reply, is shown to the user as it is.
-            message = sendCommande(curSite.domoticServerID, 10, "16", capteurIEEE.Text, "sending Blue command", false);
+            message = sendCommande((curSite != null ? curSite.domoticServerID : 0), 10, "16", capteurIEEE.Text, "sending Blue command", false);
             if (message != "0,OK") System.Windows.MessageBox.Show(message);
         }
 
         private void ledWhiteClick(object sender, RoutedEventArgs e)
         {
             String message = "";
-            message = sendCommande(curSite.domoticServerID, 10, "17", capteurIEEE.Text, "sending White command", false);
+            message = sendCommande((curSite != null ? curSite.domoticServerID : 0), 10, "17", capteurIEEE.Text, "sending White command", false);
             if (message != "0,OK") System.Windows.MessageBox.Show(message);
         }
         
