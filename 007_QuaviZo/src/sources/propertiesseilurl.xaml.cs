@@ -727,10 +727,9 @@ namespace QuaviZo.sources
                 Schedule mysc = new Schedule();
                 SElement se1 = new SElement();
                 // The preview is a one-hour schedule on 1900-01-01 starting at
-                // ScheduleSettings.startHour, holding only this item. If startHour is 23, the end
-                // hour of 24 throws.
+                // ScheduleSettings.startHour, holding only this item.
                 se1._StartTime = new DateTime(1900, 1, 1, ScheduleSettings.startHour, 0, 0);
-                se1._EndTime = new DateTime(1900, 1, 1, ScheduleSettings.startHour + 1, 0, 0);
+                se1._EndTime = se1._StartTime.AddHours(1);
                 SEItem sei1 = new SEItem();
                 sei1.MediaItemID = mei.compteur;
                 se1.seil.Add(sei1);
