@@ -748,7 +748,7 @@ namespace QuaviZo.sources
                 // The preview is a one-hour block starting at the configured start hour, holding
                 // only this item.
                 sE._StartTime = new DateTime(1900, 1, 1, ScheduleSettings.startHour, 0, 0);
-                sE._EndTime = new DateTime(1900, 1, 1, ScheduleSettings.startHour + 1, 0, 0);
+                sE._EndTime = sE._StartTime.AddHours(1);
                 SEItem seI = new SEItem();
                 seI.MediaItemID = mei.compteur;
                 sE.seil.Add(seI);
