@@ -771,7 +771,7 @@ namespace QuaviZo.sources
                 Schedule s1 = new Schedule();
                 SElement se = new SElement();
                 se._StartTime = new DateTime(1900, 1, 1, ScheduleSettings.startHour, 0, 0);
-                se._EndTime = new DateTime(1900, 1, 1, ScheduleSettings.startHour + 1, 0, 0);
+                se._EndTime = se._StartTime.AddHours(1);
                 SEItem sei1 = new SEItem();
                 sei1.MediaItemID = this.mei.compteur;
                 se.seil.Add(sei1);
