@@ -169,6 +169,13 @@ namespace QuaviZo.sources
             dateTimeInputStart.Value = null;
             dateTimeInputEnd.Value = null;
             myCalendar.SelectedDates.Clear();
+            cs1.IsChecked = false;
+            cs2.IsChecked = false;
+            cs3.IsChecked = false;
+            cs4.IsChecked = false;
+            cs5.IsChecked = false;
+            cs6.IsChecked = false;
+            cs7.IsChecked = false;
 
             try
             {
