@@ -469,10 +469,15 @@ namespace QuaviZo.sources
                 string newMeiS = myApp.TVT.SerializeObject(mei);
                 if (newMeiS != oldMeiS)
                 {
-                    // On refusal the in-memory item keeps the edits, but the snapshot is not
-                    // refreshed and the scheduler refresh below is skipped.
+                    // On refusal the edited fields are put back from the snapshot, and the
+                    // scheduler refresh below is skipped.
                     if (myApp.autoriseMediaItems(mei, false) == false)
                     {
+                        mei.title = oldMei.title;
+                        mei.description = oldMei.description;
+                        mei.var4 = oldMei.var4;
+                        mei.condSEI = oldMei.condSEI;
+                        mei.paramSEI = oldMei.paramSEI;
                         myApp.TVTMessageBox(myApp.TVT.getMessage(1191));
                         return;
                     }
