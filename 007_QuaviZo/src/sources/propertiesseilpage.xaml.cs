@@ -511,11 +511,15 @@ namespace QuaviZo.sources
                 string str = myApp.TVT.SerializeObject(mei);
                 if (str != oldMeiS)
                 {
-                    // If the item may not be modified, the edits stay on the in-memory object but
-                    // are neither saved nor pushed to the schedule, and the snapshot is not
-                    // updated.
+                    // If the item may not be modified, the edited fields are put back from the
+                    // snapshot; nothing is saved nor pushed to the schedule.
                     if (myApp.autoriseMediaItems(mei, false) == false)
                     {
+                        mei.title = oldMei.title;
+                        mei.description = oldMei.description;
+                        mei.var4 = oldMei.var4;
+                        mei.condSEI = oldMei.condSEI;
+                        mei.paramSEI = oldMei.paramSEI;
                         myApp.TVTMessageBox(myApp.TVT.getMessage(1191));
                         return;
                     }
