@@ -744,7 +744,7 @@ namespace QuaviZo.sources
                 // The preview schedule uses a one-hour block starting at the configured start hour
                 // on a fixed dummy day, holding just this item.
                 se._StartTime = new DateTime(1900, 1, 1, ScheduleSettings.startHour, 0, 0);
-                se._EndTime = new DateTime(1900, 1, 1, ScheduleSettings.startHour + 1, 0, 0);
+                se._EndTime = se._StartTime.AddHours(1);
                 SEItem s1 = new SEItem();
                 s1.MediaItemID = mei.compteur;
                 se.seil.Add(s1);
