@@ -749,7 +749,7 @@ namespace QuaviZo.sources
                 // The preview schedule is one slot of one hour, starting at the configured start
                 // hour, holding only this item.
                 SE._StartTime = new DateTime(1900, 1, 1, ScheduleSettings.startHour, 0, 0);
-                    SE._EndTime = new DateTime(1900, 1, 1, (ScheduleSettings.startHour + 1), 0, 0);
+                    SE._EndTime = SE._StartTime.AddHours(1);
                     SEItem SEI = new SEItem();
                 SEI.MediaItemID = mei.compteur;
                 SE.seil.Add(SEI);
