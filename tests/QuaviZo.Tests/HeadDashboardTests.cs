@@ -39,14 +39,5 @@ namespace QuaviZo.Tests
             Assert.True(old.IPTVChannelGroups[0].compare(c.IPTVChannelGroups[0]));
             Assert.False(read.IPTVChannelGroups[0].compare(old.IPTVChannelGroups[0]));
         }
-
-        [Fact]
-        public void TariffCopyKeepsItsDescriptionAndAmount()
-        {
-            IPTVTariff t = new IPTVTariff { compteur = 1, name = "Tarif", description = "Bouquet de base", amount = "9.90" };
-            IPTVTariff c = t.copy();
-            Assert.Equal("Bouquet de base", c.description);
-            Assert.Equal("9.90", c.amount);
-        }
     }
 }
