@@ -135,7 +135,7 @@ namespace QuaviZo.Tests
             mi._logoOn = 2; mi._playoutDelay = 3; mi._playoutUseCustomTitle = true; mi._playoutCustomTitle = "Titre";
             mi._slRightL.Add(new SElementRights { _userID = 4, _right = 1 });
             mi.faitArgument();
-            // App.5 reads the in point, out point and total length as arguments 1, 2 and 3.
+            // App.Publish.cs reads the in point, out point and total length as arguments 1, 2 and 3.
             Assert.Equal("2000", packedArguments.get(mi.paramSEI, 1));
             Assert.Equal("60000", packedArguments.get(mi.paramSEI, 2));
             Assert.Equal("3725000", packedArguments.get(mi.paramSEI, 3));
@@ -206,7 +206,7 @@ namespace QuaviZo.Tests
 
             BraraLinGroup g = new BraraLinGroup { Id = 8, cond = "c", Items = new[] { new ItemGroup { name = "x.mp4", Flag = 12352 } } };
             string gx = g.saveToString();
-            // app.8's encryption rewrites these tags, so the group file must use them.
+            // App.PlayoutStats.cs's group encryption rewrites these tags, so the group file must use them.
             Assert.Contains("<BRARALINGROUP xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\">", gx);
             Assert.Contains("<ITEMS>", gx);
             Assert.Equal(12352, tvt.DeserializeObjectString(gx, new BraraLinGroup()).Items[0].Flag);
