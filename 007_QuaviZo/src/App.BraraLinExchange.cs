@@ -80,7 +80,7 @@ namespace QuaviZo
 
     /// <summary>
     /// Publishes the given schedule files into the transfer folder, or into the export folder when
-    /// pourExport is set. masterSchedule is taken from the first CMD_OPENMEDIA entry under
+    /// pourExport is set. masterSchedule is taken from the first type 10 entry under
     /// c:\braralin\schedules\. It is kept only when the schedule level or one of its ancestors has
     /// publishMode bit 2048 set; otherwise it is cleared and everything goes to the shared trans
     /// folder.
@@ -97,7 +97,7 @@ namespace QuaviZo
         for (int i=0;i<tvtsIL.Count;i++)
         {
           var tv=tvtsIL[i];
-          if (tv.type==CMD_OPENMEDIA)
+          if (tv.type==10)
           {
             message += "\r\nschedule[" + i.ToString() + "]=" + tvtsIL[i].name;
             // Only the first schedule under the prefix fixes masterSchedule; later entries are
@@ -200,14 +200,14 @@ namespace QuaviZo
         for (int i=0;i< tvtsIL.Count;i++)
         {
           TVTSInfoFile et=tvtsIL[i];  
-          if (et.type==CMD_OPENMEDIA)
+          if (et.type==10)
           {
             FileList.Add(et);                 
           }
         }       
-        // When bit 5 of bufVX[CMD_MEDIAHANDLE] is set and a sync4 process is running, publishing
+        // When bit 5 of bufVX[11] is set and a sync4 process is running, publishing
         // stops before anything is copied, so the transfer folder is not changed while sync4 runs.
-        if (getBitFromValue(TVT.tvt.tvto.bufVX[CMD_MEDIAHANDLE], 5))
+        if (getBitFromValue(TVT.tvt.tvto.bufVX[11], 5))
         {
           String synchroProcessName = "sync4";
           Process[] synchroProcesses = Process.GetProcessesByName(synchroProcessName);
@@ -281,7 +281,7 @@ namespace QuaviZo
         }
         // Copies emergency1.emi up to emergency9.emi. Numbering has to be contiguous, because the
         // loop stops at the first missing file, so a gap hides every later file.
-        for (int i = 1; i < CMD_OPENMEDIA; i++)
+        for (int i = 1; i < 10; i++)
         {
           bool metjour = false;
           try
@@ -408,7 +408,7 @@ namespace QuaviZo
                 // Schedule files are always overwritten, whatever their dates. When the source is
                 // gone, the copy is deleted so the target does not keep a removed schedule. Errors
                 // on either step are ignored.
-                if (tvtsi.type==CMD_OPENMEDIA)
+                if (tvtsi.type==10)
                 {
                   if (File.Exists(source))
                   {
@@ -558,7 +558,7 @@ namespace QuaviZo
         // before it was assigned.
         report = report + "\r\n" + TVT.getMessage(1352) + dirFinal2;
         SaySomebodyHasMadeSynchroPullModeFile(dirFinal2);
-        if (getBitFromValue(TVT.tvt.tvto.bufVX[CMD_MEDIAHANDLE], 5))
+        if (getBitFromValue(TVT.tvt.tvto.bufVX[11], 5))
         {
         }
       }
@@ -1014,28 +1014,28 @@ namespace QuaviZo
                       // Day files in French, English or German map to types 10 to 16, Sunday
                       // through Saturday. schedule.xml maps to 1 and any other name to 0.
                       if (string.Compare(code, "schedule.xml", StringComparison.OrdinalIgnoreCase) == 0) type = 1;
-                      if (string.Compare(code, "Dimanche.xml", StringComparison.OrdinalIgnoreCase) == 0) type = CMD_OPENMEDIA;
-                      if (string.Compare(code, "Lundi.xml", StringComparison.OrdinalIgnoreCase) == 0) type = CMD_MEDIAHANDLE;
-                      if (string.Compare(code, "Mardi.xml", StringComparison.OrdinalIgnoreCase) == 0) type = CMD_FORCESYNC;
-                      if (string.Compare(code, "Mercredi.xml", StringComparison.OrdinalIgnoreCase) == 0) type = CMD_WRONGMEDIA;
-                      if (string.Compare(code, "Jeudi.xml", StringComparison.OrdinalIgnoreCase) == 0) type = CMD_ASKCHUNK;
-                      if (string.Compare(code, "Vendredi.xml", StringComparison.OrdinalIgnoreCase) == 0) type = CMD_MEDIACHUNK;
+                      if (string.Compare(code, "Dimanche.xml", StringComparison.OrdinalIgnoreCase) == 0) type = 10;
+                      if (string.Compare(code, "Lundi.xml", StringComparison.OrdinalIgnoreCase) == 0) type = 11;
+                      if (string.Compare(code, "Mardi.xml", StringComparison.OrdinalIgnoreCase) == 0) type = 12;
+                      if (string.Compare(code, "Mercredi.xml", StringComparison.OrdinalIgnoreCase) == 0) type = 13;
+                      if (string.Compare(code, "Jeudi.xml", StringComparison.OrdinalIgnoreCase) == 0) type = 14;
+                      if (string.Compare(code, "Vendredi.xml", StringComparison.OrdinalIgnoreCase) == 0) type = 15;
                       if (string.Compare(code, "Samedi.xml", StringComparison.OrdinalIgnoreCase) == 0) type = 16;
 
-                      if (string.Compare(code, "Sunday.xml", StringComparison.OrdinalIgnoreCase) == 0) type = CMD_OPENMEDIA;
-                      if (string.Compare(code, "Monday.xml", StringComparison.OrdinalIgnoreCase) == 0) type = CMD_MEDIAHANDLE;
-                      if (string.Compare(code, "Tuesday.xml", StringComparison.OrdinalIgnoreCase) == 0) type = CMD_FORCESYNC;
-                      if (string.Compare(code, "Wednesday.xml", StringComparison.OrdinalIgnoreCase) == 0) type = CMD_WRONGMEDIA;
-                      if (string.Compare(code, "Thursday.xml", StringComparison.OrdinalIgnoreCase) == 0) type = CMD_ASKCHUNK;
-                      if (string.Compare(code, "Friday.xml", StringComparison.OrdinalIgnoreCase) == 0) type = CMD_MEDIACHUNK;
+                      if (string.Compare(code, "Sunday.xml", StringComparison.OrdinalIgnoreCase) == 0) type = 10;
+                      if (string.Compare(code, "Monday.xml", StringComparison.OrdinalIgnoreCase) == 0) type = 11;
+                      if (string.Compare(code, "Tuesday.xml", StringComparison.OrdinalIgnoreCase) == 0) type = 12;
+                      if (string.Compare(code, "Wednesday.xml", StringComparison.OrdinalIgnoreCase) == 0) type = 13;
+                      if (string.Compare(code, "Thursday.xml", StringComparison.OrdinalIgnoreCase) == 0) type = 14;
+                      if (string.Compare(code, "Friday.xml", StringComparison.OrdinalIgnoreCase) == 0) type = 15;
                       if (string.Compare(code, "Saturday.xml", StringComparison.OrdinalIgnoreCase) == 0) type = 16;
 
-                      if (string.Compare(code, "Sonntag.xml", StringComparison.OrdinalIgnoreCase) == 0) type = CMD_OPENMEDIA;
-                      if (string.Compare(code, "Montag.xml", StringComparison.OrdinalIgnoreCase) == 0) type = CMD_MEDIAHANDLE;
-                      if (string.Compare(code, "Dienstag.xml", StringComparison.OrdinalIgnoreCase) == 0) type = CMD_FORCESYNC;
-                      if (string.Compare(code, "Mittwoch.xml", StringComparison.OrdinalIgnoreCase) == 0) type = CMD_WRONGMEDIA;
-                      if (string.Compare(code, "Donnerstag.xml", StringComparison.OrdinalIgnoreCase) == 0) type = CMD_ASKCHUNK;
-                      if (string.Compare(code, "Freitag.xml", StringComparison.OrdinalIgnoreCase) == 0) type = CMD_MEDIACHUNK;
+                      if (string.Compare(code, "Sonntag.xml", StringComparison.OrdinalIgnoreCase) == 0) type = 10;
+                      if (string.Compare(code, "Montag.xml", StringComparison.OrdinalIgnoreCase) == 0) type = 11;
+                      if (string.Compare(code, "Dienstag.xml", StringComparison.OrdinalIgnoreCase) == 0) type = 12;
+                      if (string.Compare(code, "Mittwoch.xml", StringComparison.OrdinalIgnoreCase) == 0) type = 13;
+                      if (string.Compare(code, "Donnerstag.xml", StringComparison.OrdinalIgnoreCase) == 0) type = 14;
+                      if (string.Compare(code, "Freitag.xml", StringComparison.OrdinalIgnoreCase) == 0) type = 15;
                       if (string.Compare(code, "Samstag.xml", StringComparison.OrdinalIgnoreCase) == 0) type = 16;
 
                       // A name whose last '-' sits at index 2 is given type 2. This overrides the
@@ -1165,7 +1165,7 @@ namespace QuaviZo
                     int k = 0;
                     for (k = 0; k < sle[i].type.Count; k++)
                     {
-                      if (sle[i].type[k] >= CMD_OPENMEDIA && sle[i].type[k] <= 16)
+                      if (sle[i].type[k] >= 10 && sle[i].type[k] <= 16)
                       {
                         masterMode = 2;
                         break;

@@ -507,7 +507,7 @@ namespace QuaviZo
 
         /// <summary>
         /// Splits "id,type" and resolves it to a name according to mode. When id is 0, the part
-        /// after the comma is taken as a literal name to open (CMD_OPENMEDIA), and "0" means no
+        /// after the comma is taken as a literal name to open (type 10), and "0" means no
         /// name. Outputs are reset first, so on any parse failure the caller gets id 0, type 0 and
         /// an empty name.
         /// </summary>
@@ -540,7 +540,7 @@ namespace QuaviZo
                         }
                         else
                         {
-                            type = CMD_OPENMEDIA;
+                            type = 10;
                             name = sour;
                         }
                     }

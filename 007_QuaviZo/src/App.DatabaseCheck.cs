@@ -454,9 +454,9 @@ namespace QuaviZo
                     AjouteDebugPart("traiteNorvanix1 raz ok pour " + name);
                     for (int i = 0; i < res.fields[0].records.Count; i++)
                     {
-                        // Uses field index CMD_FORCESYNC, so the file must hold at least 13
+                        // Uses field index 12, so the file must hold at least 13
                         // fields; fewer throw and are logged without saving.
-                        res.fields[CMD_FORCESYNC].records[i].val     = "False";
+                        res.fields[12].records[i].val     = "False";
                     }
                     res2.fields[2].records[0].val   = "0";
                     res2.fields[3].records[0].val   = "0";
@@ -533,14 +533,14 @@ namespace QuaviZo
 
         /// <summary>
         /// Returns 0 when the record is valid or not a multicast one, 1 with a reason added to
-        /// message otherwise. Field CMD_WRONGMEDIA holds Base64 UTF-8 text of the parameters; an
+        /// message otherwise. Field 13 holds Base64 UTF-8 text of the parameters; an
         /// empty value is taken as valid.
         /// </summary>
         private int verifieSiRecordValideMulticast(MediaItems miO, string filename, myXML res, int i, ref String message)
         {
             try
             {
-                string tvtp1            = res.fields[CMD_WRONGMEDIA].records[i].val;
+                string tvtp1            = res.fields[13].records[i].val;
                 if (tvtp1 != "")
                 {
                     var b               = System.Convert.FromBase64String(tvtp1);
@@ -586,9 +586,9 @@ namespace QuaviZo
                                                 {
                                                     myXML res2                  = new myXML();
                                                     res2                        = res2.loadMyXMLFromString(lres);
-                                                    // The source must hold more than CMD_ASKCHUNK fields
-                                                    // so CMD_WRONGMEDIA can be read for every record.
-                                                    if (res2 != null && res2.fields.Count > CMD_ASKCHUNK)
+                                                    // The source must hold more than 14 fields
+                                                    // so field 13 can be read for every record.
+                                                    if (res2 != null && res2.fields.Count > 14)
                                                     {
                                                         if (res2.fields[0].records.Count > 0)
                                                         {
@@ -609,12 +609,12 @@ namespace QuaviZo
                                                                 // 0 and are skipped.
                                                                 if (lv2 == tvtp2.var2)
                                                                 {
-                                                                    if (res2.fields[CMD_WRONGMEDIA].records[j].val == "")
+                                                                    if (res2.fields[13].records[j].val == "")
                                                                     {
                                                                         message = message + "multicast record id=" + lv2 + " found but no tvtparam1 in " + lp1 + "!\r\n";
                                                                         return (1);
                                                                     }
-                                                                    b                   = System.Convert.FromBase64String(res2.fields[CMD_WRONGMEDIA].records[j].val);
+                                                                    b                   = System.Convert.FromBase64String(res2.fields[13].records[j].val);
                                                                     tvtp1               = System.Text.Encoding.UTF8.GetString(b);
                                                                     tvtp.error          = "";
                                                                     TVTAwesomiumParams tvtp3    = tvtp.loadFromString(tvtp1);
@@ -719,7 +719,7 @@ namespace QuaviZo
                         // Parameters that cannot be read are cleared in res, so the caller's copy
                         // is changed even though 1 is returned.
                         message = message + "cannot serialize aweParams error=" + tvtp.error + "\r\n";
-                        res.fields[CMD_WRONGMEDIA].records[i].val  = "";
+                        res.fields[13].records[i].val  = "";
                         return (1);
                     }
                 }

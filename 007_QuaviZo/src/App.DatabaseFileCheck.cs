@@ -83,11 +83,11 @@ namespace QuaviZo
                                         if(iiDE != 0 && iiDN != "") {
                                             res.AjouteAListe(name, iiDE, iiDN);
                                         }
-                                        if (mx.fields[CMD_OPENMEDIA].records[ii1].val.StartsWith("TVTWidgetEplv2")) {
+                                        if (mx.fields[10].records[ii1].val.StartsWith("TVTWidgetEplv2")) {
                                             AjouteDebugPart("!!!! for " + name + " TVTWidgetEplv detected");
                                             ePLVScreenHead2 head = null;
                                             List<ePLVScreen2> screens2 = null;
-                                            string iipi1 = mx.fields[CMD_FORCESYNC].records[ii1].val;
+                                            string iipi1 = mx.fields[12].records[ii1].val;
                                             if (iipi1 != "") {
                                                 // Invalid base64 throws FormatException, which goes
                                                 // to the per-record catch.
@@ -336,7 +336,7 @@ namespace QuaviZo
                                                                 }
                                                             }
                                                             if (tp == 5) {
-                                                                AjouteDebugPart("name11=" + name + " id=" + idn.ToString() + " " + mx.fields[CMD_OPENMEDIA].records[ii1].val);
+                                                                AjouteDebugPart("name11=" + name + " id=" + idn.ToString() + " " + mx.fields[10].records[ii1].val);
                                                                 if (idn < 0) {
                                                                     // c’est un widget !
                                                                     string pt = "Widget : ";
@@ -346,13 +346,13 @@ namespace QuaviZo
                                                                         // c’est un subPlaylist
                                                                         bool unique = false;
                                                                         for (int kkk = 0; kkk < mx.fields[0].records.Count; kkk++) {
-                                                                            if (kkk != ii1 && mx.fields[CMD_OPENMEDIA].records[kkk].val == mx.fields[CMD_OPENMEDIA].records[ii1].val) {
+                                                                            if (kkk != ii1 && mx.fields[10].records[kkk].val == mx.fields[10].records[ii1].val) {
                                                                                 unique = true;
                                                                                 break;
                                                                             }
                                                                         }
                                                                         if(!unique) {
-                                                                            pt = mx.fields[CMD_OPENMEDIA].records[ii1].val.Substring(pt.Length);
+                                                                            pt = mx.fields[10].records[ii1].val.Substring(pt.Length);
                                                                             AjouteDebugPart("AjouteAListe temp=" + pt);
                                                                         }
                                                                     }

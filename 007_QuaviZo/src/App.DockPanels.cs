@@ -449,7 +449,7 @@ namespace QuaviZo
             encrypted64 = encrypted64.Replace("/", "$$TELREVEX$$");
             try
             {
-                string buf = TELREVEX.telrevex.tvto.bufSX[CMD_OPENMEDIA];
+                string buf = TELREVEX.telrevex.tvto.bufSX[10];
                 int p = buf.LastIndexOf('/');
                 buf = buf.Substring(0, p);
                 buf = buf + "/webaccess/logon?id=" + encrypted64;
@@ -623,7 +623,7 @@ namespace QuaviZo
       ScheduleGroups g = sgl[id];
       if (g.dirType == 0)
       {
-        if ((!nePasAfficherLesProprietes) && (autoriseScheduleGroups(0, g))) openProperties(CMD_OPENMEDIA, 0, g, 1);
+        if ((!nePasAfficherLesProprietes) && (autoriseScheduleGroups(0, g))) openProperties(10, 0, g, 1);
         if ((W1.scheduleGroupTab.IsSelected) || (mode))
         {
           openScheduleGroupParameters(id, true);

@@ -72,16 +72,16 @@ namespace QuaviZo {
                             // FORCESYNC takes precedence over WRONGMEDIA as the starting path;
                             // when both are empty the import is refused with a message and 0 is
                             // returned.
-                            if (TVT.tvt.tvto.bufSX[CMD_FORCESYNC] == null ||
-                                TVT.tvt.tvto.bufSX[CMD_FORCESYNC] == "") {
-                                if (TVT.tvt.tvto.bufSX[CMD_WRONGMEDIA] == null ||
-                                    TVT.tvt.tvto.bufSX[CMD_WRONGMEDIA] == "") {
+                            if (TVT.tvt.tvto.bufSX[12] == null ||
+                                TVT.tvt.tvto.bufSX[12] == "") {
+                                if (TVT.tvt.tvto.bufSX[13] == null ||
+                                    TVT.tvt.tvto.bufSX[13] == "") {
                                     TVTMessageBox(TVT.getMessage(844));
                                     return 0;
                                 }
-                                ss = TVT.tvt.tvto.bufSX[CMD_WRONGMEDIA];
+                                ss = TVT.tvt.tvto.bufSX[13];
                             } else {
-                                ss = TVT.tvt.tvto.bufSX[CMD_FORCESYNC];
+                                ss = TVT.tvt.tvto.bufSX[12];
                             }
                             if (ss != null) {
                                 ChoixFichierSurFTP fSFTP = new ChoixFichierSurFTP(TVT.getMessage(846), ss, true, true, 0, false);
@@ -99,30 +99,30 @@ namespace QuaviZo {
                             break;
                         }
                     case 2: {
-                            if (TVT.tvt.tvto.bufSX[CMD_WRONGMEDIA] == null ||
-                                TVT.tvt.tvto.bufSX[CMD_WRONGMEDIA] == "") {
+                            if (TVT.tvt.tvto.bufSX[13] == null ||
+                                TVT.tvt.tvto.bufSX[13] == "") {
                                 TVTMessageBox(TVT.getMessage(844));
                                 return 0;
                             }
                             // Unlike mode 1, a null from the folder chooser here is not checked at
                             // once; the later sourceDir != null test ends the import silently.
-                            sourceDir = choisirDirectory(TVT.getMessage(846), TVT.tvt.tvto.bufSX[CMD_WRONGMEDIA]);
+                            sourceDir = choisirDirectory(TVT.getMessage(846), TVT.tvt.tvto.bufSX[13]);
                             doitTest = true;
                             break;
                         }
                     default: {
                             // ON SELECTIONNE LE DOSSIER DANS LE DOSSIER ps3
                             string sss = null;
-                            if (TVT.tvt.tvto.bufSX[CMD_FORCESYNC] == null ||
-                                TVT.tvt.tvto.bufSX[CMD_FORCESYNC] == "") {
-                                if (TVT.tvt.tvto.bufSX[CMD_WRONGMEDIA] == null ||
-                                    TVT.tvt.tvto.bufSX[CMD_WRONGMEDIA] == "") {
+                            if (TVT.tvt.tvto.bufSX[12] == null ||
+                                TVT.tvt.tvto.bufSX[12] == "") {
+                                if (TVT.tvt.tvto.bufSX[13] == null ||
+                                    TVT.tvt.tvto.bufSX[13] == "") {
                                     TVTMessageBox(TVT.getMessage(844));
                                     return 0;
                                 }
-                                sss = TVT.tvt.tvto.bufSX[CMD_WRONGMEDIA];
+                                sss = TVT.tvt.tvto.bufSX[13];
                             } else {
-                                sss = TVT.tvt.tvto.bufSX[CMD_FORCESYNC];
+                                sss = TVT.tvt.tvto.bufSX[12];
                             }
                             if (sss != null) {
                                 sourceDir = choisirDirectory(TVT.getMessage(846), sss);
@@ -489,7 +489,7 @@ namespace QuaviZo {
                         // The wait cursor is not restored if the search throws, since no finally
                         // block resets it.
                         Mouse.OverrideCursor = Cursors.Wait;
-                        erreur = getListeFichiersUtilisesParUnSchedule(b, CMD_OPENMEDIA, var1, 0, 0, vars1, null, null, null);
+                        erreur = getListeFichiersUtilisesParUnSchedule(b, 10, var1, 0, 0, vars1, null, null, null);
                         Mouse.OverrideCursor = Cursors.Arrow;
                     }
                 }
@@ -637,14 +637,14 @@ namespace QuaviZo {
                 if ((sll[scheduleLevel].publishMode & 254) != 0) {
                     // TVTSlide publication needs the server directory in ASKCHUNK; when it is
                     // empty the level is skipped with a message.
-                    if (TVT.tvt.tvto.bufSX[CMD_ASKCHUNK] == "") {
+                    if (TVT.tvt.tvto.bufSX[14] == "") {
                         MessageBox.Show("you must set a valid server local Directory for TVTSlide publication!");
                     } else {
                         TVTSInfoFile qq = new TVTSInfoFile();
                         qq.name = flName;
                         if (sll[scheduleLevel].fullName == "")
-                            qq.s1 = TVT.tvt.tvto.bufSX[CMD_ASKCHUNK];
-                        else qq.s1 = TVT.tvt.tvto.bufSX[CMD_ASKCHUNK] + @"\" + sll[scheduleLevel].fullName;
+                            qq.s1 = TVT.tvt.tvto.bufSX[14];
+                        else qq.s1 = TVT.tvt.tvto.bufSX[14] + @"\" + sll[scheduleLevel].fullName;
                         qq.id = scheduleLevel;
                         lsTVSlide.Add(qq);
                     }

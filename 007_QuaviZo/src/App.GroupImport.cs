@@ -501,7 +501,7 @@ namespace QuaviZo
                 }
 
                 // Field k is converted with the type of the command's k-th value. When the command
-                // declares fewer values, it falls back to CMD_OPENMEDIA.
+                // declares fewer values, it falls back to type 10.
                 int numVal = xmlc.VALUES.num;
                 if (source != null && source.Length > 0)
                 {
@@ -522,7 +522,7 @@ namespace QuaviZo
                         {
                             sc = st.Substring(0, i1);
                             if (numVal > 0) n = xmlc.VALUES.Items[0].TYPE;
-                            else n = CMD_OPENMEDIA;
+                            else n = 10;
                             s1 = extraitXMLCommandInv(sc, n);
                         }
 
@@ -534,7 +534,7 @@ namespace QuaviZo
                             {
                                 sc = st.Substring(0, i1);
                                 if (numVal > 1) n = xmlc.VALUES.Items[1].TYPE;
-                                else n = CMD_OPENMEDIA;
+                                else n = 10;
                                 s2 = extraitXMLCommandInv(sc, n);
                             }
 
@@ -546,7 +546,7 @@ namespace QuaviZo
                                 {
                                     sc = st.Substring(0, i1);
                                     if (numVal > 2) n = xmlc.VALUES.Items[2].TYPE;
-                                    else n = CMD_OPENMEDIA;
+                                    else n = 10;
                                     s3 = extraitXMLCommandInv(sc, n);
                                 }
 
@@ -558,7 +558,7 @@ namespace QuaviZo
                                     {
                                         sc = st.Substring(0, i1);
                                         if (numVal > 3) n = xmlc.VALUES.Items[3].TYPE;
-                                        else n = CMD_OPENMEDIA;
+                                        else n = 10;
                                         s4 = extraitXMLCommandInv(sc, n);
                                     }
 
@@ -570,7 +570,7 @@ namespace QuaviZo
                                         {
                                             sc = st.Substring(0, i1);
                                             if (numVal > 4) n = xmlc.VALUES.Items[4].TYPE;
-                                            else n = CMD_OPENMEDIA;
+                                            else n = 10;
                                             s5 = extraitXMLCommandInv(sc, n);
                                         }
                                     }
@@ -707,7 +707,7 @@ namespace QuaviZo
 
         /// <summary>
         /// Asks QuaviZoCommand.exe which files a schedule uses, and appends them to lTVTSI
-        /// with date and length. Only the entries before the first CMD_OPENMEDIA entry are sent. If
+        /// with date and length. Only the entries before the first type 10 entry are sent. If
         /// the first entry is one, nothing is done. retour, when not null, collects a trace.
         /// </summary>
         public void retourneLaListeDesFichiersUtilises(List<QuaviZo.sources.TVTSInfoFile> lTVTSISource, ref string retour, ref List<QuaviZo.sources.TVTSInfoFile> lTVTSI)
@@ -727,7 +727,7 @@ namespace QuaviZo
                 for (i = 0; i < lTVTSISource.Count; i++)
                 {
                     TVTSInfoFile info = lTVTSISource[i];
-                    if (info.type == CMD_OPENMEDIA)
+                    if (info.type == 10)
                     {
                         break;
                     }

@@ -170,7 +170,7 @@ namespace QuaviZo
 									TVTSInfoFile sif = new TVTSInfoFile();
 									sif.id = 0;
 									sif.name = @"c:\braralin\schedules\Preview\ID" + scheduleLevelToPreview.ToString() + @"\schedule.xml";
-									sif.s1 = TVT.tvt.tvto.bufSX[CMD_ASKCHUNK] + @"\Preview\ID" + scheduleLevelToPreview.ToString();
+									sif.s1 = TVT.tvt.tvto.bufSX[14] + @"\Preview\ID" + scheduleLevelToPreview.ToString();
 									sif.startHour = 3;
 									sif.endHour = 3;
 									sif.playlistMode = 2;

@@ -316,21 +316,21 @@ namespace QuaviZo
                             case BraraLin_mode_server.CLIENT_SERVER_MODE:
                                 // server content manager
                                 String ppp = null;
-                                // CMD_FORCESYNC wins over CMD_WRONGMEDIA; when both are empty
+                                // bufSX[12] wins over bufSX[13]; when both are empty
                                 // there is nowhere to pick from, so the user is told and the
                                 // import stops.
-                                if (TVT.tvt.tvto.bufSX[CMD_FORCESYNC] == null || TVT.tvt.tvto.bufSX[CMD_FORCESYNC] == "")
+                                if (TVT.tvt.tvto.bufSX[12] == null || TVT.tvt.tvto.bufSX[12] == "")
                                 {
-                                    if (TVT.tvt.tvto.bufSX[CMD_WRONGMEDIA] == null || TVT.tvt.tvto.bufSX[CMD_WRONGMEDIA] == "")
+                                    if (TVT.tvt.tvto.bufSX[13] == null || TVT.tvt.tvto.bufSX[13] == "")
                                     {
                                         TVTMessageBox(TVT.getMessage(844));
                                         return 0;
                                     }
-                                    ppp = TVT.tvt.tvto.bufSX[CMD_WRONGMEDIA];
+                                    ppp = TVT.tvt.tvto.bufSX[13];
                                 }
                                 else
                                 {
-                                    ppp = TVT.tvt.tvto.bufSX[CMD_FORCESYNC];
+                                    ppp = TVT.tvt.tvto.bufSX[12];
                                 }
                                 if (ppp != null)
                                 {
@@ -353,32 +353,32 @@ namespace QuaviZo
                                 break;
 
                             case BraraLin_mode_server.FIREBIRD_SERVER:
-                                if (TVT.tvt.tvto.bufSX[CMD_WRONGMEDIA] == null || TVT.tvt.tvto.bufSX[CMD_WRONGMEDIA] == "")
+                                if (TVT.tvt.tvto.bufSX[13] == null || TVT.tvt.tvto.bufSX[13] == "")
                                 {
                                     TVTMessageBox(TVT.getMessage(844));
                                     return 0;
                                 }
 
                                 List<string> newFiles1 = null;
-                                newfile = choisirFichier(TVT.getMessage(845), TVT.tvt.tvto.bufSX[CMD_WRONGMEDIA], TVT.getMessage(133), null, ref newFiles1);
+                                newfile = choisirFichier(TVT.getMessage(845), TVT.tvt.tvto.bufSX[13], TVT.getMessage(133), null, ref newFiles1);
                                 fromWrongMedia = true;
                                 break;
 
                             default:
                                 // local content manager
                                 ppp = null;
-                                if (TVT.tvt.tvto.bufSX[CMD_FORCESYNC] == null || TVT.tvt.tvto.bufSX[CMD_FORCESYNC] == "")
+                                if (TVT.tvt.tvto.bufSX[12] == null || TVT.tvt.tvto.bufSX[12] == "")
                                 {
-                                    if (TVT.tvt.tvto.bufSX[CMD_WRONGMEDIA] == null || TVT.tvt.tvto.bufSX[CMD_WRONGMEDIA] == "")
+                                    if (TVT.tvt.tvto.bufSX[13] == null || TVT.tvt.tvto.bufSX[13] == "")
                                     {
                                         TVTMessageBox(TVT.getMessage(844));
                                         return 0;
                                     }
-                                    ppp = TVT.tvt.tvto.bufSX[CMD_WRONGMEDIA];
+                                    ppp = TVT.tvt.tvto.bufSX[13];
                                 }
                                 else
                                 {
-                                    ppp = TVT.tvt.tvto.bufSX[CMD_FORCESYNC];
+                                    ppp = TVT.tvt.tvto.bufSX[12];
                                 }
                                 if (ppp != null)
                                 {

@@ -608,7 +608,7 @@ namespace QuaviZo
 
                 currentPath = currentPath + "\\" + dName;
                 message = message + " " + currentPath;
-                MessageBoxResult reponse= TVTMessageBox(message, TVT.getMessage(CMD_DOWNLOADERROR), 0);
+                MessageBoxResult reponse= TVTMessageBox(message, TVT.getMessage(17), 0);
 
                 // Any answer other than Yes aborts the creation without side effects.
                 if (reponse != MessageBoxResult.Yes) return false;

@@ -134,7 +134,7 @@ namespace QuaviZo
             // empty password.
             if (password == "") return "";
             Crypt2 crypt = new Crypt2();
-            crypt.BCryptWorkFactor = CMD_OPENMEDIA;  // Increasing by 1 doubles the work and time. Valid range is 4 through 31.
+            crypt.BCryptWorkFactor = 10;  // Increasing by 1 doubles the work and time. Valid range is 4 through 31.
             return crypt.BCryptHash(password);
 
         }

@@ -262,7 +262,7 @@ namespace QuaviZo
                                             if (wPropertiesSEILCinema.sei == sei) return;
                                         }
                                     }
-                                    if (tp == CMD_OPENMEDIA)
+                                    if (tp == 10)
                                     {
                                         normal = false;
                                         if (wPropertiesSEILExcel != null)
@@ -270,7 +270,7 @@ namespace QuaviZo
                                             if (wPropertiesSEILExcel.sei == sei) return;
                                         }
                                     }
-                                    if (tp == CMD_MEDIAHANDLE)
+                                    if (tp == 11)
                                     {
                                         normal = false;
                                         if (wPropertiesSEILMeteo != null)
@@ -278,7 +278,7 @@ namespace QuaviZo
                                             if (wPropertiesSEILMeteo.sei == sei) return;
                                         }
                                     }
-                                    if (tp == CMD_FORCESYNC)
+                                    if (tp == 12)
                                     {
                                         normal = false;
                                         if (wPropertiesSEILRSS != null)
@@ -452,7 +452,7 @@ namespace QuaviZo
                                 if ((wPropertiesSEILCinema.sei == null) && (wPropertiesSEILCinema.mei == mi)) return;
                             }
                         }
-                        if (tp == CMD_OPENMEDIA)
+                        if (tp == 10)
                         {
                             normal = false;
                             if (wPropertiesSEILExcel != null)
@@ -460,7 +460,7 @@ namespace QuaviZo
                                 if ((wPropertiesSEILExcel.sei == null) && (wPropertiesSEILExcel.mei == mi)) return;
                             }
                         }
-                        if (tp == CMD_MEDIAHANDLE)
+                        if (tp == 11)
                         {
                             normal = false;
                             if (wPropertiesSEILMeteo != null)
@@ -468,7 +468,7 @@ namespace QuaviZo
                                 if ((wPropertiesSEILMeteo.sei == null) && (wPropertiesSEILMeteo.mei == mi)) return;
                             }
                         }
-                        if (tp == CMD_FORCESYNC)
+                        if (tp == 12)
                         {
                             normal = false;
                             if (wPropertiesSEILRSS != null)
@@ -500,7 +500,7 @@ namespace QuaviZo
                         }
                     }
                 }
-                if(num == CMD_MEDIAHANDLE)
+                if(num == 11)
                 {
                     MediaItems? mi = sender as MediaItems;
                     if (mi != null)
@@ -511,7 +511,7 @@ namespace QuaviZo
                         }
                     }
                 }
-                if(num == CMD_FORCESYNC)
+                if(num == 12)
                 {
                     MediaItems? mi = sender as MediaItems;
                     if (mi != null)
@@ -524,7 +524,7 @@ namespace QuaviZo
                         }
                     }
                 }
-                if(num == CMD_MEDIACHUNK)
+                if(num == 15)
                 {
                     pointW? pw = sender as pointW;
                     if (pw != null)
@@ -651,15 +651,15 @@ namespace QuaviZo
                                 {
                                     return new PropertiesSEILCinema();
                                 }
-                                if (tp == CMD_OPENMEDIA)
+                                if (tp == 10)
                                 {
                                     return new PropertiesSEILExcel();
                                 }
-                                if (tp == CMD_MEDIAHANDLE)
+                                if (tp == 11)
                                 {
                                     return new PropertiesSEILMeteo();
                                 }
-                                if (tp == CMD_FORCESYNC)
+                                if (tp == 12)
                                 {
                                     return new PropertiesSEILRSS();
                                 }
@@ -782,15 +782,15 @@ namespace QuaviZo
                     {
                         return new PropertiesSEILCinema();
                     }
-                    if (tp == CMD_OPENMEDIA)
+                    if (tp == 10)
                     {
                         return new PropertiesSEILExcel();
                     }
-                    if (tp == CMD_MEDIAHANDLE)
+                    if (tp == 11)
                     {
                         return new PropertiesSEILMeteo();
                     }
-                    if (tp == CMD_FORCESYNC)
+                    if (tp == 12)
                     {
                         return new PropertiesSEILRSS();
                     }

@@ -287,9 +287,9 @@ namespace QuaviZo
                 {
                     if ((sll[subLevel].publishMode & 254) != 0)
                     {
-                        // Slide publication needs a server directory in bufSX[CMD_ASKCHUNK].
+                        // Slide publication needs a server directory in bufSX[14].
                         // Without one, only a debug message is written and nothing is queued.
-                        if (TVT.tvt.tvto.bufSX[CMD_ASKCHUNK] == "")
+                        if (TVT.tvt.tvto.bufSX[14] == "")
                             AjouteDebugPart("you must set a valid server local Directory for TVTSlide publication!");
                         else
                         {
@@ -312,9 +312,9 @@ namespace QuaviZo
                             // A level with an empty fullName is placed directly in the server
                             // directory. Otherwise it goes into a subfolder named after the level.
                             if (sll[subLevel].fullName == "")
-                                infoSlide.s1 = TVT.tvt.tvto.bufSX[CMD_ASKCHUNK];
+                                infoSlide.s1 = TVT.tvt.tvto.bufSX[14];
                             else
-                                infoSlide.s1 = TVT.tvt.tvto.bufSX[CMD_ASKCHUNK] + "\\" + sll[subLevel].fullName;
+                                infoSlide.s1 = TVT.tvt.tvto.bufSX[14] + "\\" + sll[subLevel].fullName;
                             infoSlide.id = subLevel;
                             // The general switch-off is read from the top level's publishMode bit
                             // 16384, not from the sub-level.
@@ -700,11 +700,11 @@ namespace QuaviZo
                     {
                         // The prefix cut uses the length of VideosDir, even when the match was
                         // made against BraraLinDir. With bit 32 of bufVX[3], the path is rebased
-                        // onto bufSX[CMD_DOWNLOADERROR] instead of c:\braralin\videos.
+                        // onto bufSX[17] instead of c:\braralin\videos.
                         int ld = TVT.VideosDir.Length;
                         if ((TVT.tvt.tvto.bufVX[3] & 32) ==32)
                         {
-                            elt.name = TVT.tvt.tvto.bufSX[CMD_DOWNLOADERROR] + name.Substring(ld);
+                            elt.name = TVT.tvt.tvto.bufSX[17] + name.Substring(ld);
                         }
                         else
                         {

@@ -810,11 +810,11 @@ namespace QuaviZo
                     {
                         if ((TVT.tvt.tvto.bufVX[3] & 32) == 32)
                         {
-                            if (d != TVT.tvt.tvto.bufSX[CMD_DOWNLOADERROR])
+                            if (d != TVT.tvt.tvto.bufSX[17])
                             {
                                 string r2 = res.Substring(0, b);
                                 string r3 = res.Substring(c);
-                                res = r2 + "V21" + num.ToString() + "," + TVT.tvt.tvto.bufSX[CMD_DOWNLOADERROR] + r3;
+                                res = r2 + "V21" + num.ToString() + "," + TVT.tvt.tvto.bufSX[17] + r3;
                                 doit = true;
                             }
                         }

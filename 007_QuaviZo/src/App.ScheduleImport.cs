@@ -490,15 +490,15 @@ namespace QuaviZo
                         selectedSchedule = new sources.Schedule();
                         selectedSchedule.SDValid = new DateTime(1901, 1, 1);
                         // Day types are encoded as dates in 1900. Type 1 and unknown types map to
-                        // January 1. Types CMD_OPENMEDIA to CMD_OPENMEDIA+6 (10 to 16) map to
+                        // January 1. Types 10 to 16 map to
                         // February 1 to 7; for example, type 12 gives February 3, 1900.
                         if (type == 1)
                         {
                             selectedSchedule.SDay = new DateTime(1900, 1, 1);
                         }else
-                            if (type >= CMD_OPENMEDIA && type <= 6 + CMD_OPENMEDIA)
+                            if (type >= 10 && type <= 16)
                         {
-                            selectedSchedule.SDay = new DateTime(1900, 2, type- CMD_OPENMEDIA+1);
+                            selectedSchedule.SDay = new DateTime(1900, 2, type- 10+1);
                         }
                         else
                         {

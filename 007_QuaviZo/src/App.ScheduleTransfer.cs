@@ -626,7 +626,7 @@ namespace QuaviZo
             ltr._destFilename = "prive\\temp\\" + f;
             ltr._mustUnzip = false; 
             ltr._mode = 1;
-            ltr._afaire = CMD_MEDIAHANDLE; // 11 = MEDIAHANDLE
+            ltr._afaire = 11; // 11 = import on the server once sent (finTransfert)
             ltr._status = 0;
             ltr._typeSource = 2;
             ltr.var1 = colonne;
@@ -1085,11 +1085,11 @@ namespace QuaviZo
                     if (m_process != null)
                     {
                         // The window is kept responsive while waiting for the command process to
-                        // exit. CMD_OPENMEDIA serves as the polling delay.
+                        // exit, polling every 10 ms.
                         while (true)
                         {
                             if (m_process.HasExited) { break; }
-                            Thread.Sleep(CMD_OPENMEDIA);
+                            Thread.Sleep(10);
                             DoEvents();
                         }
                     }

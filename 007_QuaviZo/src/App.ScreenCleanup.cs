@@ -665,7 +665,7 @@ namespace QuaviZo
                 myParam.duration = mode;
 
                 // remove /timestemp
-                myParam.nomGrille = TVT.tvt.tvto.bufSX[CMD_OPENMEDIA];
+                myParam.nomGrille = TVT.tvt.tvto.bufSX[10];
                 if (myParam.nomGrille != "")
                 {
                     int pos1 = myParam.nomGrille.LastIndexOf('/');
@@ -936,7 +936,7 @@ namespace QuaviZo
                 myParam.command = designName;
                 myParam.nomGrille = name;
                 myParam.nomDiffuseur = url;
-                myParam.scheduleLevel = TVT.tvt.tvto.bufSX[CMD_OPENMEDIA];
+                myParam.scheduleLevel = TVT.tvt.tvto.bufSX[10];
                 // remove /timestemp
                 if (myParam.scheduleLevel != "")
                 {

@@ -882,9 +882,9 @@ namespace QuaviZo
                 if (ls.iptv)
                 {
                     fMes += "modeIPTV=1\r\n";
-                    // CMD_OPENMEDIA indexes the media base URL in bufSX. iptvConf is always
+                    // bufSX[10] is the media base URL. iptvConf is always
                     // written in IPTV mode, even when empty.
-                    fMes = fMes + "iptvDir=" + TVT.tvt.tvto.bufSX[CMD_OPENMEDIA] + "/IPTV\r\n";
+                    fMes = fMes + "iptvDir=" + TVT.tvt.tvto.bufSX[10] + "/IPTV\r\n";
                     if (ls.iptvDir != "")
                     {
                         string zDire = ls.iptvDir;

@@ -216,7 +216,7 @@ namespace QuaviZo
 
         public MessageBoxResult TVTMessageBox(string message)
         {
-            return TVTMessageBox(message, TVT.getMessage(CMD_DOWNLOADERROR), 1);
+            return TVTMessageBox(message, TVT.getMessage(17), 1);
         }
 
         /// <summary>The AskYesNo modes: 0 Yes/No, 1 OK, 2 Yes/No/Cancel.</summary>
@@ -1000,8 +1000,8 @@ namespace QuaviZo
 
         /// <summary>
         /// The kind of a media file, as the property pages and the publication tell them apart: 0 picture, 3 web page,
-        /// 4 stream, 5 PDF, 6 Kiss stream, 7 PowerPoint, 8 survey, 9 cinema, CMD_OPENMEDIA Excel, CMD_MEDIAHANDLE weather,
-        /// CMD_FORCESYNC RSS, 1 any other (a video). A parameter file (.xml) is known by its subtype (defaut).
+        /// 4 stream, 5 PDF, 6 Kiss stream, 7 PowerPoint, 8 survey, 9 cinema, 10 Excel, 11 weather,
+        /// 12 RSS, 1 any other (a video). A parameter file (.xml) is known by its subtype (defaut).
         /// </summary>
         public int trouveType(string name, string defaut)
         {
@@ -1012,14 +1012,14 @@ namespace QuaviZo
                 case "kiss": return 6;
                 case "question": return 8;
                 case "cinema": return 9;
-                case "meteo": return CMD_MEDIAHANDLE;
-                case "rss": return CMD_FORCESYNC;
+                case "meteo": return 11;
+                case "rss": return 12;
             }
             switch (System.IO.Path.GetExtension(name ?? "").ToLowerInvariant())
             {
                 case ".pdf": return (int)mediaType.PDF;
                 case ".ppt": case ".pptx": case ".pps": case ".ppsx": return (int)mediaType.PPT;
-                case ".xls": case ".xlsx": case ".xlsm": return CMD_OPENMEDIA;
+                case ".xls": case ".xlsx": case ".xlsm": return 10;
             }
             return TVT.retourneTypeMedia(name) == (int)masterTVTClass.MEDIAITEM_TYPE.TVT_MEDIA_PICTURE ? 0 : 1;
         }
