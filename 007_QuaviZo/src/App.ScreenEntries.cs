@@ -115,7 +115,7 @@ namespace QuaviZo {
 						dirDest = TVT.VideosDir + "\\" + dirDest;
 						publishTVSLidePDF(dirDest, TVSlideDir, sourceI, ref tb);
 					}
-					else if (((int)typeVid == (int)mediaType.PPT))
+					else if ((typeVid == (int)mediaType.PPT))
 					{
 						publishTVSLidePPT(dirDest, id, TVSlideDir, sourceI, ref tb);
 					}
