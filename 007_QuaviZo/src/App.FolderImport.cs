@@ -28,12 +28,12 @@ namespace QuaviZo {
     public partial class App : System.Windows.Application {
         //-------------------------------------------
         public int importMediaItemsAll(int ID, bool doitPictures) {
-            bool shiftKey = false;
+            bool controlKey = false;
             bool doitTest = false;
-            // Despite its name, shiftKey is set when Control alone is held; it switches the folder
+            // controlKey is set when Control alone is held; it switches the folder
             // choice from the free browser to the server locations below.
             if (System.Windows.Input.Keyboard.Modifiers == System.Windows.Input.ModifierKeys.Control) {
-                shiftKey = true;
+                controlKey = true;
             }
             TVT.AjouteDebug("importMediaItemsAll");
             int flags = 1;
@@ -59,7 +59,7 @@ namespace QuaviZo {
                 string sourceDir = "";
                 // The free folder browser is used only without the Control key and outside
                 // modeFenlezo 1; otherwise the folder must come from the configured server paths.
-                if (shiftKey == false && modeFenlezo != 1) {
+                if (controlKey == false && modeFenlezo != 1) {
                     sourceDir = choisirDirectory(TVT.getMessage(793), customImportDir);
                     if (sourceDir == null) return 0;
                     // The parent of the chosen folder is remembered so the next import browser
