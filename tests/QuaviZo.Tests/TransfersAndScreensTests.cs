@@ -6,7 +6,7 @@ using Xunit;
 
 namespace QuaviZo.Tests
 {
-    /// <summary>Issue 18: a file sent to the server by the transfer window, and the media information the EveryWhere tab lists.</summary>
+    /// <summary>A file sent to the server by the transfer window, and the media information the EveryWhere tab lists.</summary>
     public class TransfersAndScreensTests
     {
         [Fact]
