@@ -173,7 +173,7 @@ namespace QuaviZo
                         case 12://excelModify
                             // Only runs when modeServer is neither 0 nor 3. Any failure during the
                             // update is swallowed, so the message never raises an error.
-                            if ((myApp.TVT.modeServer != 0) && (myApp.TVT.modeServer != 3))
+                            if ((myApp.TVT.modeServer != masterTVTClass.BraraLin_mode_server.NO_SERVER) && (myApp.TVT.modeServer != masterTVTClass.BraraLin_mode_server.SQLSERVER_SERVER))
                             {
                                 try
                                 {
@@ -518,7 +518,7 @@ namespace QuaviZo
                 myApp.TVT.AjouteDebug("scheduleForPreviewAndroid.xml doesn't exist!");
             }
 
-            if (myApp.TVT.modeServer == 1)
+            if (myApp.TVT.modeServer == masterTVTClass.BraraLin_mode_server.CLIENT_SERVER_MODE)
             {
                 // In server mode 1 the design is uploaded only when it lies under the local user
                 // directory. The device number is stored so it can be used once that upload has
