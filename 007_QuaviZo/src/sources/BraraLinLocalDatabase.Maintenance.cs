@@ -416,7 +416,7 @@ namespace QuaviZo.sources
                 // the catch below logs it and nothing is deleted.
                 int id = databaseName.LastIndexOf(".");
                 string ext = databaseName.Substring(id + 1);
-                string flename = databaseName.Substring(0, id);
+                string baseName = databaseName.Substring(0, id);
                 // on  recherche les fichier 2 jours avant
                 TimeSpan dayDuration = new TimeSpan(2, 0, 0, 0);
 
@@ -436,7 +436,7 @@ namespace QuaviZo.sources
                     string file = "";
                     // The extension comes from TVT.extDB rather than from the original name, so
                     // the pattern must match the one backupDatabaseSQL builds.
-                    file = flename + "-" + DateBegin.ToString("yyyy-MM-dd") + "."+ TVT.extDB;
+                    file = baseName + "-" + DateBegin.ToString("yyyy-MM-dd") + "."+ TVT.extDB;
                     string source = databasePath + "\\backups\\" + file;
                     if (File.Exists(source))
                     {
@@ -481,9 +481,9 @@ namespace QuaviZo.sources
                 // is only logged.
                 int id = databaseName.LastIndexOf(".");
                 string ext = databaseName.Substring(id + 1);
-                string flename = databaseName.Substring(0, id);
+                string baseName = databaseName.Substring(0, id);
 
-                string file = flename + "-" + DateBegin.ToString("yyyy-MM-dd") + "."+ TVT.extDB;
+                string file = baseName + "-" + DateBegin.ToString("yyyy-MM-dd") + "."+ TVT.extDB;
                 string target = databasePath + "\\backups\\" + file;
                 string source = databasePath + "\\" + databaseName;
 

@@ -108,8 +108,8 @@ namespace QuaviZo.sources
                         // The expiry shown is always 90 days after today. It is computed locally,
                         // not read from the token.
                         DateTime dt = DateTime.Now.AddDays(90);
-                        System.Globalization.CultureInfo enUS = new System.Globalization.CultureInfo("fr-FR");
-                        tokenT.Text = "expire on " + dt.ToString("dd/MM/yyyy", enUS);
+                        System.Globalization.CultureInfo frFR = new System.Globalization.CultureInfo("fr-FR");
+                        tokenT.Text = "expire on " + dt.ToString("dd/MM/yyyy", frFR);
                         tokenT1.Visibility = Visibility.Visible;
                         tokenT.Visibility = Visibility.Visible;
                         tokenT2.Visibility = Visibility.Visible;
@@ -240,7 +240,7 @@ namespace QuaviZo.sources
         {
             try
             {
-                System.Globalization.CultureInfo enUS = new System.Globalization.CultureInfo("fr-FR");
+                System.Globalization.CultureInfo frFR = new System.Globalization.CultureInfo("fr-FR");
                 ExchangeService myService = new ExchangeService(ExchangeVersion.Exchange2010_SP2);
                 // This is a process-wide setting and affects every later ServicePointManager
                 // connection, not only this request.
@@ -284,7 +284,7 @@ namespace QuaviZo.sources
                         if (newacct != null)
                         {
                             BElt.tokenIssuer = newacct.Username;
-                            BElt.tokenOriginalDate = DateTime.Now.ToString("dd/MM/yyyy", enUS)
+                            BElt.tokenOriginalDate = DateTime.Now.ToString("dd/MM/yyyy", frFR)
                                 ;
                             // Param6 receives what the cache helper holds after the login, not
                             // authResult.AccessToken.
@@ -296,9 +296,9 @@ namespace QuaviZo.sources
                                 // Parsed with the same culture and format used to write it just
                                 // above, so the round trip holds. The expiry shown is 90 days
                                 // after that date.
-                                DateTime dt = DateTime.ParseExact(BElt.tokenOriginalDate, "dd/MM/yyyy", enUS);
+                                DateTime dt = DateTime.ParseExact(BElt.tokenOriginalDate, "dd/MM/yyyy", frFR);
                                 dt = dt.AddDays(90);
-                                tokenT.Text = "expire on " + dt.ToString("dd/MM/yyyy", enUS);
+                                tokenT.Text = "expire on " + dt.ToString("dd/MM/yyyy", frFR);
                             }
                             else
                             {
@@ -767,19 +767,19 @@ namespace QuaviZo.sources
             if (curSite != null)
             {
 
-                string filenane = "prive\\dotNET\\TELREVEXBooking\\Cleode\\logs_" + curSite.id.ToString() + ".txt";
-                string s = myApp.loadFile(filenane, 2, false, 1);
+                string filename = "prive\\dotNET\\TELREVEXBooking\\Cleode\\logs_" + curSite.id.ToString() + ".txt";
+                string s = myApp.loadFile(filename, 2, false, 1);
                 if (s != "")
                 {
                     // Copies the loaded log to a temporary UTF-8 file, overwriting any earlier
                     // one, so it can be opened in the viewer.
-                    filenane = myApp.TELREVEX.BraraLinLocalTempDirectory + "\\prive\\temp\\logBatimentBooking.txt";
-                    myApp.TELREVEX.creeTousDirectory(filenane);
-                    StreamWriter sw1 = new StreamWriter(filenane, false, System.Text.Encoding.UTF8);
+                    filename = myApp.TELREVEX.BraraLinLocalTempDirectory + "\\prive\\temp\\logBatimentBooking.txt";
+                    myApp.TELREVEX.creeTousDirectory(filename);
+                    StreamWriter sw1 = new StreamWriter(filename, false, System.Text.Encoding.UTF8);
                     sw1.Write(s);
                     sw1.Close();
                     sw1.Dispose();
-                    myApp.openLogfile(filenane, false);
+                    myApp.openLogfile(filename, false);
 
                 }
             }
