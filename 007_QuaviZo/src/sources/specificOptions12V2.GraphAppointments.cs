@@ -124,11 +124,7 @@ namespace QuaviZo.sources
                                     newEvent.start_time = calendarEvent.start.dateTime ?? "2000-01-01 00:00:00";
                                     newEvent.end_time = calendarEvent.end.dateTime ?? "2000-01-01 00:00:00";
 
-                                    var organizer = calendarEvent.organizer;
-                                    var emailAddress = organizer?.emailAddress;
-                                    var name = emailAddress?.name;
-
-                                    newEvent.author = name ?? "";
+                                    newEvent.author = calendarEvent.organizer?.emailAddress?.name ?? "";
 
 
 
