@@ -5,8 +5,8 @@ using System.Data.SqlClient;
 namespace QuaviZo.sources
 {
     /// <summary>
-    /// The SQL Server methods of DorvoMex's customer projects (PreparationApiController pieces .5 to
-    /// .8): a media item's change recorded, and a level's schedule built anew. Values are sent as
+    /// The SQL Server methods of DorvoMex's customer projects (the handlers of PreparationApiController
+    /// for them): a media item's change recorded, and a level's schedule built anew. Values are sent as
     /// parameters.
     /// </summary>
     public partial class BraraLinLocalDatabase
