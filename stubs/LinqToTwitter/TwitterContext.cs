@@ -1,4 +1,4 @@
-// Stand-in for LinqToTwitter: the status query DorvoMex's feed reader (PreparationApiController.3)
+// Stand-in for LinqToTwitter: the status query DorvoMex's feed reader (PreparationApiController.Devices)
 // runs. Status reads the signed-in account's home timeline from the Twitter API v1.1, signed with
 // OAuth 1.0a from the credential store, and the query's conditions then filter it in memory.
 using System;

@@ -1,5 +1,5 @@
-// Stand-in for the Redmine client library DorvoMex's tickets use (PreparationApiController .10
-// and .12): the members they call, speaking Redmine's REST API (JSON, X-Redmine-API-Key, and
+// Stand-in for the Redmine client library DorvoMex's tickets use (PreparationApiController.FentavanPublishing
+// and .RedmineTickets): the members they call, speaking Redmine's REST API (JSON, X-Redmine-API-Key, and
 // X-Redmine-Switch-User to act as another login) over HttpClient.
 using System;
 using System.Collections.Generic;

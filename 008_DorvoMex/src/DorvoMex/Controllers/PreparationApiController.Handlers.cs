@@ -16,7 +16,7 @@ namespace DorvoMex.Controllers
     /// <summary>
     /// The handlers genericCommand dispatches to (by com code) and the helpers they share. Each
     /// answers with the parameters it was given: command1 "OK" or an error text, ids in var1/var2,
-    /// lists as Base64 of their JSON in command2 (the form the pie chart of piece .9 answers in).
+    /// lists as Base64 of their JSON in command2 (the form the pie chart of the Visioscreen piece answers in).
     /// </summary>
     public partial class PreparationApiController : ApiController
     {

@@ -12,7 +12,7 @@ namespace DorvoMex.Controllers
     /// <summary>
     /// The members the PreparationApiController pieces share: the folders of the settings, the
     /// debug log, and getViewBag, which resolves the signed-in user.
-    /// The controller's route (declared before in pieces .5 and .6 both) stands here once.
+    /// The controller's route (declared before in the ZenbetecStores and IKEATablets pieces both) stands here once.
     /// </summary>
     [Route("api/PreparationApi/{action}", Name = "PreparationApi")]
     public partial class PreparationApiController : ApiController

@@ -26,7 +26,7 @@ namespace DorvoMex.Controllers
     public enum ChangementTypeOperation { MediaItems_Modif = 4 }
 
     /// <summary>
-    /// The members the customer-project pieces (.5 to .8) call: the users under a user, the
+    /// The members the customer-project pieces (ZenbetecStores, IKEATablets, NORVANIX*) call: the users under a user, the
     /// schedule of a level built anew, a legal-documents folder brought to its players, the HFB05
     /// tablets' levels, the presence board's linked tables and com 74, a display switched on or off.
     /// </summary>

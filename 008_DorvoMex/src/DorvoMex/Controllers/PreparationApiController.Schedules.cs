@@ -9,7 +9,7 @@ using QuaviZo.sources;
 
 namespace DorvoMex.Controllers
 {
-    /// <summary>The members the pieces .2, .10, .11 and .12 call and no piece held (second part).</summary>
+    /// <summary>The members the MediaActions, Fentavan* and RedmineTickets pieces call and no piece held.</summary>
     public partial class PreparationApiController : ApiController
     {
         /// <summary>The value stored under num in a packed "num,value¤num,value" string, "" when absent.</summary>

@@ -9,7 +9,7 @@ using QuaviZo.sources;
 
 namespace DorvoMex.Controllers
 {
-    /// <summary>The members the pieces .2, .3, .10, .11 and .12 call and no piece held.</summary>
+    /// <summary>The members the MediaActions, Devices, Fentavan* and RedmineTickets pieces call and no piece held.</summary>
     public partial class PreparationApiController : ApiController
     {
         /// <summary>

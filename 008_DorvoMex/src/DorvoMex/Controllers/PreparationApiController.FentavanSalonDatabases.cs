@@ -7,7 +7,7 @@ using QuaviZo.sources;
 
 namespace DorvoMex.Controllers
 {
-    /// <summary>The members the pieces .2 and .10 call and no piece held (third part).</summary>
+    /// <summary>The members the MediaActions and FentavanPublishing pieces call and no piece held.</summary>
     public partial class PreparationApiController : ApiController
     {
         /// <summary>
