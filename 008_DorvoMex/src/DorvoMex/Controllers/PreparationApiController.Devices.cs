@@ -176,8 +176,8 @@ namespace DorvoMex.Controllers
                     {
                         if (v.tvtUser.R.rights[decalage + i] != 0)
                         {
-                            int zz = v.tvtUser.R.rights[decalage + i];
-                            g = v.myTVTHelper.verifieSiLevelDansStartingLevel(lists, v.tvtUser, pd.level, zz);
+                            int extraLevel = v.tvtUser.R.rights[decalage + i];
+                            g = v.myTVTHelper.verifieSiLevelDansStartingLevel(lists, v.tvtUser, pd.level, extraLevel);
                             if (g)
                             {
                                 break;
@@ -389,8 +389,8 @@ namespace DorvoMex.Controllers
                     {
                         if (v.tvtUser.R.rights[decalage + i] != 0)
                         {
-                            int zz = v.tvtUser.R.rights[decalage + i];
-                            g = v.myTVTHelper.verifieSiLevelDansStartingLevel(lists, v.tvtUser, pd.level, zz);
+                            int extraLevel = v.tvtUser.R.rights[decalage + i];
+                            g = v.myTVTHelper.verifieSiLevelDansStartingLevel(lists, v.tvtUser, pd.level, extraLevel);
                             if (g)
                             {
                                 break;

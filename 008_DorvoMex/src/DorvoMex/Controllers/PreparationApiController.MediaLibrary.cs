@@ -89,8 +89,8 @@ namespace DorvoMex.Controllers
             if (v.myTVTHelper.verifieSiLevelDansStartingLevel(lists, v.tvtUser, level, v.tvtUser.startingLevel)) return true;
             for (int i = 0; i < 10; i += 2)
             {
-                int zz = v.tvtUser.R.rights[460 + i];
-                if (zz != 0 && v.myTVTHelper.verifieSiLevelDansStartingLevel(lists, v.tvtUser, level, zz)) return true;
+                int extraLevel = v.tvtUser.R.rights[460 + i];
+                if (extraLevel != 0 && v.myTVTHelper.verifieSiLevelDansStartingLevel(lists, v.tvtUser, level, extraLevel)) return true;
             }
             return false;
         }

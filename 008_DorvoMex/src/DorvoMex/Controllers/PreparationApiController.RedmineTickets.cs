@@ -656,19 +656,19 @@ namespace DorvoMex.Controllers
 				// l id du niveau du planning
 
 				int scheduleLevelID = 0;
-				string param11 = getArgument(res.specialTypeParameter, 5);
+				string param5 = getArgument(res.specialTypeParameter, 5);
 				AjouteDebug("handleCommandSpecialType16 param5=" + r35);
 
-				if (param11 != "") {
-					List<string> param11l = param11.Split(',').ToList();
-					if (param11l == null || param11l.Count != 2)
+				if (param5 != "") {
+					List<string> param5l = param5.Split(',').ToList();
+					if (param5l == null || param5l.Count != 2)
 					{
 						AjouteDebug("handleCommandSpecialType16 error6");
 						return "Error: error6";
 					}
 					// Parameter 5 must be exactly two comma-separated values; only the first is
 					// used as the schedule level id.
-					scheduleLevelID = int.Parse(param11l[0]);
+					scheduleLevelID = int.Parse(param5l[0]);
 				}
 				
 		
