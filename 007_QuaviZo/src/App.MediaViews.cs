@@ -608,7 +608,7 @@ namespace QuaviZo
                     if (t._mei == null) break;
                     createNewJob(t._mei.compteur, t._sourceFilename, t._resVignette, (t._mustVLC ? 1 : 0) + (chercheSiDoitCrypterVideo(t._mei.compteur) ? 2 : 0), t._serverFileName, t._dirPictures);
                     break;
-                case CMD_MEDIAHANDLE:
+                case 11:
                     ImportScheduleZipOnServer(t._destFilename, t.var1, false, t.vars1, t.vars2, t.vars3);
                     break;
                 case 16:

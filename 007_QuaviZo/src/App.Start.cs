@@ -10,8 +10,6 @@ namespace QuaviZo
     /// </summary>
     public partial class App : Application
     {
-        public const int CMD_DOWNLOADERROR = 17; // message of the box captions; bufSX[17] is the videos base of bit 32 of bufVX[3]
-
         public Window1 W1;
         public int commandLineMode = 0;
         public string commandLineArg = "";

@@ -1028,7 +1028,7 @@ namespace QuaviZo
                 int flEdit = 0;
                 if (modeEdit) flEdit = 1;
                 this.specialEDesign = new List<sources.TVTSInfoFile>();
-                bool ok = getListeFichiersUtilisesParUnSchedule(l, CMD_MEDIACHUNK, num, flEdit, id, name, null, null,specialEDesign);
+                bool ok = getListeFichiersUtilisesParUnSchedule(l, 15, num, flEdit, id, name, null, null,specialEDesign);
                 System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
                 if (!ok) return;
             }

@@ -66,7 +66,7 @@ namespace QuaviZo
                     }
                     if (enCours == 1)
                     {
-                        MessageBoxResult rrr = TVTMessageBox(TVT.getMessage(2241), TVT.getMessage(CMD_DOWNLOADERROR), 0);
+                        MessageBoxResult rrr = TVTMessageBox(TVT.getMessage(2241), TVT.getMessage(17), 0);
                         if (rrr == MessageBoxResult.Yes)
                         {
                             sources.ChoixCreationSQL choixCreationSQL = new sources.ChoixCreationSQL(0, "", "", "", false);
@@ -100,7 +100,7 @@ namespace QuaviZo
                                 }
                                 if (res)
                                 {
-                                    rrr = TVTMessageBox(TVT.getMessage(2238), TVT.getMessage(CMD_DOWNLOADERROR), 0);
+                                    rrr = TVTMessageBox(TVT.getMessage(2238), TVT.getMessage(17), 0);
                                     if (rrr == MessageBoxResult.Yes)
                                     {
                                         res = false; // on le sait deja mais faut l'indiquer pour creerla ap√®s
@@ -139,7 +139,7 @@ namespace QuaviZo
                         }
                         if (enCours == 1)
                         { // on la propose
-                            MessageBoxResult res = TVTMessageBox(TVT.getMessage(317), TVT.getMessage(CMD_DOWNLOADERROR), 0);
+                            MessageBoxResult res = TVTMessageBox(TVT.getMessage(317), TVT.getMessage(17), 0);
                             if (res == MessageBoxResult.Yes)
                             {
                                 try
@@ -178,7 +178,7 @@ namespace QuaviZo
                             else
                             {
                                 // on la met a la place
-                                res = TVTMessageBox(TVT.getMessage(318), TVT.getMessage(CMD_DOWNLOADERROR), 0);
+                                res = TVTMessageBox(TVT.getMessage(318), TVT.getMessage(17), 0);
                                 if (res == MessageBoxResult.Yes)
                                 { // demande les parametres pour creer la base TVTS
                                     sources.ChoixCreationCompany df = new sources.ChoixCreationCompany(dx, dy);
@@ -272,7 +272,7 @@ namespace QuaviZo
                                     }
                                     if (res)
                                     {
-                                        MessageBoxResult rrr = TVTMessageBox(TVT.getMessage(2237), TVT.getMessage(CMD_DOWNLOADERROR), 0);
+                                        MessageBoxResult rrr = TVTMessageBox(TVT.getMessage(2237), TVT.getMessage(17), 0);
                                         if (rrr == MessageBoxResult.Yes)
                                         {
                                             try
@@ -328,7 +328,7 @@ namespace QuaviZo
                                         }
                                         else
                                         {
-                                            rrr = TVTMessageBox(TVT.getMessage(2238), TVT.getMessage(CMD_DOWNLOADERROR), 0);
+                                            rrr = TVTMessageBox(TVT.getMessage(2238), TVT.getMessage(17), 0);
                                             if (rrr == MessageBoxResult.Yes)
                                             {
                                                 // detruit la database

@@ -935,11 +935,11 @@ namespace QuaviZo
                 string ftpPath = "";
                 if (System.IO.Directory.Exists(TELREVEX.BraraLinDir + "bis"))
                 {
-                    ftpPath = TELREVEX.telrevex.tvto.bufSX[CMD_OPENMEDIA] + "bis/StatsPlayout/stats_" + myuuidAsString + ".zip";
+                    ftpPath = TELREVEX.telrevex.tvto.bufSX[10] + "bis/StatsPlayout/stats_" + myuuidAsString + ".zip";
                 }
                 else
                 {
-                    ftpPath = TELREVEX.telrevex.tvto.bufSX[CMD_OPENMEDIA] + "/StatsPlayout/stats_" + myuuidAsString + ".zip";
+                    ftpPath = TELREVEX.telrevex.tvto.bufSX[10] + "/StatsPlayout/stats_" + myuuidAsString + ".zip";
                 }
                 textOut = textOut + ftpPath + sr;
                 // The link is handed back through textToAdd as well as inside the returned text,

@@ -44,7 +44,7 @@ namespace QuaviZo.Tests
             var ids = files.Select(f => XDocument.Load(Path.Combine(dir, f)).Descendants("message").Select(m => (int)m.Attribute("id")).OrderBy(i => i).ToList()).ToList();
             Assert.Equal(ids[0], ids[1]);
             Assert.Equal(ids[0], ids[2]);
-            Assert.Contains(App_CMD_DOWNLOADERROR, ids[0]);
+            Assert.Contains(CaptionMessage, ids[0]);
 
             foreach (string f in files)
             {
@@ -65,7 +65,7 @@ namespace QuaviZo.Tests
             }
         }
 
-        // App.CMD_DOWNLOADERROR: App derives from the WPF Application, which does not load here
-        const int App_CMD_DOWNLOADERROR = 17;
+        // message 17, the caption of QuaviZo's message boxes (TVT.getMessage(17))
+        const int CaptionMessage = 17;
     }
 }

@@ -5,7 +5,7 @@ namespace QuaviZo.sources
 {
     /// <summary>
     /// What dorvimexWindow and redmineWindow share: a document panel with an address box over a browser, showing
-    /// the web access address of the options (bufSX[CMD_OPENMEDIA]).
+    /// the web access address of the options (bufSX[10]).
     /// </summary>
     public class WebAccessPanel : DevExpress.Xpf.Docking.LayoutPanel
     {
@@ -23,7 +23,7 @@ namespace QuaviZo.sources
         public void update()
         {
             App myApp = Application.Current as App;
-            string url = myApp.TELREVEX.telrevex.tvto.bufSX[App.CMD_OPENMEDIA];
+            string url = myApp.TELREVEX.telrevex.tvto.bufSX[10];
             if (string.IsNullOrEmpty(url)) return;
             address.Text = url;
             browser.Navigate(url);

@@ -21,8 +21,8 @@ namespace DorvoMex.Controllers
     /// </summary>
     public partial class PreparationApiController : ApiController
     {
-        /// <summary>The value of column CMD_WRONGMEDIA of a database: a record's multicast parameters (Base64 of a TVTAwesomiumParams).</summary>
-        private const int CMD_WRONGMEDIA = 13;
+        /// <summary>The value of column MulticastParamsField of a database: a record's multicast parameters (Base64 of a TVTAwesomiumParams).</summary>
+        private const int MulticastParamsField = 13;
 
         /// <summary>The settings of an outside service: BraraLinDir\prive\{name}.xml (command1 its URL); null when there are none.</summary>
         private GeneralParams outsideSettings(string name)
@@ -124,13 +124,13 @@ namespace DorvoMex.Controllers
             return answer(p, "OK");
         }
 
-        /// <summary>The multicast parameters of record i (column CMD_WRONGMEDIA), null when it has none.</summary>
+        /// <summary>The multicast parameters of record i (column MulticastParamsField), null when it has none.</summary>
         private static TVTAwesomiumParams multicastParams(myXML x, int i)
         {
-            if (x == null || i < 0 || x.fields.Count <= CMD_WRONGMEDIA || i >= x.fields[CMD_WRONGMEDIA].records.Count || x.fields[CMD_WRONGMEDIA].records[i].val == "") return null;
+            if (x == null || i < 0 || x.fields.Count <= MulticastParamsField || i >= x.fields[MulticastParamsField].records.Count || x.fields[MulticastParamsField].records[i].val == "") return null;
             try
             {
-                return new TVTAwesomiumParams().loadFromString(Encoding.UTF8.GetString(Convert.FromBase64String(x.fields[CMD_WRONGMEDIA].records[i].val)));
+                return new TVTAwesomiumParams().loadFromString(Encoding.UTF8.GetString(Convert.FromBase64String(x.fields[MulticastParamsField].records[i].val)));
             }
             catch (FormatException)
             {
@@ -170,7 +170,7 @@ namespace DorvoMex.Controllers
                 tdb.saveMyXML(tdir + "masterDb.xml", true, false);
             }
             mp.command1 = string.Join(",", keep);
-            db.fields[CMD_WRONGMEDIA].records[i].val = Convert.ToBase64String(Encoding.UTF8.GetBytes(mp.saveMyXMLToString()));
+            db.fields[MulticastParamsField].records[i].val = Convert.ToBase64String(Encoding.UTF8.GetBytes(mp.saveMyXMLToString()));
             db.saveMyXML(dir + "masterDb.xml", true, false);
             p.var3 = deleted;
             return answer(p, "OK");
