@@ -156,6 +156,16 @@ namespace QuaviZo.sources
         }
 
         /// <summary>
+        /// Takes back, from the copy saved when a properties page loaded, what the page writes on this
+        /// item before its rights check: title, description, var4, conditions and arguments.
+        /// </summary>
+        public void takeBackEdits(MediaItems saved)
+        {
+            title = saved.title; description = saved.description; var4 = saved.var4;
+            condSEI = saved.condSEI; paramSEI = saved.paramSEI;
+        }
+
+        /// <summary>
         /// A duration in milliseconds as " (h:mm:ss)" above an hour, " (m:ss)" above a minute,
         /// " (Ns)" otherwise, and "" under a second.
         /// </summary>

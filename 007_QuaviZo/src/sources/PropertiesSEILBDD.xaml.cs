@@ -506,11 +506,7 @@ namespace QuaviZo.sources
                         myApp.TVTMessageBox(myApp.TVT.getMessage(1191));
                         if (oldMei != null)
                         {
-                            mei.paramSEI = oldMei.paramSEI;
-                            mei.title = oldMei.title;
-                            mei.description = oldMei.description;
-                            mei.var4 = oldMei.var4;
-                            mei.condSEI = oldMei.condSEI;
+                            mei.takeBackEdits(oldMei);
                         }
                         return;
                     }

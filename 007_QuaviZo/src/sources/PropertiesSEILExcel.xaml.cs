@@ -603,10 +603,7 @@ namespace QuaviZo.sources
                     //Verifie si aucun changements ne sera refusé
                     if (myApp.autoriseMediaItems(mei, false) == false)
                     {
-                        mei.title = oldMei.title;
-                        mei.description = oldMei.description;
-                        mei.condSEI = oldMei.condSEI;
-                        mei.paramSEI = oldMei.paramSEI;
+                        mei.takeBackEdits(oldMei);
                         myApp.TVTMessageBox(myApp.TVT.getMessage(1191));
                         return;
                     }

@@ -507,11 +507,7 @@ namespace QuaviZo.sources
                         myApp.TVTMessageBox(myApp.TVT.getMessage(1191));
                         // The edits are taken back from the snapshot, so mei stays as last saved;
                         // the page still shows them, so the next apply tries again.
-                        mei.title = oldMei.title;
-                        mei.description = oldMei.description;
-                        mei.var4 = oldMei.var4;
-                        mei.condSEI = oldMei.condSEI;
-                        mei.paramSEI = oldMei.paramSEI;
+                        mei.takeBackEdits(oldMei);
                         return; // Pas de droits d'accès en écriture...
                     }
                     mei.change = true;

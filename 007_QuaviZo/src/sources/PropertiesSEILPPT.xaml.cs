@@ -696,11 +696,7 @@ namespace QuaviZo.sources
 					// On v√©rifie l'acc√®s du param√®tre
 					if (!myApp.autoriseMediaItems(mei, false))
 					{
-						mei.title = oldMei.title;
-						mei.description = oldMei.description;
-						mei.var4 = oldMei.var4;
-						mei.condSEI = oldMei.condSEI;
-						mei.paramSEI = oldMei.paramSEI;
+						mei.takeBackEdits(oldMei);
 						myApp.TVTMessageBox(myApp.TVT.getMessage(1191));
 						return;
 					}

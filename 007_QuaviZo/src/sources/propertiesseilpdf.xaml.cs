@@ -502,11 +502,7 @@ namespace QuaviZo.sources
                     // the snapshot and not propagated, and the snapshot is not refreshed.
                     if (!myApp.autoriseMediaItems(mei, false))
                     {
-                        mei.title = oldMei.title;
-                        mei.description = oldMei.description;
-                        mei.var4 = oldMei.var4;
-                        mei.condSEI = oldMei.condSEI;
-                        mei.paramSEI = oldMei.paramSEI;
+                        mei.takeBackEdits(oldMei);
                         myApp.TVTMessageBox(myApp.TVT.getMessage(1191));
                         return;
                     }

@@ -473,11 +473,7 @@ namespace QuaviZo.sources
                     // scheduler refresh below is skipped.
                     if (myApp.autoriseMediaItems(mei, false) == false)
                     {
-                        mei.title = oldMei.title;
-                        mei.description = oldMei.description;
-                        mei.var4 = oldMei.var4;
-                        mei.condSEI = oldMei.condSEI;
-                        mei.paramSEI = oldMei.paramSEI;
+                        mei.takeBackEdits(oldMei);
                         myApp.TVTMessageBox(myApp.TVT.getMessage(1191));
                         return;
                     }
