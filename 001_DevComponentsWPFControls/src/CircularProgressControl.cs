@@ -595,6 +595,10 @@ namespace DevComponents.WPF.Controls
             {
                 SetDimensions(RenderSize);
             }
+            // IsRunning and Endless set before the template existed found no AnimatingControl, so
+            // the rotation starts here.
+            if (IsRunning && Mode == CircularProgressControlMode.Endless)
+                BeginIsRunningStoryboard();
         }
 
         protected override void OnValueChanged(double oldValue, double newValue)
@@ -686,6 +690,9 @@ namespace DevComponents.WPF.Controls
             Control animatingControl = this.GetTemplateChild("AnimatingControl") as Control;
             if (animatingControl == null)
                 return;
+            // The animating control is collapsed while not running or in Percent mode, so its
+            // template, where the storyboard's Rotator lives, may not be built yet.
+            animatingControl.ApplyTemplate();
             // The storyboard comes from the animating control's resources, so each Type's template
             // supplies its own rotation.
             _IsRunningStoryboard = animatingControl.TryFindResource("IsRunningStoryboard") as Storyboard;
