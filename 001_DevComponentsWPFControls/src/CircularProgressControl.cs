@@ -381,13 +381,18 @@ namespace DevComponents.WPF.Controls
                                                 // When switching into Endless mode, a valid override
                                                 // in the range 0 to 1 is applied at once, since its
                                                 // own change callback may have fired while the mode
-                                                // was still Percent.
+                                                // was still Percent; switching into Percent mode
+                                                // takes the angle from Value again. The rotation
+                                                // starts or stops as IsRunning asks for the new mode.
                                                 var mpc = (CircularProgressControl)s;
                                                 if ((CircularProgressControlMode)e.NewValue == CircularProgressControlMode.Endless &&
                                                     mpc.InternalValueOverride >= 0 && mpc.InternalValueOverride <= 1)
                                                 {
                                                     mpc.NormalizedValue = mpc.InternalValueOverride;
                                                 }
+                                                else if ((CircularProgressControlMode)e.NewValue == CircularProgressControlMode.Percent)
+                                                    mpc.NormalizedValue = (mpc.Value - mpc.Minimum) / (mpc.Maximum - mpc.Minimum);
+                                                mpc.HandleIsRunningChanged(mpc.IsRunning);
                                             }));
         /// <summary>
         /// Gets or sets the operating Mode.
