@@ -195,11 +195,10 @@ namespace QuaviZo.sources
       if (comboBoxD3.SelectedIndex != -1) surveyF.rapportType1 = comboBoxD3.SelectedIndex; else surveyF.rapportType1 = 0;
       surveyF.excelFilename = excelFilename.Text;
 
-      // An empty list leaves surveyF.users unchanged. Removing every user therefore does not clear
-      // the stored access list.
+      // An empty list clears surveyF.users, so removing every user clears the stored access list.
+      surveyF.users = "";
       if (ser.Count > 0)
       {
-        surveyF.users = "";
         for (int i = 0; i < ser.Count; i++)
         {
           if (surveyF.users == "") surveyF.users = ser[i]._userID.ToString(); else surveyF.users = surveyF.users + "," + ser[i]._userID.ToString();
@@ -313,8 +312,7 @@ namespace QuaviZo.sources
     private void ClickDeleteAll1(object sender, RoutedEventArgs e)
     {
       listUser1.ItemsSource = null;
-      // The list is only cleared. Because putModif skips an empty list, the cleared access list is
-      // not saved.
+      // The list is only cleared here; putModif saves the empty access list on OK or Test.
       ser = new List<SElementRights>();
     }
 
