@@ -253,11 +253,7 @@ namespace QuaviZo.sources {
 					tabDefault.Visibility = Visibility.Visible;
 					break;
 				}
-				// Each selection change unticks the inheritance box. If the room had it ticked, OK
-				// then reads it as cleared.
-				interditHeritage.IsChecked = false;
 			} else {
-				interditHeritage.IsChecked = false;
 				curGroup = null;
 				taskName.Text = "";
 				ID.Text = "";
