@@ -254,9 +254,6 @@ namespace QuaviZo
                         if (fi != null && fi.type != (int)myFirstDragObject.FDOType.INEXISTANT && fi.id != null && fi.id.Count > 0)
                         {
                             String nom = "";
-                            // mid is assigned before validation, so a rejected type 5 item leaves
-                            // the new mid with the old text and type.
-                            sourceRes.mid = fi.id[0];
                             switch (fi.type)
                             {
                                 case (int)myFirstDragObject.FDOType.GROUPE:
@@ -283,6 +280,9 @@ namespace QuaviZo
                                         break;
                                     }
                             }
+                            // mid is assigned with the text, after validation, so a rejected type 5 item
+                            // leaves the zone as it was.
+                            sourceRes.mid = fi.id[0];
                             sourceRes.text = nom;
                             if (myApp.wPropertiesSEILCommandeMZStart != null)
                                 myApp.wPropertiesSEILCommandeMZStart.maj();
