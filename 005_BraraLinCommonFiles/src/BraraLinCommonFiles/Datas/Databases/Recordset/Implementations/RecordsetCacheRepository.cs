@@ -766,6 +766,41 @@ namespace BraraLinCommonFiles.Datas.Databases.Recordset.Implementations
             }
         }
 
+        /// <summary>
+        /// Makes the row a private, active RecordSet of one MediaRoot, with its title and creator.
+        /// Returns true only if a row with that id was updated; false for an unknown id or a
+        /// failure, which is logged.
+        /// </summary>
+        public async Task<bool> UpdatePrivateRecordSetAsync(int recordSetId, string title, int mediaRootId, string mediaRootPath, int creatorUserId)
+        {
+            using var connection = new SqlConnection(_connectionString);
+            try
+            {
+                await connection.OpenAsync();
+
+                string sql = @"UPDATE RecordSetCache 
+                                SET Title = @Title, IsPrivate = 1, MediaRootId = @MediaRootId, 
+                                MediaRootPath = @MediaRootPath, CreatorUserId = @CreatorUserId, IsActive = 1 
+                                WHERE Id = @Id";
+
+                using var command = new SqlCommand(sql, connection);
+
+                command.Parameters.Add("@Title", SqlDbType.NVarChar, 255).Value = title ?? (object)DBNull.Value;
+                command.Parameters.Add("@MediaRootId", SqlDbType.Int).Value = mediaRootId;
+                command.Parameters.Add("@MediaRootPath", SqlDbType.NVarChar, 500).Value = mediaRootPath ?? (object)DBNull.Value;
+                command.Parameters.Add("@CreatorUserId", SqlDbType.Int).Value = creatorUserId;
+                command.Parameters.Add("@Id", SqlDbType.Int).Value = recordSetId;
+
+                return await command.ExecuteNonQueryAsync() > 0;
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError(ex, "Error in UpdatePrivateRecordSetAsync: {Message}", ex.Message);
+                await AjouteDebugSQLAsync($"RecordsetCacheRepository UpdatePrivateRecordSetAsync error: {ex.Message}");
+                return false;
+            }
+        }
+
 
         /// <summary>
         /// This timestamp comes from the database server's UTC clock, while LastAccess and

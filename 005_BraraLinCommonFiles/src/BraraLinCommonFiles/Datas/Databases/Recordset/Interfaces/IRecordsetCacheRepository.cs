@@ -23,6 +23,7 @@ namespace BraraLinCommonFiles.Datas.Databases.Recordset.Interfaces
         Task UpdateRefCountAsync(int id, int refCount);
         Task<RecordSetCacheModel> GetByUrlAsync(string sourceUrl);
         Task<bool> UpdateRecordSetTitleAsync(int recordSetId, string title);
+        Task<bool> UpdatePrivateRecordSetAsync(int recordSetId, string title, int mediaRootId, string mediaRootPath, int creatorUserId);
         Task UpdateLastDeviceAccessAsync(int recordSetId);
         Task<List<RecordSetCacheModel>> GetFeaturedAsync();
         Task<List<RecordSetCacheModel>> GetByMediaRootIdAsync(int mediaRootId);

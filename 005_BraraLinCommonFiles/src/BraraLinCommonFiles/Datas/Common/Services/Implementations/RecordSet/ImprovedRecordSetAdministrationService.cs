@@ -1499,6 +1499,14 @@ namespace BraraLinCommonFiles.Datas.Common.Services.Implementations.RecordSet
                 recordSet.MediaRootPath = mediaRootPath;
                 recordSet.CreatorUserId = creatorUserId;
                 recordSet.IsActive = true;
+                if (!await _recordsetRepo.UpdatePrivateRecordSetAsync(recordSetId, title, mediaRootId, mediaRootPath, creatorUserId))
+                {
+                    return new RecordSetOperationResult
+                    {
+                        Success = false,
+                        ErrorMessage = "RecordSet créé mais non rendu privé"
+                    };
+                }
 
                 // Création du dossier spécifique dans MediaRootPath
                 var cacheDir = _pathService.GetRecordSetCachePath(recordSet, _configuration.MediasDir);
