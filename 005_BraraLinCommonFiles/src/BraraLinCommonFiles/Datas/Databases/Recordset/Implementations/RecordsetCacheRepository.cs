@@ -801,6 +801,40 @@ namespace BraraLinCommonFiles.Datas.Databases.Recordset.Implementations
             }
         }
 
+        /// <summary>
+        /// Writes the featured state of a row. Returns true only if a row with that id was
+        /// updated; false for an unknown id or a failure, which is logged.
+        /// </summary>
+        public async Task<bool> UpdateFeaturedAsync(int recordSetId, bool isFeatured, int? featuredOrder, DateTime? featuredDate, int? featuredByUserId)
+        {
+            using var connection = new SqlConnection(_connectionString);
+            try
+            {
+                await connection.OpenAsync();
+
+                string sql = @"UPDATE RecordSetCache 
+                                SET IsFeatured = @IsFeatured, FeaturedOrder = @FeaturedOrder, 
+                                FeaturedDate = @FeaturedDate, FeaturedByUserId = @FeaturedByUserId 
+                                WHERE Id = @Id";
+
+                using var command = new SqlCommand(sql, connection);
+
+                command.Parameters.Add("@IsFeatured", SqlDbType.Bit).Value = isFeatured;
+                command.Parameters.Add("@FeaturedOrder", SqlDbType.Int).Value = featuredOrder ?? (object)DBNull.Value;
+                command.Parameters.Add("@FeaturedDate", SqlDbType.DateTime2).Value = featuredDate ?? (object)DBNull.Value;
+                command.Parameters.Add("@FeaturedByUserId", SqlDbType.Int).Value = featuredByUserId ?? (object)DBNull.Value;
+                command.Parameters.Add("@Id", SqlDbType.Int).Value = recordSetId;
+
+                return await command.ExecuteNonQueryAsync() > 0;
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError(ex, "Error in UpdateFeaturedAsync: {Message}", ex.Message);
+                await AjouteDebugSQLAsync($"RecordsetCacheRepository UpdateFeaturedAsync error: {ex.Message}");
+                return false;
+            }
+        }
+
 
         /// <summary>
         /// This timestamp comes from the database server's UTC clock, while LastAccess and

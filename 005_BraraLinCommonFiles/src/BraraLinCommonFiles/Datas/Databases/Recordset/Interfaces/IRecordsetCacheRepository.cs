@@ -24,6 +24,7 @@ namespace BraraLinCommonFiles.Datas.Databases.Recordset.Interfaces
         Task<RecordSetCacheModel> GetByUrlAsync(string sourceUrl);
         Task<bool> UpdateRecordSetTitleAsync(int recordSetId, string title);
         Task<bool> UpdatePrivateRecordSetAsync(int recordSetId, string title, int mediaRootId, string mediaRootPath, int creatorUserId);
+        Task<bool> UpdateFeaturedAsync(int recordSetId, bool isFeatured, int? featuredOrder, DateTime? featuredDate, int? featuredByUserId);
         Task UpdateLastDeviceAccessAsync(int recordSetId);
         Task<List<RecordSetCacheModel>> GetFeaturedAsync();
         Task<List<RecordSetCacheModel>> GetByMediaRootIdAsync(int mediaRootId);

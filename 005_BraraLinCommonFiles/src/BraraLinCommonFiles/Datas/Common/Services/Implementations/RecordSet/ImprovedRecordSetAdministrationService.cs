@@ -1569,14 +1569,16 @@ namespace BraraLinCommonFiles.Datas.Common.Services.Implementations.RecordSet
                     return false;
                 }
 
-                // These assignments change only the in-memory model. No repository call saves them
-                // before true is returned.
                 recordSet.IsFeatured = isFeatured;
                 recordSet.FeaturedOrder = displayOrder;
                 // Unfeaturing clears the date and the user, but FeaturedOrder still takes whatever
                 // displayOrder was passed.
                 recordSet.FeaturedDate = isFeatured ? DateTime.UtcNow : null;
                 recordSet.FeaturedByUserId = isFeatured ? userId : null;
+                if (!await _recordsetRepo.UpdateFeaturedAsync(recordSetId, recordSet.IsFeatured, recordSet.FeaturedOrder, recordSet.FeaturedDate, recordSet.FeaturedByUserId))
+                {
+                    return false;
+                }
 
                 _logger.LogInformation("RecordSet {RecordSetId} {Action} par User {UserId}",
                     recordSetId, isFeatured ? "mis en avant" : "retiré de la mise en avant", userId);
