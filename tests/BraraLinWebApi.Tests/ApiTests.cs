@@ -203,6 +203,19 @@ public class ApiTests
     }
 
     [Fact]
+    public async Task Rss_download_keeps_cdata_text_as_the_feed_wrote_it()
+    {
+        using var server = new LocalServer(new()
+        {
+            ["cdata.xml"] = ("application/rss+xml", Encoding.UTF8.GetBytes(Feed.Replace("<description>first</description>", "<description><![CDATA[<p>Tom & Jerry</p>]]></description>")))
+        });
+        using var scope = Api.Services.CreateScope();
+        var feed = await scope.ServiceProvider.GetRequiredService<IRssDownloadService>().DownloadFeedAsync(server.Url + "cdata.xml");
+        var transformed = await scope.ServiceProvider.GetRequiredService<IRssTransformService>().TransformAsync(new TransformRequest { SourceXml = feed.Content });
+        Assert.Equal("<p>Tom & Jerry</p>", transformed.Items.Single(i => i.Title == "Old").Description);
+    }
+
+    [Fact]
     public async Task Pipeline_cleans_item_html_before_the_transform()
     {
         var context = new BraraLinCommonFiles.Datas.Common.Services.Implementations.RSS.Pipeline.RssProcessingContext { SourceXml = Feed };

@@ -603,10 +603,10 @@ public class RssDownloadService : IRssDownloadService
             // 2. Corriger les entités HTML dans les CDATA
             // Pattern pour détecter les CDATA problématiques
             var cdataPattern = @"<!\[CDATA\[(.*?)\]\]>";
-            // Every CDATA block with no &amp;, &lt; or &gt; has its &, < and > rewritten as
-            // entities. Inside CDATA those entities are not decoded, so a reader sees "a &amp; b"
-            // where the feed had "a & b". A block that already holds one of the three entities is
-            // left as is. Running this twice on the same text escapes it again, giving &amp;amp;.
+            // Every CDATA block with no &amp;, &lt; or &gt; becomes ordinary text: its &, < and >
+            // are rewritten as entities and the CDATA markers dropped, so a reader still gets
+            // "a & b" where the feed had "a & b". A block that already holds one of the three
+            // entities is left as is.
             cleanedContent = Regex.Replace(cleanedContent, cdataPattern, match =>
             {
                 var cdataContent = match.Groups[1].Value;
@@ -620,6 +620,7 @@ public class RssDownloadService : IRssDownloadService
                                                .Replace(">", "&gt;");
                     hasChanges = true;
                     _logger.LogDebug($"[RSS_DOWNLOAD] Nettoyage : caractères échappés dans CDATA");
+                    return cdataContent;
                 }
                 
                 return $"<![CDATA[{cdataContent}]]>";
