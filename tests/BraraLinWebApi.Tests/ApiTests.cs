@@ -203,6 +203,18 @@ public class ApiTests
     }
 
     [Fact]
+    public async Task Rss_preview_processing_returns_the_feed_items()
+    {
+        using var server = new LocalServer(new() { ["feed.xml"] = ("application/rss+xml", Encoding.UTF8.GetBytes(Feed)) });
+        using var scope = Api.Services.CreateScope();
+        var result = await scope.ServiceProvider.GetRequiredService<IRssOrchestrator>().ProcessRssFeedAsync(
+            new RssProcessingRequest { Url = server.Url + "feed.xml", Mode = ProcessingMode.Preview, MaxItems = 10 });
+        Assert.True(result.Success);
+        Assert.Equal(new[] { "New", "Old" }, result.Items.Select(i => i.Title).OrderBy(t => t));
+        Assert.Equal("http://127.0.0.1/1", result.Items.Single(i => i.Title == "Old").Link);
+    }
+
+    [Fact]
     public async Task Rss_download_keeps_cdata_text_as_the_feed_wrote_it()
     {
         using var server = new LocalServer(new()

@@ -144,9 +144,14 @@ namespace BraraLinCommonFiles.Datas.Common.Services.Implementations.RSS
                     result.Success = true;
                     result.RecordSetId = context.RecordSetId;
                     result.Message = BuildSuccessMessage(context);
-                    // Items is always replaced with an empty list, so preview callers receive no
-                    // items from this path.
-                    result.Items = new List<Models.Shared.PreviewItem>();
+                    result.Items = context.Transform?.Items.Select(i => new Models.Shared.PreviewItem
+                    {
+                        Title = i.Title,
+                        Description = i.Description,
+                        Link = i.Link,
+                        PublishDate = i.PublishDate,
+                        ImageUrl = i.Media.FirstOrDefault(m => !string.IsNullOrEmpty(m.Url))?.Url
+                    }).ToList() ?? new List<Models.Shared.PreviewItem>();
                 }
 
                 // Ajoute les warnings
@@ -301,8 +306,7 @@ namespace BraraLinCommonFiles.Datas.Common.Services.Implementations.RSS
 
                 var result = await ProcessRssFeedAsync(request);
                 
-                // Items is empty after success, so TotalItems is 0; after an early failure Items
-                // is whatever RssProcessingResult initializes it to.
+                // After an early failure Items is whatever RssProcessingResult initializes it to.
                 return new RssPreviewResult
                 {
                     Success = result.Success,
