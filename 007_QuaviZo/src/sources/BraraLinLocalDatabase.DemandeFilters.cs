@@ -735,7 +735,7 @@ namespace QuaviZo.sources
                 if (existsGetMediaIdFromPath)
                 {
                     getMediaIdFromPathVersion = GetProcedureVersion(connection, "GetMediaIdFromPath");
-                    if (getMediaIdFromPathVersion != "1.0.1") // Version attendue
+                    if (getMediaIdFromPathVersion != "1.0.2") // Version attendue
                     {
                         DropProcedure(connection, "GetMediaIdFromPath");
                         existsGetMediaIdFromPath = false;

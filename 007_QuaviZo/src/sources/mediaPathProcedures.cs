@@ -97,7 +97,7 @@ BEGIN
 END";
 
         public const string GetMediaIdFromPath = @"
--- Version: 1.0.1
+-- Version: 1.0.2
 CREATE PROCEDURE GetMediaIdFromPath
     @fullPath NVARCHAR(MAX),
     @type INT = 1  -- Paramètre de type avec valeur par défaut 1 (Medias)
@@ -167,7 +167,7 @@ BEGIN
     
     -- Vérifier si le chemin commence par la racine attendue
     DECLARE @RootName NVARCHAR(255);
-    SELECT @RootName = Name FROM @PathParts WHERE Id = 1;
+    SELECT @RootName = Name FROM (SELECT Name, ROW_NUMBER() OVER (ORDER BY Id) AS Position FROM @PathParts) AS Parts WHERE Position = 1;
     
     IF LOWER(@RootName) <> LOWER(@ExpectedRootName)
     BEGIN
@@ -203,7 +203,7 @@ BEGIN
     -- Parcourir chaque segment du chemin
     WHILE @PartIndex <= @TotalParts
     BEGIN
-        SELECT @NextName = Name FROM @PathParts WHERE Id = @PartIndex;
+        SELECT @NextName = Name FROM (SELECT Name, ROW_NUMBER() OVER (ORDER BY Id) AS Position FROM @PathParts) AS Parts WHERE Position = @PartIndex;
         
         -- Vérifier si le nom n'est pas vide
         IF LEN(ISNULL(@NextName, '')) > 0

@@ -229,7 +229,7 @@ namespace BraraLinCommonFiles.Datas.Configuration.Implementations
                     // This must equal the "-- Version:" line inside
                     // CreateGetMediaIdFromPathProcedureAsync. A mismatch makes every run drop and
                     // re-create the procedure.
-                    if (getIdProcedureExistsVersion != "1.0.1")
+                    if (getIdProcedureExistsVersion != "1.0.2")
                     {
                         await DropProcedureAsync(myConnection, "GetMediaIdFromPath");
                         getIdProcedureExists = false;
@@ -668,7 +668,7 @@ END";
             try
             {
                 string procedureQuery = @"
--- Version: 1.0.0
+-- Version: 1.0.1
 CREATE PROCEDURE GetScheduleLevelIdFromPath
     @fullPath NVARCHAR(MAX),
     @companyId INT,
@@ -757,7 +757,7 @@ BEGIN
     -- Parcourir chaque segment du chemin
     WHILE @PartIndex <= @TotalParts
     BEGIN
-        SELECT @NextName = Name FROM @PathParts WHERE Id = @PartIndex;
+        SELECT @NextName = Name FROM (SELECT Name, ROW_NUMBER() OVER (ORDER BY Id) AS Position FROM @PathParts) AS Parts WHERE Position = @PartIndex;
         
         -- Vérifier si le nom n'est pas vide
         IF LEN(ISNULL(@NextName, '')) > 0
@@ -846,7 +846,7 @@ END";
                     // This must equal the "-- Version:" line in
                     // CreateGetScheduleLevelIdFromPathProcedureAsync. A mismatch makes every run
                     // drop and re-create the procedure.
-                    if (currentVersion != "1.0.0")
+                    if (currentVersion != "1.0.1")
                     {
                         await DropProcedureAsync(myConnection, "GetScheduleLevelIdFromPath");
                         procedureExists = false;
