@@ -234,6 +234,7 @@ namespace QuaviZo
                                                                 }
                                                             }
                                                         }
+                                                        mx.fields[kk].records[ii1].val = System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(tap.saveMyXMLToString()));
                                                     }
                                                 }
                                             }
