@@ -763,13 +763,13 @@ namespace QuaviZo.sources
         /// </summary>
         public Bitmap getImageFromURL(string sURL)
         {
-            HttpWebRequest wrq;
-            HttpWebResponse hwrs;
+            WebRequest wrq;
+            WebResponse hwrs;
             Bitmap img;
 
-            wrq = (HttpWebRequest)WebRequest.Create(sURL);
+            wrq = WebRequest.Create(sURL);
             wrq.Method = "GET";
-            hwrs = (HttpWebResponse)wrq.GetResponse();
+            hwrs = wrq.GetResponse();
             img = new Bitmap(hwrs.GetResponseStream());
             hwrs.Close();
             return img;
