@@ -230,9 +230,10 @@ namespace QuaviZo.sources
             }
             catch (Exception er)
             {
-                // Errors are logged but not shown. The grid then displays whatever groups were
+                // Errors are logged and shown. The grid then displays whatever groups were
                 // read before the failure.
                 this.myApp.TVT.AjouteDebug("importeExcel error:" + er.Message);
+                MessageBox.Show(er.Message.ToString());
             }
         }
 
