@@ -127,6 +127,17 @@ namespace QuaviZo.sources
 
             myApp.TELREVEX.AjouteDebug("fin de gerRoomListExchange");
 
+            // On the Graph path, bats is replaced by the room-list email addresses before the
+            // combo box is filled, so the list selected below loads its rooms by address, which
+            // Get_All_Rooms puts into its URL. bats0 keeps the Exchange entries.
+            if (myApp.getBitFromValue(curGroup.Flags1, 15))
+            {
+                // Result blocks the UI thread until the Graph call ends. Running it through
+                // Task.Run keeps the await from needing the UI context.
+                Task<List<string>> t1 = Task<List<string>>.Run(() => Get_rooms_lists(curGroup1, bats, graphServiceClient));
+                bats = t1.Result;
+            }
+
             // The flag keeps batiments_SelectionChanged from loading rooms while ItemsSource is
             // being reset. It is cleared before SelectedIndex is set, so that assignment loads the
             // rooms of the chosen list.
@@ -139,17 +150,6 @@ namespace QuaviZo.sources
             if (!(curIndex == -1))
                 batiments.SelectedIndex = curIndex;
             else batiments.SelectedIndex = 0;
-
-            // On the Graph path, bats is replaced by the room-list email addresses, which
-            // Get_All_Rooms puts into its URL. bats0 keeps the Exchange entries.
-            if (myApp.getBitFromValue(curGroup.Flags1, 15))
-            {
-                // Result blocks the UI thread until the Graph call ends. Running it through
-                // Task.Run keeps the await from needing the UI context.
-                Task<List<string>> t1 = Task<List<string>>.Run(() => Get_rooms_lists(curGroup1, bats, graphServiceClient));
-                bats = t1.Result;
-                batiments.ItemsSource = bats;
-            }
         }
 
         private static bool RemoteCertificateValidationCallback(object sender,
