@@ -282,7 +282,7 @@ namespace QuaviZo.sources
                 }
                 else
                 {
-                    MessageBox.Show("not there");
+                    AjouteDebug("not there");
                 }
 
                 Microsoft.Exchange.WebServices.Data.Folder myPublicFoldersRoot = null;
