@@ -5,6 +5,7 @@ using System.Net.Http;
 using System.Reflection;
 using System.Security.Principal;
 using System.Text;
+using System.Web;
 using System.Web.Http;
 using System.Web.Http.Controllers;
 using DorvoMex.Controllers;
@@ -64,9 +65,9 @@ namespace DorvoMex.Tests
         /// A genericCommand handler run for a caller holding these rights (set as QuaviZo's
         /// rights window sets them); the caller's row comes from SQL Server, which is not here.
         /// </summary>
-        private static TVTAwesomiumParams runAs(string handler, int[] rights, TVTAwesomiumParams p)
+        private static TVTAwesomiumParams runAs(string handler, int[] rights, TVTAwesomiumParams p, int id = 3)
         {
-            TELREVEXUser u = new TELREVEXUser { Compteur = 3, email = "shop@cloud.example" };
+            TELREVEXUser u = new TELREVEXUser { Compteur = id, email = "shop@cloud.example" };
             foreach (int r in rights) u.R.rights[r] = -1;
             myViewBag v = new myViewBag { userEmail = u.email, logasEmail = u.email, telrevexUser = u, myTELREVEXHelper = Program.createHelper(DorvoMexSettings.current) };
             MethodInfo m = typeof(PreparationApiController).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance);
@@ -92,6 +93,28 @@ namespace DorvoMex.Tests
             Assert.Null(runAs("pasteScheduleLevel", new int[0], new TVTAwesomiumParams { var1 = 5, var2 = 6, command1 = "copy" }));
             Assert.Null(runAs("pasteScheduleLevel", new[] { 49 }, new TVTAwesomiumParams { var1 = 5, var2 = 6, command1 = "copy" }));
             Assert.Null(runAs("deleteZenbetecStore", new[] { 40, 42, 49, 50, 52, 53 }, new TVTAwesomiumParams { var1 = 5 }));
+        }
+
+        [Fact]
+        public void a_technician_of_visioscreen_is_not_added_or_changed_by_a_user_without_the_right_whatever_its_id()
+        {
+            HttpContext was = HttpContext.Current;
+            HttpContext.Current = new HttpContext();
+            HttpContext.Current.Application["Configuration"] = new configuration { mediasURL = "https://media.example.com/medias/" };
+            try
+            {
+                foreach (int id in new[] { 3, 5378 })
+                {
+                    TVTAwesomiumParams p = new TVTAwesomiumParams { var2 = 7, var3 = 8, var4 = 9, command2 = "01/03/2025", command3 = "31/03/2025" };
+                    Assert.Equal("Error: not authorized", runAs("visioscreenTechniciensNew", new int[0], p, id).command1);
+                    p = new TVTAwesomiumParams { var2 = 7, var3 = 8, var4 = 9, command2 = "01/03/2025", command3 = "31/03/2025" };
+                    Assert.Equal("Error: not authorized", runAs("visioscreenTechniciensUpdate", new int[0], p, id).command1);
+                }
+            }
+            finally
+            {
+                HttpContext.Current = was;
+            }
         }
     }
 }

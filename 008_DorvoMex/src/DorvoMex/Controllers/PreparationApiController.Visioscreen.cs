@@ -32,18 +32,8 @@ namespace DorvoMex.Controllers
 
                 if (( userLevelId == v.tvtUser.Compteur || v.tvtUser.R.rights[41] == 0 )  ||  v.tvtUser.Admin != 0)
                 {
-                    configuration confx = HttpContext.Current.Application["Configuration"] as configuration;
-                    string url1 = confx.mediasURL.ToLower();
-                    if (v.tvtUser.Compteur == 5378 && url1.Contains("media.example"))
-                    {
-                        AjouteDebug("visioscreenTechniciensNew special account detected");
-                    }
-                    else
-                    {
-                        tvtParams.command1 = "Error: not authorized";
-                        return tvtParams;
-
-                    }
+                    tvtParams.command1 = "Error: not authorized";
+                    return tvtParams;
                 }
 
                 if (startDate >= endDate)
@@ -68,18 +58,15 @@ namespace DorvoMex.Controllers
                 }
                 tvtUserLevelParent.putArgument();
 
-                if (v.tvtUser.Compteur != 5378)
+                if (!verifieSiUserEstAccessible(v, tvtUser))
                 {
-                    if (!verifieSiUserEstAccessible(v, tvtUser))
-                    {
-                        tvtParams.command1 = "Error: not authorized3";
-                        return tvtParams;
-                    }
-                    if (!verifieSiUserEstAccessible(v, tvtUserLevelParent))
-                    {
-                        tvtParams.command1 = "Error: not authorized4";
-                        return tvtParams;
-                    }
+                    tvtParams.command1 = "Error: not authorized3";
+                    return tvtParams;
+                }
+                if (!verifieSiUserEstAccessible(v, tvtUserLevelParent))
+                {
+                    tvtParams.command1 = "Error: not authorized4";
+                    return tvtParams;
                 }
 
                 List<TVTUser> tvtUsers = v.myTVTHelper.TVT.tvtEVW.getTVTUserListSQL(v.myTVTHelper.TVT.myCompanyID, false, 0, 0);
@@ -209,18 +196,8 @@ namespace DorvoMex.Controllers
 
                 if (( levelId == v.tvtUser.Compteur || v.tvtUser.R.rights[41] == 0 )  || v.tvtUser.Admin != 0  || technicienId == 0 )
                 {
-                    configuration confx = HttpContext.Current.Application["Configuration"] as configuration;
-                    string url1 = confx.mediasURL.ToLower();
-                    if (v.tvtUser.Compteur == 5378 && url1.Contains("media.example"))
-                    {
-                        AjouteDebug("visioscreenTechniciensUpdate special account detected");
-                    }
-                    else
-                    {
-                        tvtParams.command1 = "Error: not authorized";
-                        return tvtParams;
-
-                    }
+                    tvtParams.command1 = "Error: not authorized";
+                    return tvtParams;
                 }
 
                 if (startDate >= endDate)
@@ -245,18 +222,15 @@ namespace DorvoMex.Controllers
                 }
                 tvtUserLevelParent.putArgument();
 
-                if (v.tvtUser.Compteur != 5378)
+                if (!verifieSiUserEstAccessible(v, tvtUser))
                 {
-                    if (!verifieSiUserEstAccessible(v, tvtUser))
-                    {
-                        tvtParams.command1 = "Error: not authorized3";
-                        return tvtParams;
-                    }
-                    if (!verifieSiUserEstAccessible(v, tvtUserLevelParent))
-                    {
-                        tvtParams.command1 = "Error: not authorized4";
-                        return tvtParams;
-                    }
+                    tvtParams.command1 = "Error: not authorized3";
+                    return tvtParams;
+                }
+                if (!verifieSiUserEstAccessible(v, tvtUserLevelParent))
+                {
+                    tvtParams.command1 = "Error: not authorized4";
+                    return tvtParams;
                 }
 
                 List<EveryWhereTechnicien> technicien1 = v.myTVTHelper.TVT.tvtEVW.getEveryWhereTechnicienSQL(technicienId, "", 3);
