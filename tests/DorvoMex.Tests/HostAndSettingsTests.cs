@@ -127,6 +127,34 @@ namespace DorvoMex.Tests
         }
 
         [Fact]
+        public void the_thumbnail_of_a_media_is_refused_where_the_media_is()
+        {
+            DorvoMexSettings s = settings();
+            // getFile2 turns the medias' path into backslashes: on Linux the files are named so in the current folder
+            s.mediasDir = "dorvomex-medias-" + Guid.NewGuid().ToString("N");
+            string file = s.mediasDir + "\\videos\\clip.mp4";
+            string thumbnail = DorvoMex.Helper.WindowsThumbnailProvider.getVignetteVideoTempName(file);
+            File.WriteAllBytes(file, new byte[] { 1 });
+            File.WriteAllBytes(thumbnail, new byte[] { 2 });
+            try
+            {
+                // the caller is not in the database (none is here): the medias are out of its reach
+                HttpMessageInvoker invoker = new HttpMessageInvoker(new SignedIn { InnerHandler = new HttpServer(Program.createConfiguration(s)) }, false);
+                foreach (string thumb in new[] { "false", "true" })
+                {
+                    HttpResponseMessage r = invoker.SendAsync(new HttpRequestMessage(HttpMethod.Get, "http://127.0.0.1/api/PreparationApi/getFile2?fileName=" + Uri.EscapeDataString(@"c:\braralin\videos\clip.mp4") + "&thumb=" + thumb), default).Result;
+                    Assert.Equal(HttpStatusCode.NotFound, r.StatusCode);
+                    Assert.Contains("not Authorized", r.Content.ReadAsStringAsync().Result);
+                }
+            }
+            finally
+            {
+                File.Delete(file);
+                File.Delete(thumbnail);
+            }
+        }
+
+        [Fact]
         public void the_players_are_read_from_the_everyWhere_database_of_the_settings_and_not_the_main_one()
         {
             TcpListener main = new TcpListener(IPAddress.Loopback, 0), evw = new TcpListener(IPAddress.Loopback, 0);

@@ -546,6 +546,106 @@ namespace DorvoMex.Controllers
                 }
 
                 fileName1 = sanitizeFilename(fileName1);
+                // verifie que l'on peut accéder a ce fichier. 
+
+                if (!thumb && !File.Exists(fileName1))
+                {
+                    return Request.CreateResponse<String>(HttpStatusCode.NotFound, "File not found.");
+                }
+
+
+                if (!authorized)
+                {
+                    // verifie que ce fichier est bien dans le repertoire de la société
+                    try
+                    {
+                        if (!(fileName1.StartsWith(mediasDir)))
+                        {
+                            AjouteDebug("getFile2 not authorized1 for " + fileName1);
+                            return Request.CreateResponse<String>(HttpStatusCode.NotFound, "not Authorized");
+                        }
+                        String s = fileName1.Substring(mediasDir.Length+1);
+                        String rep = "";
+                        int pos = s.IndexOf('\\');
+                        if (pos == -1)
+                        {
+                            AjouteDebug("getFile2 not authorized2 for " + fileName1);
+                            return Request.CreateResponse<String>(HttpStatusCode.NotFound, "not Authorized");
+                        }
+                        rep = s.Substring(0, pos).ToLower();
+
+                        bool ok = false;
+
+                        myViewBag v = getViewBag(false);
+                        if (v == null)
+                        {
+                            AjouteDebug("getFile2 no viewbag");
+                            return Request.CreateResponse<String>(HttpStatusCode.NotFound, "not Authorized");
+                        }
+
+                        if (!ok && rep == "fonts")
+                        {
+                            ok = true;
+                        }
+
+                        if (!ok && rep == "groups")
+                        {
+                            AjouteDebug("getFile2 a malicious user wants a group: " + fileName);
+                            return Request.CreateResponse<String>(HttpStatusCode.NotFound, "not Authorized");
+                        }
+
+                        if (!ok && rep == "schedules")
+                        {
+                            AjouteDebug("getFile2 a malicious user wants a schedule: " + fileName);
+                            return Request.CreateResponse<String>(HttpStatusCode.NotFound, "not Authorized");
+                        }
+
+                        if (!ok && rep == "videos")
+                        {
+                            s = s.Substring(rep.Length + 1);
+                            // find directory
+
+                            if (verifyIfUserCanAccessMedia(v, s, 0, false, null,false) == null)
+                            {
+                                AjouteDebug("getFile2 verifyIfUserCanAccessMedia not authorize! for " + fileName);
+                                return Request.CreateResponse<String>(HttpStatusCode.NotFound, "not Authorized");
+                            }
+                            ok = true;
+                        }
+
+                        if (!ok && rep == "misc")
+                        {
+                            String s1 = s.Substring(5).ToLower();
+                            pos = s1.IndexOf('\\');
+                            if (pos != -1)
+                            {
+                                if (s1.StartsWith("databases"))
+                                {
+                                    s = s1.Substring(10);
+                                    
+                                    // find media item in database
+                                    if (verifyIfUserCanAccessMedia(v, s, 5, false, null, false) == null)
+                                    {
+                                        AjouteDebug("getFile2 verifyIfUserCanAccessMedia not authorize! for " + fileName);
+                                        return Request.CreateResponse<String>(HttpStatusCode.NotFound, "not Authorized");
+                                    }
+                                }
+                                if (s1.StartsWith("booking"))
+                                {
+                                    AjouteDebug("getFile2 a malicious user wants " + fileName);
+                                    return Request.CreateResponse<String>(HttpStatusCode.NotFound, "not Authorized");
+                                }
+                            }
+
+                            ok = true;
+                        }
+                    }
+                    catch (Exception e)
+                    {
+                        AjouteDebug("getFile2 exception for " + fileName + " error=" + e.Message);
+                        return Request.CreateResponse<String>(HttpStatusCode.NotFound, "not Authorized");
+                    }
+                }
                 if (thumb)
                 {
                     AjouteDebug("getFile2: ask thumbnail1=" + fileName1);
@@ -589,109 +689,6 @@ namespace DorvoMex.Controllers
                     }
                     fileName1 = thumbname;
                     AjouteDebug("getFile2: ask thumbnail=" + fileName1);
-                }
-                else
-                {
-                    // verifie que l'on peut accéder a ce fichier. 
-
-                    if (!File.Exists(fileName1))
-                    {
-                        return Request.CreateResponse<String>(HttpStatusCode.NotFound, "File not found.");
-                    }
-
-
-                    if (!authorized)
-                    {
-                        // verifie que ce fichier est bien dans le repertoire de la société
-                        try
-                        {
-                            if (!(fileName1.StartsWith(mediasDir)))
-                            {
-                                AjouteDebug("getFile2 not authorized1 for " + fileName1);
-                                return Request.CreateResponse<String>(HttpStatusCode.NotFound, "not Authorized");
-                            }
-                            String s = fileName1.Substring(mediasDir.Length+1);
-                            String rep = "";
-                            int pos = s.IndexOf('\\');
-                            if (pos == -1)
-                            {
-                                AjouteDebug("getFile2 not authorized2 for " + fileName1);
-                                return Request.CreateResponse<String>(HttpStatusCode.NotFound, "not Authorized");
-                            }
-                            rep = s.Substring(0, pos).ToLower();
-
-                            bool ok = false;
-
-                            myViewBag v = getViewBag(false);
-                            if (v == null)
-                            {
-                                AjouteDebug("getFile2 no viewbag");
-                                return Request.CreateResponse<String>(HttpStatusCode.NotFound, "not Authorized");
-                            }
-
-                            if (!ok && rep == "fonts")
-                            {
-                                ok = true;
-                            }
-
-                            if (!ok && rep == "groups")
-                            {
-                                AjouteDebug("getFile2 a malicious user wants a group: " + fileName);
-                                return Request.CreateResponse<String>(HttpStatusCode.NotFound, "not Authorized");
-                            }
-
-                            if (!ok && rep == "schedules")
-                            {
-                                AjouteDebug("getFile2 a malicious user wants a schedule: " + fileName);
-                                return Request.CreateResponse<String>(HttpStatusCode.NotFound, "not Authorized");
-                            }
-
-                            if (!ok && rep == "videos")
-                            {
-                                s = s.Substring(rep.Length + 1);
-                                // find directory
-
-                                if (verifyIfUserCanAccessMedia(v, s, 0, false, null,false) == null)
-                                {
-                                    AjouteDebug("getFile2 verifyIfUserCanAccessMedia not authorize! for " + fileName);
-                                    return Request.CreateResponse<String>(HttpStatusCode.NotFound, "not Authorized");
-                                }
-                                ok = true;
-                            }
-
-                            if (!ok && rep == "misc")
-                            {
-                                String s1 = s.Substring(5).ToLower();
-                                pos = s1.IndexOf('\\');
-                                if (pos != -1)
-                                {
-                                    if (s1.StartsWith("databases"))
-                                    {
-                                        s = s1.Substring(10);
-                                        
-                                        // find media item in database
-                                        if (verifyIfUserCanAccessMedia(v, s, 5, false, null, false) == null)
-                                        {
-                                            AjouteDebug("getFile2 verifyIfUserCanAccessMedia not authorize! for " + fileName);
-                                            return Request.CreateResponse<String>(HttpStatusCode.NotFound, "not Authorized");
-                                        }
-                                    }
-                                    if (s1.StartsWith("booking"))
-                                    {
-                                        AjouteDebug("getFile2 a malicious user wants " + fileName);
-                                        return Request.CreateResponse<String>(HttpStatusCode.NotFound, "not Authorized");
-                                    }
-                                }
-
-                                ok = true;
-                            }
-                        }
-                        catch (Exception e)
-                        {
-                            AjouteDebug("getFile2 exception for " + fileName + " error=" + e.Message);
-                            return Request.CreateResponse<String>(HttpStatusCode.NotFound, "not Authorized");
-                        }
-                    }
                 }
 
                 HttpResponseMessage result = new HttpResponseMessage(HttpStatusCode.OK);
