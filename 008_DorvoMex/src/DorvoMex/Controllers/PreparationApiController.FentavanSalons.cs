@@ -587,7 +587,7 @@ namespace DorvoMex.Controllers
                     pulmU.email = email;
                     pulmU.Name = pe.playlistName;
                     string pass = v.myTVTHelper.generatePassword();
-                    pulmU.info = ",webaccess_info:password:" + pass;
+                    pulmU.info = "";
                     pulmU.Password = v.myTVTHelper.passwordHash(pass);
                     pulmU.phone = pe.telephone;
                     DateTime d = DateTime.Now;
