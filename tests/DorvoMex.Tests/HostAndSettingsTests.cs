@@ -127,7 +127,7 @@ namespace DorvoMex.Tests
         }
 
         [Fact]
-        public void the_thumbnail_of_a_media_is_refused_where_the_media_is()
+        public void the_thumbnail_of_a_media_is_refused_where_the_media_is_under_either_of_its_names()
         {
             DorvoMexSettings s = settings();
             // getFile2 turns the medias' path into backslashes: on Linux the files are named so in the current folder
@@ -140,9 +140,10 @@ namespace DorvoMex.Tests
             {
                 // the caller is not in the database (none is here): the medias are out of its reach
                 HttpMessageInvoker invoker = new HttpMessageInvoker(new SignedIn { InnerHandler = new HttpServer(Program.createConfiguration(s)) }, false);
+                foreach (string name in new[] { @"c:\braralin\videos\clip.mp4", "TELREVEXCloud:/Medias/videos/clip.mp4" })
                 foreach (string thumb in new[] { "false", "true" })
                 {
-                    HttpResponseMessage r = invoker.SendAsync(new HttpRequestMessage(HttpMethod.Get, "http://127.0.0.1/api/PreparationApi/getFile2?fileName=" + Uri.EscapeDataString(@"c:\braralin\videos\clip.mp4") + "&thumb=" + thumb), default).Result;
+                    HttpResponseMessage r = invoker.SendAsync(new HttpRequestMessage(HttpMethod.Get, "http://127.0.0.1/api/PreparationApi/getFile2?fileName=" + Uri.EscapeDataString(name) + "&thumb=" + thumb), default).Result;
                     Assert.Equal(HttpStatusCode.NotFound, r.StatusCode);
                     Assert.Contains("not Authorized", r.Content.ReadAsStringAsync().Result);
                 }

@@ -501,7 +501,7 @@ namespace DorvoMex.Controllers
 
                 if (!found && fileName.StartsWith(@"TELREVEXCloud:Medias/", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    filePath = mediasDir + @"\" + fileName.Substring(16);
+                    filePath = mediasDir + @"\" + fileName.Substring(@"TELREVEXCloud:Medias/".Length);
                     filePath = filePath.Replace("/", @"\");
                     fileName1 = filePath.Replace(@"%20", " ");
                     found = true;
@@ -509,7 +509,7 @@ namespace DorvoMex.Controllers
                 
                 if (!found && fileName.StartsWith(@"TELREVEXCloud:/Medias/", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    filePath = mediasDir + @"\" + fileName.Substring(17);
+                    filePath = mediasDir + @"\" + fileName.Substring(@"TELREVEXCloud:/Medias/".Length);
                     filePath = filePath.Replace("/", @"\");
                     fileName1 = filePath.Replace(@"%20", " ");
                     found = true;
