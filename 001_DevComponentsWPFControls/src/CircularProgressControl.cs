@@ -602,8 +602,7 @@ namespace DevComponents.WPF.Controls
             }
             // IsRunning and Endless set before the template existed found no AnimatingControl, so
             // the rotation starts here.
-            if (IsRunning && Mode == CircularProgressControlMode.Endless)
-                BeginIsRunningStoryboard();
+            HandleIsRunningChanged(IsRunning);
         }
 
         protected override void OnValueChanged(double oldValue, double newValue)
